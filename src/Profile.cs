@@ -8,14 +8,6 @@
  * configuration from the system and user configs. Profiles persist through the
  * DataWriter/DataReader Datum format, via Save and Load.
  */
-using RomanNumerals;
-using Splash.Display;
-using Splash.Duplication;
-using Splash.Resources;
-using Splash.Serialisation;
-using Splash.Settings;
-using Splash.UI;
-using Splash.Utility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -10,8 +10,6 @@ namespace Splash
     using System.Windows.Forms;
     using System.Xml.Linq;
     using Splash.Functions;
-    using Splash.Variables;
-    using Variables;
 
     //// Everything that doesn't depend upon a GUI...
 

@@ -50,7 +50,7 @@ namespace Splash.Functions
 
             // Both snap modes are off so the shape receives the selected path's exact position
             // rather than a snapped one.
-            var oPos = new ClickPosition(Splash.Action.CurrentPage.SelectedPath.Position, Splash.Action.CurrentPage, pnlView.Zoom, Shape.SnapModes.Off, Shape.SnapModes.Off, pnlView, source);
+            var oPos = new ClickPosition(Action.CurrentPage.SelectedPath.Position, Action.CurrentPage, pnlView.Zoom, Shape.SnapModes.Off, Shape.SnapModes.Off, pnlView, source);
             var oResult = oSrc.OtherVerb(oPos, this.Code);
             // Only these three results discard the edit; any other result keeps the transaction.
             if (oResult == Shape.VerbResult.Unexpected || oResult == Shape.VerbResult.Unchanged || oResult == Shape.VerbResult.Rejected)

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Splash.Functions;
-using Splash.Functions.Objects;
 using System.Linq;
 
 namespace Splash.Functions
