@@ -1,0 +1,43 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Splash.Tests
+{
+    // Starts the licence server stand-in on a free loopback port and points Server.TechURL at it
+    public sealed class LicenceServerFixture : IDisposable
+    {
+        private readonly Process m_Server;
+        private readonly string m_OldURL;
+
+        public LicenceServerFixture()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicenceServer.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            ProcessStartInfo start = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            m_Server = Process.Start(start);
+            m_Server.StandardOutput.ReadLine(); // "Listening on ..." once it is ready
+
+            m_OldURL = Environment.GetEnvironmentVariable("SPLASH_TECHURL");
+            Environment.SetEnvironmentVariable("SPLASH_TECHURL", "http://127.0.0.1:" + port + "/");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("SPLASH_TECHURL", m_OldURL);
+            m_Server.Kill();
+            m_Server.Dispose();
+        }
+    }
+}
