@@ -26,6 +26,7 @@ namespace Splash
         SketchItem = 207,
         CacheFont = 208,
         FontIdentificationPDF = 209,
+        PackageIndex = 211,
         PlainPaper = 230,
         NoPaper = 231,
         IsometricPaper = 232,

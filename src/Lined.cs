@@ -239,8 +239,8 @@ namespace Splash
         /// <summary>A target at the nearest point on the line AB to the floating point (null if it is beyond the ends)</summary>
         public static Target GenerateTargetOnOneLine(Shape shape, UserSocket floating, PointF A, PointF B, int index)
         {
-            PointF closest = Geometry.ClosestPointOnLineLimited(A, B, floating.Centre, out bool within);
-            if (!within)
+            PointF closest = Geometry.ClosestPointOnLineLimited(A, B, floating.Centre, true);
+            if (closest.IsEmpty)
                 return null;
             return new Target(shape, closest, Target.Types.Line, floating, Target.Priorities.Standard, Geometry.VectorAngle(A, B)) { ShapeIndex = index };
         }

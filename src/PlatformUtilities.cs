@@ -172,7 +172,7 @@ namespace Splash
 
             // Throws only when the caller asks for it and the licence level is Distributor or
             // higher.
-            if (withDistributorFire && Licence.CurrentLevel >= Licence.LevelIndex.Distributor)
+            if (withDistributorFire && Licence.CurrentLevel >= LicenceBlock.Levels.Distributor)
                 throw ex;
 
             var text = withoutTrace ? ex.Message : ex.ToString();
@@ -195,7 +195,7 @@ namespace Splash
             // without trace text.
             if (Globals.Root.Tests) throw new Exception(message);
 
-            if (withDistributorFire && Licence.CurrentLevel >= Licence.LevelIndex.Distributor)
+            if (withDistributorFire && Licence.CurrentLevel >= LicenceBlock.Levels.Distributor)
                 throw new Exception(message);
             frmErrorReport.RecordSubError(message);
             try

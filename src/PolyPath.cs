@@ -39,7 +39,7 @@ namespace Splash
             m_Bounds = RectangleF.Empty;
         }
 
-        public override PointF Centre => Bounds.Centre();
+        public override PointF Centre => Geometry.Centre(Bounds);
 
         public override List<GrabSpot> GetGrabSpots(float scale)
         {

@@ -388,7 +388,7 @@ namespace Splash
 			// Acts only for products up to SplashAdvanced. A standard is created when the
 			// licence's age range contains its product or equals it, and only if no pupil already
 			// has that basis.
-			if (licence.Data.Product <= LicenceBlock.Products.SplashAdvanced)
+			if (licence.Data.Product <= LicenceBlock.Products.LastAge)
 			{
 				foreach (StandardProfile sp in StandardProfiles)
 				{
@@ -549,7 +549,7 @@ namespace Splash
 		/// </summary>
 		public StartItem FindStartItemFromPath(string path, bool mustBePage = false)
 		{
-			var node = Start;
+			StartItem node = Start;
 			if (string.IsNullOrEmpty(path) || node == null)
 				return node;
 			string[] elements = path.Split(Path.DirectorySeparatorChar.ToString().ToCharArray());

@@ -153,7 +153,7 @@ namespace Splash
             m_Bounds = RectangleF.Empty;
         }
 
-        public virtual PointF Centre => Bounds.Centre();
+        public virtual PointF Centre => Geometry.Centre(Bounds);
         #endregion
 
         #region Verbs
@@ -317,6 +317,13 @@ namespace Splash
 
         /// <summary>The shape which currently has the text caret (null if none)</summary>
         public static Shape CaretShape { get; protected set; }
+
+        /// <summary>After undo or redo: if the shape with the caret was changed by the transaction it is told, so that the caret is placed within its new state</summary>
+        public static void RestoreCaretState(Transaction transaction)
+        {
+            if (CaretShape != null && transaction.Contains(CaretShape))
+                CaretShape.EditorModified();
+        }
         #endregion
 
         #region Transformation, intersections, targets
@@ -361,13 +368,6 @@ namespace Splash
             list.AddRange(m_Intersections.Where(intersection => Geometry.ApproxEqual(intersection.Position, intersectionPoint)));
         }
 
-        /// <summary>The part of the outline of this shape from the intersection to the next one (null if not supported)</summary>
-        public virtual Segment GetSegment(Intersection fromIntersection, bool forward) => null;
-
-        public virtual bool ContainsSegment(Segment segment) => false;
-
-        public virtual bool IsCut(Scissors scissors) => false;
-
         /// <summary>The points to which another shape (described by floating) could snap on this shape</summary>
         public virtual List<Target> GenerateTargets(UserSocket floating) => null;
 
@@ -403,7 +403,7 @@ namespace Splash
                 return;
             PointF[] corners = { rectangle.Location, new PointF(rectangle.Right, rectangle.Top), new PointF(rectangle.Right, rectangle.Bottom), new PointF(rectangle.Left, rectangle.Bottom) };
             for (int i = 0; i < 4; i++)
-                list.Add(new GrabSpot(shape, GrabTypes.Corner, corners[i], rectangle.Centre(), i));
+                list.Add(new GrabSpot(shape, GrabTypes.Corner, corners[i], Geometry.Centre(rectangle), i));
             if (includeEdges && (allows & AllowedActions.TransformLinearStretch) != 0)
             {
                 list.Add(new GrabSpot(shape, GrabTypes.EdgeMoveV, new PointF(rectangle.Left + rectangle.Width / 2, rectangle.Top), 0));
@@ -412,7 +412,7 @@ namespace Splash
                 list.Add(new GrabSpot(shape, GrabTypes.EdgeMoveH, new PointF(rectangle.Left, rectangle.Top + rectangle.Height / 2), 3));
             }
             if (includeRotation && (allows & AllowedActions.TransformRotate) != 0)
-                list.Add(new GrabSpot(shape, GrabTypes.Rotate, new PointF(rectangle.Left + rectangle.Width / 2, rectangle.Top - 20 / scale), rectangle.Centre(), 0));
+                list.Add(new GrabSpot(shape, GrabTypes.Rotate, new PointF(rectangle.Left + rectangle.Width / 2, rectangle.Top - 20 / scale), Geometry.Centre(rectangle), 0));
         }
 
         protected void AddBoundingGrabSpots(List<GrabSpot> list, float scale, bool includeRotation)

@@ -4,7 +4,8 @@ using System.Globalization;
 namespace Splash
 {
     /// <summary>
-    /// The version of this software.  Version numbers are hundredths of the displayed version: 312 is shown as "3.12"
+    /// The version of this software.  Version numbers are major * 100 + minor + revision / 10, displayed as major.minor.revision:
+    /// 303.1 is "3.03.1"
     /// </summary>
     public static class SoftwareVersion
     {
@@ -16,18 +17,19 @@ namespace Splash
 
         public static string VersionStringFromNumber(float version)
         {
-            return (version / 100).ToString("0.00##", CultureInfo.InvariantCulture);
+            int major = (int)(version / 100);
+            int minor = (int)(version - major * 100);
+            int revision = (int)Math.Round((version - major * 100 - minor) * 10);
+            return major + "." + minor.ToString("00") + "." + revision;
         }
 
-        /// <summary>
-        /// Accepts either the displayed form ("3.12") or the number itself ("312")
-        /// </summary>
+        /// <summary>The number from its displayed form ("3.03.1"), or from the number itself ("303.1")</summary>
         public static float VersionNumberFromString(string text)
         {
-            float value = float.Parse(text.Trim(), CultureInfo.InvariantCulture);
-            if (value < 100)
-                value = (float)Math.Round(value * 100, 3);
-            return value;
+            string[] parts = text.Trim().Split('.');
+            if (parts.Length == 3)
+                return int.Parse(parts[0], CultureInfo.InvariantCulture) * 100 + int.Parse(parts[1], CultureInfo.InvariantCulture) + int.Parse(parts[2], CultureInfo.InvariantCulture) / 10f;
+            return float.Parse(text.Trim(), CultureInfo.InvariantCulture);
         }
     }
 }

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Splash
+{
+    /// <summary>
+    /// A palette of the user interface (colours, line styles, tools...), identified by its purpose, and where it is shown
+    /// </summary>
+    public class Palette
+    {
+        /// <summary>Every palette, by ID</summary>
+        public static readonly Dictionary<string, Palette> List = new Dictionary<string, Palette>();
+
+        public readonly PalettePurpose PalettePurpose;
+        public PalettePosition Position = new PalettePosition();
+        /// <summary>The floating window showing the palette, if it floats (see PlatformUtilities.Form)</summary>
+        public object FloatingUI;
+
+        public Palette(PalettePurpose purpose)
+        {
+            PalettePurpose = purpose;
+        }
+
+        public string ID => PalettePurpose.ToString();
+
+        public override string ToString() => ID;
+    }
+
+    /// <summary>
+    /// Where a palette is shown: docked on a side of the main window, or floating at a position on the screen
+    /// </summary>
+    public class PalettePosition
+    {
+        /// <summary>The side it is docked to (0 if floating)</summary>
+        public Config.Sides? Dock;
+        /// <summary>The order among the palettes docked on the same side</summary>
+        public int DockIndex;
+        /// <summary>The screen bounds when floating</summary>
+        public Rectangle Floating;
+
+        public PalettePosition Clone()
+        {
+            PalettePosition copy = new PalettePosition();
+            copy.CopyFrom(this);
+            return copy;
+        }
+
+        public void CopyFrom(PalettePosition other)
+        {
+            Dock = other.Dock;
+            DockIndex = other.DockIndex;
+            Floating = other.Floating;
+        }
+
+        public void Save(DataWriter writer)
+        {
+            writer.Write(Dock.HasValue ? (int)Dock.Value : 0);
+            writer.Write(DockIndex);
+            writer.Write(Floating.X);
+            writer.Write(Floating.Y);
+            writer.Write(Floating.Width);
+            writer.Write(Floating.Height);
+        }
+
+        public void Load(DataReader reader)
+        {
+            int dock = reader.ReadInt32();
+            Dock = dock == 0 ? (Config.Sides?)null : (Config.Sides)dock;
+            DockIndex = reader.ReadInt32();
+            Floating = new Rectangle(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
+        }
+
+        public override string ToString() => Dock.HasValue ? Dock + " " + DockIndex : Floating.ToString();
+    }
+
+    /// <summary>
+    /// The window of a floating palette
+    /// </summary>
+    public class frmPalette : Form
+    {
+        public readonly Palette Palette;
+
+        public frmPalette(Palette palette)
+        {
+            Palette = palette;
+            FormBorderStyle = FormBorderStyle.SizableToolWindow;
+            ShowInTaskbar = false;
+            Text = Strings.Item("Palette_" + palette.ID);
+            palette.SetForm(this);
+        }
+    }
+}
