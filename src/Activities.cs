@@ -9,7 +9,7 @@ namespace Splash
     /// The activities: each is identified by an ID, which documents record (Document.ActivityID), and has a settings document
     /// which adjusts the program for it (stored as Activities/[ID].amvcfg in the config folder, with defaults in the internal folder)
     /// </summary>
-    public static class Activities
+    public static partial class Activities
     {
         #region IDs of the standard activities
         public static readonly Guid InfantPixelPaintingID = new Guid("5d1f2a10-3c0e-4b8e-9a61-01b2c3d4e501");

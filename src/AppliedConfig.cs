@@ -12,7 +12,7 @@ namespace Splash
     /// The settings which apply at the moment: a list of Config objects, searched in order (the first which has a value for
     /// a key gives that value), e.g. document, activity, user, system
     /// </summary>
-    public class AppliedConfig
+    public partial class AppliedConfig
     {
         private readonly List<Config> m_Configs = new List<Config>();
 

@@ -12,7 +12,7 @@ namespace Splash
     /// the images shared by its shapes, and its undo history.  The settings files and custom palettes are also documents
     /// (with no pages)
     /// </summary>
-    public class Document : Datum
+    public partial class Document : Datum
     {
         public enum ProtectionModes
         {

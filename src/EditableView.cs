@@ -8,7 +8,7 @@ namespace Splash
     /// The view in which the user edits the page: it shows the selection, and passes the mouse and keys to the shape being
     /// created or edited
     /// </summary>
-    public class EditableView : StaticView
+    public partial class EditableView : StaticView
     {
         /// <summary>The shape being created (null if none)</summary>
         public Shape OngoingShape { get; private set; }

@@ -10,7 +10,7 @@ namespace Splash
     /// Access to the application from anywhere: the root application object, notifications between the parts of the
     /// program, and the current values of the parameters (the styles and tool chosen in the palettes)
     /// </summary>
-    public static class Globals
+    public static partial class Globals
     {
         /// <summary>The application (without its user interface)</summary>
         public static RootApplication Root;

@@ -3,7 +3,7 @@ namespace Splash
     /// <summary>
     /// The main window, as the rest of the program sees it
     /// </summary>
-    public interface IMainEditor
+    public partial interface IMainEditor
     {
         /// <summary>The view in which the current page is edited</summary>
         EditableView MainView { get; }

@@ -10,7 +10,7 @@ namespace Splash
     /// A shape drawn with a line, defined by a list of vertices.  During creation the vertices up to m_DefinedVertices
     /// have been chosen, and the last one follows the mouse
     /// </summary>
-    public abstract class Lined : Shape
+    public abstract partial class Lined : Shape
     {
         /// <summary>How the lines of a shape are checked for intersections and drawn</summary>
         protected internal enum LineLogics
@@ -324,7 +324,7 @@ namespace Splash
     /// <summary>
     /// A lined shape which also has an interior, drawn with its fill style
     /// </summary>
-    public abstract class Filled : Lined
+    public abstract partial class Filled : Lined
     {
         public FillStyleC FillStyle = new FillStyleC();
 

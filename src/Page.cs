@@ -10,7 +10,7 @@ namespace Splash
     /// One page of a document: its paper, size and shapes (in drawing order, back to front), and which are selected.
     /// The data coordinates of the page run from 0 to Size.Width in X and from -Size.Height to 0 in Y (mm)
     /// </summary>
-    public class Page : Datum, IShapeContainer, IShapeParent
+    public partial class Page : Datum, IShapeContainer, IShapeParent
     {
         /// <summary>A4 portrait, mm</summary>
         public static readonly SizeF A4 = new SizeF(210, 297);

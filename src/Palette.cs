@@ -7,7 +7,7 @@ namespace Splash
     /// <summary>
     /// A palette of the user interface (colours, line styles, tools...), identified by its purpose, and where it is shown
     /// </summary>
-    public class Palette
+    public partial class Palette
     {
         /// <summary>Every palette, by ID</summary>
         public static readonly Dictionary<string, Palette> List = new Dictionary<string, Palette>();

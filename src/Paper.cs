@@ -7,7 +7,7 @@ namespace Splash
     /// The background of a page, with its grid: plain, square, ruled, graph or isometric.  The grid is also what points
     /// snap to.  Plain, no paper, square and ruled are drawn here; the graph and isometric papers are subclasses
     /// </summary>
-    public class Paper : Datum
+    public partial class Paper : Datum
     {
         public enum Papers : byte
         {

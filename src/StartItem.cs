@@ -8,7 +8,7 @@ namespace Splash
     /// <summary>
     /// An item of the start page which a user sees when choosing what to do: folders (pages of items), activities and files
     /// </summary>
-    public abstract class StartItem
+    public abstract partial class StartItem
     {
         /// <summary>How the item is shown</summary>
         public enum Representations : byte
@@ -105,7 +105,7 @@ namespace Splash
     /// <summary>
     /// A page of the start page: a folder containing other items
     /// </summary>
-    public abstract class StartPage : StartItem
+    public abstract partial class StartPage : StartItem
     {
         public List<StartItem> Items = new List<StartItem>();
 

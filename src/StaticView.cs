@@ -9,7 +9,7 @@ namespace Splash
     /// A control which displays one page of a document.  Data coordinates (mm, see Page) are converted to the client area
     /// using the zoom: at zoom 1 one millimetre of the page is one millimetre on the screen
     /// </summary>
-    public class StaticView : Control
+    public partial class StaticView : Control
     {
         protected Document m_Document;
         protected Page m_Page;

@@ -9,7 +9,7 @@ namespace Splash
     /// object, the code calls Edit (which stores a copy of its state); new objects are recorded by Create and removed ones
     /// by Delete.  Undo swaps the stored and current states, so calling it again redoes the changes
     /// </summary>
-    public class Transaction
+    public partial class Transaction
     {
         /// <summary>The objects changed, and the copies of their states (before the change; after Undo, after it)</summary>
         private readonly Dictionary<Datum, Datum> m_Edited = new Dictionary<Datum, Datum>();

@@ -10,7 +10,7 @@ namespace Splash
     /// The application with its Windows user interface: it sets up the folders and logs, starts the shared part of the
     /// application (settings, licence, users) and creates the main window
     /// </summary>
-    public class WindowsRoot : RootApplication
+    public partial class WindowsRoot : RootApplication
     {
         private frmMain m_Editor;
 

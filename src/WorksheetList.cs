@@ -7,7 +7,7 @@ namespace Splash
     /// A package of resources (worksheets, templates or stamps): the index (.splix) describes the package and its documents,
     /// which are stored together in the data file (.splpack) of the same name
     /// </summary>
-    public class WorksheetList
+    public partial class WorksheetList
     {
         public enum ResourceTypes : byte
         {

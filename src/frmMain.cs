@@ -7,7 +7,7 @@ namespace Splash
     /// <summary>
     /// The main window: the view of the current page, with the toolbar above and the palettes beside it
     /// </summary>
-    public class frmMain : Form, IMainEditor
+    public partial class frmMain : Form, IMainEditor
     {
         private readonly EditableView m_View;
         /// <summary>The toolbar of verbs</summary>

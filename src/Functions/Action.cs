@@ -8,7 +8,7 @@ namespace Splash.Functions
     /// Something the user can do: a verb (identified by a code, see Verb) or a value chosen from a palette, such as a tool
     /// or a colour (identified by the parameter it changes).  Actions can be assigned to keys and toolbar buttons
     /// </summary>
-    public abstract class Action
+    public abstract partial class Action
     {
         /// <summary>Whether a menu item for the action is hidden when the action is not applicable</summary>
         public enum HideMenuTypes

@@ -9,7 +9,7 @@ namespace Splash.Functions
     /// An action which is a command (identified by its code), such as Save, Delete or Undo.  Each code is registered once
     /// (see CreateList); the verb objects are shared by the toolbar, menus and keys
     /// </summary>
-    public abstract class Verb : Action
+    public abstract partial class Verb : Action
     {
         /// <summary>Set when the verb is registered</summary>
         public Codes Code { get; private set; }

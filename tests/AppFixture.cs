@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Splash.Tests
+{
+    /// <summary>
+    /// Starts the application as the program does, in a temporary folder, behind the licence gate: the licence is handed in
+    /// to the start (made here, as the program never does)
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "SplashTests_" + Guid.NewGuid().ToString("N"));
+        internal readonly WindowsRoot Root = new WindowsRoot();
+
+        public AppFixture()
+        {
+            Licence licence = Licence.CreateNew("Test school", 'A');
+            Root.Start(Folder, new Dictionary<LicenceBlock.Products, Licence> { { licence.Data.Product, licence } });
+            Editor.Show();
+            Application.DoEvents();
+        }
+
+        internal frmMain Editor => Root.WindowsEditor;
+        internal EditableView View => Root.WindowsEditor.MainView;
+
+        public void Dispose()
+        {
+            Editor.Close();
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            { }
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}
