@@ -20,7 +20,7 @@ namespace Splash.PDF
 
 
         public GroupOperation()
-            : base(GroupOperator)
+            : base(GroupOperator, Array.Empty<Element>())
         {
             Bounds = RectangleF.Empty;
         }
@@ -69,7 +69,7 @@ namespace Splash.PDF
             foreach (var s in subgroups)
                 s.CalculateUsedArea();
 
-            if (List.Any(op => (op.Operator.Group & GfxOperator.Groups.Clipper) > 0))
+            if (List.Any(op => (op.Operator.Group & GfxOperator.Groups.PathClip) > 0))
                 return; // Don't consider anything unused if we clip.
 
             // If you have one group that cross both dimensions of this group, then the other

@@ -10,7 +10,7 @@ using System.Text;
 
 using Splash.PDF.Fonts;
 using Splash.PDF.Graphics;
-using Splash.PDF.Graphics.ColourSpace;
+using static Splash.PDF.Graphics.ColourSpace;
 using FreeImageAPI;
 
 using JBig2Decoder.NETStandard;

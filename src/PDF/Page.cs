@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using Splash.Injection;
 
 namespace Splash.PDF
 {
@@ -206,7 +205,7 @@ namespace Splash.PDF
             }
         }
 
-        public Matrix GetRotationMatrix(bool useInverse)
+        public Matrix GetRotationMatrix(bool useInverse = false)
         {
             Matrix matrix = new Matrix();
             if (!ContainsKey("Rotate"))

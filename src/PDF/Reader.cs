@@ -293,7 +293,7 @@ namespace Splash.PDF
 
         protected void SkipWhiteSpace() { while (PeekChar().IsWhiteSpace()) ReadChar(); }
 
-        protected Element ReadNumber(char initialChar)
+        protected Element ReadNumber(char initialChar = (char)0)
         {
             char c = initialChar;
 
@@ -302,6 +302,7 @@ namespace Splash.PDF
             switch (c)
             {
                 case (char)0:
+                    SkipWhiteSpace();
                     c = ReadChar();
                     break;
                 case '-':

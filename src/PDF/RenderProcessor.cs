@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using static Splash.PDF.Graphics.ColourSpace;
 using static Splash.PDF.Graphics.GraphicsState;
+using GraphicsState = Splash.PDF.Graphics.GraphicsState;
 
 namespace Splash.PDF
 {
@@ -514,7 +515,7 @@ namespace Splash.PDF
             EndRenderOperation();
         }
 
-        private bool StateRequiresManualRender => CurrentState.SoftMask != null || CurrentState.BlendMode != BlendModes.Normal;
+        private bool StateRequiresManualRender => CurrentState.SoftMask != null || CurrentState.BlendMode != Blending.Modes.Normal;
 
         // Work out if this actually needs to draw via a separate, temporary pixel store, and initialise if it does.
         private bool PrepareRenderOperation(Func<RectangleF> GetBounds, bool forceIntermediateRender = false)
@@ -618,7 +619,7 @@ namespace Splash.PDF
         protected override void RenderTransparencyGroupInitialBackground(TransparencyGroup form, Processor sub)
         {
             var subProc = (RenderProcessor)sub;
-            if (CurrentState.BlendMode != BlendModes.Normal || m_img == null)
+            if (CurrentState.BlendMode != Blending.Modes.Normal || m_img == null)
             {
                 subProc.m_Graphics.Clear(Color.Transparent);
                 //this makes things easier for blending

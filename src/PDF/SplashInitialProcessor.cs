@@ -1,12 +1,12 @@
 namespace Splash.PDF
 {
-  using Gnostice.Documents.Fpd;
   using System;
   using System.Collections.Generic;
   using System.Drawing;
   using System.Drawing.Drawing2D;
   using System.Linq;
   using Splash.PDF.Graphics;
+  using GraphicsState = Splash.PDF.Graphics.GraphicsState;
   using System.Drawing.Text;
   using Splash.PDF.Fonts;
 
@@ -500,9 +500,9 @@ namespace Splash.PDF
     {
       switch (op.Operator.Code)
       {
-        case GfxCode.Tm_MoveTextArbitrary:
-        case GfxCode.TStar_MoveToNextLine:
-        case GfxCode.Td_MoveTextRelative:
+        case GfxCode.Tm_TextMatrix:
+        case GfxCode.Tstar_TextLineDefault:
+        case GfxCode.Td_TextLine:
           if (m_PaintedText)
             StoreLooseAsSubGroup();
           break;

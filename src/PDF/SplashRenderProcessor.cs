@@ -4,6 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using Splash.PDF.Fonts;
 using Splash.PDF.Graphics;
+using GraphicsState = Splash.PDF.Graphics.GraphicsState;
 
 namespace Splash.PDF
 {

@@ -2,6 +2,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Splash.PDF.Fonts;
 using Splash.PDF.Graphics;
+using GraphicsState = Splash.PDF.Graphics.GraphicsState;
 
 namespace Splash.PDF
 {

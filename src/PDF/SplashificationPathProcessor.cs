@@ -1,5 +1,4 @@
 using Splash.PDF.Graphics;
-using Splash.PDF.Graphics.Colours;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -115,10 +114,10 @@ namespace Splash.PDF
             // Convert open filled path to closed path so the correct set of edges is drawn.
             switch (op.Operator.Code)
             {
-                case GfxOperator.Codes.S_StrokePath:
+                case GfxOperator.Codes.S_Stroke:
                 case GfxOperator.Codes.f_Fill:
-                case GfxOperator.Codes.B_FillAndStroke:
-                case GfxOperator.Codes.b_CloseFillAndStroke:
+                case GfxOperator.Codes.B_FillStroke:
+                case GfxOperator.Codes.b_CloseFillStroke:
                     DoClose();
                     break;
             }

@@ -177,7 +177,7 @@ namespace Splash.PDF
                     Style = FontStyle.Regular
                 };
                 var fontMatch = FontIdentificationPDF.SavedMatches[CurrentState.TextFont.FontName];
-                if (fontMatch.Quality >= FontIdentificationPDF.Qualities.Ok)
+                if (fontMatch.Quality >= FontIdentificationPDF.Qualities.OK)
                 {
                     style.Face = fontMatch.WindowsName;
                     style.Style = fontMatch.WindowsStyle; //NB. does not support the concept of underline, overstrike, strikeout, like this

@@ -1,6 +1,5 @@
 namespace Splash.PDF
 {
-  using Gnostice.Documents.Fpd;
   using System;
   using System.Collections.Generic;
   using System.Drawing;
@@ -8,7 +7,6 @@ namespace Splash.PDF
   using System.Drawing.Imaging;
   using System.Linq;
   using Splash.PDF.Graphics;
-  using Splash.PDF.Functions;
   
   /// <summary>
   /// Common ancestor for all processors implementing the <see cref="ISplashProcessor"/> interface.

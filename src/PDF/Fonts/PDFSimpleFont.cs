@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Text;
-using Splash.Display;
 
 namespace Splash.PDF.Fonts
 {

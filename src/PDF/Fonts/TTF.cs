@@ -47,6 +47,43 @@ namespace Splash.PDF.Fonts
             this.DebugName = debugName ?? "?";
         }
 
+        /// <summary>
+        /// Create an OpenType font around CFF data, with the tables that Windows needs to load it
+        /// </summary>
+        /// <param name="CFF">The parsed CFF font program</param>
+        /// <param name="PDFEncoding">Character codes to glyph names, or null to use the CFF's own encoding</param>
+        /// <param name="name">Family, full and PostScript name of the font</param>
+        /// <param name="PDFContainer">The PDF font, for the Unicode values of unprintable codes</param>
+        internal TTF(CFFProgram CFF, NameEncoding PDFEncoding, string name, PDFFont PDFContainer)
+        {
+            FromTTF = false;
+            DebugName = name;
+            Data = new byte[0];
+            Tables = new List<Table>();
+            TableIndex = new Dictionary<string, Table>();
+            sfntVersion = 0x4F54544F;   // 'OTTO'
+
+            AddConstructedTable(new maxpTable(this, CFF.GlyphCount(0)));
+            AddConstructedTable(new headTable(this, CFF));
+            _hmtx = new hmtxTable(this, CFF);
+            AddConstructedTable(_hmtx);
+            AddConstructedTable(new hheaTable(this));
+            _cmap = new cmapTable(this, CFF, PDFEncoding);
+            AddConstructedTable(_cmap);
+            AddConstructedTable(new OS_2Table(this, CFF));
+            AddConstructedTable(new postTable(this));
+            var names = new nameTable(this);
+            names.AddString((ushort)nameTable.NameRecord.StandardIDs.PostscriptName, name);
+            AddConstructedTable(names);
+            SetName(name);
+            names.EnsureMinimumNames();
+            AddConstructedTable(new CFFTable(this, CFF.WriteAll()));
+
+            _cmap.EnsureWindowsRecord();
+            _cmap.RemapUnprintableCharacters(PDFContainer);
+            Parsed = true;
+        }
+
         #endregion
 
 		

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Splash.PDF.Enums;
 
 namespace Splash.PDF.Fonts
 {

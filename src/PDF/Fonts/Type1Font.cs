@@ -1,5 +1,4 @@
 using System.Linq;
-using Splash.PDF.Enums;
 
 namespace Splash.PDF.Fonts
 {

@@ -1,7 +1,5 @@
 using System;
-using Splash.Display;
 using Splash.Equations;
-using Splash.PDF.Enums;
 using System.Drawing;
 using System.Drawing.Text;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Splash.PDF.Fonts;
-using Splash.PDF.GraphicsInstructions;
 
 namespace Splash.PDF.Graphics {
 	///<summary>A named set of modifications made to the graphics state</summary>

@@ -15,6 +15,6 @@ namespace Splash.PDF.Graphics {
 			}
 		}
 		public RectangleF BoundingBox => (Contents["BBox"] as PDFArray).ToRectangle();
-		public Splash.PDF.Graphics.ResourceDictionary Resources => this.ActualiseField<Splash.PDF.Graphics.ResourceDictionary>("Resources", "ResourceDictionary");
+		public ResourceDictionary Resources => this.ActualiseField<ResourceDictionary>("Resources", "ResourceDictionary");
 	}
 }

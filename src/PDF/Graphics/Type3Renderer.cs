@@ -4,8 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
 using System.Linq;
-using Splash.Display;
-using Splash.Fonts;
 using Splash.PDF;
 using Splash.PDF.Fonts;
 
