@@ -1,0 +1,167 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Splash.PDF;
+using Xunit;
+
+namespace Splash.Tests
+{
+    public class PDFReaderTests
+    {
+        private const string RED_BOX = "1 0 0 rg 10 10 50 30 re f";
+        private const string HELVETICA = "<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> >> >>";
+
+        private static PDFReader Read(byte[] data, string password = "")
+        {
+            var reader = new PDFReader(data);
+            reader.ReadPDFFile(password);
+            return reader;
+        }
+
+        private static Bitmap Render(Splash.PDF.Page page)
+        {
+            using (RenderProcessor processor = RenderProcessor.ForPageIntoBitmap(page))
+                return (Bitmap)processor.Execute(CancellationToken.None);
+        }
+
+        /// <summary>The pixel at a point of the 200 x 100 page</summary>
+        private static Color At(Bitmap bitmap, float x, float y)
+        {
+            float scale = bitmap.Width / 200f;
+            return bitmap.GetPixel((int)(x * scale), (int)(bitmap.Height - y * scale));
+        }
+
+        private static bool IsRed(Color colour) => colour.R > 200 && colour.G < 60 && colour.B < 60;
+
+        private static int DarkPixels(Bitmap bitmap, RectangleF area)
+        {
+            float scale = bitmap.Width / 200f;
+            int count = 0;
+            for (float x = area.Left; x < area.Right; x += 1 / scale)
+                for (float y = area.Top; y < area.Bottom; y += 1 / scale)
+                {
+                    Color colour = At(bitmap, x, y);
+                    if (colour.R < 100 && colour.G < 100 && colour.B < 100)
+                        count++;
+                }
+            return count;
+        }
+
+        [Fact]
+        public void ReadsAndRendersEachPageWithTextPathsAndImage()
+        {
+            PdfBuilder pdf = PdfBuilder.Pages("<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> >> /XObject << /Im1 7 0 R >> >>",
+                RED_BOX + " 0 0 1 RG 4 w 70 10 m 120 10 l S 0 g BT /F1 24 Tf 10 60 Td (Hello) Tj ET q 40 0 0 30 140 10 cm /Im1 Do Q",
+                "0 0 1 rg 0 0 200 100 re f");
+            // Two pixels, green then yellow
+            Assert.Equal(7, pdf.AddStream("/Type /XObject /Subtype /Image /Width 2 /Height 1 /ColorSpace /DeviceRGB /BitsPerComponent 8", "\x00\xff\x00\xff\xff\x00"));
+
+            using (PDFReader reader = Read(pdf.Build()))
+            {
+                Assert.Equal(2, reader.Root.LinearPages.Count);
+                using (Bitmap first = Render(reader.Root.LinearPages[0]))
+                using (Bitmap second = Render(reader.Root.LinearPages[1]))
+                {
+                    Assert.True(IsRed(At(first, 35, 25)));
+                    Color line = At(first, 95, 10);
+                    Assert.True(line.B > 200 && line.R < 60, "stroked line");
+                    Assert.True(DarkPixels(first, new RectangleF(10, 60, 70, 18)) > 50, "text");
+                    Assert.Equal(0, DarkPixels(first, new RectangleF(10, 80, 70, 15)));
+                    Color left = At(first, 150, 25), right = At(first, 170, 25);
+                    Assert.True(left.G > 200 && left.R < 60, "image, left pixel");
+                    Assert.True(right.R > 200 && right.G > 200 && right.B < 60, "image, right pixel");
+                    Assert.True(At(first, 100, 90).ToArgb() == Color.White.ToArgb());
+                    Color blue = At(second, 100, 50);
+                    Assert.True(blue.B > 200 && blue.R < 60, "second page");
+                }
+            }
+        }
+
+        [Fact]
+        public void EncryptedFileOpensWithItsPassword()
+        {
+            byte[] data = PdfBuilder.Pages(HELVETICA, RED_BOX).Build("secret");
+            using (PDFReader reader = Read(data, "secret"))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+                Assert.True(IsRed(At(page, 35, 25)));
+            Assert.Throws<Reader.PasswordException>(() => Read(data, "wrong"));
+            Assert.Throws<Reader.PasswordException>(() => Read(data));
+        }
+
+        [Fact]
+        public void ReadsObjectsCompressedInObjectStreamThroughXrefStream()
+        {
+            byte[] data = PdfBuilder.Pages(HELVETICA, RED_BOX).Build(xrefStream: true);
+            Assert.DoesNotContain("\nxref", Encoding.ASCII.GetString(data));
+            using (PDFReader reader = Read(data))
+            using (Bitmap page = Render(reader.Root.LinearPages.Single()))
+                Assert.True(IsRed(At(page, 35, 25)));
+        }
+
+        [Fact]
+        public void ClipAppliesToLaterPaintingUntilStateIsRestored()
+        {
+            byte[] data = PdfBuilder.Pages(HELVETICA,
+                "q 100 0 100 100 re W n 1 0 0 rg 0 0 200 100 re f Q 0 0 1 rg 0 0 20 20 re f").Build();
+            using (PDFReader reader = Read(data))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+            {
+                Assert.True(IsRed(At(page, 150, 50)));
+                Assert.Equal(Color.White.ToArgb(), At(page, 50, 50).ToArgb());
+                Assert.True(At(page, 10, 10).B > 200, "painting after Q is not clipped");
+            }
+        }
+
+        [Fact]
+        public void FormIsDrawnThroughItsMatrix()
+        {
+            PdfBuilder pdf = PdfBuilder.Pages("<< /XObject << /Fm1 5 0 R >> >>", "/Fm1 Do");
+            Assert.Equal(5, pdf.AddStream("/Type /XObject /Subtype /Form /BBox [0 0 10 10] /Matrix [2 0 0 2 100 50]", "1 0 0 rg 0 0 10 10 re f"));
+            using (PDFReader reader = Read(pdf.Build()))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+            {
+                Assert.True(IsRed(At(page, 110, 60)));
+                Assert.Equal(Color.White.ToArgb(), At(page, 95, 60).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void MissingFontIsReportedAndTheRestDrawn()
+        {
+            byte[] data = PdfBuilder.Pages(HELVETICA, "BT /Missing 12 Tf 10 60 Td (Lost) Tj ET " + RED_BOX).Build();
+            using (PDFReader reader = Read(data))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+            {
+                Assert.True(IsRed(At(page, 35, 25)));
+                Assert.Equal(0, DarkPixels(page, new RectangleF(10, 55, 40, 15)));
+            }
+        }
+
+        [Fact]
+        public void NonPDFIsRefused()
+        {
+            Assert.Throws<Reader.ReaderException>(() => Read(Encoding.ASCII.GetBytes("%!PS-Adobe-3.0\n" + new string(' ', 200))));
+        }
+
+        [Fact]
+        public void StreamLengthNotMatchingItsDataIsRefused()
+        {
+            string text = Encoding.GetEncoding("iso-8859-1").GetString(PdfBuilder.Pages(HELVETICA, RED_BOX).Build());
+            // Same number of digits, so every offset stays right
+            string broken = Regex.Replace(text, @"/Length (\d+)", match => "/Length " + new string('9', match.Groups[1].Length));
+            Assert.Throws<Reader.ReaderException>(() => Read(Encoding.GetEncoding("iso-8859-1").GetBytes(broken)));
+        }
+
+        [Fact]
+        public void PageTreeThatContainsItselfIsRefused()
+        {
+            PdfBuilder pdf = PdfBuilder.Pages(HELVETICA, RED_BOX);
+            string text = Encoding.GetEncoding("iso-8859-1").GetString(pdf.Build());
+            byte[] looped = Encoding.GetEncoding("iso-8859-1").GetBytes(text.Replace("/Kids [4 0 R]", "/Kids [2 0 R]"));
+            Assert.Throws<FormatException>(() => Read(looped));
+        }
+    }
+}
