@@ -208,7 +208,8 @@ namespace Splash.PDF.Fonts
                 return false;
             if (m_FontMemory == IntPtr.Zero)
             {
-                string name = "PDF" + Guid.NewGuid().ToString("N");
+                // Family names are limited to 31 characters
+                string name = "PDF" + Guid.NewGuid().ToString("N").Substring(0, 20);
                 TTFData = CreateWindowsCompatibleTTF(Encoding as NameEncoding, name, this);
                 if (TTFData == null)
                     return false;
@@ -219,9 +220,12 @@ namespace Splash.PDF.Fonts
                 m_FontMemoryLength = data.Length;
                 m_FontFamilyName = name;
             }
+            string[] before = colToUse.Families.Select(family => family.Name).ToArray();
             colToUse.AddMemoryFont(m_FontMemory, m_FontMemoryLength);
             m_Collection = colToUse;
-            WindowsFont = colToUse.Families.FirstOrDefault(family => family.Name == m_FontFamilyName);
+            // Some font systems name the family from the font's other name records, so failing our name it is the family just added
+            WindowsFont = colToUse.Families.FirstOrDefault(family => family.Name == m_FontFamilyName)
+                ?? colToUse.Families.FirstOrDefault(family => !before.Contains(family.Name));
             UseFontStyle = FontStyle.Regular;
             return WindowsFont != null;
         }
@@ -261,17 +265,37 @@ namespace Splash.PDF.Fonts
 
         public virtual float GetEmHeight()
         {
-            return WindowsFont?.GetEmHeight(AvailableStyle) ?? MEASURESIZE;
+            return FamilyMetric(family => family.GetEmHeight(AvailableStyle), 1000);
         }
 
         public virtual float GetCellAscent()
         {
-            return WindowsFont?.GetCellAscent(AvailableStyle) ?? Descriptor?.GetFloat("Ascent", 800) ?? 800;
+            return FamilyMetric(family => family.GetCellAscent(AvailableStyle), Descriptor?.GetFloat("Ascent", 800) ?? 800);
         }
 
         public virtual float GetCellDescent()
         {
-            return WindowsFont?.GetCellDescent(AvailableStyle) ?? -Descriptor?.GetFloat("Descent", -200) ?? 200;
+            return FamilyMetric(family => family.GetCellDescent(AvailableStyle), -(Descriptor?.GetFloat("Descent", -200) ?? -200));
+        }
+
+        /// <summary>
+        /// A metric of the Windows font, else (with no font, or one which cannot report its metrics, as a font loaded from
+        /// memory under Mono) the descriptor's value, in thousandths of an em
+        /// </summary>
+        private float FamilyMetric(Func<FontFamily, int> metric, float fromDescriptor)
+        {
+            if (WindowsFont != null)
+            {
+                try
+                {
+                    if (metric(WindowsFont) > 0 && WindowsFont.GetEmHeight(AvailableStyle) > 0)
+                        return metric(WindowsFont);
+                }
+                catch (ArgumentException)
+                {
+                }
+            }
+            return fromDescriptor;
         }
         #endregion
 

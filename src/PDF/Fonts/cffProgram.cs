@@ -131,7 +131,9 @@ internal class CFFProgram : FontProgram{
 					//Ensure all routines have their data available
 					FillAllRoutinesData(font.CharStrings);
 				}
+				FillAllRoutinesData(font.SubRoutines);
 			}
+			FillAllRoutinesData(GlobalSubs);
 
 			Data=new byte[10000];
 			Position=0;
