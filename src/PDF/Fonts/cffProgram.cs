@@ -186,7 +186,7 @@ internal class CFFProgram : FontProgram{
 					int privateDictStart=Position;
 					if(f.SubRoutines!=null) {
 						WriteINDEX(f.SubRoutines.Count,fn=>f.SubRoutines[fn].Write(this));
-						f.PrivateDICT["Subrs"]=Position-privateDictStart;
+						f.PrivateDICT["Subrs"]=privateDictStart-Position; //The subroutines come before the Private DICT they are relative to
 					}
 
 					//The PrivateDICT then the top points to it
@@ -997,7 +997,7 @@ internal class CFFProgram : FontProgram{
 				}
 
 				//then write the operator
-				if(o.Code>1200){
+				if(o.Code>=1200){
 					WriteByte(12);
 					WriteByte((byte)(o.Code-1200));
 				}
