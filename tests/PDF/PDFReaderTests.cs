@@ -141,6 +141,31 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void CCITTGroup4ImageIsDecoded()
+        {
+            // One row of 8 pixels, two white, four black, two white: horizontal mode, then vertical 0
+            byte[] fax = { 0b00101110, 0b11100000 };
+            PdfBuilder pdf = PdfBuilder.Pages("<< /XObject << /Im1 5 0 R >> >>", "q 160 0 0 20 20 40 cm /Im1 Do Q");
+            Assert.Equal(5, pdf.AddStream("/Type /XObject /Subtype /Image /Width 8 /Height 1 /ColorSpace /DeviceGray /BitsPerComponent 1"
+                + " /Filter /CCITTFaxDecode /DecodeParms << /K -1 /Columns 8 /Rows 1 >>", fax));
+            using (PDFReader reader = Read(pdf.Build()))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+                Assert.Equal("WWBBBBWW", string.Concat(Enumerable.Range(0, 8).Select(i => At(page, 30 + 20 * i, 50).R > 128 ? 'W' : 'B')));
+        }
+
+        [Fact]
+        public void WinAnsiCodesReadAsUnicode()
+        {
+            byte[] data = PdfBuilder.Pages("<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >> >> >>", "").Build();
+            using (PDFReader reader = Read(data))
+            {
+                var font = (Splash.PDF.Fonts.PDFFont)reader.Root.LinearPages[0].Resources.LookUpResourceName(ResourceDictionary.LookupTypes.Font, "F1").Actualise();
+                font.Prepare();
+                Assert.Equal("\u20ac\u00e9\u2019A", font.ToUnicode("\x80\xe9\x92\x41"));
+            }
+        }
+
+        [Fact]
         public void NonPDFIsRefused()
         {
             Assert.Throws<Reader.ReaderException>(() => Read(Encoding.ASCII.GetBytes("%!PS-Adobe-3.0\n" + new string(' ', 200))));
