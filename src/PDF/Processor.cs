@@ -55,7 +55,7 @@ namespace Splash.PDF
         protected Matrix TextLineMatrix;
 
         /// <summary>The parsed content stream</summary>
-        protected List<GfxOperation> Operations;
+        protected List<GfxOperation> Operations = new List<GfxOperation>();
 
         protected CancellationToken m_Cancellation;
 
@@ -89,9 +89,13 @@ namespace Splash.PDF
             m_Outer = outer;
             Root = outer?.Root ?? this;
             BoundingBox = bbox;
-            RenderOutputMatrix = outputMatrix.Clone();
-            GraphicsOutputMatrix = outputMatrix.Clone();
-            RenderOutputBox = outputMatrix.TransformRectangle(bbox);
+            // Within another processor (a form, glyph or mask), the output matrix is relative to the other's current coordinates
+            Matrix output = outputMatrix.Clone();
+            if (outer?.CurrentState != null)
+                output.Multiply(outer.CurrentState.CTMWithoutPreScale, MatrixOrder.Append);
+            RenderOutputMatrix = output;
+            GraphicsOutputMatrix = output.Clone();
+            RenderOutputBox = output.TransformRectangle(bbox);
             GraphicsOutputBox = RenderOutputBox;
             Resources = outer?.Resources;
             m_Cancellation = outer?.m_Cancellation ?? CancellationToken.None;
@@ -816,7 +820,7 @@ namespace Splash.PDF
                     return null;
                 }
             Matrix matrix = (form["Matrix"]?.Actualise() as PDFArray)?.ToMatrix() ?? new Matrix();
-            Processor sub = CreateSubProcessor(this, CurrentState.CTMWithoutPreScale.MultiplyBy(matrix, MatrixOrder.Prepend), form);
+            Processor sub = CreateSubProcessor(this, matrix, form);
             if (sub == null)
                 return null;
             sub.m_Form = form;
@@ -835,7 +839,7 @@ namespace Splash.PDF
         protected virtual Processor DoTransparencyGroup(TransparencyGroup form, string name)
         {
             Matrix matrix = (form["Matrix"]?.Actualise() as PDFArray)?.ToMatrix() ?? new Matrix();
-            Processor sub = CreateIndependentProcessor(this, CurrentState.CTMWithoutPreScale.MultiplyBy(matrix, MatrixOrder.Prepend), form, Color.Transparent);
+            Processor sub = CreateIndependentProcessor(this, matrix, form, Color.Transparent);
             if (sub == null)
                 return null;
             if (!form.Isolated)
@@ -949,10 +953,10 @@ namespace Splash.PDF
         /// <summary>Makes sure the soft mask of the current state has been calculated</summary>
         protected abstract void EnsureSoftMaskPrepared();
 
-        /// <summary>A processor drawing a form into this processor's output</summary>
+        /// <summary>A processor drawing a form, whose matrix is given, into this processor's output</summary>
         protected abstract Processor CreateSubProcessor(Processor outerPage, Matrix requestedMatrix, IGraphicsStreamContainer form);
 
-        /// <summary>A processor drawing a form into an output of its own with the given background, or null if nothing would be visible</summary>
+        /// <summary>A processor drawing a form, whose matrix is given, into an output of its own with the given background, or null if nothing would be visible</summary>
         protected abstract Processor CreateIndependentProcessor(Processor outerPage, Matrix requestedMatrix, IGraphicsStreamContainer form, Color background);
 
         /// <summary>The output once all operations have been executed</summary>

@@ -129,6 +129,22 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void Type3GlyphIsDrawnByItsProcedure()
+        {
+            PdfBuilder pdf = PdfBuilder.Pages("<< /Font << /T3 5 0 R >> >>", "0 g BT /T3 20 Tf 90 5 Td (aa) Tj ET");
+            pdf.Add("<< /Type /Font /Subtype /Type3 /FontBBox [0 0 1000 1000] /FontMatrix [0.001 0 0 0.001 0 0] /CharProcs << /a 6 0 R >>"
+                + " /Encoding << /Differences [97 /a] >> /FirstChar 97 /LastChar 97 /Widths [1000] >>");
+            pdf.AddStream("", "1000 0 0 0 1000 1000 d1 0 0 800 800 re f");
+            using (PDFReader reader = Read(pdf.Build()))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+            {
+                // Squares of 16 points, the second one advanced by 20
+                Assert.Equal("BWBW", string.Concat(new[] { 98, 108, 118, 128 }.Select(x => At(page, x, 13).R < 128 ? 'B' : 'W')));
+                Assert.True(At(page, 98, 23).R > 128, "above the glyph");
+            }
+        }
+
+        [Fact]
         public void MissingFontIsReportedAndTheRestDrawn()
         {
             byte[] data = PdfBuilder.Pages(HELVETICA, "BT /Missing 12 Tf 10 60 Td (Lost) Tj ET " + RED_BOX).Build();
