@@ -9,7 +9,7 @@ namespace Splash
     /// <summary>
     /// Writes the data files read by DataReader: see there for the layout
     /// </summary>
-    public class DataWriter : BinaryWriter
+    public partial class DataWriter : BinaryWriter
     {
         public readonly FileMarkers FileType;
         /// <summary>The data version being written; objects write the data which this version contains</summary>

@@ -9,7 +9,7 @@ namespace Splash
     /// Any object which is stored in a file: it has a unique ID, a type byte which identifies its class in the file, and
     /// can be saved, loaded, copied and compared
     /// </summary>
-    public abstract class Datum
+    public abstract partial class Datum
     {
         /// <summary>
         /// How much of an object is copied by CopyFrom; later values copy more (each includes all that the earlier ones copy)

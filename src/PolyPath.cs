@@ -7,7 +7,7 @@ namespace Splash
     /// <summary>
     /// A filled shape whose outline is any path of straight lines and Bezier curves (rather than being defined by vertices)
     /// </summary>
-    public class PolyPath : Filled
+    public partial class PolyPath : Filled
     {
         public override Shapes ShapeCode => Shapes.Path;
 
@@ -48,17 +48,7 @@ namespace Splash
             return list;
         }
 
-        public override List<Target> GenerateTargets(UserSocket floating)
-        {
-            CreatePath();
-            List<Target> list = new List<Target>();
-            PointF[] points = m_Path.PathPoints;
-            byte[] types = m_Path.PathTypes;
-            for (int i = 0; i < points.Length; i++)
-                if ((types[i] & (byte)PathPointType.PathTypeMask) != (byte)PathPointType.Bezier || i % 3 == 0)
-                    list.Add(new Target(this, points[i], Target.Types.Vertex, floating, Target.Priorities.Vertex, (float)System.Math.PI / 2) { ShapeIndex = i });
-            return list;
-        }
+        public override List<Target> GenerateTargets(UserSocket floating) => GeneratePathTargets(floating);
 
         public override void Load(DataReader reader)
         {

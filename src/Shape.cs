@@ -80,6 +80,8 @@ namespace Splash
                     return new ImageShape();
                 case Shapes.Path:
                     return new PolyPath();
+                case Shapes.Group:
+                    return new Group();
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }

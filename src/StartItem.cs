@@ -188,7 +188,7 @@ namespace Splash
     /// <summary>
     /// Opens a document file
     /// </summary>
-    public class StartUserFile : StartItem
+    public partial class StartUserFile : StartItem
     {
         public string File;
 

@@ -62,7 +62,7 @@ namespace Splash.Functions
             {
                 frmWorksheetInfo.Display();
             },
-                      true, view => Globals.Root.User == Users.Teacher && Licence.CurrentLevel >= Licence.Levels.Branded && !Globals.Root.CurrentDocument.IsPaletteWithin, Globals.Notifications.SettingsChanged).MightOpenDialogValue = true;
+                      true, view => Globals.Root.User == Users.Teacher && Licence.CurrentLevel >= LicenceBlock.Levels.PowerUser && !Globals.Root.CurrentDocument.IsPaletteWithin, Globals.Notifications.SettingsChanged).MightOpenDialogValue = true;
 
             Verb.Register(Codes.Start, delegate (ClickPosition.Sources source, EditableView pnlView, Transaction tx)
             {

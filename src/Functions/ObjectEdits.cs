@@ -11,12 +11,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Splash.Display;
-using Splash.Functions.Objects;
-using Splash.Objects;
 using Splash.Equations;
 using Microsoft.VisualBasic;
-using Globals = Splash.Functions.Globals;
+using Globals = Splash.Globals;
 
 namespace Splash.Functions
 {
@@ -100,7 +97,7 @@ namespace Splash.Functions
         {
             // Only the first selected shape acts, but IsApplicable2 has it check the whole
             // selection through CanDoubleClickWith.
-            Globals.Root.CurrentPage.SelectedShapes[0].DoDoubleClick(pnlView, ClickPosition.Sources.VerbButton);
+            Globals.Root.CurrentPage.SelectedShapes.First().DoDoubleClick(pnlView, ClickPosition.Sources.VerbButton);
         }
 
         public override bool AbandonsCurrent => false;
@@ -111,7 +108,7 @@ namespace Splash.Functions
             return (Action.CurrentPage.SelectedCount >= 1) &&
                 Action.CurrentPage.SelectedShapes.First().CanDoubleClickWith(Action.CurrentPage.SelectedShapes)&&
                 SelectionNotProtected(Shape.ProtectOptions.Protect) &&
-                (Action.CurrentPage.SelectedShapes[0].DoubleClickText() != null);
+                (Action.CurrentPage.SelectedShapes.First().DoubleClickText() != null);
         }
 
         public override Action.HideMenuTypes HideFromMenuIfUnavailable => Action.HideMenuTypes.AlwaysHidden;
@@ -144,7 +141,7 @@ namespace Splash.Functions
             if ((this.Code == Codes.SendBackOneStep) && Action.CurrentPage.SelectedCount > 1) return false;
             // Every selected shape must sit in an IEditableShapeContainer, otherwise the verb is
             // not offered.
-            if (!Action.CurrentPage.SelectedShapes.All(shape => shape.Container is IEditableShapeContainer)) return false;
+            if (!Action.CurrentPage.SelectedShapes.All(shape => shape.Parent is IShapeContainer)) return false;
             return true;
         }
     }

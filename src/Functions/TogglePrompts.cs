@@ -8,14 +8,9 @@
  * transaction.Create on an object before changing it, then redraw the view or move the editor with
  * Editor.DisplayPage.
  */
-using Splash.Scripting;
-using Splash.Display;
-using Splash.Modelling;
-using Splash.Sets;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Splash.Display.Renders;
 
 namespace Splash.Functions
 {
@@ -252,7 +247,7 @@ namespace Splash.Functions
             if (!frmPageSize.Display(Globals.Root.CurrentDocument, transaction))
                 return;
             // Both the page and global listeners are told that the paper size changed.
-            Action.CurrentPage.NotifySettingsChanged(Modelling.Shape.EnvironmentChanges.Paper);
+            Action.CurrentPage.NotifySettingsChanged(Shape.EnvironmentChanges.Paper);
             Globals.Notify(Globals.Notifications.CurrentPageSizeChanged);
         }
 
@@ -406,7 +401,7 @@ namespace Splash.Functions
             M.Translate(-Rotated.X, -Rotated.Bottom, System.Drawing.Drawing2D.MatrixOrder.Append);
             // One Move-mode affine transform is applied to every shape, each registered with the
             // transaction first.
-            TransformAffine Op = new TransformAffine(Modelling.Transformation.Modes.Move, M);
+            TransformAffine Op = new TransformAffine(Transformation.Modes.Move, M);
             foreach (var S in Action.CurrentPage.Shapes)
             {
                 transaction.Edit(S);

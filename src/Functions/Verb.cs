@@ -26,6 +26,16 @@ namespace Splash.Functions
             g_List.Clear();
             Register(Codes.Undo, new Undo());
             Register(Codes.Redo, new Redo());
+            Register(Codes.Delete, new Delete());
+            Register(Codes.TogglePrompts, new TogglePrompts());
+            Register(Codes.ConfigDocument, new ConfigDocument());
+            Register(Codes.None, new NullVerb());
+            DocumentVerbs.RegisterDocumentVerbs();
+            ObjectEdits.RegisterVerbs();
+            PageVerbs.RegisterVerbs();
+            SelectionVerb.RegisterSelectionVerbs();
+            AdvancedGraphics.RegisterVerbs();
+            // PDFEditing.RegisterVerbs() is to be called here once Functions/PDFEditing.cs is in the build (the PDF slice)
         }
 
         public static Verb Register(Codes code, Verb verb)
