@@ -138,10 +138,10 @@ namespace Splash
             Changed = true;
         }
 
-        /// <summary>False if the user may not view the page (see OnlyPage)</summary>
+        /// <summary>False if the user may not view the page (see OnlyPage); the index may be that of a page about to be added at the end</summary>
         public bool PageAccessible(int index)
         {
-            if (index < 0 || index >= m_Pages.Count)
+            if (index < 0)
                 return false;
             return !OnlyPage.HasValue || OnlyPage.Value == index;
         }

@@ -46,6 +46,14 @@ namespace Splash
             CreatePath();
             m_EditPoints = m_Path.PointCount == 0 ? new List<PointF>() : m_Path.PathPoints.ToList();
             m_EditTypes = m_Path.PointCount == 0 ? new List<byte>() : m_Path.PathTypes.ToList();
+            // a straight line back to the start, before the figure is closed, is the same as the closing line
+            for (int index = m_EditPoints.Count - 1; index > 0; index--)
+                if (m_EditTypes[index] == (LINE | CLOSE) && (m_EditTypes[index - 1] & CLOSE) == 0 && Geometry.ApproxEqual(m_EditPoints[index], m_EditPoints[FigureStartOf(index)]))
+                {
+                    m_EditPoints.RemoveAt(index);
+                    m_EditTypes.RemoveAt(index);
+                    m_EditTypes[index - 1] |= CLOSE;
+                }
         }
 
         private void EndEdit()

@@ -1,0 +1,138 @@
+using System.IO;
+using System.Linq;
+using Splash.Functions;
+using Xunit;
+
+namespace Splash.Tests
+{
+    [Collection("App")]
+    public class DocumentVerbTests
+    {
+        private readonly AppFixture m_Fixture;
+
+        public DocumentVerbTests(AppFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        [Fact]
+        public void SaveAndReopenKeepsTheShapes()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(10, -50, 20);
+            document.Filename = Path.Combine(m_Fixture.Folder, "saved.splash");
+            VerbTestSupport.Perform(Codes.Save);
+            Assert.False(document.Changed);
+            Assert.Contains("saved", m_Fixture.Editor.Text);
+
+            Assert.True(m_Fixture.Root.OpenFile(document.Filename, true, false));
+            Document opened = Globals.Root.CurrentDocument;
+            Assert.NotSame(document, opened);
+            PolyPath shape = Assert.IsType<PolyPath>(opened.Page(0).Shapes.Single());
+            Assert.Equal(20, shape.Bounds.Width, 2);
+            Assert.False(opened.NoSaveOverOriginalFile);
+        }
+
+        [Fact]
+        public void SplashTwoFileHasTheOldVersionAndReopens()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(0, -20, 10);
+            document.Filename = Path.Combine(m_Fixture.Folder, "old.splash");
+            document.Save(true);
+            using (DataReader reader = new DataReader(document.Filename, FileMarkers.Document))
+                Assert.Equal(DataUtilities.LASTVERSION2, reader.Version);
+            Assert.Single(Document.FromFile(document.Filename).Page(0).Shapes);
+        }
+
+        [Fact]
+        public void WorksheetIsNotSavedOverByPlainSave()
+        {
+            VerbTestSupport.NewDocument();
+            string file = Path.Combine(m_Fixture.Folder, "sheet.splat");
+            new Document(false).SaveFile(file);
+            Assert.True(m_Fixture.Root.OpenFile(file, false, false));
+            Assert.True(Globals.Root.CurrentDocument.NoSaveOverOriginalFile);
+            Assert.True(Globals.Root.CurrentDocument.DerivedFromWorksheet);
+        }
+
+        [Fact]
+        public void DiscardSettingDecidesWhetherChangesAreSaved()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(0, -20, 10);
+            document.Filename = Path.Combine(m_Fixture.Folder, "discard.splash");
+            Config settings = document.GetCreateUserSettings();
+            settings.Write(Config.Save_Discard, (int)Config.DiscardOptions.Discard);
+            Globals.Root.CurrentConfig = Globals.Root.GenerateAppliedConfig(Globals.Root.User, document);
+            Assert.True(m_Fixture.Editor.CheckDiscard(document));
+            Assert.False(File.Exists(document.Filename));
+
+            settings.Write(Config.Save_Discard, (int)Config.DiscardOptions.Save);
+            Globals.Root.CurrentConfig = Globals.Root.GenerateAppliedConfig(Globals.Root.User, document);
+            Assert.True(m_Fixture.Editor.CheckDiscardCurrent(false));
+            Assert.True(File.Exists(document.Filename));
+            Assert.False(document.Changed);
+        }
+
+        [Fact]
+        public void SeveralDocumentsCanBeIteratedAndClosed()
+        {
+            Document first = VerbTestSupport.NewDocument();
+            Document second = new Document(false);
+            Globals.Root.AddNewDocument(second);
+            VerbTestSupport.Perform(Codes.NextDocument);
+            Assert.Same(first, Globals.Root.CurrentDocument);
+            VerbTestSupport.Perform(Codes.PreviousDocument);
+            Assert.Same(second, Globals.Root.CurrentDocument);
+            VerbTestSupport.Perform(Codes.CloseDocument);
+            Assert.Same(first, Globals.Root.CurrentDocument);
+            Assert.False(Verb.Find(Codes.NextDocument).IsApplicable());
+        }
+
+        [Fact]
+        public void ExportsPageAsImageSvgAndDocument()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(10, -50, 20);
+            string png = Path.Combine(m_Fixture.Folder, "page.png");
+            ExportImage.Export(Globals.Root.CurrentPage, png, System.Drawing.Imaging.ImageFormat.Png);
+            using (System.Drawing.Image image = System.Drawing.Image.FromFile(png))
+                Assert.Equal(Globals.Root.CurrentPage.PixelSize(ExportImage.DPI), image.Size);
+
+            string svg = Path.Combine(m_Fixture.Folder, "page.svg");
+            ExportSVG.Export(Globals.Root.CurrentPage, svg);
+            System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Load(svg);
+            Assert.Equal("210mm", xml.Root.Attribute("width").Value);
+            Assert.Contains(xml.Descendants(), element => element.Name.LocalName == "path");
+
+            string single = Path.Combine(m_Fixture.Folder, "page.splash");
+            VerbTestSupport.Perform(Codes.PageInsertAfter);
+            ExportPageAsDocument.Export(document, document.Page(0), single);
+            Document exported = Document.FromFile(single);
+            Assert.Equal(1, exported.Count);
+            Assert.Single(exported.Page(0).Shapes);
+        }
+
+        [Fact]
+        public void PrintsEveryPageThroughThePreviewController()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.Perform(Codes.PageInsertAfter);
+            using (System.Drawing.Printing.PrintDocument print = PrintDocument.CreatePrintDocument(document))
+            {
+                System.Drawing.Printing.PreviewPrintController controller = new System.Drawing.Printing.PreviewPrintController();
+                print.PrintController = controller;
+                try
+                {
+                    print.Print();
+                }
+                catch (System.Exception ex) when (ex is System.Drawing.Printing.InvalidPrinterException || ex is System.ComponentModel.Win32Exception)
+                {
+                    return; // no printer on this machine: nothing can be printed, even to the preview
+                }
+                Assert.Equal(2, controller.GetPreviewPageInfo().Length);
+            }
+        }
+    }
+}
