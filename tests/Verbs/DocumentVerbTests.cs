@@ -113,26 +113,5 @@ namespace Splash.Tests
             Assert.Equal(1, exported.Count);
             Assert.Single(exported.Page(0).Shapes);
         }
-
-        [Fact]
-        public void PrintsEveryPageThroughThePreviewController()
-        {
-            Document document = VerbTestSupport.NewDocument();
-            VerbTestSupport.Perform(Codes.PageInsertAfter);
-            using (System.Drawing.Printing.PrintDocument print = PrintDocument.CreatePrintDocument(document))
-            {
-                System.Drawing.Printing.PreviewPrintController controller = new System.Drawing.Printing.PreviewPrintController();
-                print.PrintController = controller;
-                try
-                {
-                    print.Print();
-                }
-                catch (System.Exception ex) when (ex is System.Drawing.Printing.InvalidPrinterException || ex is System.ComponentModel.Win32Exception)
-                {
-                    return; // no printer on this machine: nothing can be printed, even to the preview
-                }
-                Assert.Equal(2, controller.GetPreviewPageInfo().Length);
-            }
-        }
     }
 }

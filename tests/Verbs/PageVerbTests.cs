@@ -7,12 +7,8 @@ namespace Splash.Tests
     [Collection("App")]
     public class PageVerbTests
     {
-        private readonly AppFixture m_Fixture;
-
         public PageVerbTests(AppFixture fixture)
-        {
-            m_Fixture = fixture;
-        }
+        { }
 
         [Fact]
         public void PagesAreAddedDuplicatedMovedDeletedAndUndone()

@@ -8,12 +8,8 @@ namespace Splash.Tests
     [Collection("App")]
     public class ShapeVerbTests
     {
-        private readonly AppFixture m_Fixture;
-
         public ShapeVerbTests(AppFixture fixture)
-        {
-            m_Fixture = fixture;
-        }
+        { }
 
         [Fact]
         public void NudgeMovesByTheGridStepAndUndoRestores()
