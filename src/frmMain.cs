@@ -56,7 +56,9 @@ namespace Splash
 
         public void IndirectEffectsUndoRedo(Transaction transaction, bool undo)
         {
-            if (transaction.IsPageSizeChange)
+            if (Globals.Root.CurrentPageIndex >= Globals.Root.CurrentDocument.Count)
+                DisplayPage(Globals.Root.CurrentDocument.Count - 1);
+            else if (transaction.IsPageSizeChange)
                 DisplayCurrentPage();
             Globals.Notify(Globals.Notifications.VerbApplicabilityChanged);
         }

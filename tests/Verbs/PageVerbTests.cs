@@ -35,7 +35,10 @@ namespace Splash.Tests
             VerbTestSupport.Perform(Codes.Undo);
             Assert.Equal(3, document.Count);
             Assert.Same(first, document.Page(1));
-            Assert.False(Verb.Find(Codes.PagePrevious).IsApplicable() && Globals.Root.CurrentPageIndex == 0);
+            Globals.Root.CurrentPageIndex = 2;
+            VerbTestSupport.Perform(Codes.PageInsertAfter);
+            VerbTestSupport.Perform(Codes.Undo);
+            Assert.Same(document.Page(2), Globals.Root.CurrentPage);
         }
 
         [Fact]
