@@ -122,8 +122,8 @@ namespace Splash
 
         public static bool SupportsOnDemand(string key) => g_OnDemandKeys.Contains(key);
 
-        /// <summary>Whether the area of the user interface is shown by default (when no setting says)</summary>
-        public static bool AreaDefaultShown(string key) => !key.StartsWith(Config.PREFIX_SHOWPALETTE);
+        /// <summary>Whether the area of the user interface is shown by default (when no setting says): every area, the palettes included</summary>
+        public static bool AreaDefaultShown(string key) => true;
 
         /// <summary>How the area identified by the key is shown</summary>
         /// <param name="useDefault">If true the default is given when no config sets the key; otherwise _NotDefined</param>

@@ -17,12 +17,40 @@ namespace Splash
         /// <summary>The floating window showing the palette, if it floats (see PlatformUtilities.Form)</summary>
         public object FloatingUI;
 
+        private string m_Title;
+
         public Palette(PalettePurpose purpose)
         {
             PalettePurpose = purpose;
+            Position.Dock = Config.Sides.Left;
+            Position.DockIndex = purpose.DefaultDockIndex();
         }
 
         public string ID => PalettePurpose.ToString();
+
+        /// <summary>The name shown to the user (a text code purpose with no translation is named by its code)</summary>
+        public string Title
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(m_Title))
+                    return m_Title;
+                return PalettePurpose.IsParameter || PalettePurpose.Special != 0 ? PalettePurpose.Name : ID;
+            }
+            set { m_Title = value; }
+        }
+
+        /// <summary>The name shown when choosing among the palettes for a purpose in the settings</summary>
+        public string EditDescription => Title;
+
+        /// <summary>The name of the resource image of this palette in the given size; null if there is none</summary>
+        public string GetIconResourceName(int size)
+        {
+            (string key, string image) = PalettePurpose.ImageName();
+            if (string.IsNullOrEmpty(key))
+                return null;
+            return key + "_" + size + image;
+        }
 
         public override string ToString() => ID;
     }
@@ -80,14 +108,35 @@ namespace Splash
     public class frmPalette : Form
     {
         public readonly Palette Palette;
+        /// <summary>The contents of the palette, shown filling this window</summary>
+        public readonly Control Content;
 
-        public frmPalette(Palette palette)
+        public frmPalette(Palette palette, Control content)
         {
             Palette = palette;
+            Content = content;
             FormBorderStyle = FormBorderStyle.SizableToolWindow;
             ShowInTaskbar = false;
-            Text = Strings.Item("Palette_" + palette.ID);
+            StartPosition = FormStartPosition.Manual;
+            Text = palette.Title;
             palette.SetForm(this);
+            content.Dock = DockStyle.Fill;
+            Controls.Add(content);
+            Size preferred = content.GetPreferredSize(new Size(content.Width, 0));
+            ClientSize = new Size(content.Width, preferred.Height);
+            if (!palette.Position.Floating.IsEmpty)
+                Bounds = palette.Position.Floating;
+            else
+                Location = Cursor.Position;
+            Move += (s, e) => palette.Position.Floating = Bounds;
+            Resize += (s, e) => palette.Position.Floating = Bounds;
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            Controls.Remove(Content);
+            Palette.SetForm(null);
+            base.OnFormClosed(e);
         }
     }
 }

@@ -278,7 +278,7 @@ namespace Splash
                     && Alignment == text.Alignment && VerticalAlignment == text.VerticalAlignment;
             }
 
-            /// <summary>The size is given in hundredths of a point; the face as its index in the installed font families</summary>
+            /// <summary>The size is given in hundredths of a point; the face as its index in SystemFonts</summary>
             public override int ParameterValue(Parameters parameter)
             {
                 switch (parameter)
@@ -286,7 +286,7 @@ namespace Splash
                     case Parameters.TextColour: return Colour.ToArgb();
                     case Parameters.FontSize: return (int)Math.Round(Size * 100);
                     case Parameters.FontStyle: return (int)Style;
-                    case Parameters.FontFace: return Array.FindIndex(FontFamily.Families, family => family.Name == Face);
+                    case Parameters.FontFace: return SystemFonts.IndexOfFontFace(Face);
                     case Parameters.TextAlignment: return (int)Alignment;
                     case Parameters.TextVerticalAlignment: return (int)VerticalAlignment;
                 }
@@ -307,8 +307,8 @@ namespace Splash
                         Style = (FontStyle)value;
                         break;
                     case Parameters.FontFace:
-                        if (value >= 0 && value < FontFamily.Families.Length)
-                            Face = FontFamily.Families[value].Name;
+                        if (SystemFonts.FontFaceFromIndex(value) != "")
+                            Face = SystemFonts.FontFaceFromIndex(value);
                         break;
                     case Parameters.TextAlignment:
                         Alignment = (StringAlignment)value;

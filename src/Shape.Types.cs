@@ -85,8 +85,8 @@ namespace Splash
             Selector = 120,
             SelectionBox = 121,
             JigsawSelector = 122,
-            /// <summary>Used in lists of shapes for a shape stored in the palette (rather than one of the built-in shapes)</summary>
-            _PaletteShape = 198,
+            /// <summary>Used in lists of shapes for a shape stored in the palette (rather than one of the built-in shapes), combined with its index in AppliedConfig.PaletteShapes()</summary>
+            _PaletteShape = 1024,
             /// <summary>Matches any shape</summary>
             Any = 199,
             Undefined = -1

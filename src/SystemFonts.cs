@@ -25,6 +25,8 @@ namespace Splash
             var installed = new InstalledFontCollection();
             foreach (var candidate in installed.Families)
             {
+                // Under Mono a family can be listed more than once; the first is kept.
+                if (g_NameLookup.ContainsKey(candidate.Name)) continue;
                 Font f;
                 try
                 {

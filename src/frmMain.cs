@@ -31,6 +31,7 @@ namespace Splash
 
             Globals.Listen(Globals.Notifications.CurrentDocumentChanged, DisplayCurrentPage);
             Globals.Listen(Globals.Notifications.CurrentPageChanged, DisplayCurrentPage);
+            InitialisePalettes();
         }
 
         public EditableView MainView => m_View;

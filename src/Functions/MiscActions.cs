@@ -8,12 +8,7 @@
  * that can change it through ApplicableUpdatedBy.
  */
 #nullable disable
-using Splash.Controls;
-using Splash.Display;
 using Splash.Functions;
-using Splash.ImageProcessing;
-using Splash.Storage;
-using Splash.Xml;
 using System;
 using System.Drawing;
 using System.Linq;

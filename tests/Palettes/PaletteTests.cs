@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Splash.Functions;
+using Xunit;
+
+namespace Splash.Tests
+{
+    [Collection("App")]
+    public class PaletteTests
+    {
+        private readonly AppFixture m_Fixture;
+
+        public PaletteTests(AppFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        /// <summary>A new shape on the current page, selected</summary>
+        private PolyPath AddSelectedShape()
+        {
+            PolyPath shape = new PolyPath();
+            Page page = Globals.Root.CurrentPage;
+            page.AddNew(shape, null);
+            page.SelectOnly(shape);
+            return shape;
+        }
+
+        private static IEnumerable<Control> Descendants(Control control) => control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
+        /// <summary>Raises the protected event method of the control, as the user's mouse would</summary>
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        }
+
+        /// <summary>Answers the modal dialog which the action opens, through the dialog's own controls, on each tick until answer returns true</summary>
+        private void WithDialog<T>(Func<T, bool> answer, System.Action open) where T : Form
+        {
+            bool answered = false;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(candidate => candidate.Visible && candidate.Modal);
+                if (form == null)
+                    return;
+                answered = true;
+                if (answer(form))
+                    timer.Stop();
+            };
+            timer.Start();
+            open();
+            timer.Dispose();
+            Assert.True(answered);
+        }
+
+        [Fact]
+        public void ChoosingAColourRestylesTheSelectedShape()
+        {
+            PolyPath shape = AddSelectedShape();
+            ColourPanel panel = (ColourPanel)m_Fixture.Editor.PaletteContent(Parameters.FillColour);
+            Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0)); // the first colour: black
+            Assert.Equal(Color.Black.ToArgb(), shape.FillStyle.Colour.ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), Globals.ParameterValue(Parameters.FillColour));
+        }
+
+        [Theory]
+        [InlineData(Parameters.LinePattern, (int)DashStyle.Dash)]
+        [InlineData(Parameters.FillPattern, (int)Shape.FillStyleC.Patterns.Cross)]
+        public void ChoosingAPatternRestylesTheSelectedShape(Parameters parameter, int value)
+        {
+            PolyPath shape = AddSelectedShape();
+            CheckBox button = Descendants(m_Fixture.Editor.PaletteContent(parameter)).OfType<CheckBox>().Single(candidate => candidate.Tag.Equals((parameter, value)));
+            Raise(button, "OnClick", EventArgs.Empty);
+            Assert.Equal(value, shape.GetStyleParameter(parameter));
+            Assert.True(button.Checked);
+            Assert.Equal(value, Globals.ParameterValue(parameter));
+        }
+
+        [Fact]
+        public void ProtectionPaletteProtectsShapeAgainstMovingAndSetsPassword()
+        {
+            Document document = Globals.Root.CurrentDocument;
+            PolyPath shape = AddSelectedShape();
+            Globals.Root.User = Users.Teacher;
+            try
+            {
+                m_Fixture.Editor.TriggerPalette(PalettePurpose.Specials.Protect);
+                ctrProtectPalette palette = (ctrProtectPalette)m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect);
+                CheckBox enable = (CheckBox)palette.Controls.Find("chkEnable", true).Single();
+                WithDialog<Form>(box => { box.Close(); return true; }, () => enable.Checked = true);
+                Assert.True(document.ProtectionEnabled);
+                palette.chkProtectShape.Checked = true;
+                Assert.False(Globals.Root.Protect); // not for the teacher
+                LinkLabel link = (LinkLabel)palette.Controls.Find("lnkProtectPassword", true).Single();
+                WithDialog<frmSetPassword>(form =>
+                {
+                    form.Controls.Find("txtPassword", true).Single().Text = "secret";
+                    form.Controls.Find("txtConfirm", true).Single().Text = "secret";
+                    ((Button)form.Controls.Find("btnOK", true).Single()).PerformClick();
+                    return true;
+                }, () => Raise(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0])));
+                Assert.Equal(Document.HashPassword("secret"), document.Password);
+            }
+            finally
+            {
+                Globals.Root.User = Users.User;
+            }
+            Assert.True(shape.IsProtected(Shape.ProtectOptions.Move));
+            Assert.False(m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect).Parent.Visible); // the teacher's palette
+        }
+
+        [Fact]
+        public void MismatchedPasswordIsRefused()
+        {
+            Document document = Globals.Root.CurrentDocument;
+            string before = document.Password;
+            bool stayedOpen = false;
+            int tick = 0;
+            WithDialog<frmSetPassword>(form =>
+            {
+                if (tick++ == 0)
+                {
+                    form.Controls.Find("txtPassword", true).Single().Text = "one";
+                    form.Controls.Find("txtConfirm", true).Single().Text = "two";
+                    ((Button)form.AcceptButton).PerformClick();
+                    return false;
+                }
+                stayedOpen = true;
+                ((Button)form.CancelButton).PerformClick();
+                return true;
+            }, () => frmSetPassword.Display(document, m_Fixture.Editor));
+            Assert.True(stayedOpen);
+            Assert.Equal(before, document.Password);
+        }
+
+        [Fact]
+        public void ColourOfShapeProtectedAgainstColourIsKept()
+        {
+            PolyPath shape = AddSelectedShape();
+            shape.Protect = Shape.ProtectOptions.Protect | Shape.ProtectOptions.Colour;
+            Globals.Root.Protect = true;
+            try
+            {
+                m_Fixture.Editor.SetParameterValue(Color.Red.ToArgb(), Parameters.LineColour);
+            }
+            finally
+            {
+                Globals.Root.Protect = false;
+            }
+            Assert.Equal(Color.Black.ToArgb(), shape.LineStyle.Colour.ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), Globals.ParameterValue(Parameters.LineColour)); // still the colour for new shapes
+        }
+
+        [Fact]
+        public void PaletteShownOnDemandAppearsWhenTriggered()
+        {
+            string key = Config.ShowPaletteKey(Parameters.FillPattern);
+            Config.UserUser.Write(key, AppliedConfig.PersistShowValueAs(Config.ShowStates.ShowOnDemand));
+            try
+            {
+                Globals.Notify(Globals.Notifications.SettingsChanged);
+                Control frame = m_Fixture.Editor.PaletteContent(Parameters.FillPattern).Parent;
+                Assert.False(frame.Visible);
+                Globals.PerformAction(new PaletteAction(new PalettePurpose(Parameters.FillPattern)));
+                Assert.True(frame.Visible);
+            }
+            finally
+            {
+                Config.UserUser.RemoveValue(key);
+                Globals.Notify(Globals.Notifications.SettingsChanged);
+            }
+        }
+
+        [Fact]
+        public void ToolFolderSwitchesTheShapesPalette()
+        {
+            ctrToolsPalette tools = (ctrToolsPalette)m_Fixture.Editor.PaletteContent(Parameters.Tool);
+            Assert.DoesNotContain(Shape.Shapes.TransformRotate, tools.ToolsShown);
+            int folder = Globals.Root.ShapeFolders.FindIndex(candidate => candidate.Name == "[Folder_Transformations]");
+            CheckBox folderButton = Descendants(tools).OfType<CheckBox>().Single(button => button.Tag.Equals(folder));
+            Raise(folderButton, "OnClick", EventArgs.Empty);
+            Assert.Equal(folder, tools.FolderShown);
+            Assert.Contains(Shape.Shapes.TransformRotate, tools.ToolsShown);
+            CheckBox rotate = Descendants(tools).OfType<CheckBox>().Single(button => button.Tag.Equals(Shape.Shapes.TransformRotate));
+            Raise(rotate, "OnClick", EventArgs.Empty);
+            Assert.Equal(Shape.Shapes.TransformRotate, m_Fixture.View.EffectiveTool);
+            Assert.True(rotate.Checked);
+        }
+
+        [Fact]
+        public void GridToggleHidesAndShowsTheGridUndoably()
+        {
+            Paper paper = Globals.Root.CurrentPage.Paper;
+            Globals.PerformAction(new ShowGridAction(0));
+            Assert.False(paper.GridVisible);
+            Assert.Same(paper, Globals.Root.CurrentDocument.UndoTransactions.Last().Edited.Single());
+            Globals.PerformAction(new ShowGridAction(1));
+            Assert.True(paper.GridVisible);
+        }
+    }
+}
