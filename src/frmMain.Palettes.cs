@@ -72,7 +72,7 @@ namespace Splash
         {
             // The palettes are docked one above another in the container, which is as tall as they need; the area scrolls it
             PaletteArea.AutoScroll = true;
-            m_PaletteContainer = new ContainerControl { Width = PaletteArea.Width - SystemInformation.VerticalScrollBarWidth, Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right, Name = "ctrPalettes" };
+            m_PaletteContainer = new ContainerControl { Width = PaletteArea.ClientSize.Width, Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right, Name = "ctrPalettes" };
             PaletteArea.Controls.Add(m_PaletteContainer);
             m_Docker = new Docker(m_PaletteContainer);
             m_Docker.LayoutComplete += (s, e) => m_PaletteContainer.Height = Math.Max(1, m_Palettes.Values.Where(frame => frame.Visible).Select(frame => frame.Bottom).DefaultIfEmpty().Max());
