@@ -105,8 +105,7 @@ namespace Splash
                         Marker marker = new Marker();
                         marker.InitialiseGUISample();
                         marker.SetStyleParameter(Parameters.MarkerType, parameter == Parameters.MarkerType ? value : 0, Shape.StyleBase.Reason.Other);
-                        if (parameter == Parameters.MarkerSize)
-                            marker.SetStyleParameter(Parameters.MarkerSize, value, Shape.StyleBase.Reason.Other);
+                        marker.SetStyleParameter(Parameters.MarkerSize, parameter == Parameters.MarkerSize ? value : 3, Shape.StyleBase.Reason.Other);
                         // the sample is at (18, 18); this fits a marker of size 5 into the image
                         const float SCALE = 2.5f;
                         gr.TranslateTransform(image.Width / 2f, image.Height / 2f);
