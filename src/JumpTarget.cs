@@ -91,7 +91,7 @@ namespace Splash
         /// <summary>
         /// Must run before RefreshBounds or Draw, since it creates the shared font and sets m_Text,
         /// which is empty until then. For ranked targets the key is the first key configured for
-        /// the SelectIterateFirst verb offset by index, so index 2 shows the key of the third such
+        /// the Jump0 verb offset by index, so index 2 shows the key of the third such
         /// verb.
         /// </summary>
         public void Initialise(int index, Graphics gr)
@@ -99,7 +99,7 @@ namespace Splash
             if (Index >= 0)        // shape select iterate targets have fixed text
             {
                 Index = index;
-                Keys keyfortarget = Globals.Root.CurrentConfig.GetFirstKeyForAction(Functions.Verb.Find(Functions.Codes.SelectIterateFirst + Index));
+                Keys keyfortarget = Globals.Root.CurrentConfig.GetFirstKeyForAction(Functions.Verb.Find(Functions.Codes.Jump0 + Index));
                 m_Key = PlatformUtilities.KeyShortDescription(keyfortarget);
             }
             EnsureFont();

@@ -20,6 +20,9 @@ namespace Splash
 
         public readonly Modes Mode;
 
+        /// <summary>True if the transformation tools make copies of the shapes (rather than moving them)</summary>
+        public static bool CopyMode;
+
         /// <summary>The matrix of the transformation</summary>
         protected Matrix m_Transformation = new Matrix();
 

@@ -26,6 +26,8 @@ namespace Splash.Functions
             g_List.Clear();
             Register(Codes.Undo, new Undo());
             Register(Codes.Redo, new Redo());
+            Register(Codes.Delete, new Delete());
+            ShapeVerb.RegisterVerbs();
         }
 
         public static Verb Register(Codes code, Verb verb)
@@ -70,7 +72,7 @@ namespace Splash.Functions
         /// <summary>True if any shape being created is concluded before the verb is triggered</summary>
         public virtual bool AbandonsCurrent => true;
 
-        public virtual bool IncludeOnContextMenu => false;
+        public virtual bool IncludeOnContextMenu => true;
 
         /// <summary>True if the view should be refreshed after the verb</summary>
         public virtual bool AutoRefreshAfterTrigger => false;
