@@ -46,6 +46,9 @@ namespace Splash
         /// <summary>The key pressed, held until the character it types arrives in OnKeyPress</summary>
         private Keys m_KeyDown = Keys.None;
 
+        /// <summary>Tools numbered from this are the shapes stored in the palette (by their index in AppliedConfig.PaletteShapes)</summary>
+        private const int PALETTESHAPETOOL = 1024;
+
         /// <summary>The distance (pixels) within which a point snaps to a target on a shape</summary>
         private const float SNAPDISTANCE = 12;
 
@@ -84,6 +87,11 @@ namespace Splash
                 SetStatusText(Strings.Item("Protect_Restrict_Outside"));
                 return;
             }
+            if ((int)EffectiveTool >= PALETTESHAPETOOL)
+            {
+                PlacePaletteShape(position);
+                return;
+            }
             Shape shape;
             try
             {
@@ -96,6 +104,48 @@ namespace Splash
             }
             ApplyDefaultStyles(shape);
             StartNewShape(shape, position);
+        }
+
+        /// <summary>Places a copy of the shape stored in the palette at the position (or, if it only carries styles, applies them to the shape clicked)</summary>
+        private void PlacePaletteShape(ClickPosition position)
+        {
+            List<Config.PaletteShape> shapes = Globals.Root.CurrentConfig.PaletteShapes();
+            int index = (int)EffectiveTool - PALETTESHAPETOOL;
+            if (index >= shapes.Count)
+            {
+                SetStatusText(Strings.Item("Shape_Missing_Custom"));
+                return;
+            }
+            Config.PaletteShape palette = shapes[index];
+            Transaction transaction = new Transaction();
+            if (palette.OnlyStyles)
+            {
+                Shape target = HitTestSelectable(position.Exact);
+                if (target == null || target.IsProtected(Shape.ProtectOptions.Colour))
+                    return;
+                transaction.Edit(target);
+                target.CopyAllStylesFrom(palette.Shape);
+                target.EditorModified();
+                CurrentPage.NotifyIndirectChange(target, Shape.ChangeAffects.RepaintNeeded);
+            }
+            else
+            {
+                Mapping mapping = new Mapping();
+                Shape shape = (Shape)palette.Shape.Clone(mapping);
+                shape.UpdateReferencesIDsChanged(mapping, CurrentDocument);
+                using (TransformMove move = new TransformMove(Geometry.VectorTo(Geometry.Centre(shape.Bounds), position.Snapped)))
+                    shape.ApplyTransformation(move);
+                if (palette.ApplyStyles)
+                    ApplyDefaultStyles(shape);
+                transaction.Create(shape);
+                CurrentPage.AddNew(shape, transaction);
+                CurrentPage.UpdateIntersectionsWith(shape, true);
+                CurrentPage.SelectOnly(shape);
+            }
+            Globals.Root.StoreNewTransaction(transaction);
+            if (palette.ResetToolAfterCreation)
+                EffectiveTool = Shape.Shapes.Selector;
+            InvalidateAll(InvalidationBuffer.All);
         }
 
         /// <summary>Applies the styles chosen in the palettes to a new shape (unless it sets its own)</summary>

@@ -21,10 +21,7 @@ namespace Splash
         {
             m_KeyVerbs = null;
             foreach (ToolStripItem item in Toolbar.Items.Cast<ToolStripItem>().ToList())
-            {
-                item.Image?.Dispose();
                 item.Dispose();
-            }
             Toolbar.Items.Clear();
             AppliedConfig config = Globals.Root.CurrentConfig;
             Toolbar.Visible = config.ShowAreaSimple(Config.Show_Toolbar);
