@@ -34,8 +34,8 @@ namespace Splash.Functions
             ObjectEdits.RegisterVerbs();
             PageVerbs.RegisterVerbs();
             SelectionVerb.RegisterSelectionVerbs();
-            AdvancedGraphics.RegisterVerbs();
             // PDFEditing.RegisterVerbs() is to be called here once Functions/PDFEditing.cs is in the build (the PDF slice)
+            ShapeVerb.RegisterVerbs();
         }
 
         public static Verb Register(Codes code, Verb verb)
@@ -80,7 +80,7 @@ namespace Splash.Functions
         /// <summary>True if any shape being created is concluded before the verb is triggered</summary>
         public virtual bool AbandonsCurrent => true;
 
-        public virtual bool IncludeOnContextMenu => false;
+        public virtual bool IncludeOnContextMenu => true;
 
         /// <summary>True if the view should be refreshed after the verb</summary>
         public virtual bool AutoRefreshAfterTrigger => false;
