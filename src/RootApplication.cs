@@ -430,7 +430,7 @@ namespace Splash
 
         public void SaveSystemConfig()
         {
-            Config.SystemConfig.SaveTo(Path.Combine(ConfigFolder, "System.amvcfg"));
+            Config.SystemConfig.SaveTo(Path.Combine(ConfigFolder, "system.amvcfg"));
         }
 
         public void SaveActivityConfig()

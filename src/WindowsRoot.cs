@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Splash
@@ -87,6 +88,8 @@ namespace Splash
             document.RedoTransactions.Clear();
             if (!transaction.DocumentNotChanged)
                 document.Changed = true;
+            if (transaction.Edited.Any(datum => datum is Config))
+                Globals.Notify(Globals.Notifications.SettingsChanged);
             foreach (Datum datum in transaction.Edited)
                 (datum as Shape)?.OnConclude(transaction);
             if (autoRefresh)

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Speech.Synthesis;
-using System.Speech.AudioFormat;
 
 namespace Splash.ConfigEdit
 {

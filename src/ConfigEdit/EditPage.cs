@@ -389,7 +389,7 @@ namespace Splash.ConfigEdit
             return marginControl;
         }
 
-        protected void UpdateMarginControl(Control control, Control controlInTable, MarginIcons icon, string text, Image image)
+        protected void UpdateMarginControl(Control control, Control controlInTable, MarginIcons icon, string text = "", Image image = null)
         {
             var c = m_MarginIcons[control];
             c.Visible = c.Visible = (icon != MarginIcons.None) && controlInTable.Visible;
@@ -628,7 +628,7 @@ namespace Splash.ConfigEdit
 
         protected void PrepareUserActivityWarningLink(LinkLabel lnkLevelWarning)
         {
-            lnkLevelWarning.Visible = (Context.Level > Config.Levels.Document) || Context.UserOnly;
+            lnkLevelWarning.Visible = (Context.Level > Config.Levels.DocumentBoth) || Context.UserOnly;
 
             if (Context.UserOnly)
             {

@@ -1,4 +1,4 @@
-using GUIUtilities;
+using static Splash.GUIUtilities;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -279,7 +279,7 @@ namespace Splash.ConfigEdit
 			InitializeComponent();
 			pnlMethod.SuspendLayout();
 			foreach (Config.AccessMethods method in METHODS)
-				pnlMethod.AddWithImage(Strings["Config_Access_Method_" + method.ToString()], (Bitmap)RM.GetObject("Access_" + method.ToString()));
+				pnlMethod.AddWithImage(Strings.Item("Config_Access_Method_" + method.ToString()), (Bitmap)RM.GetObject("Access_" + method.ToString()));
 			pnlMethod.ResumeLayout();
 		}
 
@@ -309,9 +309,9 @@ namespace Splash.ConfigEdit
 			base.OnDisplay();
 			lnkWarn.Visible = true;
 			if (!Context.IsUserOrAuto)
-				lnkWarn.Text = Strings["Config_Access_LevelWarn"];
+				lnkWarn.Text = Strings.Item("Config_Access_LevelWarn");
 			else if (Context.User == Users.Teacher)
-				lnkWarn.Text = Strings["Config_Access_Teacher"];
+				lnkWarn.Text = Strings.Item("Config_Access_Teacher");
 			else
 				lnkWarn.Visible = false;
 			Strings.AutoLink(lnkWarn);
@@ -345,7 +345,7 @@ namespace Splash.ConfigEdit
 				lblMethodInfo.Text = "";
 				return;
 			}
-			lblMethodInfo.Text = Strings["Config_Access_Info_" + this.SelectedMethod.ToString()];
+			lblMethodInfo.Text = Strings.Item("Config_Access_Info_" + this.SelectedMethod.ToString());
 			btnKeyboardPage.Visible = (this.SelectedMethod == Config.AccessMethods.Keyboard || this.SelectedMethod == Config.AccessMethods.Both);
 			btnPointerPage.Visible = (this.SelectedMethod == Config.AccessMethods.Pointer || this.SelectedMethod == 0 || this.SelectedMethod == Config.AccessMethods.Eyegaze);
 			btnEyegazePage.Visible = (this.SelectedMethod == Config.AccessMethods.Eyegaze);

@@ -5,8 +5,6 @@ namespace Splash.ConfigEdit
 	using System;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using Microsoft.VisualBasic;
-	using static Splash.ShapeFactory;
 
 
 
@@ -419,15 +417,15 @@ namespace Splash.ConfigEdit
 
 			FillingWhile(() =>
 			{
-				FillThreeCheck(chkDisplayCentres, "Display_Centres");
-				FillThreeCheck(chkEllipseFoci, "Ellipse_Foci");
-				FillThreeCheck(chkSelectionBounds, "Selection_Bounds");
-				FillThreeCheck(chkProtractorLargeText, "Measure_Large_Text");
-				FillThreeCheck(chkTooltips, "Tooltips");
-				FillThreeCheck(chkKeyShortcuts, "KeyShortcuts", indent : true);
-				FillConfigCombo(cmbUnits, "Units");
-				FillThreeCheck(chkDisplayOrigin, "Display_Origin");
-				FillThreeCheck(chkShowArcFocus, "Show_Arc_Focus");
+				FillThreeCheck(chkDisplayCentres, "Display_Centres", autoEvent: true);
+				FillThreeCheck(chkEllipseFoci, "Ellipse_Foci", autoEvent: true);
+				FillThreeCheck(chkSelectionBounds, "Selection_Bounds", autoEvent: true);
+				FillThreeCheck(chkProtractorLargeText, "Measure_Large_Text", autoEvent: true);
+				FillThreeCheck(chkTooltips, "Tooltips", autoEvent: true);
+				FillThreeCheck(chkKeyShortcuts, "KeyShortcuts", autoEvent: true);
+				FillConfigCombo(cmbUnits, "Units", (int)Measures.Units.mm, true);
+				FillThreeCheck(chkDisplayOrigin, "Display_Origin", autoEvent: true);
+				FillThreeCheck(chkShowArcFocus, "Show_Arc_Focus", autoEvent: true);
 
 				chkEllipseFoci.Visible = chkDisplayCentres.EffectiveState;
 				pnlMeasureIndicator.Visible = Context.IsUserOrAuto;
@@ -449,7 +447,7 @@ namespace Splash.ConfigEdit
 		{
 			base.OnDisplay();
 			var bs = Context.GetCurrentConfig(Config.Levels.User, false).ButtonStyle;
-			if (bs[0].IsUsingSystemDefault == false || bs[1].IsUsingSystemDefault == false)
+			if (bs[0].IsUserDefault == false || bs[1].IsUserDefault == false)
 			{
 				UpdateMarginControl(lnkButtonStyleAction, pnlButtonStyle, MarginIcons.Modified, Strings.Item("Config_Modified_Tip"), Resources.AM.Verb_Undo);
 			}

@@ -6,8 +6,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Security.Principal;
 
-using Splash.Utilities;
-using Splash.DataStore;
 
 namespace Splash.ConfigEdit
 {

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using static Splash.ConfigEdit.Config;
+using static Splash.Config;
 
 namespace Splash.ConfigEdit
 {
@@ -131,7 +131,7 @@ namespace Splash.ConfigEdit
                 m_Config.ShapeSequence = lstSequence.Cast<ShapeTile>().Select(t => t.ID).ToArray();
 
             m_Changed = false;
-            WrittenToCurrent();
+            WrittenToCurrent("");
         }
 
 

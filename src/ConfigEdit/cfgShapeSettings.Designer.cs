@@ -1,6 +1,6 @@
 namespace Splash.ConfigEdit
 {
-	partial class cfgShapeSettings : Splash.MainConfigPage
+	partial class cfgShapeSettings : MainConfigPage
 	{
 
 		//Form overrides dispose to clean up the component list.

@@ -49,7 +49,7 @@ namespace Splash.ConfigEdit
 		public override void OnDisplay()
 		{
 			base.OnDisplay();
-			chkSplatterShapeOnly.Visible = Context.Level == Config.Levels.All | Context.Level == Config.Levels._Auto;
+			chkSplatterShapeOnly.Visible = Context.Level == Config.Levels.DocumentUser | Context.Level == Config.Levels._Auto;
 		}
 
 		public void nudRadiusStep_ValueChanged(object sender, EventArgs e)

@@ -80,7 +80,7 @@ namespace Splash.ConfigEdit
 
 			foreach (Functions.Codes code in Enum.GetValues(typeof(Functions.Codes)))
 			{
-				if (code >= Functions.Codes.Functions || code < Functions.Codes.Print)
+				if (Functions.Verb.Find(code) != null)
 				{
 					switch (code)
 					{
@@ -89,10 +89,7 @@ namespace Splash.ConfigEdit
 						case Functions.Codes.PreviousDocument:
 							continue;
 					}
-					if (code < Functions.Codes.ClipboardHistoryOne || code > Functions.Codes.ClipboardHistoryEnd)
-					{
-						AddToolbarAction(code);
-					}
+					AddToolbarAction(code);
 				}
 			}
 		}

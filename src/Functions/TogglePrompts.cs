@@ -33,8 +33,8 @@ namespace Splash.Functions
             // Both settings objects are registered with the transaction before either changes.
             // Removing the user-level entry leaves the value written to BothSettings as the
             // document's only copy.
-            transaction.Edit(Action.CurrentDocument.UserSettings);
-            transaction.Edit(Action.CurrentDocument.BothSettings);
+            transaction.Edit(Action.CurrentDocument.GetCreateUserSettings(transaction));
+            transaction.Edit(Action.CurrentDocument.GetCreateBothSettings(transaction));
             Action.CurrentDocument.UserSettings.RemoveValue("Show_Prompts");
             Action.CurrentDocument.BothSettings.Write("Show_Prompts", !Showing);
         }

@@ -26,6 +26,7 @@ namespace Splash.Functions
             g_List.Clear();
             Register(Codes.Undo, new Undo());
             Register(Codes.Redo, new Redo());
+            Register(Codes.ConfigUser, new ConfigUser());
         }
 
         public static Verb Register(Codes code, Verb verb)

@@ -1,0 +1,147 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Splash.ConfigEdit;
+using Splash.Functions;
+using Xunit;
+
+namespace Splash.Tests
+{
+    [Collection("App")]
+    public class SettingsEditorTests
+    {
+        private readonly AppFixture m_Fixture;
+
+        public SettingsEditorTests(AppFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        /// <summary>Does the verb, driving the settings editor which it opens with the function given (which should close it)</summary>
+        private static void WithEditor(Codes code, Action<frmEditConfig> drive)
+        {
+            Exception failure = null;
+            bool opened = false;
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    frmEditConfig form = Application.OpenForms.OfType<frmEditConfig>().FirstOrDefault(f => f.Visible);
+                    if (form == null)
+                        return;
+                    timer.Stop();
+                    opened = true;
+                    try
+                    {
+                        drive(form);
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ex;
+                    }
+                    if (form.Visible)
+                        form.Close();
+                };
+                timer.Start();
+                Globals.Root.PerformAction(Verb.Find(code));
+            }
+            if (failure != null)
+                throw new Exception("Driving the editor failed", failure);
+            Assert.True(opened, "The settings editor was not opened");
+        }
+
+        private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+
+        /// <summary>Clicks the control as the user does</summary>
+        private static void Click(Control control) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+
+        private static void ChooseUnits(frmEditConfig form, string units)
+        {
+            form.Section = frmEditConfig.Sections.Display;
+            ComboBox list = (ComboBox)Find<ConfigCombo>(form, "cmbUnits").Controls[0];
+            list.SelectedIndex = list.Items.IndexOf(units);
+        }
+
+        [Fact]
+        public void UserLevelDisplayAndToolbarSavedAndApplied()
+        {
+            WithEditor(Codes.ConfigUser, form =>
+            {
+                ChooseUnits(form, "cm");
+                form.Section = frmEditConfig.Sections.Toolbar;
+                TreeView available = Find<TreeView>(form, "tvToolbarAvailable");
+                available.SelectedNode = available.Nodes[Codes.Redo.ToString()];
+                Find<Button>(form, "btnToolbarAdd").PerformClick();
+                Find<Button>(form, "btnOK").PerformClick();
+            });
+            Assert.Equal((int)Measures.Units.cm, Globals.Root.CurrentConfig.ReadInteger(Config.Units, -1));
+            Assert.True(Globals.Root.CurrentConfig.ReadBoolean(Config.ToolbarIncludeKey(Codes.Redo), false));
+            Config saved = Profile.FromProfileFile(Profile.CurrentUserProfile.MainFilePath).Config;
+            Assert.Equal((int)Measures.Units.cm, saved.ReadInteger(Config.Units, -1));
+            Assert.True(saved.ReadBooleanEx(Config.ToolbarIncludeKey(Codes.Redo)));
+        }
+
+        [Fact]
+        public void CancelDiscardsChanges()
+        {
+            int before = Config.UserUser.ReadInteger(Config.Units, -1);
+            WithEditor(Codes.ConfigUser, form =>
+            {
+                ChooseUnits(form, "inch");
+                Find<Button>(form, "btnCancel").PerformClick();
+            });
+            Assert.Equal(before, Config.UserUser.ReadInteger(Config.Units, -1));
+            Assert.NotEqual((int)Measures.Units.inch, Globals.Root.CurrentConfig.ReadInteger(Config.Units, -1));
+        }
+
+        [Fact]
+        public void DocumentSettingsAreAnUndoableChangeOfTheDocument()
+        {
+            Document document = Globals.Root.CurrentDocument;
+            WithEditor(Codes.ConfigDocument, form =>
+            {
+                form.Section = frmEditConfig.Sections.Editing;
+                Click(Find<ThreeCheck>(form, "chkSelectorAfterCreate"));
+                Find<Button>(form, "btnOK").PerformClick();
+            });
+            Assert.True(document.BothSettings.ReadBooleanEx(Config.SelectorAfterCreate));
+            Assert.True(Globals.Root.CurrentConfig.ReadBoolean(Config.SelectorAfterCreate, false));
+            Assert.True(document.Changed);
+            Globals.Root.PerformAction(Verb.Find(Codes.Undo));
+            Assert.False(Globals.Root.CurrentConfig.ReadBoolean(Config.SelectorAfterCreate, false));
+        }
+
+        [Fact]
+        public void TogglePromptsSwitchesPrompts()
+        {
+            bool before = Globals.Root.CurrentConfig.ReadBoolean(Config.Show_Prompts, true);
+            Globals.Root.PerformAction(Verb.Find(Codes.TogglePrompts));
+            Assert.Equal(!before, Globals.Root.CurrentConfig.ReadBoolean(Config.Show_Prompts, true));
+            Globals.Root.PerformAction(Verb.Find(Codes.TogglePrompts));
+            Assert.Equal(before, Globals.Root.CurrentConfig.ReadBoolean(Config.Show_Prompts, true));
+        }
+
+        [Fact]
+        public void EveryPageOpensAtEachLevel()
+        {
+            WithEditor(Codes.ConfigDocument, form =>
+            {
+                try
+                {
+                    foreach (Config.Levels level in new[] { Config.Levels.DocumentUser, Config.Levels.DocumentBoth, Config.Levels.User, Config.Levels.System })
+                    {
+                        form.SetLevel(level, true);
+                        foreach (frmEditConfig.Sections section in Enum.GetValues(typeof(frmEditConfig.Sections)))
+                            form.Section = section;
+                    }
+                }
+                finally
+                {
+                    frmEditConfig.Advanced = false;
+                }
+                Find<Button>(form, "btnCancel").PerformClick();
+            });
+        }
+    }
+}
