@@ -36,6 +36,7 @@ namespace Splash.Functions
             SelectionVerb.RegisterSelectionVerbs();
             // PDFEditing.RegisterVerbs() is to be called here once Functions/PDFEditing.cs is in the build (the PDF slice)
             ShapeVerb.RegisterVerbs();
+            Register(Codes.ConfigUser, new ConfigUser());
         }
 
         public static Verb Register(Codes code, Verb verb)
