@@ -2,8 +2,6 @@ namespace Splash
 {
     public partial interface IMainEditor
     {
-        /// <summary>Shows the name of the document in the title</summary>
-        void SetWindowTitle();
 
         /// <summary>Whether the instructions of the document are shown</summary>
         bool Instructions { get; set; }
