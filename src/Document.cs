@@ -32,19 +32,28 @@ namespace Splash
             public string AgeRange = "";
             public string SubjectName = "";
             public string Topic = "";
-            public bool UserFlag;
+            public DocumentStatus UserFlag;
+
+            [Flags]
+            public enum DocumentStatus : byte
+            {
+                None = 0,
+                Incomplete = 1,
+                RequiresKeyboard = 2,
+                RequiresMouse = 4
+            }
 
             public void Write(DataWriter writer)
             {
                 writer.Write(AgeRange);
                 writer.Write(SubjectName);
                 writer.Write(Topic);
-                writer.Write(UserFlag);
+                writer.Write((byte)UserFlag);
             }
 
             public static DocumentInfo Read(DataReader reader)
             {
-                return new DocumentInfo { AgeRange = reader.ReadString(), SubjectName = reader.ReadString(), Topic = reader.ReadString(), UserFlag = reader.ReadBoolean() };
+                return new DocumentInfo { AgeRange = reader.ReadString(), SubjectName = reader.ReadString(), Topic = reader.ReadString(), UserFlag = (DocumentStatus)reader.ReadByte() };
             }
         }
 

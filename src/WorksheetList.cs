@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Splash
@@ -12,8 +13,8 @@ namespace Splash
         public enum ResourceTypes : byte
         {
             Worksheet,
-            /// <summary>Documents used as the start of new documents</summary>
-            Templates,
+            /// <summary>Documents used as the start of new documents: the worksheets, which the user fills in</summary>
+            Templates = Worksheet,
             /// <summary>Images for stamping onto pages</summary>
             Stamps
         }
@@ -30,6 +31,8 @@ namespace Splash
         public float Version;
         /// <summary>The index file from which this was read (empty for a combined list)</summary>
         public string IndexFile = "";
+        /// <summary>The documents in the package (or in all the packages, for the combined list)</summary>
+        public readonly List<WorksheetIndex> Entries = new List<WorksheetIndex>();
 
         /// <summary>Reads the description of the package from the index file</summary>
         public static WorksheetList LoadHeader(string file)
@@ -43,7 +46,16 @@ namespace Splash
         }
 
         /// <summary>Reads the index file of a package</summary>
-        public static WorksheetList FromIndexFile(string file) => LoadHeader(file);
+        public static WorksheetList FromIndexFile(string file)
+        {
+            using (DataReader reader = new DataReader(file, FileMarkers.PackageIndex))
+            {
+                WorksheetList list = new WorksheetList { IndexFile = file };
+                list.ReadHeader(reader);
+                list.Entries.AddRange(reader.ReadListCustom(r => WorksheetIndex.Read(r, list)));
+                return list;
+            }
+        }
 
         private void ReadHeader(DataReader reader)
         {
@@ -56,9 +68,21 @@ namespace Splash
             Version = reader.ReadSingle();
         }
 
+        private void WriteHeader(DataWriter writer)
+        {
+            writer.Write(ID);
+            writer.Write(Name);
+            writer.Write(Language);
+            writer.Write((byte)ResourceType);
+            writer.Write((int)LicenceProduct);
+            writer.Write((int)LicenceFlags);
+            writer.Write(Version);
+        }
+
         /// <summary>Adds the resources of the other package to this (combined) list</summary>
         public void Merge(WorksheetList other)
         {
+            Entries.AddRange(other.Entries);
         }
 
         /// <summary>The data file of the package</summary>

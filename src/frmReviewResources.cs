@@ -396,7 +396,7 @@ namespace Splash
             btnApplyDelta.AutoSize = true;
             btnApplyDelta.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             btnApplyDelta.Dock = DockStyle.Fill;
-            btnApplyDelta.Enabled = false;
+            btnApplyDelta.Enabled = true;
             btnApplyDelta.Location = new System.Drawing.Point(709, 424);
             btnApplyDelta.Name = "btnApplyDelta";
             btnApplyDelta.Size = new System.Drawing.Size(109, 27);
@@ -551,7 +551,7 @@ namespace Splash
                 var extn = Path.GetExtension(file).ToLower();
                 if (extn == ".splash" | extn == ".splat")
                 {
-                    var doc = Document.FromFile(file, false);
+                    var doc = Document.FromFile(file);
 
                     if (string.IsNullOrEmpty(doc.Info.AgeRange)) doc.Info.AgeRange = age;
                     m_Documents.Add(doc);
@@ -644,7 +644,7 @@ namespace Splash
                         tools += "; ";
                     }
 
-                    if (doc.ProtectionMode == ProtectionOptions.None || doc.Count > 1) if (cfg.ShowAreaSimple("Show_PageList")) tools += "Pages; ";
+                    if (doc.ProtectionMode == Document.ProtectionModes.Disabled || doc.Count > 1) if (cfg.ShowAreaSimple("Show_PageList")) tools += "Pages; ";
                     if (cfg.ShowAreaSimple("Show_InfoMeasurement")) tools += "Info line; ";
                     if (cfg.ShowAreaSimple("Show_Prompts")) tools += "Prompts; ";
                     if (cfg.ShowAreaSimple(Config.ShowPaletteKey(Parameters.LineColour))) tools += "LineClr; ";
@@ -677,7 +677,7 @@ namespace Splash
                     line.SubItems.Add(Activities.GetActivityText(activityDoc.ActivityID, true, false));
                 }
 
-                AddBooleanColumn(line, doc.ProtectionMode != ProtectionOptions.None);
+                AddBooleanColumn(line, doc.ProtectionMode != Document.ProtectionModes.Disabled);
                 AddBooleanColumn(line, !string.IsNullOrEmpty(doc.Password));
                 AddBooleanColumn(line, doc.Page(0).TypedAnswers);
                 AddBooleanColumn(line, doc.Pages.First().EffectiveRestrictCreation);
@@ -688,7 +688,7 @@ namespace Splash
                 tools = "";
                 if (doc.RequiresKeyboard) tools += "Needs kbd ";
                 if (doc.RequiresMouse) tools += "Needs mouse ";
-                if ((doc.Info.UserFlag & DocumentInfo.DocumentStatus.Incomplete) > 0)
+                if ((doc.Info.UserFlag & Document.DocumentInfo.DocumentStatus.Incomplete) > 0)
                 {
                     tools += "Incomplete ";
                     line.ForeColor = System.Drawing.Color.Gray;
@@ -821,7 +821,7 @@ namespace Splash
             {
                 foreach (var doc in m_Documents)
                 {
-                    selected.Add(doc.UserSettings);
+                    selected.Add(doc.GetCreateUserSettings());
                     doc.Changed = true;
                 }
                 m_Changed = true;
@@ -841,7 +841,7 @@ namespace Splash
                 {
                     if (Globals.Root.Documents(i).Filename == doc.Filename)
                     {
-                        selected.Add(Globals.Root.Documents(i).UserSettings);
+                        selected.Add(Globals.Root.Documents(i).GetCreateUserSettings());
                         doc.Changed = true;
                     }
                 }

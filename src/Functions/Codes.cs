@@ -35,6 +35,10 @@ namespace Splash.Functions
         SaveAsSplash2 = 25,
         ShowActivitySelection = 26,
         ExportPagePDF = 27,
+        CreateLicence = 28,
+        ListLicences = 29,
+        CreatePackage = 30,
+        ReviewResources = 31,
 
         Undo= 100,
         Redo =101,

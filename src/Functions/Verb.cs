@@ -37,6 +37,7 @@ namespace Splash.Functions
             // PDFEditing.RegisterVerbs() is to be called here once Functions/PDFEditing.cs is in the build (the PDF slice)
             ShapeVerb.RegisterVerbs();
             Register(Codes.ConfigUser, new ConfigUser());
+            AdminVerbs.RegisterVerbs();
         }
 
         public static Verb Register(Codes code, Verb verb)

@@ -11,6 +11,7 @@ namespace Splash.Tests
     {
         private readonly Process m_Server;
         private readonly string m_OldURL;
+        private readonly string m_URL;
 
         public LicenceServerFixture()
         {
@@ -30,12 +31,15 @@ namespace Splash.Tests
             m_Server.StandardOutput.ReadLine(); // "Listening on ..." once it is ready
 
             m_OldURL = Environment.GetEnvironmentVariable("SPLASH_TECHURL");
-            Environment.SetEnvironmentVariable("SPLASH_TECHURL", "http://127.0.0.1:" + port + "/");
+            m_URL = "http://127.0.0.1:" + port + "/";
+            Environment.SetEnvironmentVariable("SPLASH_TECHURL", m_URL);
         }
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("SPLASH_TECHURL", m_OldURL);
+            // another fixture (of tests running alongside) may have pointed the setting at its own server since
+            if (Environment.GetEnvironmentVariable("SPLASH_TECHURL") == m_URL)
+                Environment.SetEnvironmentVariable("SPLASH_TECHURL", m_OldURL);
             m_Server.Kill();
             m_Server.Dispose();
         }
