@@ -123,7 +123,7 @@ namespace Splash
 				if (Globals.Root.CurrentConfig?.ReadBoolean("Exam_Mode", false) ?? false)
 					return;
 				// Text is skipped in the selection buffer and when no text brush was prepared.
-				if (m_DefinedVertices >= 2 && resources.Buffer != Shape.InvalidationBuffer.Selection && resources.TextBrush != null)
+				if (m_DefinedVertices >= 2 && resources.Buffer != InvalidationBuffer.Selection && resources.TextBrush != null)
 				{
 					CustomText.EnsureFont(resources.CoordScale);
 					if (m_TextArea.IsEmpty)

@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Linq;
 using System.Windows.Forms;
-using Splash.Display;
 using Splash.Functions;
 using static Splash.Shape;
 

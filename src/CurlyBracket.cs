@@ -69,7 +69,7 @@ namespace Splash
             if (code == Codes.Increment || code == Codes.Decrement)
             {
                 Parent.NotifyIndirectChange(this, ChangeAffects.RepaintNeeded);
-                if (Status == 0)
+                if (Status <= StatusValues.Creating)
                     m_RequestedDirection = -m_RequestedDirection;
                 else                                        // If complete, change the direction of the tip and invert the angle of orientation
                 {
@@ -95,7 +95,7 @@ namespace Splash
         //
         void CacheValues()
         {
-            if (Status == 0)
+            if (Status <= StatusValues.Creating)
             {
                 if (IsVertical)
                     m_Direction = Math.Sign(Vertices[0].Y - Vertices[1].Y);

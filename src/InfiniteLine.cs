@@ -11,8 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using SplashCommon;
-using SplashResources;
 
 namespace Splash
 {
@@ -254,7 +252,7 @@ namespace Splash
             {
                 var L = new InfiniteLine();
                 transaction.Create(L);
-                L.CopyFrom(this, Datum.CopyDepth.Duplicate, Datum.Mapping.Ignore);
+                L.CopyFrom(this, Datum.CopyDepth.Duplicate, Mapping.Ignore);
                 L.Vertices[i] = CutPoint;
                 L.m_Bounds = RectangleF.Empty;
                 Ans.Add(L);

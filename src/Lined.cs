@@ -13,7 +13,7 @@ namespace Splash
     public abstract partial class Lined : Shape
     {
         /// <summary>How the lines of a shape are checked for intersections and drawn</summary>
-        protected internal enum LineLogics
+        public enum LineLogics
         {
             /// <summary>The vertices are joined by straight lines, not closed</summary>
             Open,

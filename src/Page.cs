@@ -105,6 +105,7 @@ namespace Splash
             ContentAdd(shape);
             if (shape.Status == Shape.StatusValues.Unused || shape.Status == Shape.StatusValues.Creating)
                 shape.Status = Shape.StatusValues.Complete;
+            UpdateIntersectionsWith(shape, true);
             NotifyIndirectChange(shape, Shape.ChangeAffects.RepaintNeeded | Shape.ChangeAffects.Bounds);
         }
 
@@ -301,6 +302,7 @@ namespace Splash
             if (BackgroundImage != null)
                 gr.DrawImage(BackgroundImage.Image, Bounds);
             Paper.Draw(gr, this, scale);
+            DrawPixels(gr);
         }
 
         /// <summary>Draws the shapes which may always be edited (in a page with restricted creation)</summary>
@@ -315,7 +317,9 @@ namespace Splash
                     continue;
                 if (Globals.Root.Protect && Globals.Root.User != Users.Teacher && (shape.Protect & Shape.ProtectOptions.Visibility) != 0)
                     continue;
-                shape.Draw(gr, scale, coordScale, view, buffer);
+                if (omitMeasures && Shape.GetClass(shape.ShapeCode) == Shape.Classes.Measure)
+                    continue;
+                shape.Draw(gr, scale, coordScale, view, buffer, shape == m_FadeShape ? FADEALPHA : 255, shape == m_FadeShape ? FADEALPHA : 255);
             }
         }
 
@@ -341,6 +345,7 @@ namespace Splash
             foreach (Shape shape in m_Shapes)
                 shape.Parent = this;
             m_BackgroundImageID = reader.ReadGuid();
+            m_Pixels = (Bitmap)reader.ReadOptionalMemoryImage()?.GetNetImage(true);
         }
 
         private Guid m_BackgroundImageID;
@@ -354,6 +359,7 @@ namespace Splash
             writer.Write(Paper);
             writer.WriteDatumList(m_Shapes);
             writer.Write(BackgroundImage?.ID ?? Guid.Empty);
+            writer.WriteOptionalMemoryImage(m_Pixels == null ? null : new MemoryImage(m_Pixels));
         }
 
         public override void UpdateReferencesObjectsCreated(Document document, DataReader reader)
@@ -388,6 +394,7 @@ namespace Splash
             SetSize(page.PhysicalSize, page.Margin);
             BackgroundColour = page.BackgroundColour;
             BackgroundImage = page.BackgroundImage;
+            m_Pixels = page.m_Pixels;
             Paper = (Paper)page.Paper.Clone(Mapping.Ignore);
             Paper.ID = page.Paper.ID;
             if (depth >= CopyDepth.Shapes && depth != CopyDepth.Undo)

@@ -80,6 +80,52 @@ namespace Splash
                     return new ImageShape();
                 case Shapes.Path:
                     return new PolyPath();
+                case Shapes.Line:
+                    return new Line();
+                case Shapes.PolyLine:
+                    return new PolyLine();
+                case Shapes.IrregularPolygon:
+                    return new IrregularPolygon();
+                case Shapes.Triangle:
+                    return new Triangle();
+                case Shapes.Square:
+                    return new Square();
+                case Shapes.Rectangle:
+                    return new RectangleShape();
+                case Shapes.Circle:
+                    return new Circle();
+                case Shapes.Ellipse:
+                    return new Ellipse();
+                case Shapes.Arc:
+                    return new Arc();
+                case Shapes.Semicircle:
+                    return new Semicircle();
+                case Shapes.Pie:
+                    return new Pie();
+                case Shapes.Marker:
+                    return new Marker();
+                case Shapes.Protractor:
+                    return new Protractor();
+                case Shapes.AngleLabel:
+                    return new AngleLabel();
+                case Shapes.Axis:
+                    return new Axis();
+                case Shapes.CurlyBracket:
+                    return new CurlyBracket();
+                case Shapes.InfiniteLine:
+                    return new InfiniteLine();
+                case Shapes.Orthogonal:
+                    return new Orthogonal();
+                case Shapes.Ruler:
+                    return new Ruler();
+                case Shapes.Eraser:
+                    return new Eraser();
+                case Shapes.Scissors:
+                    return new Scissors();
+                case Shapes.Stack:
+                    return new ShapeStack();
+                case Shapes.Ant:
+                    return new Ant(true, true);
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }
@@ -231,7 +277,7 @@ namespace Splash
         /// <summary>Other shapes to select when this is selected alone with the given selector tool (null if none)</summary>
         public virtual List<Shape> ExpandSelectionWhenSingleSelected(Page page, Shapes selectorToolInUse) => null;
 
-        public virtual void AddToFlatList(List<Shape> list, FlatListPurpose purpose)
+        internal virtual void AddToFlatList(List<Shape> list, FlatListPurpose purpose)
         {
             list.Add(this);
         }
@@ -472,6 +518,11 @@ namespace Splash
                 Highlight = highlight;
                 ViewIsFocal = view != null && view.Focused;
             }
+
+            /// <summary>Resources for drawing outside the normal drawing of the shape (such as a hover highlight)</summary>
+            public DrawResources(Canvas graphics, float scale, float coordScale)
+                : this(graphics, scale, coordScale, null, InvalidationBuffer.Current, 255, 255, false)
+            { }
 
             public void Dispose()
             {
