@@ -99,7 +99,7 @@ namespace Splash
                 SetPointsFromAngles();
                 return VerbResult.Continuing;
             }
-            return CompleteRetrospective();
+            return FinishArc();
         }
 
         public override VerbResult Complete(ClickPosition position)
@@ -107,10 +107,16 @@ namespace Splash
             if (m_DefinedVertices <= 1)
                 return Choose(position);
             Float(position);
-            return CompleteRetrospective();
+            return FinishArc();
         }
 
         public override VerbResult CompleteRetrospective()
+        {
+            return FinishArc();
+        }
+
+        /// <summary>Completes the arc at its current end, if it has a direction</summary>
+        private VerbResult FinishArc()
         {
             if (m_DefinedVertices < 2 || m_Direction == 0 || Sweep < 0.0001f || m_Radius <= 0)
                 return VerbResult.Rejected;

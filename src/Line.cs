@@ -158,5 +158,8 @@ namespace Splash
         public override void DoGrabAngleSnap(GrabMovement move)
         {
         }
+
+        /// <summary>A line kept to the angular steps is not cut into pieces</summary>
+        public override List<Shape> Cut(Scissors scissors, Transaction transaction) => null;
     }
 }

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Splash.Functions;
+using Xunit;
+
+namespace Splash.Tests
+{
+    /// <summary>The measuring and drawing tools, each used as the editor uses them: Start, Float, Choose/Complete on a page</summary>
+    [Collection("App")]
+    public class ShapeToolTests
+    {
+        private readonly AppFixture m_Fixture;
+
+        public ShapeToolTests(AppFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        private static Page NewPage()
+        {
+            Globals.Root.AddNewDocument(new Document(false));
+            return Globals.Root.CurrentPage;
+        }
+
+        private ClickPosition At(Page page, float x, float y, Transaction transaction = null)
+        {
+            return new ClickPosition(new PointF(x, y), page, 1, Shape.SnapModes.Off, Shape.SnapModes.Off, m_Fixture.View, ClickPosition.Sources.Mouse) { Transaction = transaction };
+        }
+
+        /// <summary>Creates the shape by clicking the points in turn (the last with Complete), and puts it on the page</summary>
+        private T Create<T>(Page page, Shape.Shapes tool, params PointF[] points) where T : Shape
+        {
+            Transaction transaction = new Transaction();
+            T shape = (T)Shape.CreateShape(tool);
+            shape.Status = Shape.StatusValues.Creating;
+            shape.Parent = page;
+            Assert.Equal(Shape.VerbResult.Continuing, shape.Start(At(page, points[0].X, points[0].Y, transaction)));
+            for (int i = 1; i < points.Length; i++)
+            {
+                shape.Float(At(page, points[i].X, points[i].Y));
+                Shape.VerbResult result = i < points.Length - 1 ? shape.Choose(At(page, points[i].X, points[i].Y, transaction)) : shape.Complete(At(page, points[i].X, points[i].Y, transaction));
+                Assert.Equal(i < points.Length - 1 ? Shape.VerbResult.Continuing : Shape.VerbResult.Completed, result);
+            }
+            transaction.Create(shape);
+            page.AddNew(shape, transaction);
+            Globals.Root.StoreNewTransaction(transaction);
+            return shape;
+        }
+
+        private static PointF P(float x, float y) => new PointF(x, y);
+
+        [Fact]
+        public void ProtractorMeasuresTheAngleOfThreeClicks()
+        {
+            Page page = NewPage();
+            Protractor protractor = Create<Protractor>(page, Shape.Shapes.Protractor, P(100, -100), P(160, -100), P(100 + 60 * (float)Math.Cos(Math.PI / 3), -100 - 60 * (float)Math.Sin(Math.PI / 3)));
+            Assert.Equal(60, Geometry.Degrees(protractor.Value), 1);
+            // a second protractor replaces the first, which was never made permanent
+            Create<Protractor>(page, Shape.Shapes.Protractor, P(50, -50), P(80, -50), P(50, -80));
+            Assert.Single(page.Shapes.OfType<Protractor>());
+            Assert.Equal(90, Geometry.Degrees(page.Shapes.OfType<Protractor>().Single().Value), 1);
+        }
+
+        [Fact]
+        public void AngleLabelMarksTheAngleAndSquaresARightAngle()
+        {
+            Page page = NewPage();
+            AngleLabel label = Create<AngleLabel>(page, Shape.Shapes.AngleLabel, P(100, -100), P(120, -100), P(110, -110));
+            Assert.False(label.Ninety);
+            AngleLabel right = Create<AngleLabel>(page, Shape.Shapes.AngleLabel, P(50, -50), P(70, -50), P(50, -70));
+            Assert.True(right.Ninety);
+            Assert.True(right.Bounds.Contains(P(69, -69))); // the corner of the square mark
+        }
+
+        [Fact]
+        public void PieOfThreeSlicesClosesTheCircleAndTheProtractorGoes()
+        {
+            Page page = NewPage();
+            Config.UserUser.Write("Pie_Protractor", true);
+            try
+            {
+                Transaction transaction = new Transaction();
+                Pie pie = (Pie)Shape.CreateShape(Shape.Shapes.Pie);
+                pie.Status = Shape.StatusValues.Creating;
+                pie.Parent = page;
+                pie.Start(At(page, 100, -100, transaction));
+                Assert.Single(page.Shapes.OfType<Protractor>());
+                Assert.Equal(Shape.VerbResult.Continuing, pie.Choose(At(page, 100, -150, transaction)));
+                List<Pie> slices = new List<Pie>();
+                foreach (PointF point in new[] { P(150, -100), P(100, -50) })
+                {
+                    pie.Float(At(page, point.X, point.Y));
+                    Assert.Equal(Shape.VerbResult.Spawn, pie.Choose(At(page, point.X, point.Y, transaction)));
+                    slices.Add(pie);
+                    pie = (Pie)pie.Spawn();
+                }
+                pie.Float(At(page, 60, -110));
+                Assert.Equal(Shape.VerbResult.Completed, pie.Complete(At(page, 60, -110, transaction)));
+                slices.Add(pie);
+                foreach (Pie slice in slices)
+                    page.AddNew(slice, transaction);
+                Assert.Empty(page.Shapes.OfType<Protractor>());
+                // the last slice ends where the first began, so together they cover the circle
+                RectangleF union = Geometry.UnionRectangles(slices.Select(s => s.Bounds));
+                Assert.Equal(100, union.Width, 0);
+                Assert.Equal(100, union.Height, 0);
+            }
+            finally
+            {
+                Config.UserUser.Write("Pie_Protractor", false);
+            }
+        }
+
+        [Fact]
+        public void AxisOnGraphPaperCountsTheSquaresAndGrowsWithIncrement()
+        {
+            Page page = NewPage();
+            page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
+            page.Paper.SetIntervals(5, 5, 2);
+            Axis axis = Create<Axis>(page, Shape.Shapes.Axis, P(20, -20), P(120, -20));
+            Assert.Equal(10, axis.EndValue); // 100mm of 10mm major squares
+            Assert.Equal(10, axis.NumberTicks);
+            Assert.Equal(Shape.VerbResult.Continuing, axis.OtherVerb(At(page, 0, 0), Codes.Increment));
+            Assert.Equal(11, axis.EndValue);
+            Axis tooShort = new Axis();
+            tooShort.Start(At(page, 20, -60));
+            Assert.Equal(Shape.VerbResult.Destroyed, tooShort.Complete(At(page, 30, -60)));
+        }
+    
+        [Fact]
+        public void CurlyBracketFlipsToTheOtherSide()
+        {
+            Page page = NewPage();
+            CurlyBracket bracket = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(20, -50), P(80, -50));
+            RectangleF before = bracket.Bounds;
+            Assert.Equal(Shape.VerbResult.Continuing, bracket.OtherVerb(At(page, 0, 0), Codes.Increment));
+            RectangleF after = bracket.Bounds;
+            Assert.Equal(before.Height, after.Height, 2);
+            Assert.NotEqual(before.Top, after.Top, 2); // the tip now points the other way
+        }
+
+        [Fact]
+        public void MarkersOfEachTypeAreDrawnAndStored()
+        {
+            Page page = NewPage();
+            foreach (Marker.MarkerStyleC.Types type in Enum.GetValues(typeof(Marker.MarkerStyleC.Types)))
+            {
+                Marker marker = (Marker)Shape.CreateShape(Shape.Shapes.Marker);
+                Assert.Equal(Shape.VerbResult.Completed, marker.Start(At(page, 40, -40)));
+                marker.SetStyleParameter(Parameters.MarkerType, (int)type, Shape.StyleBase.Reason.UserChanged);
+                using (Bitmap bitmap = new Bitmap(20, 20))
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.TranslateTransform(-30, 50);
+                    using (NetCanvas canvas = new NetCanvas(graphics))
+                        marker.Draw(canvas, 1, 1, null, InvalidationBuffer.NotApplicable);
+                    Assert.NotEqual(0, bitmap.GetPixel(10, 10).A + bitmap.GetPixel(12, 10).A + bitmap.GetPixel(10, 8).A);
+                }
+                using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
+                {
+                    using (DataWriter writer = new DataWriter(stream, FileMarkers.Document))
+                        writer.Write(marker);
+                    using (DataReader reader = new DataReader(new System.IO.MemoryStream(stream.ToArray()), FileMarkers.Document))
+                        Assert.Equal(type, ((Marker)reader.ReadData(FileMarkers.Undetermined)).MarkerStyle.MarkerType);
+                }
+            }
+        }
+
+        [Fact]
+        public void EraserDeletesTheShapeClickedThenErasesPixels()
+        {
+            Page page = NewPage();
+            Line line = Create<Line>(page, Shape.Shapes.Line, P(20, -100), P(120, -100));
+            Eraser eraser = (Eraser)Shape.CreateShape(Shape.Shapes.Eraser);
+            eraser.Parent = page;
+            eraser.Start(At(page, 70, -100));
+            eraser.Float(At(page, 70, -100));
+            Assert.Equal(line, page.FadeShape);
+            Assert.Equal(Shape.VerbResult.Substitute, eraser.Choose(At(page, 70, -100)));
+            Assert.DoesNotContain(line, page.Shapes);
+            Assert.Null(page.FadeShape);
+
+            page.StartPixelDrawing(null);
+            using (Graphics graphics = Graphics.FromImage(page.Pixels))
+                graphics.Clear(Color.Black);
+            eraser = (Eraser)Shape.CreateShape(Shape.Shapes.Eraser);
+            eraser.Parent = page;
+            eraser.Start(At(page, 70, -100));
+            Transaction transaction = new Transaction();
+            Assert.Equal(Shape.VerbResult.Continuing, eraser.Choose(At(page, 70, -100, transaction)));
+            PointF erased = page.PixelCoordinate(P(70, -100));
+            Assert.Equal(0, page.Pixels.GetPixel((int)erased.X, (int)erased.Y).A);
+            Assert.Equal(255, page.Pixels.GetPixel((int)erased.X + 40, (int)erased.Y).A);
+            transaction.Undo(); // the page keeps the pixels from before the erasing
+            Assert.Equal(255, page.Pixels.GetPixel((int)erased.X, (int)erased.Y).A);
+        }
+
+        [Fact]
+        public void ShapeStackHandsOutCopiesUntilEmptyAndTakesBackDeletedOnes()
+        {
+            Page page = NewPage();
+            Transaction transaction = new Transaction();
+            ShapeStack stack = new ShapeStack(new Circle(P(50, -50), 10)) { Original = 2 };
+            page.AddNew(stack, transaction);
+            Shape first = stack.PullShape(transaction);
+            page.AddNew(first, transaction);
+            Assert.NotNull(stack.PullShape(transaction));
+            Assert.Null(stack.PullShape(transaction));
+            Assert.Equal(Shape.Shapes.Circle, first.ShapeCode);
+            Assert.NotEqual(stack.Content.ID, first.ID);
+            page.Delete(first, transaction);
+            stack.AffectedByLinkedChanges(transaction);
+            Assert.Equal(1, stack.Available);
+        }
+    }
+}
