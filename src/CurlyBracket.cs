@@ -36,7 +36,7 @@ namespace Splash
         public override VerbResult Start(ClickPosition position)
         {
             VerbResult result = base.Start(position);
-            LineStyle.Width = ParameterSupport.StandardLineWidths[1] / 100;
+            LineStyle.Width = ParameterSupport.StandardLineWidths[1] / 100f;
             return result;
         }
 

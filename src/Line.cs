@@ -159,6 +159,12 @@ namespace Splash
         {
         }
 
+        protected override void PrepareDraw(DrawResources resources)
+        {
+            base.PrepareDraw(resources);
+            DefaultPrepareDrawForText(resources);
+        }
+
         /// <summary>A line kept to the angular steps is not cut into pieces</summary>
         public override List<Shape> Cut(Scissors scissors, Transaction transaction) => null;
     }
