@@ -93,7 +93,7 @@ namespace Splash
         {
             return new List<Prompt>
             {
-                new Prompt(ShapeVerbs.Choose, m_DefinedVertices < 2 ? "Baseline_Choose" : "Triangle_Choose", m_DefinedVertices < 2 ? "Baseline_Choose" : "Triangle_Choose"),
+                new Prompt(ShapeVerbs.Choose, m_DefinedVertices < 2 ? "Baseline_Choose" : ShapeCode + "_Choose", m_DefinedVertices < 2 ? "Baseline_Choose" : ShapeCode + "_Choose"),
                 new Prompt(ShapeVerbs.Cancel, "CancelAll", "CancelAll")
             };
         }
@@ -134,7 +134,7 @@ namespace Splash
         {
             return new List<Prompt>
             {
-                new Prompt(ShapeVerbs.Choose, m_DefinedVertices < 2 ? "Baseline_Choose" : "Rectangle_Choose", m_DefinedVertices < 2 ? "Baseline_Choose" : "Rectangle_Choose"),
+                new Prompt(ShapeVerbs.Choose, m_DefinedVertices < 2 ? "Baseline_Choose" : ShapeCode + "_Choose", m_DefinedVertices < 2 ? "Baseline_Choose" : ShapeCode + "_Choose"),
                 new Prompt(ShapeVerbs.Cancel, "CancelAll", "CancelAll")
             };
         }
@@ -168,15 +168,6 @@ namespace Splash
     public class Square : RectangleShape
     {
         public override Shapes ShapeCode => Shapes.Square;
-
-        public override List<Prompt> GetPrompts()
-        {
-            return new List<Prompt>
-            {
-                new Prompt(ShapeVerbs.Choose, m_DefinedVertices < 2 ? "Baseline_Choose" : "Square_Choose", m_DefinedVertices < 2 ? "Baseline_Choose" : "Square_Choose"),
-                new Prompt(ShapeVerbs.Cancel, "CancelAll", "CancelAll")
-            };
-        }
 
         protected override float Across(PointF point)
         {

@@ -96,6 +96,13 @@ namespace Splash
 
         protected override FormX CreateShapeProperties(Shape shape, Transaction transaction)
         {
+            switch (shape)
+            {
+                case Axis axis:
+                    return new frmAxis(axis);
+                case ShapeStack stack:
+                    return new frmShapeStack(stack);
+            }
             throw new ArgumentException("No properties form for " + shape.ShapeCode);
         }
 
