@@ -139,8 +139,6 @@ namespace Splash
             GraphicsPath path = new GraphicsPath();
             if (MaskShape is Lined lined)
                 path.AddPath(lined.GetPath(), false);
-            else if (MaskShape is Ellipse)
-                path.AddEllipse(MaskShape.Bounds);
             else
                 path.AddRectangle(MaskShape.Bounds);
             return path;
