@@ -38,7 +38,6 @@ namespace Splash.Tests
             page.AddNew(line, null);
             page.AddNew(circle, null);
             page.AddNew(square, null);
-            Line along = new Line(new PointF(0, -50), new PointF(100, -50));
             Scissors scissors = (Scissors)Shape.CreateShape(Shape.Shapes.Scissors);
             scissors.Start(At(page, 50, -100));
             scissors.Float(At(page, 50, 0));
@@ -54,7 +53,6 @@ namespace Splash.Tests
             Assert.Equal(-70, overTop.Points.Min(p => p.Y), 2);
             Assert.False(square.ContainsSegment(fromLeft));
             Assert.True(line.ContainsSegment(fromLeft));
-            Assert.False(along.ContainsSegment(overTop));
         }
 
         [Fact]

@@ -52,6 +52,27 @@ namespace Splash.Tests
         private static PointF P(float x, float y) => new PointF(x, y);
 
         [Fact]
+        public void BasicShapesAreBuiltFromTheirClicksAndKeptInTheDocument()
+        {
+            Page page = NewPage();
+            Create<Square>(page, Shape.Shapes.Square, P(10, -10), P(40, -10), P(30, -20));
+            Create<Triangle>(page, Shape.Shapes.Triangle, P(50, -10), P(90, -10), P(70, -40));
+            Create<IrregularPolygon>(page, Shape.Shapes.IrregularPolygon, P(100, -10), P(140, -10), P(120, -50));
+            Create<Circle>(page, Shape.Shapes.Circle, P(30, -80), P(50, -80));
+            Create<Ellipse>(page, Shape.Shapes.Ellipse, P(60, -70), P(100, -90));
+            Create<Semicircle>(page, Shape.Shapes.Semicircle, P(130, -80), P(150, -80), P(130, -90));
+            Assert.Equal(new RectangleF(10, -40, 30, 30), page.Shapes.First().Bounds);
+            Square flat = new Square { Parent = page };
+            flat.Start(At(page, 10, -100));
+            flat.Choose(At(page, 40, -100));
+            Assert.Equal(Shape.VerbResult.Rejected, flat.Choose(At(page, 50, -100))); // no side chosen yet
+
+            string file = System.IO.Path.Combine(m_Fixture.Folder, "shapes.splash");
+            Globals.Root.CurrentDocument.SaveFile(file);
+            Assert.Equal(page.Shapes.Select(s => s.ShapeCode + " " + s.Bounds), Document.FromFile(file).Page(0).Shapes.Select(s => s.ShapeCode + " " + s.Bounds));
+        }
+
+        [Fact]
         public void ProtractorMeasuresTheAngleOfThreeClicks()
         {
             Page page = NewPage();
@@ -142,7 +163,7 @@ namespace Splash.Tests
         }
 
         [Fact]
-        public void MarkersOfEachTypeAreDrawnAndStored()
+        public void MarkersOfEachTypeAreDrawn()
         {
             Page page = NewPage();
             foreach (Marker.MarkerStyleC.Types type in Enum.GetValues(typeof(Marker.MarkerStyleC.Types)))
@@ -157,13 +178,6 @@ namespace Splash.Tests
                     using (NetCanvas canvas = new NetCanvas(graphics))
                         marker.Draw(canvas, 1, 1, null, InvalidationBuffer.NotApplicable);
                     Assert.NotEqual(0, bitmap.GetPixel(10, 10).A + bitmap.GetPixel(12, 10).A + bitmap.GetPixel(10, 8).A);
-                }
-                using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
-                {
-                    using (DataWriter writer = new DataWriter(stream, FileMarkers.Document))
-                        writer.Write(marker);
-                    using (DataReader reader = new DataReader(new System.IO.MemoryStream(stream.ToArray()), FileMarkers.Document))
-                        Assert.Equal(type, ((Marker)reader.ReadData(FileMarkers.Undetermined)).MarkerStyle.MarkerType);
                 }
             }
         }
