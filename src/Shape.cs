@@ -124,8 +124,6 @@ namespace Splash
                     return new Scissors();
                 case Shapes.Stack:
                     return new ShapeStack();
-                case Shapes.Ant:
-                    return new Ant(true, true);
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }
