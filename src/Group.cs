@@ -81,7 +81,7 @@ namespace Splash
                 shape.DrawHighlight(gr, scale, coordScale, null);
         }
 
-        public override void AddToFlatList(List<Shape> list, FlatListPurpose purpose)
+        internal override void AddToFlatList(List<Shape> list, FlatListPurpose purpose)
         {
             base.AddToFlatList(list, purpose);
             foreach (Shape shape in m_Contents)
