@@ -202,8 +202,8 @@ namespace Splash
 
 					if (this == CaretShape && TextEngine.g_CaretAnimateState && resources.ViewIsFocal)
 					{
-						gr.Rectangle(Shape.Caret.Location.X - 0.25f, Shape.Caret.Location.Y, .7f,
-							Shape.Caret.LineHeight, null, gr.BlackBrush);											// Draw the carret
+						gr.Rectangle(new RectangleF(Shape.Caret.Location.X - 0.25f, Shape.Caret.Location.Y, .7f,
+							Shape.Caret.LineHeight), null, gr.BlackBrush);											// Draw the carret
 					}
 				}
 			}
@@ -228,7 +228,7 @@ namespace Splash
 				{
 					if (CaretShape == null && page.IsShapeSelected(this))
 					{
-						page.SelectOnly(Line);
+						page.SelectOnly((Shape)Line);
 						return VerbResult.Continuing;
 					}
 				}
@@ -254,7 +254,7 @@ namespace Splash
 							}
 							else
 							{
-								page.SelectOnly(Line);
+								page.SelectOnly((Shape)Line);
 							}
 
 							return VerbResult.Continuing;
@@ -404,7 +404,7 @@ namespace Splash
 
 				base.CaretLose(doGlobalNotify);
 
-				Parent.NotifyIndirectChange(Parent, ChangeAffects.GrabSpots);
+				Parent.NotifyIndirectChange(Line, ChangeAffects.GrabSpots);
 				Globals.Notify(Globals.Notifications.KeyApplicableChanged);
 			}
 
@@ -770,7 +770,7 @@ namespace Splash
 
 					FormatText(Shape.Caret.FragmentIndex);
 					Parent.SetCaretLocation(new TextLocation(Shape.Caret.Fragment, index + text.Length, Parent), true);
-					Parent.DiscardBounds();
+					Arc.DiscardBounds();
 
 					return VerbResult.Continuing;
 				}
@@ -1627,7 +1627,7 @@ namespace Splash
 			if (selection?.Contains(this) == false &&
                 !selection.OfType<NumberArc>().Any())
 			{
-				var target = Lined.GenerateTargetOnOneLine(this, floating, Vertices[0], Vertices[1], retVal);
+				var target = Lined.GenerateTargetOnOneLine(this, floating, Vertices[0], Vertices[1], retVal, 0);
 				if (target != null)
 				{
 					retVal.Add(target);

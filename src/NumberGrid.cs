@@ -1,12 +1,5 @@
-using Gnostice.Documents;
 using RomanNumerals;
-using Splash.Display;
 using Splash.Functions;
-using Splash.Management;
-using Splash.Properties;
-using Splash.Tables;
-using Splash.Things;
-using Splash.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -217,7 +210,7 @@ namespace Splash
         public override VerbResult Start(ClickPosition position)
         {
             // the grid sizes are defined in 'Normalise' - dragging from a point in between our grid squares should hit-test nothing
-            IEnumerable<Shape> hits = position.Page.HitTestAll(position.Exact, 1, Shapes.NumberGrid);
+            IEnumerable<Shape> hits = position.Page.HitTestAll(position.Exact, 1, Shapes.NumberGrid, false, false);
             m_Bounds = BoundsClickPosition(position.Exact, position.Page);
             if (hits.Any())
             {
@@ -813,7 +806,7 @@ namespace Splash
                     break;
                 else if (rect.Bottom < -page.Size.Height + 0.1f)
                     break;
-                else if (!(Globals.Root.User == UserLevels.Full || !Globals.Root.CurrentPage.EffectiveRestrictCreation
+                else if (!(Globals.Root.User == Users.Teacher || !Globals.Root.CurrentPage.EffectiveRestrictCreation
                     || page.PointPermitted(new PointF(rect.X + (rect.Width / 2f), rect.Y + (rect.Height / 2f)), 1)))
                     break;
                 ISupportsNumberGrid grid = FindExisting(rect, page);
@@ -999,7 +992,7 @@ namespace Splash
             float gridSize = Geometry.SmallestDimension(NormalSizeOn(page));
             float sensitivity = Math.Min(gridSize, 7);
             bool tolerateLarge = page.TypedAnswers || page.EffectiveRestrictCreation;
-            foreach (Shape hit in page.HitTestAll(point, 1, Shapes.Undefined, true, true))
+            foreach (Shape hit in page.HitTestAll(point, 1, Shapes.Any, true, true))
             {
                 float hitSize = Geometry.SmallestDimension(hit.Bounds.Size);
                 if (hitSize < sensitivity)
@@ -1040,7 +1033,7 @@ namespace Splash
         {
             rct.Inflate(-(float)0.05, -(float)0.05);
             // hit testing inflates hits by a page-size-dependent delta, so use the sround the proposed location rather than a point, and switch off the extra fudge factor
-            return page.HitTestAll(rct, 1, Shapes.Undefined, false).OfType<ISupportsNumberGrid>().FirstOrDefault();
+            return page.HitTestAll(rct, 1, Shapes.Any, false).OfType<ISupportsNumberGrid>().FirstOrDefault();
         }
         /// <summary>
         /// Get the position of a cell adjacent on 'sz'
@@ -1085,7 +1078,7 @@ namespace Splash
             if (newRect.Bottom < -page.Size.Height + 0.1f)
                 return (VerbResult.Unchanged, null);
             bool protectedLocation = false;
-            if (Globals.Root.User != UserLevels.Full && Globals.Root.CurrentPage.EffectiveRestrictCreation && !page.PointPermitted(Geometry.Centre(newRect), 1))
+            if (Globals.Root.User != Users.Teacher && Globals.Root.CurrentPage.EffectiveRestrictCreation && !page.PointPermitted(Geometry.Centre(newRect), 1))
                 protectedLocation = true;
             if (moveMouse && Globals.Root.CurrentConfig.ReadBoolean("NumberGrid_MouseMove", true) && (!protectedLocation || moveMouseIfProtected))
                 page.NotifyIndirectChange(null, ChangeAffects.MoveMouse | ChangeAffects.ScrollIntoView,
@@ -1195,7 +1188,7 @@ namespace Splash
                 else if (rect.Bottom < -page.Size.Height + 0.1f)
                     return VerbResult.Unchanged;
                 // next clause compresses two concerns about restricted content
-                else if (!(Globals.Root.User == UserLevels.Full || !Globals.Root.CurrentPage.EffectiveRestrictCreation
+                else if (!(Globals.Root.User == Users.Teacher || !Globals.Root.CurrentPage.EffectiveRestrictCreation
                     || page.PointPermitted(new PointF(rect.X + (rect.Width / 2f), rect.Y + (rect.Height / 2f)), 1)))
                     return VerbResult.Unchanged;
                 ISupportsNumberGrid grid = FindExisting(rect, page);
@@ -1294,7 +1287,7 @@ namespace Splash
             if (resources.ViewIsFocal && DrawIsTypingShape && resources.Buffer != InvalidationBuffer.Base)
             {
                 resources.CustomBrush = resources.Graphics.CreateFill(Color.FromArgb(0x50, Color.Yellow));
-                if (this.Status == ShapeStatuses.Operational)
+                if (this.Status == StatusValues.Creating)
                     resources.MainPen = resources.Graphics.CreateStroke(Shape.CurrentHighlightColour, .2f + resources.HIGHLIGHTEXTRAWIDTH);
             }
 
@@ -1528,7 +1521,7 @@ namespace Splash
         public override void Save(DataWriter writer)
         {
             base.Save(writer);
-            writer.Write(Values);
+            writer.Write(Values ?? new int[0]);
             writer.Write(m_OnePrefix);
             if (writer.Version >= 106)
                 writer.WriteByte((byte)m_Intercell);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using InkA;
 using Splash.Functions;
 
 namespace Splash
@@ -135,12 +134,12 @@ namespace Splash
 
         public override string DoubleClickText()
         {
-            return Globals.Root.User == UserClass.Pupil ? null : Strings.Item("NumberLine_Properties");
+            return Globals.Root.User == Users.User ? null : Strings.Item("NumberLine_Properties");
         }
 
         public override void DoDoubleClick(EditableView view, ClickPosition.Sources source)
         {
-            if (Globals.Root.User == UserClass.Pupil)
+            if (Globals.Root.User == Users.User)
                 return;
             Reset();
             Parent.NotifyIndirectChange(this, ChangeAffects.RepaintNeeded);
@@ -220,7 +219,7 @@ namespace Splash
 
         private void SpeakNumber()
         {
-            if (Globals.Root.CurrentConfig.ReadBoolean(nameof(Settings.Use_Speech)))
+            if (Globals.Root.CurrentConfig.ReadBoolean(nameof(Config.Use_Speech), false))
             {
                 float speakValue;
                 if (SpeakDelta)
@@ -261,7 +260,7 @@ namespace Splash
                 }
             if (key == Keys.Space && m_DefinedVertices >= 2)
                 return Choose(new ClickPosition(PointF.Empty, page, fromView.Zoom, Shape.SnapModes.Off, Shape.SnapModes.Off,
-                    fromView));
+                    fromView, ClickPosition.Sources.Keyboard));
             if (ch == '\b')
                 if (m_TypedNumber > 0)
                 {
@@ -297,7 +296,7 @@ namespace Splash
 
         private void PlayIterateSound()
         {
-            if (!Globals.Root.CurrentConfig.ReadBoolean(nameof(Settings.NumberLine_Sound)))
+            if (!Globals.Root.CurrentConfig.ReadBoolean(nameof(Config.NumberLine_Sound), false))
                 return;
             Globals.Root.Sound.Stop();
             Globals.Root.Sound.Stream = Resources.AM.TYPEKEY;

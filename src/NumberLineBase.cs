@@ -2,8 +2,8 @@ using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Drawing;
 using System.Linq;
-using static NumberLine;
-using static Shape;
+using static Splash.NumberLine;
+using static Splash.Shape;
 
 namespace Splash
 {
@@ -543,7 +543,7 @@ namespace Splash
             return (ShowStart, Style);
         }
 
-        internal void NumbersSave(DataWriter writer, bool ShowStart, NumberLineStyle Style)
+        internal void NumbersSave(DataWriter writer, bool ShowStart = false, NumberLineStyle Style = null)
         {
             writer.Write(m_Numbers);
             if (writer.Version < 107)

@@ -126,6 +126,14 @@ namespace Splash
                     return new Scissors();
                 case Shapes.Stack:
                     return new ShapeStack();
+                case Shapes.NumberLine:
+                    return new NumberLine();
+                case Shapes.NumberArcLine:
+                    return new NumberArcLine();
+                case Shapes.NumberArc:
+                    return NumberArcLine.CreateArcObject();
+                case Shapes.NumberGrid:
+                    return new NumberGrid();
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }

@@ -105,6 +105,8 @@ namespace Splash
                     return new frmAxis(axis);
                 case ShapeStack stack:
                     return new frmShapeStack(stack);
+                case NumberLineBase line:
+                    return new frmNumberLine(line);
             }
             throw new ArgumentException("No properties form for " + shape.ShapeCode);
         }

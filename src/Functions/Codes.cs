@@ -223,7 +223,10 @@ namespace Splash.Functions
         EquationDuplicateLine = 1401,
 
         NGEquation=1500,
-        NGEquationFraction=1501
+        NGEquationFraction=1501,
+
+        FindPrevious=1600,
+        NewScene=1601
     };
 
 }
