@@ -324,7 +324,6 @@ namespace Splash
                     CurrentPage.DeleteShape(shape, transaction);
                     break;
             }
-            shape.EditorModified();
             Globals.Root.StoreNewTransaction(transaction);
             ForceUpdateGrabSpots();
             InvalidateAll(InvalidationBuffer.All);

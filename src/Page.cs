@@ -226,7 +226,7 @@ namespace Splash
         public Shape HitTest(PointF point, float zoom, HitTestMode mode, bool treatAsFilled)
         {
             IEnumerable<Shape> order = mode == HitTestMode.StartFront ? Enumerable.Reverse(m_Shapes) : m_Shapes;
-            return order.FirstOrDefault(shape => shape.HitTestDetailed(point, zoom, treatAsFilled));
+            return order.FirstOrDefault(shape => NearBounds(shape, point, zoom) && shape.HitTestDetailed(point, zoom, treatAsFilled));
         }
 
         /// <summary>All the shapes at the point, front first; optionally only those of one kind</summary>
@@ -238,9 +238,17 @@ namespace Splash
                     continue;
                 if (!includeProtected && shape.IsProtected(Shape.ProtectOptions.Protect))
                     continue;
-                if (shape.HitTestDetailed(point, zoom, treatAsFilled))
+                if (NearBounds(shape, point, zoom) && shape.HitTestDetailed(point, zoom, treatAsFilled))
                     yield return shape;
             }
+        }
+
+        /// <summary>True if the point is within (or a few pixels outside) the area of the shape, which must be so before HitTestDetailed is asked</summary>
+        private static bool NearBounds(Shape shape, PointF point, float zoom)
+        {
+            RectangleF bounds = shape.RefreshBounds();
+            bounds.Inflate(4 / zoom, 4 / zoom);
+            return bounds.Contains(point);
         }
 
         /// <summary>The target to which the point being moved or created currently snaps (see HasActiveTarget)</summary>

@@ -90,8 +90,6 @@ namespace Splash
                 document.Changed = true;
             if (transaction.Edited.Any(datum => datum is Config))
                 Globals.Notify(Globals.Notifications.SettingsChanged);
-            foreach (Datum datum in transaction.Edited)
-                (datum as Shape)?.OnConclude(transaction);
             if (autoRefresh)
                 m_Editor?.MainView.InvalidateAll(InvalidationBuffer.All);
             Globals.Notify(Globals.Notifications.VerbApplicabilityChanged);

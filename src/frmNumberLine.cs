@@ -12,22 +12,22 @@ namespace Splash
     internal class frmNumberLine : FormX
     {
         private readonly NumberLineBase m_Line;
-        private readonly CheckBox chkUseNumbers = new CheckBox { Text = "[NumberLine_UseNumbers]", AutoSize = true, Location = new Point(12, 12) };
-        private readonly NumericUpDown nudStart = new NumericUpDown { Minimum = -NumberLine.MAXIMUM, Maximum = NumberLine.MAXIMUM, Location = new Point(200, 40), Width = 100 };
-        private readonly NumericUpDown nudInterval = new NumericUpDown { Minimum = 0.01M, Maximum = NumberLine.MAXIMUM, Location = new Point(200, 70), Width = 100 };
-        private readonly TextBox txtNumbers = new TextBox { Location = new Point(200, 100), Width = 100 };
-        private readonly NumericUpDown nudStep = new NumericUpDown { Minimum = 1, Maximum = 100, Location = new Point(200, 130), Width = 100 };
-        private readonly TextBox txtInitial = new TextBox { Location = new Point(200, 160), Width = 100 };
-        private readonly TextBox txtShowOnly = new TextBox { Location = new Point(200, 190), Width = 180 };
-        private readonly TextBox txtHighlight = new TextBox { Location = new Point(200, 220), Width = 180 };
-        private readonly CheckBox chkDecimals = new CheckBox { Text = "[NumberLine_Decimals]", AutoSize = true, Location = new Point(12, 250) };
-        private readonly CheckBox chkLabelAlternate = new CheckBox { Text = "[NumberLine_LabelAlternate]", AutoSize = true, Location = new Point(12, 276) };
-        private readonly CheckBox chkNoNegative = new CheckBox { Text = "[NumberLine_NoNegative]", AutoSize = true, Location = new Point(12, 302) };
-        private readonly CheckBox chkNoScrolling = new CheckBox { Text = "[NumberLine_NoScrolling]", AutoSize = true, Location = new Point(12, 328) };
-        private readonly CheckBox chkBackwards = new CheckBox { Text = "[NumberLine_Backwards]", AutoSize = true, Location = new Point(12, 354) };
-        private readonly CheckBox chkSpeakDelta = new CheckBox { Text = "[NumberLine_SpeakDelta]", AutoSize = true, Location = new Point(12, 380) };
-        private readonly CheckBox chkShowStart = new CheckBox { Text = "[NumberLine_ShowStart]", AutoSize = true, Location = new Point(12, 406) };
-        private readonly Label lblError = new Label { AutoSize = true, ForeColor = Color.Red, Location = new Point(12, 432) };
+        private readonly CheckBox chkUseNumbers = new CheckBox { Name = "chkUseNumbers", Text = "[NumberLine_UseNumbers]", AutoSize = true, Location = new Point(12, 12) };
+        private readonly NumericUpDown nudStart = new NumericUpDown { Name = "nudStart", Minimum = -NumberLine.MAXIMUM, Maximum = NumberLine.MAXIMUM, Location = new Point(200, 40), Width = 100 };
+        private readonly NumericUpDown nudInterval = new NumericUpDown { Name = "nudInterval", Minimum = 0.01M, Maximum = NumberLine.MAXIMUM, Location = new Point(200, 70), Width = 100 };
+        private readonly TextBox txtNumbers = new TextBox { Name = "txtNumbers", Location = new Point(200, 100), Width = 100 };
+        private readonly NumericUpDown nudStep = new NumericUpDown { Name = "nudStep", Minimum = 1, Maximum = 100, Location = new Point(200, 130), Width = 100 };
+        private readonly TextBox txtInitial = new TextBox { Name = "txtInitial", Location = new Point(200, 160), Width = 100 };
+        private readonly TextBox txtShowOnly = new TextBox { Name = "txtShowOnly", Location = new Point(200, 190), Width = 180 };
+        private readonly TextBox txtHighlight = new TextBox { Name = "txtHighlight", Location = new Point(200, 220), Width = 180 };
+        private readonly CheckBox chkDecimals = new CheckBox { Name = "chkDecimals", Text = "[NumberLine_Decimals]", AutoSize = true, Location = new Point(12, 250) };
+        private readonly CheckBox chkLabelAlternate = new CheckBox { Name = "chkLabelAlternate", Text = "[NumberLine_LabelAlternate]", AutoSize = true, Location = new Point(12, 276) };
+        private readonly CheckBox chkNoNegative = new CheckBox { Name = "chkNoNegative", Text = "[NumberLine_NoNegative]", AutoSize = true, Location = new Point(12, 302) };
+        private readonly CheckBox chkNoScrolling = new CheckBox { Name = "chkNoScrolling", Text = "[NumberLine_NoScrolling]", AutoSize = true, Location = new Point(12, 328) };
+        private readonly CheckBox chkBackwards = new CheckBox { Name = "chkBackwards", Text = "[NumberLine_Backwards]", AutoSize = true, Location = new Point(12, 354) };
+        private readonly CheckBox chkSpeakDelta = new CheckBox { Name = "chkSpeakDelta", Text = "[NumberLine_SpeakDelta]", AutoSize = true, Location = new Point(12, 380) };
+        private readonly CheckBox chkShowStart = new CheckBox { Name = "chkShowStart", Text = "[NumberLine_ShowStart]", AutoSize = true, Location = new Point(12, 406) };
+        private readonly Label lblError = new Label { Name = "lblError", AutoSize = true, ForeColor = Color.Red, Location = new Point(12, 432) };
 
         public frmNumberLine(NumberLineBase line)
         {
