@@ -184,6 +184,7 @@ namespace Splash.Tests
             Assert.Equal(new[] { 50.0, 70, 100 }, arcs.Select(arc => Math.Round(Field<PointF[]>(arc, "Vertices")[1].X)));
             Assert.Equal(new[] { "3 +2 5", " +3 8", " +4 12" }, arcs.Select(arc => string.Join(" ", arc.Text.Fragments.Select(f => f.Text))));
             Assert.Null(Shape.CaretShape);
+            View.Refresh();
         }
 
         [Fact]
@@ -217,6 +218,7 @@ namespace Splash.Tests
             NumberGrid next = Assert.IsType<NumberGrid>(View.OngoingShape);
             Assert.Equal(new RectangleF(30, -170, 10, 10), next.Bounds);
             Assert.False(next.HasContent());
+            View.Refresh();
         }
 
         [Fact]
