@@ -9,7 +9,7 @@ namespace Splash
     /// Shapes grouped together so that they are selected, moved and styled as one.  Ungrouping (Page.Ungroup) puts them
     /// back on the page in its place
     /// </summary>
-    public class Group : Shape, IShapeParent
+    public class Group : Shape, IShapeParent, IGroup
     {
         private List<Shape> m_Contents = new List<Shape>();
 
@@ -28,6 +28,8 @@ namespace Splash
 
         /// <summary>The grouped shapes, back to front</summary>
         public IEnumerable<Shape> Contents => m_Contents;
+
+        List<Shape> IGroup.Contents => m_Contents;
 
         /// <summary>Only what every grouped shape allows (but a group can always be moved, grouped and deleted)</summary>
         public override AllowedActions Allows
@@ -81,7 +83,7 @@ namespace Splash
                 shape.DrawHighlight(gr, scale, coordScale, null);
         }
 
-        public override void AddToFlatList(List<Shape> list, FlatListPurpose purpose)
+        internal override void AddToFlatList(List<Shape> list, FlatListPurpose purpose)
         {
             base.AddToFlatList(list, purpose);
             foreach (Shape shape in m_Contents)

@@ -19,13 +19,13 @@ namespace Splash
         public void Ungroup(Transaction transaction)
         {
             List<Shape> released = new List<Shape>();
-            List<Shape> groups = m_Selected.OfType<Group>().Cast<Shape>().ToList();
+            List<Shape> groups = m_Selected.Where(shape => shape is IGroup).ToList();
             if (groups.Count == 0)
                 return;
             transaction.Edit(this);
-            foreach (Group group in groups)
+            foreach (Shape group in groups)
             {
-                List<Shape> contents = group.Contents.ToList();
+                List<Shape> contents = ((IGroup)group).Contents.ToList();
                 foreach (Shape shape in contents)
                     transaction.Edit(shape);
                 transaction.Delete(group);

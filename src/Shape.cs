@@ -194,7 +194,7 @@ namespace Splash
         }
 
         /// <summary>Discards the cached bounds so that they are recalculated when next needed</summary>
-        protected void DiscardBounds()
+        protected internal void DiscardBounds()
         {
             m_Bounds = RectangleF.Empty;
         }

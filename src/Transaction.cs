@@ -65,12 +65,8 @@ namespace Splash
                 m_Deleted.Add(datum);
         }
 
-        /// <summary>Used when an object is created and removed within this transaction (so nothing needs recording of it)</summary>
-        public void ExpectObjectCreatedAndDestroyed(Datum datum)
-        {
-            m_Created.Remove(datum);
-            m_Deleted.Remove(datum);
-        }
+        /// <summary>True when objects may be created and removed again within this transaction (as when a PDF fragment is split)</summary>
+        public bool ExpectObjectCreatedAndDestroyed;
 
         private static Datum CopyState(Datum datum)
         {

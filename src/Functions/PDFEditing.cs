@@ -4,9 +4,6 @@
  * measurement scale by asking the user for the true length.
  */
 using Splash.PDF;
-using Splash.Display;
-using Splash.Modelling;
-using Splash.Sets;
 using System;
 using System.Linq;
 

@@ -34,7 +34,7 @@ namespace Splash.Functions
             ObjectEdits.RegisterVerbs();
             PageVerbs.RegisterVerbs();
             SelectionVerb.RegisterSelectionVerbs();
-            // PDFEditing.RegisterVerbs() is to be called here once Functions/PDFEditing.cs is in the build (the PDF slice)
+            PDFEditing.RegisterVerbs();
             ShapeVerb.RegisterVerbs();
             Register(Codes.ConfigUser, new ConfigUser());
         }

@@ -67,6 +67,8 @@ namespace Splash.PDF
             return new List<T>(list);
         }
 
+        public static float PositiveRatio(this float a, float b) => Splash.Extensions.PositiveRatio(a, b);
+
         /// <summary>
         /// The value, brought within [minimum, maximum]
         /// </summary>

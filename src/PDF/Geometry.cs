@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
@@ -94,6 +95,55 @@ namespace Splash.PDF
         public static RectangleF RectangleFromPoint(PointF centre, float radius)
         {
             return new RectangleF(centre.X - radius, centre.Y - radius, radius * 2, radius * 2);
+        }
+
+        #region Forwarded to the program's Geometry (for the PDF import, which sees this class first)
+        public static bool ApproxEqual(this PointF A, PointF B) => Splash.Geometry.ApproxEqual(A, B);
+        public static bool ApproxEqual(this PointF A, PointF B, float tolerance) => Math.Abs(A.X - B.X) < tolerance && Math.Abs(A.Y - B.Y) < tolerance;
+        public static float DistanceBetween(PointF A, PointF B) => Splash.Geometry.DistanceBetween(A, B);
+        public static float DirtyDistance(PointF A, PointF B) => Splash.Geometry.DirtyDistance(A, B);
+        public static float VectorAngle(SizeF vector) => Splash.Geometry.VectorAngle(vector);
+        public static float AngleBetween(float start, float end, bool anticlockwise) => Splash.Geometry.AngleBetween(start, end, anticlockwise);
+        public static PointF BottomLeft(RectangleF rectangle) => Splash.Geometry.BottomLeft(rectangle);
+        public static PointF Centre(this RectangleF rectangle) => Splash.Geometry.Centre(rectangle);
+        public static RectangleF UnionRectangles(IEnumerable<RectangleF> rectangles) => Splash.Geometry.UnionRectangles(rectangles);
+        #endregion
+
+        /// <summary>
+        /// True if the point is within the rectangle, or outside it by no more than the tolerance
+        /// </summary>
+        public static bool ContainsApprox(this RectangleF rectangle, PointF point, float tolerance)
+        {
+            return point.X >= rectangle.Left - tolerance && point.X <= rectangle.Right + tolerance && point.Y >= rectangle.Top - tolerance && point.Y <= rectangle.Bottom + tolerance;
+        }
+
+        /// <summary>
+        /// True if the inner rectangle is within the outer one, or outside it by no more than the tolerance
+        /// </summary>
+        public static bool ContainsApprox(RectangleF outer, RectangleF inner, float tolerance)
+        {
+            return ContainsApprox(outer, inner.Location, tolerance) && ContainsApprox(outer, new PointF(inner.Right, inner.Bottom), tolerance);
+        }
+
+        /// <summary>
+        /// The matrix which, applied before space, has the effect of applying transform after it (so that transform,
+        /// given in the coordinates that space maps to, can be made within the coordinates that space maps from)
+        /// </summary>
+        public static Matrix ChangeSpace(Matrix transform, Matrix space)
+        {
+            Matrix result = space.Clone();
+            result.Multiply(transform, MatrixOrder.Append);
+            result.Multiply(space.GetInverse(), MatrixOrder.Append);
+            return result;
+        }
+
+        /// <summary>
+        /// The corners of the rectangle which would be its top left, top right and bottom left if it had positive size,
+        /// as used by Graphics.DrawImage (the rectangle may be given with a negative width or height to mirror it)
+        /// </summary>
+        public static PointF[] GetThreePoints(RectangleF rectangle)
+        {
+            return new[] { rectangle.Location, new PointF(rectangle.X + rectangle.Width, rectangle.Y), new PointF(rectangle.X, rectangle.Y + rectangle.Height) };
         }
 
         public static string ToStringUseful(this Matrix matrix)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Splash.PDF.Utilities;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Collections;
@@ -10,10 +9,7 @@ using System.Linq;
 using Splash.PDF.Fonts;
 using Splash.Functions;
 using Splash.PDF;
-using Splash.Display;
-using Splash.Plugins;
-using Splash.FileSavers;
-using Splash.Functions.FinalisePDF;
+using static Splash.Functions.FinalisePDF;
 using Splash.PDF.Graphics;
 using static Splash.PDF.Processor;
 using static Splash.PDF.Graphics.GfxOperator;

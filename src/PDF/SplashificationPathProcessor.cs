@@ -242,7 +242,7 @@ namespace Splash.PDF
             if (Math.Abs(b.Width - b.Height) < 0.005f)
             {
                 if (b.Width < 3)
-                    return new Marker(b.Centre(), b.Width / 2, Marker.MarkerStyleC.Types.Point);
+                    return new Marker(b.Centre(), b.Width / 2, Marker.MarkerStyleC.Types.SolidCircle);
                 return new Circle(b.Centre(), b.Width / 2);
             }
             return new Ellipse(b);

@@ -5,6 +5,7 @@ using System.Drawing.Text;
 using System.Linq;
 using Splash.PDF.Fonts;
 using Splash.PDF.Graphics;
+using GraphicsState = Splash.PDF.Graphics.GraphicsState;
 
 namespace Splash.PDF
 {
