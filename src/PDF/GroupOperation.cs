@@ -69,6 +69,9 @@ namespace Splash.PDF
             foreach (var s in subgroups)
                 s.CalculateUsedArea();
 
+            if (subgroups.Count == 0)
+                return; // A single object uses all of its bounds.
+
             if (List.Any(op => (op.Operator.Group & GfxOperator.Groups.PathClip) > 0))
                 return; // Don't consider anything unused if we clip.
 

@@ -114,7 +114,6 @@ namespace Splash.PDF
             // Convert open filled path to closed path so the correct set of edges is drawn.
             switch (op.Operator.Code)
             {
-                case GfxOperator.Codes.S_Stroke:
                 case GfxOperator.Codes.f_Fill:
                 case GfxOperator.Codes.B_FillStroke:
                 case GfxOperator.Codes.b_CloseFillStroke:

@@ -57,7 +57,7 @@ namespace Splash.Tests
                     a = (a + c) % 65521;
                     b = (b + a) % 65521;
                 }
-                output.Write(BitConverter.GetBytes((b << 16) | a).Reverse().ToArray(), 0, 4);
+                output.Write(Enumerable.Reverse(BitConverter.GetBytes((b << 16) | a)).ToArray(), 0, 4);
                 return AddStream("/Filter /FlateDecode", output.ToArray());
             }
         }

@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Splash.Functions;
+using Splash.PDF;
+using Xunit;
+
+namespace Splash.Tests
+{
+    [Collection("App")]
+    public class PDFImportTests
+    {
+        private readonly AppFixture m_Fixture;
+        /// <summary>A blue line, the text Hello and an image (at 140,10 to 180,40 in points)</summary>
+        private const string FIRST = "0 0 1 RG 2 w 20 20 m 120 20 l S 0 g BT /F1 12 Tf 20 60 Td (Hello) Tj ET q 40 0 0 30 140 10 cm /Im1 Do Q";
+        private const string SECOND = "1 0 0 rg 10 10 50 30 re f";
+
+        public PDFImportTests(AppFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        private string WriteFile(string name, string password = null, params string[] pages)
+        {
+            // the image follows the catalog, the page tree and the content and dictionary of each page
+            PdfBuilder pdf = PdfBuilder.Pages($"<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> >> /XObject << /Im1 {3 + 2 * pages.Length} 0 R >> >>", pages);
+            pdf.AddStream("/Type /XObject /Subtype /Image /Width 2 /Height 1 /ColorSpace /DeviceRGB /BitsPerComponent 8", "\x00\xff\x00\xff\xff\x00");
+            string file = Path.Combine(m_Fixture.Folder, name);
+            File.WriteAllBytes(file, pdf.Build(password));
+            return file;
+        }
+
+        /// <summary>The document of the whole PDF, made current</summary>
+        private static Document Import(string file)
+        {
+            using (PDFReader reader = PDFImport.OpenFile(file))
+            {
+                Document document = PDFImport.CreateDocument(reader, null);
+                Globals.Root.CurrentDocument = document;
+                return document;
+            }
+        }
+
+        private static T Equivalent<T>(Page page) where T : Shape
+            => page.Shapes.OfType<PDFFragment>().Select(fragment => fragment.SplashEquivalent).OfType<T>().FirstOrDefault();
+
+        [Fact]
+        public void ImportedPagesBecomeEditableShapesWhenFinalised()
+        {
+            Document document = Import(WriteFile("two.pdf", null, FIRST, SECOND));
+            Assert.Equal(2, document.Count);
+            Assert.True(Activities.IsPDFImport);
+            Line line = Equivalent<Line>(document.Page(0));
+            Assert.NotNull(line);
+            Assert.Equal(100 * 0.3528f, Geometry.DistanceBetween(line.Vertices[0], line.Vertices[1]), 1);
+            Assert.NotNull(Equivalent<ImportedImage>(document.Page(0)));
+            Assert.Contains("Hello", Equivalent<TextLine>(document.Page(0)).LabelText);
+            Assert.NotNull(Equivalent<RectangleShape>(document.Page(1)));
+            Assert.False(Verb.Find(Codes.ExportPDF).IsApplicable());
+
+            VerbTestSupport.Perform(Codes.FinalisePDFImport);
+            Assert.False(Activities.IsPDFImport);
+            Page first = document.Page(0);
+            Assert.DoesNotContain(first.Shapes, shape => shape is PDFFragment);
+            Assert.Single(first.Shapes.OfType<Line>());
+            Assert.Single(first.Shapes.OfType<ImageShape>());
+            Assert.Contains(first.Shapes.OfType<TextLine>(), text => text.LabelText.Contains("Hello"));
+
+            string saved = Path.Combine(m_Fixture.Folder, "imported.splash");
+            document.SaveFile(saved);
+            Document opened = Document.FromFile(saved);
+            Assert.Equal(2, opened.Count);
+            Assert.Single(opened.Page(0).Shapes.OfType<Line>());
+            Assert.Single(opened.Page(1).Shapes.OfType<RectangleShape>());
+        }
+
+        [Fact]
+        public void DecomposeSplitsAFragmentIntoItsPieces()
+        {
+            // a filled rectangle and a line across it, drawn within one saved state, come as a single fragment
+            Document document = Import(WriteFile("paths.pdf", null, "q 1 0 0 rg 10 10 100 50 re f 0 0 1 RG 10 10 m 110 60 l S Q"));
+            Page page = document.Page(0);
+            PDFFragment whole = page.Shapes.OfType<PDFFragment>().Single(fragment => fragment.Decomposable);
+            page.SelectOnly(whole);
+            VerbTestSupport.Perform(Codes.DecomposePDFObject);
+            Assert.DoesNotContain(whole, page.Shapes);
+            Assert.Equal(2, page.Shapes.OfType<PDFFragment>().Count());
+            Assert.Single(page.Shapes.OfType<PDFFragment>(), fragment => fragment.SplashEquivalent is RectangleShape);
+            Assert.Single(page.Shapes.OfType<PDFFragment>(), fragment => fragment.SplashEquivalent is Line);
+        }
+
+        [Fact]
+        public void PasswordIsAskedUntilRightOrCancelled()
+        {
+            string file = WriteFile("locked.pdf", "secret", SECOND);
+            // the answers typed in turn (null: Cancel)
+            var answers = new System.Collections.Generic.Queue<string>(new[] { "wrong", "secret", null });
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    frmPDFPassword form = Application.OpenForms.OfType<frmPDFPassword>().FirstOrDefault(f => f.Visible);
+                    if (form == null)
+                        return;
+                    string answer = answers.Dequeue();
+                    form.Controls["txtPassword"].Text = answer ?? "";
+                    ((Button)form.Controls[answer == null ? "btnCancel" : "btnOK"]).PerformClick();
+                };
+                timer.Start();
+                using (PDFReader reader = PDFImport.OpenFile(file))
+                    Assert.Single(reader.Root.LinearPages);
+                Assert.Single(answers);
+                Assert.Null(PDFImport.OpenFile(file));
+                Assert.Empty(answers);
+            }
+        }
+
+        [Fact]
+        public void GridIsGuessedFromTheLinesAndThePageReloads()
+        {
+            // vertical lines every 20 points from 10, horizontal lines every 20 points from 10
+            string lines = "0 G 0.5 w " + string.Join(" ", Enumerable.Range(0, 5).Select(i => $"{10 + i * 20} 10 m {10 + i * 20} 90 l S {10} {10 + i * 20} m 190 {10 + i * 20} l S"));
+            Document document = Import(WriteFile("grid.pdf", null, lines));
+            Page page = document.Page(0);
+            VerbTestSupport.Perform(Codes.GuessPDFGrid);
+            Assert.Equal(20 * 0.35278f, page.Paper.X, 2);
+            Assert.Equal(20 * 0.35278f, page.Paper.Y, 2);
+            Assert.True(page.Paper.HasGrid);
+
+            int shapes = page.Shapes.Count();
+            page.Delete(page.Shapes.First(), null);
+            VerbTestSupport.Perform(Codes.ReloadPDFPage);
+            Assert.Equal(shapes, page.Shapes.Count());
+        }
+    }
+}
