@@ -114,7 +114,6 @@ namespace Splash.PDF
             // Convert open filled path to closed path so the correct set of edges is drawn.
             switch (op.Operator.Code)
             {
-                case GfxOperator.Codes.S_Stroke:
                 case GfxOperator.Codes.f_Fill:
                 case GfxOperator.Codes.B_FillStroke:
                 case GfxOperator.Codes.b_CloseFillStroke:
@@ -242,7 +241,7 @@ namespace Splash.PDF
             if (Math.Abs(b.Width - b.Height) < 0.005f)
             {
                 if (b.Width < 3)
-                    return new Marker(b.Centre(), b.Width / 2, Marker.MarkerStyleC.Types.Point);
+                    return new Marker(b.Centre(), b.Width / 2, Marker.MarkerStyleC.Types.SolidCircle);
                 return new Circle(b.Centre(), b.Width / 2);
             }
             return new Ellipse(b);
