@@ -80,6 +80,8 @@ namespace Splash
                     return new ImageShape();
                 case Shapes.Path:
                     return new PolyPath();
+                case Shapes.Equation:
+                    return new Equations.Equation();
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }

@@ -596,13 +596,13 @@ namespace Splash.Equations
             foreach (var fragment in CustomText.Fragments)
             {
                 var fragmentBounds = fragment.Bounds;
-                transformation.TransformRectangle(ref fragmentBounds);
+                fragmentBounds = transformation.TransformRectangle(fragmentBounds);
                 fragment.Bounds = fragmentBounds;
                 fragmentBounds = fragment.TotalBounds;
-                transformation.TransformRectangle(ref fragmentBounds);
+                fragmentBounds = transformation.TransformRectangle(fragmentBounds);
                 fragment.TotalBounds = fragmentBounds;
             }
-            transformation.TransformRectangle(ref m_Bounds);
+            m_Bounds = transformation.TransformRectangle(m_Bounds);
         }
 
         public override List<GrabSpot> GetGrabSpots(float scale)
@@ -666,7 +666,7 @@ namespace Splash.Equations
                     Text.DrawTextSelection(gr, resources);
 
                 if (Text?.Fragments != null)
-                foreach (var fragment in Text.Fragments)
+                foreach (var fragment in CustomText.Fragments)
                 {
                     fragment.DrawText(gr, resources);
                 }

@@ -118,9 +118,9 @@ namespace Splash.Equations
         {
             switch (parameter)
             {
-                case Functions.Parameters.TextVerticalAlignment:
+                case Parameters.TextVerticalAlignment:
                     return;
-                case Functions.Parameters.FontSize:
+                case Parameters.FontSize:
                     ReleaseDraw();
                     if (InCode) LoseCode();
                     break;
@@ -131,7 +131,7 @@ namespace Splash.Equations
         {
             switch (parameter)
             {
-                case Functions.Parameters.TextVerticalAlignment:
+                case Parameters.TextVerticalAlignment:
                     return null;
             }
             return base.StyleObjectForParameter(parameter, applyingDefault);
@@ -142,7 +142,7 @@ namespace Splash.Equations
         #region Initialisation and verb handlers
         public override VerbResult Start(ClickPosition position)
         {
-            var eqn = (Equation)position.Page.HitTestAll(position.Exact, position.Zoom, Shapes.Equation).FirstOrDefault();
+            var eqn = (Equation)position.Page.HitTestAll(position.Exact, position.Zoom, Shapes.Equation, false, false).FirstOrDefault();
             if (eqn != null)
             {
                 eqn.CaretGain();
@@ -175,10 +175,10 @@ namespace Splash.Equations
         public override VerbResult Cancel(ClickPosition position) { return CompleteRetrospective(); }
         public override VerbResult Choose(ClickPosition position)
         {
-            if (m_FromNumbers && !Bounds.Contains(position.Exact) && Globals.ParameterValue(Parameters.Tool) == (int)Tools.WriteEquation)
+            if (m_FromNumbers && !Bounds.Contains(position.Exact) && Globals.ParameterValue(Parameters.Tool) == (int)Shapes.Equation)
             {
-                Globals.Root.PerformAction(Codes.Complete, ClickPosition.Sources.Irrelevant);
-                Globals.Root.PerformAction(Codes.Choose, ClickPosition.Sources.Irrelevant);
+                Globals.Root.PerformAction(Verb.Find(Codes.Complete), ClickPosition.Sources.Irrelevant);
+                Globals.Root.PerformAction(Verb.Find(Codes.Choose), ClickPosition.Sources.Irrelevant);
                 return VerbResult.Unchanged;
             }
             return base.ClickExisting(position);

@@ -30,8 +30,8 @@ namespace Splash.Functions
         /// <summary>
         /// Carries out the action. 
         /// </summary>
-        public override void Trigger(ClickPosition.Sources source, Frames.EditableView pnlView,
-            UndoRedo.Transaction transaction)
+        public override void Trigger(ClickPosition.Sources source, EditableView pnlView,
+            Transaction transaction)
         {
             // NOTE: the only time this action is likely to be triggered is via the symbol selector
             // panel, or the Unicode input dialog - so this won't be
@@ -41,7 +41,7 @@ namespace Splash.Functions
             // The equation is registered with a fresh transaction before DoAction changes it; if
             // DoAction returns anything but Continuing, this transaction is dropped and nothing is
             // stored for undo.
-            UndoRedo.Transaction transaction2 = new UndoRedo.Transaction();
+            Transaction transaction2 = new Transaction();
             transaction2.Edit(Shape.CaretShape);
 
             // The execution of this verb will trigger updating of the transaction.
