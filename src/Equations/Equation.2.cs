@@ -80,6 +80,8 @@ namespace Splash.Equations
 					}
 				}
 			}
+			catch (Exception ex) when (ex is IOException || ex is KeyNotFoundException)
+			{ } // the codes file is absent
 			catch (Exception ex)
 			{
 				PlatformUtilities.LogSubError(ex, false, false, false, false);

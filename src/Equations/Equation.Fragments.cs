@@ -580,15 +580,15 @@ namespace Splash.Equations
 			/// moves to a new part before this (so the location is at the start of this); otherwise the text after the location moves
 			/// to a new part after this (so the location is at the end of this).  The other location is adjusted if it is within this
 			/// </summary>
-			public virtual void PrepareForInsertion(TextLocation location, TextLocation other = null, bool splitLeft = true)
+			public virtual void PrepareForInsertion(TextLocation location, TextLocation other = default, bool splitLeft = true)
 			{
-				if (splitLeft && location.CharacterOffset >= 1 && other != null && Children[0] != null)
+				if (splitLeft && location.CharacterOffset >= 1 && other.IsValid && Children[0] != null)
 				{
 					// the selection starts after this, so it starts at the continuation
 					Equation.SetLocationIndex(Children[0], 0, location);
 					Children[0].PrepareForInsertion(Equation.FindLocation(location.Purpose), other, true);
 				}
-				else if (!splitLeft && location.CharacterOffset == 0 && other != null)
+				else if (!splitLeft && location.CharacterOffset == 0 && other.IsValid)
 				{
 					// the selection ends before this: put an empty part in front for it to end at
 					var empty = new LinearFragment(Parent, Equation);
@@ -614,8 +614,8 @@ namespace Splash.Equations
 			}
 
 			/// <summary>
-			/// The child to keep if this is deleted from within the child given (0 to keep nothing but the continuation); -1 if this
-			/// cannot be deleted.  This is deleted only if nothing else in it would be lost
+			/// The child to keep in place of this if this is deleted from within the child given (0 to keep nothing but the continuation);
+			/// -1 if this cannot be deleted, which is when any other child has content
 			/// </summary>
 			public virtual int IsDeleteableStructural(int fromIndex)
 			{
@@ -784,16 +784,16 @@ namespace Splash.Equations
 				return VerbResult.Continuing;
 			}
 
-			public override void PrepareForInsertion(TextLocation location, TextLocation other = null, bool splitLeft = true)
+			public override void PrepareForInsertion(TextLocation location, TextLocation other = default, bool splitLeft = true)
 			{
 				int offset = location.CharacterOffset;
-				if (splitLeft && (offset > 0 && offset < Text.Length || offset > 0 && offset == Text.Length && other != null))
+				if (splitLeft && (offset > 0 && offset < Text.Length || offset > 0 && offset == Text.Length && other.IsValid))
 				{
 					var before = new LinearFragment(Parent, Equation, m_GlyphType) { Text = Text.Substring(0, offset) };
 					Equation.InsertFragment(before, this);
 					Text = Text.Substring(offset);
 					Equation.SetLocationIndex(this, 0, location);
-					if (other != null && other.Fragment == this)
+					if (other.Fragment == this)
 						Equation.SetLocationIndex(this, other.CharacterOffset - offset, other);
 				}
 				else if (!splitLeft && offset < Text.Length)
@@ -830,7 +830,7 @@ namespace Splash.Equations
 			private void FixLocationOnJoin(TextLocation.Purposes purpose, LinearFragment next)
 			{
 				TextLocation location = Equation.FindLocation(purpose);
-				if (location != null && location.IsValid && location.Fragment == next)
+				if (location.IsValid && location.Fragment == next)
 					Equation.SetLocationIndex(this, Text.Length + location.CharacterOffset, location);
 			}
 

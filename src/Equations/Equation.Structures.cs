@@ -240,13 +240,13 @@ namespace Splash.Equations
 			protected override SizeF MeasureSelf(Canvas gr)
 			{
 				RectangleF contents = Children[CONTENTS]?.TotalBounds ?? RectangleF.Empty;
-				return new SizeF(SignWidth + contents.Width + GAP / 2, contents.Height + GAP);
+				return new SizeF(SignWidth + contents.Width + GAP, contents.Height + GAP);
 			}
 
 			protected override void PlaceChildren()
 			{
 				if (Children[CONTENTS] != null)
-					Children[CONTENTS].TotalBounds.Location = new PointF(Bounds.X + SignWidth, Bounds.Y + GAP);
+					Children[CONTENTS].TotalBounds.Location = new PointF(Bounds.X + SignWidth + GAP / 2, Bounds.Y + GAP);
 				PlaceSimpleContinuation();
 			}
 
@@ -628,6 +628,12 @@ namespace Splash.Equations
 					column++;
 				}
 				return CellIndex(direction == Direction.Down ? 0 : m_Rows - 1, column);
+			}
+
+			/// <summary>The matrix is deleted only when every cell is empty</summary>
+			public override int IsDeleteableStructural(int fromIndex)
+			{
+				return IsEmpty ? 0 : -1;
 			}
 
 			/// <summary>Adds or removes a row or column beside, or at, the cell holding the caret</summary>

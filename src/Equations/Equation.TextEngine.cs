@@ -20,7 +20,7 @@ namespace Splash.Equations
 				case TextLocation.Purposes.SelectionRange1:
 					return SelectionRange[1];
 			}
-			return null;
+			return default;
 		}
 
 		/// <summary>
@@ -106,7 +106,6 @@ namespace Splash.Equations
 					if (continuation != null)
 						continuation.Parent = null;
 				}
-				fragment.Parent = null;
 				Reindex();
 			}
 
@@ -119,7 +118,6 @@ namespace Splash.Equations
 					m_Root = replacement;
 				else
 					parent.Children[parent.IndexOf(old, true)] = replacement;
-				old.Parent = null;
 				Reindex();
 			}
 			#endregion

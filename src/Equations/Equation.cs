@@ -764,8 +764,12 @@ namespace Splash.Equations
                     string.Equals(x.Name, "Cambria Math", StringComparison.InvariantCultureIgnoreCase));
                 if (m_Glyph == null)
                 {
-                    var cambria = Splash.Licence.Encryption.GetEncryptedFile("glyph");
-                    m_Glyph = FontFromBytes(cambria);
+                    try
+                    {
+                        var cambria = Splash.Licence.Encryption.GetEncryptedFile("glyph");
+                        m_Glyph = FontFromBytes(cambria);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is KeyNotFoundException) { m_Glyph = FontFamily.GenericSerif; }
                 }
             }
         }

@@ -301,6 +301,7 @@ namespace Splash.Equations
         public static void GlobalVerb(Codes code, Transaction transaction)
         {
             if (CaretShape?.ShapeCode != Shape.Shapes.Equation) return;
+            transaction.Edit(CaretShape);
             ((Equation)CaretShape).DoGlobalVerb(code, transaction);
         }
 
