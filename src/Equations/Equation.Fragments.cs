@@ -328,6 +328,13 @@ namespace Splash.Equations
 				return (Bounds.Height / 2 + RelativePosition.Y, float.NaN);
 			}
 
+			/// <summary>The alignment reference of the child, measured from the same origin as the reference of this</summary>
+			protected (float centreReference, float baselineReference) ChildReference(int index)
+			{
+				var reference = Children[index].VerticalAlignmentReference();
+				return (reference.centreReference + Children[index].TotalBounds.Y, reference.baselineReference + Children[index].TotalBounds.Y);
+			}
+
 			/// <summary>Measures this and everything below it, leaving Bounds and the children's TotalBounds relative to TotalBounds</summary>
 			internal void Measure(Canvas gr)
 			{
@@ -518,8 +525,8 @@ namespace Splash.Equations
 					if (Parent != null)
 						return Parent.NavigateOut(direction, this, location, wantTextStep);
 				}
-				// moving out of the top level row
-				if (direction == Direction.Up || direction == Direction.Down)
+				// the caret moving out of the top level row goes to the equation above or below
+				if ((direction == Direction.Up || direction == Direction.Down) && location.Purpose == TextLocation.Purposes.Caret)
 				{
 					Equation other = Equation.FindPreviousEquation(direction == Direction.Up ? -1 : 1);
 					if (other != null)
@@ -686,7 +693,7 @@ namespace Splash.Equations
 				return "\"" + Text + "\" " + m_GlyphType;
 			}
 
-			/// <summary>True if nothing at all is in the row which this begins, within another part (where a blank space is shown)</summary>
+			/// <summary>True if nothing at all is in the row which this begins, within another part (where a blank space is left, marked while editing)</summary>
 			private bool IsEmptySlot => Text.Length == 0 && Children[0] == null && Parent != null && Parent.Children[0] != this;
 
 			protected override SizeF MeasureSelf(Canvas gr)
@@ -841,7 +848,7 @@ namespace Splash.Equations
 
 			public override void Draw(Canvas gr, DrawResources resources)
 			{
-				if (!IsEmptySlot || resources.TextBrush == null)
+				if (!IsEmptySlot || resources.TextBrush == null || !Equation.HasCaret)
 					return;
 				using (Stroke stroke = gr.CreateStroke(Color.Gray, 0.2f))
 				{

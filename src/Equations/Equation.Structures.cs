@@ -252,11 +252,7 @@ namespace Splash.Equations
 
 			public override (float centreReference, float baselineReference) VerticalAlignmentReference()
 			{
-				if (Children[CONTENTS] == null)
-					return base.VerticalAlignmentReference();
-				var reference = Children[CONTENTS].VerticalAlignmentReference();
-				float offset = Children[CONTENTS].TotalBounds.Y;
-				return (reference.centreReference + offset, reference.baselineReference + offset);
+				return Children[CONTENTS] == null ? base.VerticalAlignmentReference() : ChildReference(CONTENTS);
 			}
 
 			public override void Draw(Canvas gr, DrawResources resources)
@@ -495,11 +491,7 @@ namespace Splash.Equations
 
 			public override (float centreReference, float baselineReference) VerticalAlignmentReference()
 			{
-				if (Children[CONTENTS] == null)
-					return base.VerticalAlignmentReference();
-				var reference = Children[CONTENTS].VerticalAlignmentReference();
-				float offset = Children[CONTENTS].TotalBounds.Y;
-				return (reference.centreReference + offset, reference.baselineReference + offset);
+				return Children[CONTENTS] == null ? base.VerticalAlignmentReference() : ChildReference(CONTENTS);
 			}
 
 			public override void Draw(Canvas gr, DrawResources resources)
