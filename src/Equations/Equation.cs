@@ -419,7 +419,7 @@ namespace Splash.Equations
                 if (!surroundsCommon[0] && !surroundsCommon[1])
                 {
                     SelectionRange[0] = new TextLocation(commonAncestry, 0, this);
-                    SelectionRange[1] = new TextLocation(commonAncestry, commonAncestry.Text.Length, this);
+                    SelectionRange[1] = commonAncestry.GetTrailingLocation();
                 }
                 else if (surroundsCommon[0] && surroundsCommon[1])
                 {
@@ -448,7 +448,7 @@ namespace Splash.Equations
                         selectionCharacter = SelectionLocation.CharacterOffset;
                     
                     // ensures offset is in scope for new fragment
-                    selectionCharacter = Math.Max(Math.Min(commonAncestry.Text.Length - 1, selectionCharacter), 0);
+                    selectionCharacter = Math.Max(Math.Min(commonAncestry.Text.Length, selectionCharacter), 0);
                     SelectionRange[0] = new TextLocation(commonAncestry, selectionCharacter, this);
 
                     if (surroundsCommon[0])

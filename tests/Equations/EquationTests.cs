@@ -179,6 +179,15 @@ namespace Splash.Tests
             Key(Keys.Left | Keys.Shift, 3);
             Type("w");
             Assert.Equal("0: \"xw\" Standard parent=- children=-", Describe(equation));
+            // a selection from the end of some text takes none of that text
+            Verb(Codes.EquationRoot);
+            Type("1");
+            Key(Keys.Right);
+            Key(Keys.Home);
+            Key(Keys.Right, 2);
+            Key(Keys.Right | Keys.Shift, 2);
+            Type("v");
+            Assert.Equal("0: \"xwv\" Standard parent=- children=-", Describe(equation));
             // an empty denominator cannot be deleted while the numerator has something in it
             Verb(Codes.EquationDivide);
             Type("1");
