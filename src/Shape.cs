@@ -134,6 +134,8 @@ namespace Splash
                     return NumberArcLine.CreateArcObject();
                 case Shapes.NumberGrid:
                     return new NumberGrid();
+                case Shapes.Equation:
+                    return new Equations.Equation();
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }

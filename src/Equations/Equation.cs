@@ -419,7 +419,7 @@ namespace Splash.Equations
                 if (!surroundsCommon[0] && !surroundsCommon[1])
                 {
                     SelectionRange[0] = new TextLocation(commonAncestry, 0, this);
-                    SelectionRange[1] = new TextLocation(commonAncestry, commonAncestry.Text.Length, this);
+                    SelectionRange[1] = commonAncestry.GetTrailingLocation();
                 }
                 else if (surroundsCommon[0] && surroundsCommon[1])
                 {
@@ -448,7 +448,7 @@ namespace Splash.Equations
                         selectionCharacter = SelectionLocation.CharacterOffset;
                     
                     // ensures offset is in scope for new fragment
-                    selectionCharacter = Math.Max(Math.Min(commonAncestry.Text.Length - 1, selectionCharacter), 0);
+                    selectionCharacter = Math.Max(Math.Min(commonAncestry.Text.Length, selectionCharacter), 0);
                     SelectionRange[0] = new TextLocation(commonAncestry, selectionCharacter, this);
 
                     if (surroundsCommon[0])
@@ -596,13 +596,13 @@ namespace Splash.Equations
             foreach (var fragment in CustomText.Fragments)
             {
                 var fragmentBounds = fragment.Bounds;
-                transformation.TransformRectangle(ref fragmentBounds);
+                fragmentBounds = transformation.TransformRectangle(fragmentBounds);
                 fragment.Bounds = fragmentBounds;
                 fragmentBounds = fragment.TotalBounds;
-                transformation.TransformRectangle(ref fragmentBounds);
+                fragmentBounds = transformation.TransformRectangle(fragmentBounds);
                 fragment.TotalBounds = fragmentBounds;
             }
-            transformation.TransformRectangle(ref m_Bounds);
+            m_Bounds = transformation.TransformRectangle(m_Bounds);
         }
 
         public override List<GrabSpot> GetGrabSpots(float scale)
@@ -666,7 +666,7 @@ namespace Splash.Equations
                     Text.DrawTextSelection(gr, resources);
 
                 if (Text?.Fragments != null)
-                foreach (var fragment in Text.Fragments)
+                foreach (var fragment in CustomText.Fragments)
                 {
                     fragment.DrawText(gr, resources);
                 }
@@ -764,8 +764,12 @@ namespace Splash.Equations
                     string.Equals(x.Name, "Cambria Math", StringComparison.InvariantCultureIgnoreCase));
                 if (m_Glyph == null)
                 {
-                    var cambria = Splash.Licence.Encryption.GetEncryptedFile("glyph");
-                    m_Glyph = FontFromBytes(cambria);
+                    try
+                    {
+                        var cambria = Splash.Licence.Encryption.GetEncryptedFile("glyph");
+                        m_Glyph = FontFromBytes(cambria);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is KeyNotFoundException) { m_Glyph = FontFamily.GenericSerif; }
                 }
             }
         }
