@@ -105,6 +105,7 @@ namespace Splash
             ContentAdd(shape);
             if (shape.Status == Shape.StatusValues.Unused || shape.Status == Shape.StatusValues.Creating)
                 shape.Status = Shape.StatusValues.Complete;
+            UpdateIntersectionsWith(shape, true);
             NotifyIndirectChange(shape, Shape.ChangeAffects.RepaintNeeded | Shape.ChangeAffects.Bounds);
         }
 
@@ -225,7 +226,7 @@ namespace Splash
         public Shape HitTest(PointF point, float zoom, HitTestMode mode, bool treatAsFilled)
         {
             IEnumerable<Shape> order = mode == HitTestMode.StartFront ? Enumerable.Reverse(m_Shapes) : m_Shapes;
-            return order.FirstOrDefault(shape => shape.HitTestDetailed(point, zoom, treatAsFilled));
+            return order.FirstOrDefault(shape => NearBounds(shape, point, zoom) && shape.HitTestDetailed(point, zoom, treatAsFilled));
         }
 
         /// <summary>All the shapes at the point, front first; optionally only those of one kind</summary>
@@ -237,9 +238,17 @@ namespace Splash
                     continue;
                 if (!includeProtected && shape.IsProtected(Shape.ProtectOptions.Protect))
                     continue;
-                if (shape.HitTestDetailed(point, zoom, treatAsFilled))
+                if (NearBounds(shape, point, zoom) && shape.HitTestDetailed(point, zoom, treatAsFilled))
                     yield return shape;
             }
+        }
+
+        /// <summary>True if the point is within (or a few pixels outside) the area of the shape, which must be so before HitTestDetailed is asked</summary>
+        private static bool NearBounds(Shape shape, PointF point, float zoom)
+        {
+            RectangleF bounds = shape.RefreshBounds();
+            bounds.Inflate(4 / zoom, 4 / zoom);
+            return bounds.Contains(point);
         }
 
         /// <summary>The target to which the point being moved or created currently snaps (see HasActiveTarget)</summary>
@@ -301,6 +310,7 @@ namespace Splash
             if (BackgroundImage != null)
                 gr.DrawImage(BackgroundImage.Image, Bounds);
             Paper.Draw(gr, this, scale);
+            DrawPixels(gr);
         }
 
         /// <summary>Draws the shapes which may always be edited (in a page with restricted creation)</summary>
@@ -315,7 +325,9 @@ namespace Splash
                     continue;
                 if (Globals.Root.Protect && Globals.Root.User != Users.Teacher && (shape.Protect & Shape.ProtectOptions.Visibility) != 0)
                     continue;
-                shape.Draw(gr, scale, coordScale, view, buffer);
+                if (omitMeasures && Shape.GetClass(shape.ShapeCode) == Shape.Classes.Measure)
+                    continue;
+                shape.Draw(gr, scale, coordScale, view, buffer, shape == m_FadeShape ? FADEALPHA : 255, shape == m_FadeShape ? FADEALPHA : 255);
             }
         }
 
@@ -342,6 +354,7 @@ namespace Splash
                 shape.Parent = this;
             m_BackgroundImageID = reader.ReadGuid();
             RestrictCreation = reader.ReadBoolean();
+            m_Pixels = (Bitmap)reader.ReadOptionalMemoryImage()?.GetNetImage(true);
         }
 
         private Guid m_BackgroundImageID;
@@ -356,6 +369,7 @@ namespace Splash
             writer.WriteDatumList(m_Shapes);
             writer.Write(BackgroundImage?.ID ?? Guid.Empty);
             writer.Write(RestrictCreation);
+            writer.WriteOptionalMemoryImage(m_Pixels == null ? null : new MemoryImage(m_Pixels));
         }
 
         public override void UpdateReferencesObjectsCreated(Document document, DataReader reader)
@@ -391,6 +405,7 @@ namespace Splash
             BackgroundColour = page.BackgroundColour;
             BackgroundImage = page.BackgroundImage;
             RestrictCreation = page.RestrictCreation;
+            m_Pixels = page.m_Pixels;
             Paper = (Paper)page.Paper.Clone(Mapping.Ignore);
             Paper.ID = page.Paper.ID;
             if (depth >= CopyDepth.Shapes && depth != CopyDepth.Undo)

@@ -90,8 +90,6 @@ namespace Splash
                 document.Changed = true;
             if (transaction.Edited.Any(datum => datum is Config))
                 Globals.Notify(Globals.Notifications.SettingsChanged);
-            foreach (Datum datum in transaction.Edited)
-                (datum as Shape)?.OnConclude(transaction);
             if (autoRefresh)
                 m_Editor?.MainView.InvalidateAll(InvalidationBuffer.All);
             Globals.Notify(Globals.Notifications.VerbApplicabilityChanged);
@@ -99,6 +97,15 @@ namespace Splash
 
         protected override FormX CreateShapeProperties(Shape shape, Transaction transaction)
         {
+            switch (shape)
+            {
+                case Axis axis:
+                    return new frmAxis(axis);
+                case ShapeStack stack:
+                    return new frmShapeStack(stack);
+                case NumberLineBase line:
+                    return new frmNumberLine(line);
+            }
             throw new ArgumentException("No properties form for " + shape.ShapeCode);
         }
 
