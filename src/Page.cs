@@ -341,6 +341,7 @@ namespace Splash
             foreach (Shape shape in m_Shapes)
                 shape.Parent = this;
             m_BackgroundImageID = reader.ReadGuid();
+            TypedAnswers = reader.ReadBoolean();
         }
 
         private Guid m_BackgroundImageID;
@@ -354,6 +355,7 @@ namespace Splash
             writer.Write(Paper);
             writer.WriteDatumList(m_Shapes);
             writer.Write(BackgroundImage?.ID ?? Guid.Empty);
+            writer.Write(TypedAnswers);
         }
 
         public override void UpdateReferencesObjectsCreated(Document document, DataReader reader)
@@ -388,6 +390,7 @@ namespace Splash
             SetSize(page.PhysicalSize, page.Margin);
             BackgroundColour = page.BackgroundColour;
             BackgroundImage = page.BackgroundImage;
+            TypedAnswers = page.TypedAnswers;
             Paper = (Paper)page.Paper.Clone(Mapping.Ignore);
             Paper.ID = page.Paper.ID;
             if (depth >= CopyDepth.Shapes && depth != CopyDepth.Undo)

@@ -357,13 +357,13 @@ namespace Splash
 		public static Profile CurrentUserProfile { get { return Profiles[UserIndex]; } }
 
 		/// <summary>
-		/// Returns null when a profile with the localised standard name already exists. Otherwise
+		/// Returns null when a profile with the name (by default the localised standard name) already exists. Otherwise
 		/// it loads the template, gives it a new GUID so its file name is unique, and sets
 		/// SpecialFileName to null so files are named by that ID.
 		/// </summary>
-		public static Profile CreateDefaultUser(StandardProfile standard)
+		public static Profile CreateDefaultUser(StandardProfile standard, string name = null)
 		{
-			var name = StandardName(standard);
+			name = name ?? StandardName(standard);
 			if (FindByName(name) != null)
 			{
 				PlatformUtilities.LogSubError("Trying to create default user, but the user already exists: " + name);

@@ -82,6 +82,8 @@ namespace Splash
                     return new StartUserFile(reader, parent);
                 case Types.ResourceFolder:
                     return new StartResourceFolder(reader, parent);
+                case Types.Resource:
+                    return new StartResource(reader, parent);
                 default:
                     throw new InvalidDataException("Unknown start item type: " + type);
             }
@@ -220,7 +222,7 @@ namespace Splash
     /// <summary>
     /// A folder of the resources supplied in packages, for one age (see the licence products)
     /// </summary>
-    public class StartResourceFolder : StartPage
+    public partial class StartResourceFolder : StartPage
     {
         public readonly string ResourcePath;
         public readonly bool Editable;

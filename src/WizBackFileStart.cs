@@ -5,9 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
-using FSO;
-using Gnostice.Documents;
-using Utils;
 
 namespace Splash {
 

@@ -5,7 +5,7 @@ namespace Splash
     /// <summary>
     /// Chooses the user of the program; also provides the pictures of the users
     /// </summary>
-    internal class frmUsers : FormX
+    internal partial class frmUsers : FormX
     {
         /// <summary>The picture shown for a pupil whose profile has none, by the age of the profile</summary>
         public static Image GetDefaultUserImage(Profile.StandardProfile standard)

@@ -8,11 +8,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using Splash.Display;
-using Splash.Doc;
-using static Splash.Doc.Document;
-using static Splash.Properties.Resources;
-using static Splash.ResourceStrings;
+using static Splash.Document;
+using Resources;
+using static Splash.Strings;
 
 namespace Splash
 {

@@ -9,10 +9,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using Splash.Display;
-using Splash.Doc;
-using static Splash.Properties.Resources;
-using static Splash.ResourceStrings;
+using Resources;
+using static Splash.Strings;
 
 namespace Splash
 {

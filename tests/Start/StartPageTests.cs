@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+using Splash.Functions;
+using Xunit;
+
+namespace Splash.Tests
+{
+    [Collection("App")]
+    public class StartPageTests
+    {
+        private readonly AppFixture m_Fixture;
+
+        public StartPageTests(AppFixture fixture)
+        {
+            m_Fixture = fixture;
+            Globals.Root.User = Users.User;
+            VerbTestSupport.NewDocument();
+        }
+
+        /// <summary>
+        /// Runs show, which opens a modal form of the type given; answer then fills it through its controls.  The form is closed
+        /// afterwards if answer left it open, and anything answer throws is thrown here
+        /// </summary>
+        internal static void Answering<TForm>(System.Action show, Action<TForm> answer) where TForm : Form
+        {
+            Exception failure = null;
+            bool answered = false;
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    TForm form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
+                    if (form == null)
+                        return;
+                    timer.Stop();
+                    answered = true;
+                    try
+                    {
+                        answer(form);
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ex;
+                    }
+                    if (!form.IsDisposed && form.Visible)
+                        form.Close();
+                };
+                timer.Start();
+                show();
+            }
+            if (failure != null)
+                ExceptionDispatchInfo.Capture(failure).Throw();
+            Assert.True(answered, typeof(TForm).Name + " was not shown");
+        }
+
+        private static StartItem[] Items(frmStart form) => form.lstItems.Items.Cast<ListViewItem>().Select(item => (StartItem)item.Tag).ToArray();
+
+        [Fact]
+        public void StartPageShowsTheActivitiesOfTheUsersAgeAndOpensAFile()
+        {
+            string file = Path.Combine(m_Fixture.Folder, "menu.splash");
+            new Document(false) { Name = "In the menu" }.SaveFile(file);
+            Profile profile = Profile.CurrentUserProfile;
+            StartItem[] shown = null;
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                shown = Items(form);
+                StartUserFile item = new StartUserFile(file, form.Current, null);
+                form.Current.Items.Add(item);
+                form.OpenItem(item);
+            });
+
+            Assert.Equal(StartRoot.GetStandardActivities(profile.BasisProfile), shown.OfType<StartActivity>().Select(activity => activity.ActivityID));
+            Assert.Equal(Profile.AgeFromStandard(profile.BasisProfile), shown.OfType<StartResourceFolder>().Single().Age);
+            Assert.Equal(file, Globals.Root.CurrentDocument.Filename);
+            Assert.Equal("In the menu", Globals.Root.CurrentDocument.Name);
+            Assert.Equal(file, profile.DisplayedRecentFiles.Last());
+        }
+
+        [Fact]
+        public void CustomFolderIsMadeAndSaved()
+        {
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                form.txtFolder.Text = "Homework";
+                form.btnNewFolder.PerformClick();
+                // a folder holds no resources, so none can be added below the resources
+                form.ShowPage(form.Current.Items.OfType<StartResourceFolder>().First());
+                form.txtFolder.Text = "Not here";
+                Assert.False(form.btnNewFolder.Enabled);
+            });
+
+            Profile saved = Profile.FromProfileFile(Profile.CurrentUserProfile.MainFilePath);
+            StartCustomFolder folder = saved.Start.Items.OfType<StartCustomFolder>().Single(item => item.Text == "Homework");
+            Assert.Same(saved.Start, folder.Parent);
+            Assert.NotNull(Profile.CurrentUserProfile.FindStartItemFromPath(Strings.Item("App") + Path.DirectorySeparatorChar + "Homework", true));
+        }
+
+        [Fact]
+        public void SecondUserIsCreatedSelectedAndDeleted()
+        {
+            int users = Profile.Profiles.Count;
+            Answering<frmUsers>(() => frmUsers.Display(), form =>
+            {
+                form.txtName.Text = "Sam";
+                form.cmbAge.SelectedIndex = 1;
+                form.btnAdd.PerformClick();
+                form.DialogResult = DialogResult.OK;
+            });
+            Profile sam = Profile.CurrentUserProfile;
+            Assert.Equal("Sam", sam.Name);
+            Assert.Equal(Profile.StandardProfile.Junior, sam.BasisProfile);
+            Assert.Same(sam.Config, Config.UserUser);
+            Assert.True(File.Exists(sam.MainFilePath));
+
+            Answering<frmUsers>(() => frmUsers.Display(), form =>
+            {
+                form.lstUsers.Items[Profile.Profiles.IndexOf(sam)].Selected = true;
+                form.btnDelete.PerformClick();
+                form.DialogResult = DialogResult.OK;
+            });
+            Assert.Equal(users, Profile.Profiles.Count);
+            Assert.Null(Profile.FindByName("Sam"));
+            Assert.False(File.Exists(sam.MainFilePath));
+            Assert.NotSame(sam, Profile.CurrentUserProfile);
+        }
+
+        [Fact]
+        public void TeacherModeSwitches()
+        {
+            Answering<frmUsers>(() => frmUsers.Display(), form =>
+            {
+                form.lstUsers.Items[form.lstUsers.Items.Count - 1].Selected = true;
+                form.DialogResult = DialogResult.OK;
+            });
+            Assert.Equal(Users.Teacher, Globals.Root.User);
+            Assert.False(Verb.Find(Codes.UserTeacher).IsApplicable());
+
+            VerbTestSupport.Perform(Codes.UserUser);
+            Assert.Equal(Users.User, Globals.Root.User);
+            Assert.False(Verb.Find(Codes.UserUser).IsApplicable());
+        }
+    }
+}
