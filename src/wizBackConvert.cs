@@ -40,6 +40,7 @@ namespace Splash
             m_Running = m_State.Conversion?.IsCompleted == false;
             m_State.CanContinue = !m_Running;
             prgPages.Maximum = Math.Max(1, m_State.Pages);
+            tmrProgress.Enabled = true;
         }
 
         /// <summary>Watches the conversion while the page is visible</summary>
