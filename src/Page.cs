@@ -355,6 +355,7 @@ namespace Splash
             m_BackgroundImageID = reader.ReadGuid();
             RestrictCreation = reader.ReadBoolean();
             m_Pixels = (Bitmap)reader.ReadOptionalMemoryImage()?.GetNetImage(true);
+            TypedAnswers = reader.ReadBoolean();
         }
 
         private Guid m_BackgroundImageID;
@@ -370,6 +371,7 @@ namespace Splash
             writer.Write(BackgroundImage?.ID ?? Guid.Empty);
             writer.Write(RestrictCreation);
             writer.WriteOptionalMemoryImage(m_Pixels == null ? null : new MemoryImage(m_Pixels));
+            writer.Write(TypedAnswers);
         }
 
         public override void UpdateReferencesObjectsCreated(Document document, DataReader reader)
@@ -406,6 +408,7 @@ namespace Splash
             BackgroundImage = page.BackgroundImage;
             RestrictCreation = page.RestrictCreation;
             m_Pixels = page.m_Pixels;
+            TypedAnswers = page.TypedAnswers;
             Paper = (Paper)page.Paper.Clone(Mapping.Ignore);
             Paper.ID = page.Paper.ID;
             if (depth >= CopyDepth.Shapes && depth != CopyDepth.Undo)
