@@ -124,6 +124,12 @@ namespace Splash
         public abstract void Path(GraphicsPath path, Stroke stroke = null, Fill fill = null);
         public abstract void Polygon(PointF[] points, Stroke stroke, Fill fill);
         public abstract void Rectangle(RectangleF rct, Stroke stroke = null, Fill fill = null);
+
+        public void Rectangle(float x, float y, float width, float height, Stroke stroke = null, Fill fill = null)
+        {
+            Rectangle(new RectangleF(x, y, width, height), stroke, fill);
+        }
+
         public abstract void DrawImage(MemoryImage image, RectangleF destination, ImageAttributes attributes = null);
         public abstract void DrawImage(string resourceName, string resourceName2, int preferredSize, RectangleF destination, ImageAttributes attributes = null);
         public abstract void DrawImage(MemoryImage image, RectangleF destination, RectangleF rctSource, ImageAttributes attributes = null);

@@ -11,7 +11,7 @@ namespace Splash
             Shapes.Line, Shapes.PolyLine, Shapes.IrregularPolygon, Shapes.Triangle, Shapes.Square, Shapes.Rectangle, Shapes.Circle,
             Shapes.Ellipse, Shapes.Arc, Shapes.Semicircle, Shapes.Pie, Shapes.TextLine, Shapes.Marker, Shapes.Equation,
             Shapes.NumberLine, Shapes.NumberArcLine, Shapes.NumberGrid, Shapes.HundredGrid, Shapes.Protractor, Shapes.AngleLabel,
-            Shapes.Axis, Shapes.CurlyBracket, Shapes.InfiniteLine, Shapes.Eraser, Shapes.TableCell, Shapes.Stack, Shapes.Ant,
+            Shapes.Axis, Shapes.CurlyBracket, Shapes.InfiniteLine, Shapes.Eraser, Shapes.Table, Shapes.Stack, Shapes.Ant,
             Shapes.OrthogonalRectangle, Shapes.Parallelogram, Shapes.Rhombus, Shapes.Isosceles, Shapes.Equilateral, Shapes.Polygon,
             Shapes.Curve, Shapes.ClosedCurve, Shapes.Arrow, Shapes.Connector, Shapes.FreeText, Shapes.GraphText, Shapes.Flow,
             Shapes.Container, Shapes.Ruler, Shapes.Scissors, Shapes.Pencil, Shapes.Orthogonal, Shapes.Clock, Shapes.NumberBlock,

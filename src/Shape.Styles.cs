@@ -332,7 +332,7 @@ namespace Splash
                 }
             }
 
-            public void Write(DataWriter writer)
+            public virtual void Write(DataWriter writer)
             {
                 writer.Write(Colour);
                 writer.Write(Size);

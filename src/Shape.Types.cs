@@ -77,6 +77,8 @@ namespace Splash
             GenericPath = 62,
             Geodreieck = 63,
             UserSocket = 64,
+            Table = 65,
+            CellText = 66,
             TransformMove = 100,
             TransformMoveVH = 101,
             TransformRotate = 102,

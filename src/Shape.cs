@@ -126,6 +126,16 @@ namespace Splash
                     return new Scissors();
                 case Shapes.Stack:
                     return new ShapeStack();
+                case Shapes.TextLine:
+                    return new TextLine();
+                case Shapes.GraphText:
+                    return new GraphText();
+                case Shapes.Table:
+                    return new Table();
+                case Shapes.TableCell:
+                    return new TableCell();
+                case Shapes.CellText:
+                    return new CellText();
             }
             throw new InvalidDataException("Cannot create shape: " + shape);
         }
@@ -194,7 +204,7 @@ namespace Splash
         }
 
         /// <summary>Discards the cached bounds so that they are recalculated when next needed</summary>
-        protected void DiscardBounds()
+        protected internal void DiscardBounds()
         {
             m_Bounds = RectangleF.Empty;
         }
@@ -233,9 +243,6 @@ namespace Splash
         /// <summary>Whether the path editing verb can be applied to the given part of this shape</summary>
         public virtual bool VertexVerbApplicable(Codes code, Target target) => false;
 
-        /// <summary>A key press while this shape is being edited (or is the typing shape)</summary>
-        public virtual VerbResult CombinedKey(Keys key, char ch, Page page, bool simulated, EditableView fromView) => VerbResult.Unexpected;
-
         /// <summary>Whether the key could change this shape (used to decide whether typing would edit it)</summary>
         public virtual bool CombinedKeyCouldEdit(Keys key, char ch) => false;
 
@@ -250,11 +257,6 @@ namespace Splash
         /// <summary>The point snapped to the nearest angle step from the previous point of the shape</summary>
         public virtual PointF DoSnapAngle(PointF newPoint) => newPoint;
 
-        public virtual string DoubleClickText() => "";
-
-        public virtual void DoDoubleClick(EditableView view, ClickPosition.Sources source)
-        { }
-
         /// <summary>Called when the shape is modified by the editor (rather than by its own verbs)</summary>
         public virtual void EditorModified()
         {
@@ -262,9 +264,6 @@ namespace Splash
         }
 
         public virtual void NotifyEnvironmentChanged(EnvironmentChanges change)
-        { }
-
-        public virtual void NotifySelectedChanged(bool selected)
         { }
 
         /// <summary>Called when a transaction which changed this shape is concluded</summary>
@@ -299,9 +298,6 @@ namespace Splash
         #endregion
 
         #region Styles
-        /// <summary>The style object which holds the parameter for this shape (null if the shape has no such parameter)</summary>
-        public virtual StyleBase StyleObjectForParameter(Parameters parameter, bool applyingDefault = false) => null;
-
         public virtual void SetStyleParameter(Parameters parameter, int newValue, StyleBase.Reason reason)
         {
             StyleObjectForParameter(parameter)?.SetParameterValue(newValue, parameter, reason);
@@ -588,9 +584,6 @@ namespace Splash
         protected virtual void InternalDraw(Canvas gr, DrawResources resources)
         { }
 
-        protected virtual void DrawLabel(Canvas gr, DrawResources resources)
-        { }
-
         /// <summary>Releases anything allocated in PrepareDraw which is not in the resources</summary>
         protected virtual void ReleaseDraw()
         { }
@@ -625,6 +618,7 @@ namespace Splash
                 for (int i = 0; i < links; i++)
                     m_Links.Add(new Link(null, reader.ReadInt32()) { ID = reader.ReadGuid() });
             }
+            LoadText(reader);
             Status = StatusValues.Complete;
         }
 
@@ -639,6 +633,7 @@ namespace Splash
                     writer.Write(link.Index);
                     writer.Write(link.Shape?.ID ?? link.ID);
                 }
+            SaveText(writer);
         }
 
         public override void CopyFrom(Datum other, CopyDepth depth, Mapping mapID)
@@ -650,6 +645,8 @@ namespace Splash
             if (shape.Status != StatusValues.Unused && Status == StatusValues.Unused)
                 Status = shape.Status == StatusValues.Moved ? StatusValues.Complete : shape.Status;
             m_Links = shape.m_Links?.Select(link => new Link(link.Shape, link.Index)).ToList();
+            if (depth >= CopyDepth.Text)
+                CopyTextFrom(shape);
         }
 
         public override void UpdateReferencesObjectsCreated(Document document, DataReader reader)

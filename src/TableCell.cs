@@ -321,6 +321,7 @@ namespace Splash
             label.TextStyle.CopyFrom((TextStyleC)currentTextStyle ?? (TextStyleC)Globals.StyleParameterDefaultObject(Parameters.TextColour));
 
             transaction.Create(label);
+            transaction.Edit(this);
             ContentAdd(label);
             label.CaretGain();
 
