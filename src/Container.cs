@@ -101,19 +101,6 @@ namespace Splash
                 foreach (Shape shape in m_Shapes)
                     shape.Iterate(fn);
             }
-
-            /// <summary>When the container is no longer selected, any text being typed within it loses the caret</summary>
-            public override void NotifySelectedChanged(bool selected)
-            {
-                base.NotifySelectedChanged(selected);
-                if (!selected)
-                    for (Shape shape = CaretShape; shape != null; shape = shape.Parent as Shape)
-                        if (shape.Parent == this)
-                        {
-                            CaretShape.CaretLose();
-                            break;
-                        }
-            }
             #endregion
 
             #region Shape behaviour

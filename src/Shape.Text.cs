@@ -193,11 +193,14 @@ namespace Splash
 
         #region Caret and selection
         /// <summary>The position of the caret (within CaretShape)</summary>
-        public static TextLocation Caret { get; protected set; } = new TextLocation();
+        public static TextLocation Caret = NoLocation(TextLocation.Purposes.Caret);
         /// <summary>The end of the selection away from the caret (invalid if nothing is selected)</summary>
-        public static TextLocation SelectionLocation { get; protected set; } = new TextLocation();
+        public static TextLocation SelectionLocation = NoLocation(TextLocation.Purposes.Selection);
         /// <summary>The start and end of the selected text</summary>
-        public static readonly TextLocation[] SelectionRange = { new TextLocation(), new TextLocation() };
+        public static readonly TextLocation[] SelectionRange = { NoLocation(TextLocation.Purposes.SelectionRange0), NoLocation(TextLocation.Purposes.SelectionRange1) };
+
+        /// <summary>An invalid location, for the purpose</summary>
+        private static TextLocation NoLocation(TextLocation.Purposes purpose) => new TextLocation() { Purpose = purpose };
 
         public bool HasCaret => CaretShape == this;
 
@@ -228,7 +231,7 @@ namespace Splash
             ClearSelection(true);
             TextEngine.CaretInvalidate(Caret);
             CaretShape = null;
-            Caret = new TextLocation();
+            Caret = NoLocation(TextLocation.Purposes.Caret);
             Parent?.NotifyIndirectChange(this, ChangeAffects.RepaintNeeded | ChangeAffects.GrabSpots | ChangeAffects.UpdatePrompts);
             if (doGlobalNotify)
                 Globals.Notify(Globals.Notifications.CaretShapeChanged);
@@ -240,10 +243,10 @@ namespace Splash
             Shape shape = CaretShape;
             TextEngine.CaretInvalidate(Caret);
             CaretShape = null;
-            Caret = new TextLocation();
-            SelectionLocation = new TextLocation();
-            SelectionRange[0] = new TextLocation();
-            SelectionRange[1] = new TextLocation();
+            Caret = NoLocation(TextLocation.Purposes.Caret);
+            SelectionLocation = NoLocation(TextLocation.Purposes.Selection);
+            SelectionRange[0] = NoLocation(TextLocation.Purposes.SelectionRange0);
+            SelectionRange[1] = NoLocation(TextLocation.Purposes.SelectionRange1);
             shape?.Parent?.NotifyIndirectChange(shape, ChangeAffects.RepaintNeeded);
         }
 
@@ -297,15 +300,9 @@ namespace Splash
         {
             if (invalidate && HasSelection)
                 Text?.InvalidateSelection();
-            SelectionLocation = new TextLocation();
-            SelectionRange[0] = new TextLocation();
-            SelectionRange[1] = new TextLocation();
-        }
-
-        public virtual void NotifySelectedChanged(bool selected)
-        {
-            if (!selected && CaretShape == this)
-                CaretLose();
+            SelectionLocation = NoLocation(TextLocation.Purposes.Selection);
+            SelectionRange[0] = NoLocation(TextLocation.Purposes.SelectionRange0);
+            SelectionRange[1] = NoLocation(TextLocation.Purposes.SelectionRange1);
         }
         #endregion
 

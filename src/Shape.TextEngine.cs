@@ -29,7 +29,7 @@ namespace Splash
             private static readonly Dictionary<string, Font> g_MeasureFonts = new Dictionary<string, Font>();
 
             public readonly Shape Parent;
-            protected List<Fragment> m_Fragments;
+            protected List<Fragment> m_Fragments = new List<Fragment>();
 
             protected TextEngine(Shape parent)
             {
@@ -37,7 +37,7 @@ namespace Splash
             }
 
             #region Fragments
-            public virtual List<Fragment> Fragments => m_Fragments ?? (m_Fragments = new List<Fragment>());
+            public virtual List<Fragment> Fragments => m_Fragments;
 
             public Fragment this[int index] => Fragments[index];
 
@@ -230,7 +230,7 @@ namespace Splash
             /// <summary>Redraws the caret at the location</summary>
             public static void CaretInvalidate(TextLocation location)
             {
-                if (location == null || !location.IsValid)
+                if (!location.IsValid)
                     return;
                 float height = Math.Max(location.LineHeight, 1);
                 RectangleF area = new RectangleF(location.Location.X - height, location.Location.Y - height, height * 2, height * 3);
@@ -334,8 +334,11 @@ namespace Splash
             private SizeF m_FormattedArea;
             private float m_FormattedWidth;
 
+            /// <summary>The fragments are made when the text is first laid out</summary>
             public SimpleTextEngine(Shape parent) : base(parent)
-            { }
+            {
+                m_Fragments = null;
+            }
 
             #region Font
             /// <summary>The font of the text style, in data units; see EnsureFont</summary>

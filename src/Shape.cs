@@ -266,6 +266,9 @@ namespace Splash
         public virtual void NotifyEnvironmentChanged(EnvironmentChanges change)
         { }
 
+        public virtual void NotifySelectedChanged(bool selected)
+        { }
+
         /// <summary>Called when a transaction which changed this shape is concluded</summary>
         public virtual void OnConclude(Transaction transaction)
         { }

@@ -4,39 +4,38 @@ using System.Drawing;
 namespace Splash
 {
     /// <summary>
-    /// A position within the text of a shape: a character offset within one fragment.  Used for the caret, and for the ends
-    /// of the selection.  Location (data coordinates) and LineHeight give where the caret is drawn
+    /// A position within the text of a shape: a character offset within one fragment.  Used (as a value) for the caret, and for
+    /// the ends of the selection; the Purpose says which.  Location (data coordinates) and LineHeight give where the caret is drawn
     /// </summary>
-    public class TextLocation
+    public struct TextLocation
     {
         /// <summary>What a location is used for (it is stored in the matching static of Shape)</summary>
         public enum Purposes
         {
+            Other,
             Caret,
             /// <summary>The end of the selection away from the caret</summary>
             Selection,
             /// <summary>The start of the selected range</summary>
             SelectionRange0,
             /// <summary>The end of the selected range</summary>
-            SelectionRange1,
-            Other
+            SelectionRange1
         }
 
         public Fragment Fragment;
         public int FragmentIndex;
         public int CharacterOffset;
-        public Purposes Purpose = Purposes.Other;
+        public Purposes Purpose;
         /// <summary>The top of the caret at this location (data coordinates)</summary>
         public PointF Location;
         public float LineHeight;
         public Shape Shape;
 
-        /// <summary>An invalid location (no shape or fragment)</summary>
-        public TextLocation()
-        { }
-
         public TextLocation(Fragment fragment, int characterOffset, Shape shape)
         {
+            Purpose = Purposes.Other;
+            Location = PointF.Empty;
+            LineHeight = 0;
             Fragment = fragment;
             FragmentIndex = fragment?.Index ?? 0;
             CharacterOffset = characterOffset;
@@ -60,7 +59,7 @@ namespace Splash
         /// <summary>A copy of this location with the given purpose</summary>
         public TextLocation SetPurpose(Purposes purpose)
         {
-            TextLocation copy = (TextLocation)MemberwiseClone();
+            TextLocation copy = this;
             copy.Purpose = purpose;
             return copy;
         }
