@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
@@ -400,12 +401,16 @@ namespace Splash
             if (resources.TextBrush == null)
                 DefaultPrepareDrawForText(resources);
             Text.CheckLayout();
-            gr.MultiplyTransform(m_TextToPageTransform);
+            // applied as a move and a turn (rather than MultiplyTransform, which loses the text within a clip under Mono)
+            float[] elements = m_TextToPageTransform.Elements;
+            gr.TranslateTransform(elements[4], elements[5]);
+            gr.RotateTransform((float)(Math.Atan2(elements[1], elements[0]) * 180 / Math.PI));
             if (HasSelection)
                 Text.DrawTextSelection(gr, resources);
             Text.DrawText(gr, resources);
             if (CaretShape == this && TextEngine.g_CaretAnimateState && resources.ViewIsFocal && Caret.IsValid)
                 Text.DrawCaret(gr, Caret);
+            gr.EndTransform();
             gr.EndTransform();
         }
         #endregion
