@@ -249,13 +249,12 @@ namespace Splash
     }
 
     /// <summary>
-    /// The text typed in a table cell: it is as wide as the cell (see SetHorizontal), and placed vertically by the cell
+    /// The text typed in a table cell: it is as wide as the cell (see SetHorizontal), wraps within it, and is placed
+    /// vertically by the cell
     /// </summary>
-    public class CellText : Shape
+    public class CellText : TextLine
     {
         private const float MARGIN = 1;
-        private PointF m_Origin;
-        private float m_Width;
 
         public CellText()
         { }
@@ -272,13 +271,15 @@ namespace Splash
 
         public override Shapes ShapeCode => Shapes.CellText;
 
-        public override LabelModes LabelMode => LabelModes.Always;
-
         public override AllowedActions Allows => AllowedActions.Typing | AllowedActions.HasColour;
 
-        public override GeneralFlags Flags => GeneralFlags.NoIntersections;
-
         public override bool Degenerate => false;
+
+        public override void CreateText()
+        {
+            if (Text == null)
+                Text = new SimpleTextEngine(this);
+        }
 
         /// <summary>Sets the left and right of the text (the edges of the cell)</summary>
         public void SetHorizontal(float left, float right)
@@ -288,9 +289,11 @@ namespace Splash
             ClearTextCache();
         }
 
+        public override float TextAllowedWidth => m_Width - 2 * MARGIN;
+
         protected override void SetTextTransforms()
         {
-            SetTextTransforms(new PointF(m_Origin.X + MARGIN, m_Origin.Y), 0, new SizeF(m_Width - 2 * MARGIN, 0));
+            SetTextTransforms(new PointF(m_Origin.X + MARGIN, m_Origin.Y), 0, new SizeF(TextAllowedWidth, 0));
         }
 
         /// <summary>The text is as wide as the cell (so that the cell only moves it vertically)</summary>
@@ -299,8 +302,6 @@ namespace Splash
             RectangleF text = CalculateTextBounds(true);
             return new RectangleF(m_Origin.X, text.Top, m_Width, text.Height);
         }
-
-        public override bool HitTestDetailed(PointF click, float scale, bool treatAsFilled) => Bounds.Contains(click);
 
         /// <summary>Typing which changes the text lets the cell arrange it again</summary>
         public override VerbResult CombinedKey(Keys key, char ch, Page page, bool simulated, EditableView fromView)
@@ -312,47 +313,6 @@ namespace Splash
                 (Parent as IShapeContainer)?.FinishedModifyingContents(null);
             }
             return result;
-        }
-
-        public override void ApplyTransformation(Transformation transformation)
-        {
-            base.ApplyTransformation(transformation);
-            transformation.TransformPoint(ref m_Origin);
-            ClearTextCache();
-        }
-
-        public override void EditorModified()
-        {
-            base.EditorModified();
-            ClearTextCache();
-        }
-
-        protected override void PrepareDraw(DrawResources resources)
-        {
-            DefaultPrepareDrawForText(resources);
-        }
-
-        public override void Load(DataReader reader)
-        {
-            base.Load(reader);
-            m_Origin = reader.ReadPointF();
-            m_Width = reader.ReadSingle();
-        }
-
-        public override void Save(DataWriter writer)
-        {
-            base.Save(writer);
-            writer.Write(m_Origin);
-            writer.Write(m_Width);
-        }
-
-        public override void CopyFrom(Datum other, CopyDepth depth, Mapping mapID)
-        {
-            base.CopyFrom(other, depth, mapID);
-            CellText text = (CellText)other;
-            m_Origin = text.m_Origin;
-            m_Width = text.m_Width;
-            ClearTextCache();
         }
     }
 }
