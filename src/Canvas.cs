@@ -129,6 +129,7 @@ namespace Splash
         {
             Rectangle(new RectangleF(x, y, width, height), stroke, fill);
         }
+
         public abstract void DrawImage(MemoryImage image, RectangleF destination, ImageAttributes attributes = null);
         public abstract void DrawImage(string resourceName, string resourceName2, int preferredSize, RectangleF destination, ImageAttributes attributes = null);
         public abstract void DrawImage(MemoryImage image, RectangleF destination, RectangleF rctSource, ImageAttributes attributes = null);
