@@ -68,12 +68,14 @@ namespace Splash
         public void ContentRemove(Shape shape)
         {
             m_Shapes.Remove(shape);
+            DecacheUserTextShapes();
             Deselect(shape);
         }
 
         public void ContentAdd(Shape shape)
         {
             m_Shapes.Add(shape);
+            DecacheUserTextShapes();
             shape.Parent = this;
         }
 
@@ -83,6 +85,7 @@ namespace Splash
             if (index < 0)
                 throw new ArgumentException("ContentSubstitute: shape not on page");
             m_Shapes.RemoveAt(index);
+            DecacheUserTextShapes();
             Deselect(remove);
             foreach (Shape shape in add)
             {
@@ -350,6 +353,7 @@ namespace Splash
             BackgroundColour = reader.ReadColour();
             Paper = (Paper)reader.ReadData(FileMarkers.Undetermined);
             m_Shapes = reader.ReadShapeList();
+            DecacheUserTextShapes();
             foreach (Shape shape in m_Shapes)
                 shape.Parent = this;
             m_BackgroundImageID = reader.ReadGuid();
@@ -419,6 +423,7 @@ namespace Splash
             }
             else
                 m_Shapes = new List<Shape>(page.m_Shapes);
+            DecacheUserTextShapes();
         }
 
         public override int GetMinVersionToWrite()
