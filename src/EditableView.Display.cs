@@ -37,7 +37,7 @@ namespace Splash
                 prompts.Add(new Shape.Prompt(Shape.ShapeVerbs.Choose, "SetOrigin_Click", "SetOrigin_Click", "Verb_SetOrigin"));
             else if (OngoingShape != null)
             {
-                prompts.AddRange(OngoingShape.GetPrompts());
+                prompts.AddRange(OngoingShape.GetPrompts() ?? new List<Shape.Prompt>());
                 status = OngoingShape.StatusInformation(true);
             }
             else if (Shape.GetClass(EffectiveTool) == Shape.Classes.Selector)
@@ -45,7 +45,7 @@ namespace Splash
                 if (CurrentPage?.SelectedCount == 1)
                 {
                     Shape selected = CurrentPage.SelectedShapes.First();
-                    prompts.AddRange(selected.GetPrompts());
+                    prompts.AddRange(selected.GetPrompts() ?? new List<Shape.Prompt>());
                     status = selected.StatusInformation(false);
                 }
             }
@@ -61,7 +61,7 @@ namespace Splash
                     { }
                 }
                 if (m_ToolShape != null)
-                    prompts.AddRange(m_ToolShape.GetPrompts());
+                    prompts.AddRange(m_ToolShape.GetPrompts() ?? new List<Shape.Prompt>());
             }
             if (m_StatusMessage != null)
                 status = m_StatusMessage;

@@ -816,7 +816,7 @@ namespace Splash
                 return;
             }
             m_KeyDown = Keys.None;
-            if (DoKey(e.KeyData, '\0', false))
+            if (DoKey(e.KeyData, e.KeyData == Keys.Back ? '\b' : '\0', false))
             {
                 e.Handled = true;
                 e.SuppressKeyPress = true;

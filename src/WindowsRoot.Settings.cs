@@ -13,7 +13,9 @@ namespace Splash
             RootApplication root = Globals.Root;
             if (root?.CurrentConfig == null)
                 return; // not started yet
-            root.CurrentConfig = root.GenerateAppliedConfig(root.User, root.CurrentDocument);
+            AppliedConfig config = root.GenerateAppliedConfig(root.User, root.CurrentDocument);
+            config.AddConfigAtEnd(Config.SystemConfig);
+            root.CurrentConfig = config;
             root.ShapeFolders = root.CurrentConfig.GetAllShapesInFolders(true);
         }
     }

@@ -23,6 +23,16 @@ namespace Splash.Tests
             Application.DoEvents();
         }
 
+        /// <summary>Starts a test from a blank document, with the pupil as the user and nothing being edited</summary>
+        internal void Reset()
+        {
+            View.ConcludeOngoing(false);
+            Shape.CaretShape?.CaretLose();
+            Root.User = Users.User;
+            Root.AddNewDocument(new Document(false));
+            View.EffectiveTool = Shape.Shapes.Selector;
+        }
+
         internal frmMain Editor => Root.WindowsEditor;
         internal EditableView View => Root.WindowsEditor.MainView;
 

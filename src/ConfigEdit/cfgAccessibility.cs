@@ -292,7 +292,7 @@ namespace Splash.ConfigEdit
 				if (Context.IsUserOrAuto && Context.User == Users.User)
 				{
 					if (!Context.HasValue("Access_Method"))
-						Context.Write("Access_Method", 2.ToString());
+						Context.Write("Access_Method", ((int)Config.AccessMethods.Both).ToString());
 					method = (Config.AccessMethods)Context.ReadInteger("Access_Method", 0);
 				}
 				else

@@ -15,6 +15,7 @@ namespace Splash.Tests
         public EditingTests(AppFixture fixture)
         {
             m_Fixture = fixture;
+            fixture.Reset();
             Globals.Root.AddNewDocument(new Document(false) { SnapMode = Shape.SnapModes.Grid });
             Page.Paper = Paper.CreateNew(Paper.Papers.Square, Page.Paper);
             View.EffectiveTool = Shape.Shapes.Selector;
@@ -66,10 +67,12 @@ namespace Splash.Tests
         }
 
         [Fact]
-        public void DraggingWithTheRectangleToolCreatesARectangle()
+        public void ThreeClicksWithTheRectangleToolCreateARectangle()
         {
             View.EffectiveTool = Shape.Shapes.Rectangle;
-            Drag(new PointF(20, -200), new PointF(80, -150));
+            Click(20, -200);
+            Click(80, -200);
+            Click(80, -150);
             Assert.Null(View.OngoingShape);
             Assert.Equal(new RectangleF(20, -200, 60, 50), Assert.Single(Page.Shapes).Bounds);
         }
@@ -189,8 +192,8 @@ namespace Splash.Tests
         {
             Assert.NotNull(m_Fixture.Editor.Toolbar.Items["tbUndo"]);
             Assert.Null(m_Fixture.Editor.Toolbar.Items["tbDelete"]);
-            Config.SystemConfig.Write(Config.ToolbarIncludeKey(Codes.Delete), true);
-            Config.SystemConfig.Write(Config.ToolbarIncludeKey(Codes.Undo), false);
+            Config.UserCurrent.Write(Config.ToolbarIncludeKey(Codes.Delete), true);
+            Config.UserCurrent.Write(Config.ToolbarIncludeKey(Codes.Undo), false);
             try
             {
                 Globals.Notify(Globals.Notifications.SettingsChanged);
@@ -204,8 +207,8 @@ namespace Splash.Tests
             }
             finally
             {
-                Config.SystemConfig.RemoveValue(Config.ToolbarIncludeKey(Codes.Delete));
-                Config.SystemConfig.RemoveValue(Config.ToolbarIncludeKey(Codes.Undo));
+                Config.UserCurrent.RemoveValue(Config.ToolbarIncludeKey(Codes.Delete));
+                Config.UserCurrent.RemoveValue(Config.ToolbarIncludeKey(Codes.Undo));
                 Globals.Notify(Globals.Notifications.SettingsChanged);
             }
         }

@@ -23,6 +23,7 @@ namespace Splash.Tests
         public EquationTests(AppFixture fixture)
         {
             m_Fixture = fixture;
+            fixture.Reset();
         }
 
         public void Dispose()
