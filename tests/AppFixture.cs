@@ -4,6 +4,9 @@ using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
+// The tests share one application (and process-wide settings such as the licence server address), so they run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Splash.Tests
 {
     /// <summary>
