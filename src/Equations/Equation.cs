@@ -248,6 +248,7 @@ namespace Splash.Equations
 
         private void ReattachCaretAfter(EquationFragment fragment)
         {
+            ClearSelection();
             EquationFragment attach;
             if (fragment == null)
                 attach = CustomText[0]; // take root
