@@ -628,6 +628,7 @@ namespace Splash.Equations
         {
             if (CaretShape == this) return;
             CaretShape?.CaretLose(false);
+            if (g_CodeTyped != null) LoseCode();
             CaretShape = this;
             SetLocationIndex(Text[0], Text[0].Text.Length, Caret);
             GoEnd();
