@@ -439,7 +439,7 @@ namespace Splash
             if (cmbKey.Items.Count == 0)
             {
                 MessageBox.Show("Cannot create licences, no private keys available.  To create a licence a private key matching one of the public keys embedded in the software is required.  Contact Morgan to obtain one of these.  They must be stored in the folder: " + Globals.Root.SharedFolder);
-                this.Dispose(); return;
+                this.Close(); return;
             }
 
             cmbKey.SelectedIndex = 0;
@@ -589,7 +589,7 @@ namespace Splash
             {
                 Cursor.Current = Cursors.Default;
                 MessageBox.Show(ex.Message);
-                this.Dispose();
+                this.Close();
             }
         }
 
