@@ -31,7 +31,10 @@ namespace Splash.Repo2
                 BasicHttpBinding result = new BasicHttpBinding();
                 result.MaxBufferSize = int.MaxValue;
                 result.MaxReceivedMessageSize = int.MaxValue;
-                return result;
+                // Each check is one request, and callers need not close the client: no connection is kept open after it
+                CustomBinding binding = new CustomBinding(result);
+                binding.Elements.Find<HttpTransportBindingElement>().KeepAliveEnabled = false;
+                return binding;
             }
             throw new InvalidOperationException(string.Format("Could not find endpoint with name \'{0}\'.", endpointConfigurationName));
         }
