@@ -29,6 +29,12 @@ namespace Splash.Tests
             };
             m_Server = Process.Start(start);
             m_Server.StandardOutput.ReadLine(); // "Listening on ..." once it is ready
+            // the server writes a line for each request: keep reading, so that it never waits for room to write
+            new System.Threading.Thread(() =>
+            {
+                while (m_Server.StandardOutput.ReadLine() != null)
+                { }
+            }) { IsBackground = true }.Start();
 
             m_OldURL = Environment.GetEnvironmentVariable("SPLASH_TECHURL");
             m_URL = "http://127.0.0.1:" + port + "/";
