@@ -94,6 +94,8 @@ namespace Splash
                     return new Square();
                 case Shapes.Rectangle:
                     return new RectangleShape();
+                case Shapes.OrthogonalRectangle:
+                    return new OrthogonalRectangle();
                 case Shapes.Circle:
                     return new Circle();
                 case Shapes.Ellipse:

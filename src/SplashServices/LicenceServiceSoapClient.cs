@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 namespace Splash.SplashServices
 {
     [DebuggerStepThrough]
@@ -20,7 +21,7 @@ namespace Splash.SplashServices
         {
             GetAllRequest inValue = new GetAllRequest();
             inValue.Body = new GetAllRequestBody();
-            GetAllResponse retVal = base.Channel.GetAll(inValue);
+            GetAllResponse retVal = WithoutContext(() => base.Channel.GetAll(inValue));
             return retVal.Body.GetAllResult;
         }
 
@@ -33,7 +34,7 @@ namespace Splash.SplashServices
             inValue.Body.language = language;
             inValue.Body.licence = licence;
             inValue.Body.overwrite = overwrite;
-            StoreResponse retVal = base.Channel.Store(inValue);
+            StoreResponse retVal = WithoutContext(() => base.Channel.Store(inValue));
             return retVal.Body.StoreResult;
         }
 
@@ -41,8 +42,26 @@ namespace Splash.SplashServices
         {
             InitialiseRequest inValue = new InitialiseRequest();
             inValue.Body = new InitialiseRequestBody();
-            InitialiseResponse retVal = base.Channel.Initialise(inValue);
+            InitialiseResponse retVal = WithoutContext(() => base.Channel.Initialise(inValue));
             return retVal.Body.InitialiseResult;
+        }
+
+        /// <summary>
+        /// Makes the call with no synchronization context, so that the reply is not waited for on the thread making the call
+        /// (which is waiting for it, e.g. the user interface thread)
+        /// </summary>
+        private static T WithoutContext<T>(Func<T> call)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
 
         private static Binding GetBindingForEndpoint(string endpointConfigurationName)
@@ -52,7 +71,10 @@ namespace Splash.SplashServices
                 BasicHttpBinding result = new BasicHttpBinding();
                 result.MaxBufferSize = int.MaxValue;
                 result.MaxReceivedMessageSize = int.MaxValue;
-                return result;
+                // Calls are few and far between: no connection is kept open after each
+                CustomBinding binding = new CustomBinding(result);
+                binding.Elements.Find<HttpTransportBindingElement>().KeepAliveEnabled = false;
+                return binding;
             }
             throw new InvalidOperationException(string.Format("Could not find endpoint with name \'{0}\'.", endpointConfigurationName));
         }

@@ -78,6 +78,23 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void TheOrthogonalRectangleIsDraggedOutAndTooSmallARectangleIsRefused()
+        {
+            View.EffectiveTool = Shape.Shapes.OrthogonalRectangle;
+            Drag(new PointF(80, -150), new PointF(20, -200));
+            Assert.Null(View.OngoingShape);
+            Shape rectangle = Assert.Single(Page.Shapes);
+            Assert.Equal(new RectangleF(20, -200, 60, 50), rectangle.Bounds);
+            Assert.True(rectangle.HitTestDetailed(new PointF(20, -180), 1, false));
+            Assert.False(rectangle.HitTestDetailed(new PointF(90, -180), 1, false));
+
+            Click(100, -100);
+            Click(140, -100);
+            Assert.NotNull(View.OngoingShape);
+            Assert.Single(Page.Shapes);
+        }
+
+        [Fact]
         public void EnterCompletesAPolylineAndEscAbandonsALine()
         {
             View.EffectiveTool = Shape.Shapes.PolyLine;

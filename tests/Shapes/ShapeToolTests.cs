@@ -61,6 +61,7 @@ namespace Splash.Tests
             Create<Circle>(page, Shape.Shapes.Circle, P(30, -80), P(50, -80));
             Create<Ellipse>(page, Shape.Shapes.Ellipse, P(60, -70), P(100, -90));
             Create<Semicircle>(page, Shape.Shapes.Semicircle, P(130, -80), P(150, -80), P(130, -90));
+            Create<OrthogonalRectangle>(page, Shape.Shapes.OrthogonalRectangle, P(160, -70), P(190, -90));
             Assert.Equal(new RectangleF(10, -40, 30, 30), page.Shapes.First().Bounds);
             Square flat = new Square { Parent = page };
             flat.Start(At(page, 10, -100));
