@@ -23,7 +23,9 @@ namespace Splash
             Creating,
             Moving,
             Grab,
-            Box
+            Box,
+            /// <summary>A transformation tool is being dragged, changing the selected shapes (or copies of them)</summary>
+            Transforming
         }
 
         private DragModes m_Drag = DragModes.None;
@@ -32,6 +34,9 @@ namespace Splash
         private Transaction m_DragTransaction;
         /// <summary>When moving the selection, the offset applied so far</summary>
         private SizeF m_MoveApplied;
+        /// <summary>The transformation tool being dragged, and the part of its transformation already applied to the shapes</summary>
+        private Transformation m_Transforming;
+        private Matrix m_TransformApplied;
         private List<Shape> m_Moving;
         private Shape.GrabMovement m_GrabMove;
         private RectangleF m_Box;
@@ -427,6 +432,11 @@ namespace Splash
                 }
                 return;
             }
+            if (Shape.GetClass(EffectiveTool) == Shape.Classes.Transformation)
+            {
+                StartTransform(position);
+                return;
+            }
             if (Shape.GetClass(EffectiveTool) != Shape.Classes.Selector)
             {
                 m_Drag = DragModes.Creating;
@@ -492,6 +502,9 @@ namespace Splash
                 case DragModes.Grab:
                     ContinueGrab(CreateClickPosition(client, ClickPosition.Sources.Mouse));
                     return;
+                case DragModes.Transforming:
+                    ContinueTransform(CreateClickPosition(client, ClickPosition.Sources.Mouse));
+                    return;
                 case DragModes.PendingBox:
                     if (!farEnough)
                         return;
@@ -545,7 +558,12 @@ namespace Splash
                         ChoosePathElement(m_Clicked, ClientToData(client));
                     break;
                 case DragModes.Moving:
-                    EndMove();
+                    EndMove(!m_MoveApplied.IsEmpty);
+                    break;
+                case DragModes.Transforming:
+                    EndMove(m_Transforming.Active());
+                    m_Transforming.Dispose();
+                    m_Transforming = null;
                     break;
                 case DragModes.Grab:
                     EndGrab();
@@ -611,12 +629,14 @@ namespace Splash
             {
                 case DragModes.Moving:
                 case DragModes.Grab:
+                case DragModes.Transforming:
                     foreach (Shape shape in m_Moving ?? new List<Shape>())
                         shape.Status = Shape.StatusValues.Complete;
                     m_DragTransaction.Cancel();
                     if (CurrentPage != null)
                         CurrentPage.MovingSelection = false;
                     m_GrabMove = null;
+                    m_Transforming = null;
                     ForceUpdateGrabSpots();
                     break;
             }
@@ -660,13 +680,66 @@ namespace Splash
             InvalidateAll(InvalidationBuffer.Current);
         }
 
-        private void EndMove()
+        /// <summary>Starts dragging the transformation tool over the selected shapes which it can change (or copies of them in copy mode); false if there are none</summary>
+        private bool StartTransform(ClickPosition position)
+        {
+            Transformation tool = (Transformation)Shape.CreateShape(EffectiveTool);
+            List<Shape> shapes = CurrentPage.SelectedShapes.Where(tool.Permits).ToList();
+            if (shapes.Count == 0)
+            {
+                SetStatusText(tool.RefusalText);
+                tool.Dispose();
+                return false;
+            }
+            m_DragTransaction = new Transaction();
+            if (Transformation.CopyMode)
+            {
+                Mapping mapID = new Mapping();
+                shapes = shapes.Select(shape => (Shape)shape.Clone(mapID)).ToList();
+                foreach (Shape copy in shapes)
+                {
+                    m_DragTransaction.Create(copy);
+                    CurrentPage.AddNew(copy, m_DragTransaction);
+                }
+                CurrentPage.SelectOnly(shapes);
+            }
+            else
+                foreach (Shape shape in shapes)
+                    m_DragTransaction.Edit(shape);
+            foreach (Shape shape in shapes)
+                shape.Status = Shape.StatusValues.Moved;
+            tool.Start(position);
+            m_Transforming = tool;
+            m_TransformApplied = new Matrix();
+            m_Moving = shapes;
+            CurrentPage.MovingSelection = true;
+            m_Drag = DragModes.Transforming;
+            return true;
+        }
+
+        /// <summary>Changes the shapes from the transformation already applied to the one from where the tool was pressed to the mouse</summary>
+        private void ContinueTransform(ClickPosition position)
+        {
+            m_Transforming.Float(position);
+            Matrix step = m_TransformApplied.Clone();
+            step.Invert();
+            step.Multiply(m_Transforming.GetMatrix(), MatrixOrder.Append);
+            using (TransformAffine transform = new TransformAffine(Transformation.Modes.Move, step))
+                foreach (Shape shape in m_Moving)
+                    shape.ApplyTransformation(transform);
+            m_TransformApplied.Dispose();
+            m_TransformApplied = m_Transforming.GetMatrix().Clone();
+            InvalidateAll(InvalidationBuffer.Current);
+        }
+
+        /// <summary>Ends moving or transforming the shapes; the change is stored for undo if changed, else discarded</summary>
+        private void EndMove(bool changed)
         {
             foreach (Shape shape in m_Moving)
                 shape.Status = Shape.StatusValues.Complete;
             CurrentPage.MovingSelection = false;
             CurrentPage.ActiveTarget = null;
-            if (m_MoveApplied.IsEmpty)
+            if (!changed)
                 m_DragTransaction.Cancel();
             else
             {

@@ -96,6 +96,16 @@ namespace Splash
                     return new RectangleShape();
                 case Shapes.OrthogonalRectangle:
                     return new OrthogonalRectangle();
+                case Shapes.TransformMove:
+                    return new TransformMove();
+                case Shapes.TransformMoveVH:
+                    return new TransformMoveVH();
+                case Shapes.TransformRotate:
+                    return new TransformRotate();
+                case Shapes.TransformScale:
+                    return new TransformScale();
+                case Shapes.TransformMirror:
+                    return new TransformMirror();
                 case Shapes.Circle:
                     return new Circle();
                 case Shapes.Ellipse:

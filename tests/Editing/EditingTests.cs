@@ -174,6 +174,32 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void TransformationToolsRotateMirrorAndCopyTheSelection()
+        {
+            View.EffectiveTool = Shape.Shapes.TransformRotate;
+            Drag(new PointF(60, -200), new PointF(40, -180));
+            Assert.Empty(Page.Shapes); // nothing selected: refused
+
+            Shape line = CreateLine(20, -200, 60, -200);
+            View.EffectiveTool = Shape.Shapes.TransformRotate;
+            Drag(new PointF(60, -200), new PointF(40, -180));
+            Assert.Equal(new Rectangle(40, -220, 0, 40), Rectangle.Round(line.Bounds));
+            Globals.PerformAction(Verb.Find(Codes.Undo));
+            Assert.Equal(new RectangleF(20, -200, 40, 0), line.Bounds);
+
+            Page.SelectOnly(line);
+            View.EffectiveTool = Shape.Shapes.TransformMirror;
+            Drag(new PointF(0, -150), new PointF(100, -150));
+            Assert.Equal(new Rectangle(20, -100, 40, 0), Rectangle.Round(line.Bounds));
+
+            Globals.WindowsRoot.WindowsEditor.SetCopyMoveMode(true);
+            View.EffectiveTool = Shape.Shapes.TransformMoveVH;
+            Drag(new PointF(40, -100), new PointF(42, -50));
+            Globals.WindowsRoot.WindowsEditor.SetCopyMoveMode(false);
+            Assert.Equal(new[] { new Rectangle(20, -100, 40, 0), new Rectangle(20, -50, 40, 0) }, Page.Shapes.Select(shape => Rectangle.Round(shape.Bounds)));
+        }
+
+        [Fact]
         public void DeleteNeedsASelectionAndEscRestoresADraggedShape()
         {
             Shape line = CreateLine(20, -200, 60, -200);
