@@ -395,6 +395,8 @@ namespace Splash
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
+            if (e.Location != m_MousePosition && m_JumpTargets.Count > 0)
+                ClearJumpTargets(true);
             MouseMoveAt(e.Location);
         }
 

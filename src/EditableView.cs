@@ -98,6 +98,8 @@ namespace Splash
         /// <summary>Removes the keys shown for jumping between shapes</summary>
         public void ClearJumpTargets(bool invalidate)
         {
+            m_JumpTargets.Clear();
+            m_JumpLabels.Clear();
             if (invalidate)
                 Invalidate();
         }
@@ -117,6 +119,7 @@ namespace Splash
                 }
             OngoingShape?.Draw(canvas, scale, scale, this, InvalidationBuffer.Current);
             DrawTextFlow(canvas, scale);
+            DrawJumpTargets(canvas);
             using (Stroke pen = canvas.CreateStroke(Shape.CurrentHighlightColour, 1 / scale))
             {
                 if (CurrentPage.HasActiveTarget)

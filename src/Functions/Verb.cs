@@ -36,6 +36,7 @@ namespace Splash.Functions
             SelectionVerb.RegisterSelectionVerbs();
             PDFEditing.RegisterVerbs();
             ShapeVerb.RegisterVerbs();
+            PointerVerb.RegisterVerbs();
             Register(Codes.ConfigUser, new ConfigUser());
             AdminVerbs.RegisterVerbs();
         }

@@ -231,6 +231,36 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ThePointerIsSteppedAndJumpedToTheShapesFromTheKeyboard()
+        {
+            CreateLine(20, -200, 60, -200);
+            View.MouseMoveAt(Client(20, -200));
+            Config.UserCurrent.Write(Config.KeyKey(Keys.F9), AppliedConfig.KeyValueFor(Verb.Find(Codes.Jump0)));
+            Globals.Notify(Globals.Notifications.SettingsChanged);
+            Assert.True(View.DoKey(Keys.F9, '\0', false));
+            Config.UserCurrent.RemoveValue(Config.KeyKey(Keys.F9));
+            Globals.Notify(Globals.Notifications.SettingsChanged);
+            Assert.Equal(Client(60, -200), View.CursorPositionLocalAction);
+            View.Refresh();
+            Globals.PerformAction(Verb.Find(Codes.MouseLargeStep));
+            Globals.PerformAction(Verb.Find(Codes.Down));
+            Assert.Equal(Client(60, -200) + new Size(0, 25), View.CursorPositionLocalAction);
+
+            Config.UserCurrent.Write(Config.Display_Jumps, (int)Config.JumpTargetMode.Directional);
+            try
+            {
+                Globals.PerformAction(Verb.Find(Codes.Left));
+                Assert.Equal(Client(20, -200), View.CursorPositionLocalAction);
+                Globals.PerformAction(Verb.Find(Codes.Left)); // no target that way: a step
+                Assert.Equal(Client(20, -200) - new Size(25, 0), View.CursorPositionLocalAction);
+            }
+            finally
+            {
+                Config.UserCurrent.RemoveValue(Config.Display_Jumps);
+            }
+        }
+
+        [Fact]
         public void TheToolbarShowsTheVerbsWhichTheSettingsInclude()
         {
             Assert.NotNull(m_Fixture.Editor.Toolbar.Items["tbUndo"]);
