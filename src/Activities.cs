@@ -135,6 +135,7 @@ namespace Splash
                     if (Guid.TryParse(Path.GetFileNameWithoutExtension(file), out Guid id))
                         Item(id);
             }
+            Item(JigsawID); // made by Jigsaw.StartCreate, so offered whether or not it has settings
             AllActivitiesLoaded = true;
         }
 

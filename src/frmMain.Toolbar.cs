@@ -197,8 +197,13 @@ namespace Splash
             menu.Show(this, PointToClient(Cursor.Position));
         }
 
-        private void StartActivity(Guid id)
+        internal void StartActivity(Guid id)
         {
+            if (id.Equals(Activities.JigsawID))
+            {
+                Jigsaw.StartCreate(jigsaw => Globals.Root.AddNewDocument(jigsaw));
+                return;
+            }
             Document document = new Document(false) { ActivityID = id };
             document.SetDefaultGridAndSnapFromActivity();
             Globals.Root.AddNewDocument(document);

@@ -54,10 +54,10 @@ namespace Splash.Tests
                     open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
                 },
                 options => ((Button)options.AcceptButton).PerformClick());
-            Document created = null;
-            Jigsaw.StartCreate(document => created = document);
-
-            Assert.NotNull(created);
+            Activities.EnsureAllActivitiesLoaded();
+            Assert.Contains(Activities.All, activity => activity.ActivityID.Equals(Activities.JigsawID));
+            m_Fixture.Editor.StartActivity(Activities.JigsawID);
+            Document created = Globals.Root.CurrentDocument;
             Assert.Equal(Activities.JigsawID, created.ActivityID);
             List<Jigsaw.Piece> pieces = created.Page(0).Shapes.OfType<Jigsaw.Piece>().ToList();
             Assert.Equal(12, pieces.Count); // 3 lines of pieces, and 4 columns for the proportions of the picture
