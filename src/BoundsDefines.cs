@@ -13,6 +13,10 @@ namespace Splash
             return m_Bounds;
         }
 
+        /// <summary>The bounds are the definition of the shape, so are kept</summary>
+        protected internal override void DiscardBounds()
+        { }
+
         public override AllowedActions Allows => base.Allows & ~AllowedActions.TransformRotate;
 
         public override bool Degenerate => m_Bounds.Width <= 0 || m_Bounds.Height <= 0;

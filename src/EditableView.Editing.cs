@@ -81,6 +81,8 @@ namespace Splash
                 CurrentPage.DeselectAll();
             shape.Status = Shape.StatusValues.Creating;
             OngoingShape = shape;
+            if (shape is NumberGrid)
+                shape.CaretGain(); // the cell being typed in has the caret, as its verbs (NGEquation...) require
             ForceUpdateGrabSpots();
         }
 

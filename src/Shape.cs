@@ -226,7 +226,7 @@ namespace Splash
         }
 
         /// <summary>Discards the cached bounds so that they are recalculated when next needed</summary>
-        protected internal void DiscardBounds()
+        protected internal virtual void DiscardBounds()
         {
             m_Bounds = RectangleF.Empty;
         }

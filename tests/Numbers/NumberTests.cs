@@ -243,7 +243,6 @@ namespace Splash.Tests
             View.EffectiveTool = Shape.Shapes.NumberGrid;
             Click(72, -132);
             NumberGrid grid = Assert.IsType<NumberGrid>(View.OngoingShape);
-            grid.CaretGain(); // the cell being typed in has the caret
             Assert.True(Verb.Find(Codes.NGEquation).IsApplicable());
             Globals.Root.PerformAction(Verb.Find(Codes.NGEquation));
             Equations.Equation equation = Assert.IsType<Equations.Equation>(Assert.Single(Page.SelectedShapes));
