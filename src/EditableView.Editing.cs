@@ -34,6 +34,8 @@ namespace Splash
         private Transaction m_DragTransaction;
         /// <summary>When moving the selection, the offset applied so far</summary>
         private SizeF m_MoveApplied;
+        /// <summary>The change to the ongoing shape if it was already on the page (null if it is new)</summary>
+        private Transaction m_OngoingEdit;
         /// <summary>The transformation tool being dragged, and the part of its transformation already applied to the shapes</summary>
         private Transformation m_Transforming;
         private Matrix m_TransformApplied;
@@ -75,6 +77,13 @@ namespace Splash
 
         private void BeginOngoing(Shape shape)
         {
+            // a shape already on the page (substituted for the new one) is edited rather than created
+            m_OngoingEdit = null;
+            if (CurrentPage.Shapes.Contains(shape))
+            {
+                m_OngoingEdit = new Transaction();
+                m_OngoingEdit.Edit(shape);
+            }
             if (shape.Parent == null)
                 shape.Parent = CurrentPage;
             if (shape.Parent == CurrentPage)
@@ -216,10 +225,16 @@ namespace Splash
                 DiscardShape(shape);
                 return;
             }
-            Transaction transaction = new Transaction();
-            transaction.Create(shape);
-            if (shape.Parent is Page || shape.Parent == null)
+            Transaction transaction = m_OngoingEdit ?? new Transaction();
+            if (m_OngoingEdit != null)
             {
+                m_OngoingEdit = null;
+                shape.Status = Shape.StatusValues.Complete;
+                CurrentPage.SelectOnly(shape);
+            }
+            else if (shape.Parent is Page || shape.Parent == null)
+            {
+                transaction.Create(shape);
                 CurrentPage.AddNew(shape, transaction);
                 if ((shape.Flags & Shape.GeneralFlags.NoIntersections) == 0)
                     CurrentPage.UpdateIntersectionsWith(shape, true);
@@ -229,6 +244,7 @@ namespace Splash
             else
             {
                 // within another shape, which takes it in when told of the conclusion
+                transaction.Create(shape);
                 shape.Status = Shape.StatusValues.Complete;
                 shape.OnConclude(transaction);
             }
@@ -249,7 +265,15 @@ namespace Splash
             OngoingShape = null;
             if (CurrentPage != null)
                 CurrentPage.ActiveTarget = null;
-            DiscardShape(shape);
+            if (m_OngoingEdit != null)
+            {
+                // a shape which was already on the page is removed from it
+                CurrentPage.Delete(shape, m_OngoingEdit);
+                Globals.Root.StoreNewTransaction(m_OngoingEdit);
+                m_OngoingEdit = null;
+            }
+            else
+                DiscardShape(shape);
             ForceUpdateGrabSpots();
             InvalidateAll(InvalidationBuffer.All);
             UpdatePrompts();

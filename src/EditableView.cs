@@ -72,7 +72,8 @@ namespace Splash
             if (shape == null)
                 return;
             Shape.VerbResult result = shape.CompleteRetrospective();
-            if (result == Shape.VerbResult.Completed || result == Shape.VerbResult.Spawn || !allowCancel && (shape.Flags & Shape.GeneralFlags.StoreIfAbandoned) != 0)
+            // a shape which was already on the page is kept
+            if (result == Shape.VerbResult.Completed || result == Shape.VerbResult.Spawn || !allowCancel && (shape.Flags & Shape.GeneralFlags.StoreIfAbandoned) != 0 || m_OngoingEdit != null)
                 StoreOngoing();
             else
                 DiscardOngoing();

@@ -235,6 +235,15 @@ namespace Splash.Tests
             Assert.Equal(new[] { 9, 12 }, Field<int[]>(grid, "Values"));
             Type("//"); // at most three levels
             Assert.Equal(3, Field<int[]>(grid, "Values").Length);
+
+            Press(Keys.Escape);
+            Click(52, -152); // back into the same cell, which is edited rather than added again
+            Type("\b");
+            Press(Keys.Return);
+            Assert.Same(grid, Assert.Single(Page.Shapes));
+            Assert.Equal(2, Field<int[]>(grid, "Values").Length);
+            Globals.PerformAction(Verb.Find(Codes.Undo));
+            Assert.Equal(3, Field<int[]>(grid, "Values").Length);
         }
 
         [Fact]
