@@ -113,5 +113,31 @@ namespace Splash.Tests
             Assert.Equal(1, exported.Count);
             Assert.Single(exported.Page(0).Shapes);
         }
+
+        [Fact]
+        public void PrintingDrawsEachPageInTurn()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(10, -50, 20);
+            VerbTestSupport.Perform(Codes.PageInsertAfter);
+            // no printer here, so the print document's events are raised as printing would
+            using (System.Drawing.Printing.PrintDocument print = PrintDocument.CreatePrintDocument(document))
+            using (System.Drawing.Bitmap paper = new System.Drawing.Bitmap(850, 1100))
+            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(paper))
+            {
+                System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                typeof(System.Drawing.Printing.PrintDocument).GetMethod("OnBeginPrint", flags).Invoke(print, new object[] { new System.Drawing.Printing.PrintEventArgs() });
+                System.Drawing.Rectangle margins = new System.Drawing.Rectangle(50, 50, 750, 1000);
+                bool[] more = new bool[2];
+                for (int page = 0; page < 2; page++)
+                {
+                    System.Drawing.Printing.PrintPageEventArgs args = new System.Drawing.Printing.PrintPageEventArgs(graphics, margins, new System.Drawing.Rectangle(0, 0, 850, 1100), null);
+                    typeof(System.Drawing.Printing.PrintDocument).GetMethod("OnPrintPage", flags).Invoke(print, new object[] { args });
+                    more[page] = args.HasMorePages;
+                }
+                Assert.Equal(new[] { true, false }, more);
+                Assert.NotEqual(System.Drawing.Color.FromArgb(0, 0, 0, 0).ToArgb(), paper.GetPixel(400, 500).ToArgb());
+            }
+        }
     }
 }
