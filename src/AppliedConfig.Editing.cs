@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Splash
 {
@@ -19,8 +20,15 @@ namespace Splash
 
         public Config.AccessMethods AccessMethod => ReadEnum(Config.Access_Method, Config.AccessMethods.Both);
 
-        /// <summary>All the folders of shapes defined by the settings, whether displayed or not</summary>
-        public List<Config.ShapeFolder> GetAllShapesInFolders() => GetAllShapesInFolders(false);
+        /// <summary>All the folders of shapes defined by the settings, whether displayed or not, and the general folder first, each listing the tools which these settings put in it</summary>
+        public List<Config.ShapeFolder> GetAllShapesInFolders()
+        {
+            List<Config.ShapeFolder> folders = GetAllShapesInFolders(false);
+            List<Config.ShapeFolder> list = new List<Config.ShapeFolder>();
+            foreach (Config.ShapeFolder folder in new[] { Config.ShapeFolder.Null }.Concat(folders))
+                list.Add(new Config.ShapeFolder(folder.Name) { ID = folder.ID, Shapes = ToolsInFolder(folder.ID, folders) });
+            return list;
+        }
 
         /// <summary>Whether the area can be shown as a callout (a locked down area above or beside the page): the palettes can</summary>
         public static bool AreaSupportsCallout(string key) => key.StartsWith(Config.PREFIX_SHOWPALETTE);

@@ -143,5 +143,52 @@ namespace Splash.Tests
                 Find<Button>(form, "btnCancel").PerformClick();
             });
         }
+
+        [Fact]
+        public void AccessSavingSequenceAndShapePagesAreSavedAndApplied()
+        {
+            string[] keys = { Config.Access_Method, "Save_Discard", "Radius_Step" };
+            try
+            {
+                WithEditor(Codes.ConfigUser, form =>
+                {
+                    form.Section = frmEditConfig.Sections.Access;
+                    SelectionPanel methods = Find<SelectionPanel>(form, "pnlMethod");
+                    ((System.Collections.Generic.List<Button>)typeof(SelectionPanel).GetField("m_Items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(methods))[0].PerformClick();
+                    form.Section = frmEditConfig.Sections.Save;
+                    Find<CheckBox>(form, "chkSaveSimplified").Checked = true;
+                    Find<ComboBox>(form, "cmbClosing").SelectedIndex = (int)Config.DiscardOptions.Discard;
+                    form.Section = frmEditConfig.Sections.Shapes;
+                    Find<NumericUpDown>(form, "nudRadiusStep").Value = 3;
+                    form.Section = frmEditConfig.Sections.Sequence;
+                    Find<CheckBox>(form, "chkEnable").Checked = true;
+                    TileList unused = Find<TileList>(form, "lstUnused");
+                    typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unused, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+                    Control sequencePage = unused;
+                    while (sequencePage.GetType().GetMethod("lstUnused_MouseDoubleClick") == null)
+                        sequencePage = sequencePage.Parent;
+                    sequencePage.GetType().GetMethod("lstUnused_MouseDoubleClick").Invoke(sequencePage, new object[] { unused, null });
+                    form.Section = frmEditConfig.Sections.Display; // the sequence is written when its page is left
+                    Find<Button>(form, "btnOK").PerformClick();
+                });
+                Assert.True(Globals.Root.CurrentConfig.Pointer_User);
+                Assert.Equal(Config.DiscardOptions.Discard, Globals.Root.CurrentConfig.ReadEnum("Save_Discard", Config.DiscardOptions.Ask));
+                Assert.Equal(3, Globals.Root.CurrentConfig.ReadSingle("Radius_Step", 1));
+                Config saved = Profile.FromProfileFile(Profile.CurrentUserProfile.MainFilePath).Config;
+                Assert.Equal((int)Config.AccessMethods.Pointer, saved.ReadInteger(Config.Access_Method, -1));
+                Assert.Equal((int)Config.DiscardOptions.Discard, saved.ReadInteger("Save_Discard", -1));
+                Assert.Equal(3, saved.ReadSingle("Radius_Step"));
+                Assert.Single(saved.ShapeSequence);
+            }
+            finally
+            {
+                foreach (string key in keys)
+                    Config.UserUser.RemoveValue(key);
+                Config.UserUser.ShapeSequence = null;
+                Config.DecacheUserShim();
+                Profile.SaveUserConfigs();
+                Globals.Notify(Globals.Notifications.SettingsChanged);
+            }
+        }
     }
 }
