@@ -76,6 +76,38 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void OpeningAPDFGoesThroughTheWizardToItsPages()
+        {
+            string file = WriteFile("wizard.pdf", null, FIRST, SECOND);
+            Document before = Globals.Root.CurrentDocument;
+            EventHandler idle = null;
+            idle = (sender, e) =>
+            {
+                Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal && form.Visible && !(form is frmWizard));
+                if (open == null)
+                    return;
+                Application.Idle -= idle;
+                open.Controls.OfType<ComboBox>().First(box => box.DropDownStyle != ComboBoxStyle.DropDownList).Text = file;
+                open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
+            };
+            Application.Idle += idle;
+            StartPageTests.Answering<frmWizard>(() => VerbTestSupport.Perform(Codes.Open), wizard =>
+            {
+                DateTime limit = DateTime.Now.AddSeconds(30);
+                while (wizard.DialogResult == DialogResult.None && DateTime.Now < limit)
+                {
+                    Application.DoEvents();
+                    if (wizard.btnNext.Enabled)
+                        wizard.btnNext.PerformClick();
+                }
+            });
+            Document document = Globals.Root.CurrentDocument;
+            Assert.NotSame(before, document);
+            Assert.Equal(2, document.Count);
+            Assert.NotNull(Equivalent<Line>(document.Page(0)));
+        }
+
+        [Fact]
         public void DecomposeSplitsAFragmentIntoItsPieces()
         {
             // a filled rectangle and a line across it, drawn within one saved state, come as a single fragment
