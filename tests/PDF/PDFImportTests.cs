@@ -79,18 +79,18 @@ namespace Splash.Tests
         public void OpeningAPDFGoesThroughTheWizardToItsPages()
         {
             string file = WriteFile("wizard.pdf", null, FIRST, SECOND);
-            Document before = Globals.Root.CurrentDocument;
-            EventHandler idle = null;
-            idle = (sender, e) =>
+            Document before = VerbTestSupport.NewDocument();
+            Timer answer = new Timer { Interval = 50 };
+            answer.Tick += (sender, e) =>
             {
-                Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal && form.Visible && !(form is frmWizard));
+                Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Controls.OfType<Button>().Any(button => button.Text == "Open"));
                 if (open == null)
                     return;
-                Application.Idle -= idle;
+                answer.Dispose();
                 open.Controls.OfType<ComboBox>().First(box => box.DropDownStyle != ComboBoxStyle.DropDownList).Text = file;
                 open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
             };
-            Application.Idle += idle;
+            answer.Start();
             StartPageTests.Answering<frmWizard>(() => VerbTestSupport.Perform(Codes.Open), wizard =>
             {
                 DateTime limit = DateTime.Now.AddSeconds(30);
