@@ -82,7 +82,10 @@ namespace Splash
             FormClosing += (s, e) =>
             {
                 if (Profile.UserIndex >= 0 && Profile.UserIndex < Profile.Profiles.Count)
+                {
                     Profile.CurrentUserProfile.StorePalettePositions();
+                    Profile.SaveUserConfigs(); // with the palette positions and recent files
+                }
             };
             FormClosed += (s, e) =>
             {

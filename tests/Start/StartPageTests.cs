@@ -78,6 +78,9 @@ namespace Splash.Tests
             Assert.Equal(file, Globals.Root.CurrentDocument.Filename);
             Assert.Equal("In the menu", Globals.Root.CurrentDocument.Name);
             Assert.Equal(file, profile.DisplayedRecentFiles.Last());
+            // kept when the main window closes
+            typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(m_Fixture.Editor, new object[] { new FormClosingEventArgs(CloseReason.UserClosing, false) });
+            Assert.Equal(file, Profile.FromProfileFile(profile.MainFilePath).DisplayedRecentFiles.Last());
         }
 
         [Fact]
