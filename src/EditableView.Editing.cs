@@ -222,7 +222,7 @@ namespace Splash
             CurrentPage.ActiveTarget = null;
             if (shape.Degenerate && (shape.Flags & Shape.GeneralFlags.IgnoreDegenerateWhenCreating) == 0)
             {
-                DiscardShape(shape);
+                RemoveAbandoned(shape);
                 return;
             }
             Transaction transaction = m_OngoingEdit ?? new Transaction();
@@ -265,18 +265,23 @@ namespace Splash
             OngoingShape = null;
             if (CurrentPage != null)
                 CurrentPage.ActiveTarget = null;
-            if (m_OngoingEdit != null)
-            {
-                // a shape which was already on the page is removed from it
-                CurrentPage.Delete(shape, m_OngoingEdit);
-                Globals.Root.StoreNewTransaction(m_OngoingEdit);
-                m_OngoingEdit = null;
-            }
-            else
-                DiscardShape(shape);
+            RemoveAbandoned(shape);
             ForceUpdateGrabSpots();
             InvalidateAll(InvalidationBuffer.All);
             UpdatePrompts();
+        }
+
+        /// <summary>Gets rid of the abandoned ongoing shape; one which was already on the page is removed from it (which can be undone)</summary>
+        private void RemoveAbandoned(Shape shape)
+        {
+            if (m_OngoingEdit == null)
+            {
+                DiscardShape(shape);
+                return;
+            }
+            CurrentPage.Delete(shape, m_OngoingEdit);
+            Globals.Root.StoreNewTransaction(m_OngoingEdit);
+            m_OngoingEdit = null;
         }
 
         private static void DiscardShape(Shape shape)
