@@ -143,11 +143,11 @@ namespace Splash
         }
 
         /// <summary>The bounds of the shape enlarged by the line width (or the given width if not negative) and highlight</summary>
-        public static RectangleF RefreshBoundsFromBounds(Lined shape, bool withShadow, float width)
+        public static RectangleF RefreshBoundsFromBounds(Shape shape, bool withShadow, float width)
         {
             RectangleF bounds = shape.Bounds;
             if (width < 0)
-                width = shape.LineStyle?.Width ?? 1;
+                width = (shape as Lined)?.LineStyle?.Width ?? 1;
             float extra = width / 2 + GraphicsUtilities.HIGHLIGHTEXTRAWIDTH + 1;
             bounds.Inflate(extra, extra);
             if (withShadow)

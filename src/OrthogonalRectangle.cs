@@ -28,18 +28,7 @@ namespace Splash
             };
         }
 
-        public override RectangleF RefreshBounds(bool withShadow = false)
-        {
-            RectangleF bounds = Bounds;
-            float extra = LineStyle.Width / 2 + GraphicsUtilities.HIGHLIGHTEXTRAWIDTH + 1;
-            bounds.Inflate(extra, extra);
-            if (withShadow)
-            {
-                bounds.Width += GraphicsUtilities.SHADOWXOFFSET;
-                bounds.Height += GraphicsUtilities.SHADOWXOFFSET;
-            }
-            return bounds;
-        }
+        public override RectangleF RefreshBounds(bool withShadow = false) => Lined.RefreshBoundsFromBounds(this, withShadow, LineStyle.Width);
 
         public override bool HitTestDetailed(PointF click, float scale, bool treatAsFilled)
         {

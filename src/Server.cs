@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Splash.SplashServices;
 
 namespace Splash
@@ -16,6 +17,24 @@ namespace Splash
         public static LicenceServiceSoapClient LicenceService()
         {
             return new LicenceServiceSoapClient("LicenceServiceSoap", TechURL + "LicenceService.asmx");
+        }
+
+        /// <summary>
+        /// Makes the call with no synchronization context, so that the reply is not waited for on the thread making the call
+        /// (which is waiting for it, e.g. the user interface thread)
+        /// </summary>
+        internal static T WithoutContext<T>(Func<T> call)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Threading;
 namespace Splash.Repo2
 {
     [DebuggerStepThrough]
@@ -21,26 +20,8 @@ namespace Splash.Repo2
             CheckLicenceSignatureRequest inValue = new CheckLicenceSignatureRequest();
             inValue.Body = new CheckLicenceSignatureRequestBody();
             inValue.Body.licence = licence;
-            CheckLicenceSignatureResponse retVal = WithoutContext(() => base.Channel.CheckLicenceSignature(inValue));
+            CheckLicenceSignatureResponse retVal = Server.WithoutContext(() => base.Channel.CheckLicenceSignature(inValue));
             return retVal.Body.CheckLicenceSignatureResult;
-        }
-
-        /// <summary>
-        /// Makes the call with no synchronization context, so that the reply is not waited for on the thread making the call
-        /// (which is waiting for it, e.g. the user interface thread)
-        /// </summary>
-        private static T WithoutContext<T>(Func<T> call)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            try
-            {
-                return call();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
         }
 
         private static Binding GetBindingForEndpoint(string endpointConfigurationName)

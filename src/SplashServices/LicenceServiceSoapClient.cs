@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Threading;
 namespace Splash.SplashServices
 {
     [DebuggerStepThrough]
@@ -21,7 +20,7 @@ namespace Splash.SplashServices
         {
             GetAllRequest inValue = new GetAllRequest();
             inValue.Body = new GetAllRequestBody();
-            GetAllResponse retVal = WithoutContext(() => base.Channel.GetAll(inValue));
+            GetAllResponse retVal = Server.WithoutContext(() => base.Channel.GetAll(inValue));
             return retVal.Body.GetAllResult;
         }
 
@@ -34,7 +33,7 @@ namespace Splash.SplashServices
             inValue.Body.language = language;
             inValue.Body.licence = licence;
             inValue.Body.overwrite = overwrite;
-            StoreResponse retVal = WithoutContext(() => base.Channel.Store(inValue));
+            StoreResponse retVal = Server.WithoutContext(() => base.Channel.Store(inValue));
             return retVal.Body.StoreResult;
         }
 
@@ -42,26 +41,8 @@ namespace Splash.SplashServices
         {
             InitialiseRequest inValue = new InitialiseRequest();
             inValue.Body = new InitialiseRequestBody();
-            InitialiseResponse retVal = WithoutContext(() => base.Channel.Initialise(inValue));
+            InitialiseResponse retVal = Server.WithoutContext(() => base.Channel.Initialise(inValue));
             return retVal.Body.InitialiseResult;
-        }
-
-        /// <summary>
-        /// Makes the call with no synchronization context, so that the reply is not waited for on the thread making the call
-        /// (which is waiting for it, e.g. the user interface thread)
-        /// </summary>
-        private static T WithoutContext<T>(Func<T> call)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            try
-            {
-                return call();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
         }
 
         private static Binding GetBindingForEndpoint(string endpointConfigurationName)
