@@ -32,7 +32,7 @@ namespace Splash
         public override List<Prompt> GetPrompts()
         {
             List<Prompt> prompts = new List<Prompt>();
-            if (m_DefinedVertices == 1)
+            if (m_DefinedVertices <= 1)
             {
                 prompts.Add(new Prompt(ShapeVerbs.Choose, "Arc_Choose1", "Arc_Choose1"));
                 prompts.Add(new Prompt(ShapeVerbs.Cancel, "CancelAll", "CancelAll"));

@@ -623,7 +623,10 @@ namespace Splash
             position.Transaction = transaction;
             Shape.VerbResult result = shape.ClickExisting(position);
             if (result == Shape.VerbResult.Unexpected)
+            {
+                position.Transaction = null; // a new shape is started: the edit recorded for this one is no part of it
                 return false;
+            }
             CurrentPage.SelectOnly(shape);
             ChangeExisting(shape, result, transaction);
             return true;

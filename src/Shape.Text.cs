@@ -368,7 +368,15 @@ namespace Splash
             if (IsProtected(ProtectOptions.Text))
                 return;
             if (SupportsTextLabel)
+            {
+                // a label added here can be undone, as the typing in it is
+                Transaction transaction = new Transaction();
+                if (LabelText == null)
+                    transaction.Edit(this);
                 CreateLabel(null);
+                if (!transaction.Empty)
+                    Globals.Root.StoreNewTransaction(transaction);
+            }
             else if (LabelMode == LabelModes.Always)
                 CaretGain();
         }

@@ -58,9 +58,11 @@ namespace Splash
         private void ShowPromptAreas()
         {
             AppliedConfig config = Globals.Root.CurrentConfig;
-            pnlPrompts.Visible = config.ReadBoolean(Config.Show_Prompts, true);
-            lblInfo.Visible = config.ShowAreaSimple(Config.Show_InfoMeasurement);
-            InfoArea.Visible = pnlPrompts.Visible || lblInfo.Visible;
+            bool prompts = config.ReadBoolean(Config.Show_Prompts, true);
+            bool info = config.ShowAreaSimple(Config.Show_InfoMeasurement);
+            pnlPrompts.Visible = prompts;
+            lblInfo.Visible = info;
+            InfoArea.Visible = prompts || info;
         }
     }
 }

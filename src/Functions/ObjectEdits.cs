@@ -171,6 +171,7 @@ namespace Splash.Functions
                 // so undo can restore it.
                 transaction.Edit(shape);
                 fillStyle.Texture = image;
+                fillStyle.Pattern = Shape.FillStyleC.Patterns.Texture;
             }
             pnlView.InvalidateData(Action.CurrentPage.SelectedRefreshBoundary(), InvalidationBuffer.All, true);
         }
@@ -192,9 +193,9 @@ namespace Splash.Functions
         public override void Trigger(ClickPosition.Sources source, EditableView pnlView, Transaction transaction)
         {
             if (Action.CurrentPage == null || Action.CurrentPage.SelectedCount < 1) return;
-            // The step comes from the paper's snap step; for example with a step of 5, NudgeLeft
+            // The step comes from the paper's snap step (1 without a grid); for example with a step of 5, NudgeLeft
             // (X = -1, Y = 0) moves the selection by (-5, 0).
-            float f = Action.CurrentPage.Paper.ScalarSnapStep(0, false);
+            float f = Action.CurrentPage.Paper.ScalarSnapStep(0, true);
             TransformMove TM = new TransformMove(X * f, Y * f);
             QuickTransform.DoTransformForVerb(pnlView, TM, transaction);
         }

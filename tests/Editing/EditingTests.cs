@@ -59,6 +59,9 @@ namespace Splash.Tests
             Assert.NotEmpty(View.Prompts);
             View.MouseMoveAt(Client(80, -150));
             Assert.NotEqual("", View.StatusText);
+            Label info = ModalDialogs.Find<Label>(m_Fixture.Editor, "lblInfo");
+            Assert.True(info.Visible && ModalDialogs.Find<Control>(m_Fixture.Editor, "pnlPrompts").Visible);
+            Assert.Equal(View.StatusText, info.Text);
             Click(80, -150);
             Assert.Null(View.OngoingShape);
             Shape line = Assert.Single(Page.Shapes);
@@ -92,6 +95,40 @@ namespace Splash.Tests
             Click(140, -100);
             Assert.NotNull(View.OngoingShape);
             Assert.Single(Page.Shapes);
+        }
+
+        [Fact]
+        public void TheArcToolPromptsForItsFirstPointBeforeAnyClick()
+        {
+            View.EffectiveTool = Shape.Shapes.Arc;
+            Assert.Contains(View.Prompts, prompt => prompt.ShortText == "Arc_Choose1");
+            Assert.DoesNotContain(View.Prompts, prompt => prompt.ShortText == "Arc_Choose2");
+        }
+
+        [Fact]
+        public void EachUndoRemovesALineThoughOneWasStartedOnTheOther()
+        {
+            CreateLine(20, -200, 60, -200);
+            View.EffectiveTool = Shape.Shapes.Line;
+            Click(40, -200);
+            Click(40, -150);
+            Assert.Equal(2, Page.Shapes.Count());
+            Globals.PerformAction(Verb.Find(Codes.Undo));
+            Globals.PerformAction(Verb.Find(Codes.Undo));
+            Assert.Empty(Page.Shapes);
+        }
+
+        [Fact]
+        public void ALabelAddedByDoubleClickIsUndoneAfterItsText()
+        {
+            Shape line = CreateLine(20, -200, 60, -200);
+            Click(40, -200, 2);
+            View.SimulateKey('a');
+            Assert.Equal("a", line.LabelText);
+            Globals.PerformAction(Verb.Find(Codes.Undo));
+            Assert.Equal("", line.LabelText);
+            Globals.PerformAction(Verb.Find(Codes.Undo));
+            Assert.Null(line.LabelText);
         }
 
         [Fact]

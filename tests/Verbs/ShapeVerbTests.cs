@@ -16,14 +16,16 @@ namespace Splash.Tests
         {
             VerbTestSupport.NewDocument();
             PolyPath shape = VerbTestSupport.AddSquare(10, -50, 20);
-            Assert.False(Verb.Find(Codes.NudgeRight).IsApplicable() && Globals.Root.CurrentPage.Paper.HasGrid);
+            Assert.False(Globals.Root.CurrentPage.Paper.HasGrid);
+            VerbTestSupport.Perform(Codes.NudgeRight); // 1 mm without a grid
+            Assert.Equal(11, shape.Bounds.X);
             VerbTestSupport.Perform(Codes.PageGrid5);
             Globals.Root.CurrentPage.SelectOnly(shape);
             VerbTestSupport.Perform(Codes.NudgeRight);
             VerbTestSupport.Perform(Codes.NudgeUp);
-            Assert.Equal(new PointF(15, -55), shape.Bounds.Location);
+            Assert.Equal(new PointF(16, -55), shape.Bounds.Location);
             VerbTestSupport.Perform(Codes.Undo);
-            Assert.Equal(new PointF(15, -50), shape.Bounds.Location);
+            Assert.Equal(new PointF(16, -50), shape.Bounds.Location);
         }
 
         [Fact]
@@ -83,7 +85,10 @@ namespace Splash.Tests
         public void TextureChosenInTheDialogFillsTheShape()
         {
             Document document = VerbTestSupport.NewDocument();
-            SharedImage texture = document.AddSharedResource(new SharedImage(new MemoryImage(new Bitmap(4, 4))));
+            Bitmap red = new Bitmap(4, 4);
+            using (Graphics graphics = Graphics.FromImage(red))
+                graphics.Clear(Color.Red);
+            SharedImage texture = document.AddSharedResource(new SharedImage(new MemoryImage(red)));
             PolyPath shape = VerbTestSupport.AddSquare(0, -20, 10);
             VerbTestSupport.PerformAnswering<frmTexture>(Codes.Texture, form =>
             {
@@ -91,6 +96,14 @@ namespace Splash.Tests
                 form.btnOK.PerformClick();
             });
             Assert.Same(texture, shape.FillStyle.Texture);
+            using (Bitmap bitmap = new Bitmap(10, 10))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.TranslateTransform(0, 20);
+                using (NetCanvas canvas = new NetCanvas(graphics))
+                    shape.Draw(canvas, 1, 1, null, InvalidationBuffer.Base);
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(5, 5).ToArgb());
+            }
         }
     }
 }
