@@ -368,13 +368,12 @@ namespace Splash
         {
             Image net = image?.GetNetImage();
             if (net != null)
-                gr.DrawImage(net, destinationPoints, source, GraphicsUnit.Pixel, attributes);
+                gr.DrawImageOnto(net, destinationPoints, source, attributes);
         }
 
         private void DrawNetImage(Image image, RectangleF destination, RectangleF source, ImageAttributes attributes)
         {
-            PointF[] points = { destination.Location, new PointF(destination.Right, destination.Top), new PointF(destination.Left, destination.Bottom) };
-            gr.DrawImage(image, points, source, GraphicsUnit.Pixel, attributes);
+            gr.DrawImage(image, destination, source, attributes);
         }
         #endregion
 

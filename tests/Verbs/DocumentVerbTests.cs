@@ -115,6 +115,29 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ImportedImageIsDrawnOnThePage()
+        {
+            VerbTestSupport.NewDocument();
+            using (System.Drawing.Bitmap red = new System.Drawing.Bitmap(40, 20))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(red))
+                    graphics.Clear(System.Drawing.Color.Red);
+                red.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                stream.Position = 0;
+                m_Fixture.View.ImportImage(stream);
+            }
+            System.Drawing.RectangleF bounds = Globals.Root.CurrentPage.SelectedShapes.Single().Bounds;
+            using (System.Drawing.Bitmap page = (System.Drawing.Bitmap)m_Fixture.View.CreateImage(false, false, false))
+            {
+                float scale = m_Fixture.View.PixelsPerUnit;
+                System.Drawing.RectangleF area = Globals.Root.CurrentPage.Bounds;
+                System.Drawing.Color centre = page.GetPixel((int)((bounds.X + bounds.Width / 2 - area.X) * scale), (int)((bounds.Y + bounds.Height / 2 - area.Y) * scale));
+                Assert.Equal(System.Drawing.Color.Red.ToArgb(), centre.ToArgb());
+            }
+        }
+
+        [Fact]
         public void PrintingDrawsEachPageInTurn()
         {
             Document document = VerbTestSupport.NewDocument();
