@@ -80,9 +80,14 @@ namespace Splash.Functions
                 Action.CurrentPage.SelectOnly(Decomposed.Cast<Shape>().ToList());
                 First = Decomposed.First();     //Set up for dissection again
             } while (Decomposed.Count == 1 && Decomposed[0].Decomposable);    //These will go deep into a single path.
-            // Only the final pieces are converted with Splashify, and the first is left selected.
+            // Only the final pieces are converted with Splashify, each one that converts well being shown (and finalised) as its
+            // shapes, as PDFImport.ConvertPage does, and the first is left selected.
             foreach (var F in Decomposed)
+            {
                 F.Splashify(P, Globals.Root.CurrentDocument);
+                if (F.QualityPermitsSplashification != false)
+                    F.Destination = PDFFragment.Destinations.Splash;
+            }
             Action.CurrentPage.SelectOnly(Decomposed[0]);
         }
 
