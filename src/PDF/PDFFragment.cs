@@ -704,7 +704,7 @@ namespace Splash.PDF
                             if (identified.WindowsName != null)
                             {
                                 style.UseIdentifiedFont(identified);
-                                SplashEquivalent.Text.FormatText();
+                                shape.Text.FormatText();
                             }
                             else { yield return identified; }
                         }

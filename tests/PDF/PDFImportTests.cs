@@ -108,7 +108,7 @@ namespace Splash.Tests
         }
 
         [Fact]
-        public void DecomposeSplitsAFragmentIntoItsPieces()
+        public void DecomposedPiecesFinaliseIntoShapes()
         {
             // a filled rectangle and a line across it, drawn within one saved state, come as a single fragment
             Document document = Import(WriteFile("paths.pdf", null, "q 1 0 0 rg 10 10 100 50 re f 0 0 1 RG 10 10 m 110 60 l S Q"));
@@ -120,6 +120,21 @@ namespace Splash.Tests
             Assert.Equal(2, page.Shapes.OfType<PDFFragment>().Count());
             Assert.Single(page.Shapes.OfType<PDFFragment>(), fragment => fragment.SplashEquivalent is RectangleShape);
             Assert.Single(page.Shapes.OfType<PDFFragment>(), fragment => fragment.SplashEquivalent is Line);
+
+            VerbTestSupport.Perform(Codes.FinalisePDFImport);
+            Assert.Single(page.Shapes.OfType<RectangleShape>());
+            Assert.Single(page.Shapes.OfType<Line>());
+        }
+
+        [Fact]
+        public void GhostscriptTextBlockFinalises()
+        {
+            // two lines of text in one block, in a subset of Times-Roman embedded by ghostscript, convert to a group of text lines
+            Document document = Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDF", "TwoLines.pdf"));
+            Assert.IsType<Group>(Equivalent<Shape>(document.Page(0)));
+            VerbTestSupport.Perform(Codes.FinalisePDFImport);
+            Assert.False(Activities.IsPDFImport);
+            Assert.Equal(new[] { "First line of text", "Second line here" }, document.Page(0).Shapes.OfType<TextLine>().Select(text => text.LabelText));
         }
 
         [Fact]
