@@ -94,12 +94,14 @@ namespace Splash
                 Globals.UnListen(Globals.Notifications.CurrentDocumentChanged, ReflectPalettesAndProtection);
                 Globals.UnListen(Globals.Notifications.VerbApplicabilityChanged, ReflectProtection);
                 Globals.UnListen(Globals.Notifications.SettingsChanged, RefreshPalettes);
+                Globals.UnListen(Globals.Notifications.RefreshPDFImport, RefreshPalettes);
             };
             Globals.Listen(Globals.Notifications.SelectionChanged, Palettes_SelectionChanged);
             Globals.Listen(Globals.Notifications.CurrentPageChanged, ReflectPalettesAndProtection);
             Globals.Listen(Globals.Notifications.CurrentDocumentChanged, ReflectPalettesAndProtection);
             Globals.Listen(Globals.Notifications.VerbApplicabilityChanged, ReflectProtection);
             Globals.Listen(Globals.Notifications.SettingsChanged, RefreshPalettes);
+            Globals.Listen(Globals.Notifications.RefreshPDFImport, RefreshPalettes);
         }
 
         #region Showing palettes
@@ -125,6 +127,8 @@ namespace Splash
                 case Parameters.Tool:
                     return new ctrToolsPalette();
             }
+            if (purpose.IsInvisible)
+                return ctrPDFPalette.Create(purpose);
             return null;
         }
 
@@ -132,6 +136,8 @@ namespace Splash
         private bool PaletteShown(Palette palette)
         {
             AppliedConfig config = Globals.Root.CurrentConfig;
+            if (palette.PalettePurpose.IsInvisible)
+                return Activities.IsPDFImport;
             if (palette.PalettePurpose.Parameter == Parameters.Tool)
                 return config.ShowAreaSimple(Config.Show_Tools);
             if (palette.PalettePurpose.IsTeacher && Globals.Root.User != Users.Teacher)

@@ -138,6 +138,18 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void PDFVerbsAreOfferedInPalettesDuringAnImport()
+        {
+            Import(WriteFile("palettes.pdf", null, SECOND));
+            Control main = m_Fixture.Editor.PaletteContent("PDF.Main"), grid = m_Fixture.Editor.PaletteContent("PDF.Grid");
+            Assert.True(main.Parent.Visible && grid.Parent.Visible);
+            Assert.Equal(new[] { "btnDecomposePDFObject", "btnFinalisePDFImport", "btnReloadPDFPage", "btnGuessPDFGrid" }, main.Controls.Cast<Control>().Concat(grid.Controls.Cast<Control>()).Select(button => button.Name));
+            ((Button)main.Controls["btnFinalisePDFImport"]).PerformClick();
+            Assert.False(Activities.IsPDFImport);
+            Assert.False(main.Parent.Visible || grid.Parent.Visible);
+        }
+
+        [Fact]
         public void PasswordIsAskedUntilRightOrCancelled()
         {
             string file = WriteFile("locked.pdf", "secret", SECOND);
