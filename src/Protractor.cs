@@ -438,7 +438,7 @@ namespace Splash
                 float offset = count % 10 == 0 ? BIGTICK : SMALLTICK;
                 PointF inner = PointF.Add(m_Origin, Geometry.ScalarToVector(m_Radius - offset, angle));
                 gr.DrawLine(inner, outer, resources.MainPen);
-                if (count % 10 == 0 && (count % 180) > 0) {
+                if (count % 10 == 0 && (count % 180) > 0 && resources.Font != null && resources.TextBrush != null) {
                     if (!doubleTicks && count <= 180 || (count % 20) == 0) {
                         PointF labPos = PointF.Add(m_Origin, Geometry.ScalarToVector(m_Radius - offset * 1.5f, angle));
                         string label = count.ToString(Splash.Measures.DegreesString);

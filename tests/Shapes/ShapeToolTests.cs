@@ -86,6 +86,15 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ASelectedProtractorIsPainted()
+        {
+            Page page = NewPage();
+            page.SelectOnly(Create<Protractor>(page, Shape.Shapes.Protractor, P(100, -100), P(160, -100), P(100, -160)));
+            using (Bitmap bitmap = new Bitmap(m_Fixture.View.Width, m_Fixture.View.Height))
+                m_Fixture.View.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+        }
+
+        [Fact]
         public void AngleLabelMarksTheAngleAndSquaresARightAngle()
         {
             Page page = NewPage();
