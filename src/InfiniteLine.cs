@@ -241,19 +241,24 @@ namespace Splash
         /// The scissors line is crossed with the extended line, so a cut counts even if it falls
         /// outside the two defining points. Each piece is a full copy of this line with one
         /// defining point moved to the cut point, Vertices[0] in the first piece and Vertices[1] in
-        /// the second. Each is registered with the transaction before copying, and its bounds are
-        /// cleared so they are computed again.
+        /// the second, together with the far end beyond it, so each piece stops at the cut; its
+        /// other defining point is put the same distance from the cut along the piece. Each is
+        /// registered with the transaction before copying, and its bounds are cleared so they are
+        /// computed again.
         /// </summary>
         public override List<Shape> Cut(Scissors scissors, Transaction transaction)
         {
             var CutPoint = Intersection.Line_LineIntersection(Vertices[2], Vertices[3], scissors.CutStart, scissors.CutEnd);
+            var Along = Geometry.VectorTo(Vertices[0], Vertices[1]);
             var Ans = new List<Shape>();
             for (var i = 0; i <= 1; ++i)
             {
                 var L = new InfiniteLine();
                 transaction.Create(L);
-                L.CopyFrom(this, Datum.CopyDepth.Duplicate, Mapping.Ignore);
+                L.CopyFrom(this, Datum.CopyDepth.Duplicate, new Mapping());
                 L.Vertices[i] = CutPoint;
+                L.Vertices[i + 2] = CutPoint;
+                L.Vertices[1 - i] = i == 0 ? CutPoint + Along : CutPoint - Along;
                 L.m_Bounds = RectangleF.Empty;
                 Ans.Add(L);
             }

@@ -72,6 +72,9 @@ namespace Splash.Tests
             Cut(page, 100, -50, 100, -150);
             Assert.Equal(2, page.Shapes.OfType<InfiniteLine>().Count());
             Assert.Contains(page.Shapes.OfType<InfiniteLine>(), piece => Geometry.ApproxEqual(piece.Vertices[0], new PointF(100, -100)));
+            // two new lines, each stopping at the cut
+            Assert.All(page.Shapes.OfType<InfiniteLine>(), piece => Assert.Equal(100, piece.Bounds.Left < 99 ? piece.Bounds.Right : piece.Bounds.Left, 2));
+            Assert.Equal(3, page.Shapes.OfType<InfiniteLine>().Select(piece => piece.ID).Append(infinite.ID).Distinct().Count());
             Assert.Equal(new[] { 0f, 100f }, page.Shapes.OfType<Line>().Where(l => l.ShapeCode == Shape.Shapes.Line).Select(l => l.Bounds.Left).OrderBy(x => x));
             Assert.Contains(bracket, page.Shapes);
 
