@@ -25,7 +25,7 @@ namespace Splash
         public Page Page;
         public float Zoom;
         public StaticView View;
-        public Transaction Transaction;       // Null except when in Event.MouseUp
+        public Transaction Transaction;       // Null except when in Event.MouseUp and when a shape is started
         public Sources Source;
         public bool PossibleDoubleClick;      // states that this double-click is just notional
         public bool WasFocused = true;        // false if clicking on a form activates the page

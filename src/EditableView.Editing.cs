@@ -71,6 +71,7 @@ namespace Splash
         {
             ConcludeOngoing(false);
             BeginOngoing(shape);
+            position.Transaction = position.Transaction ?? new Transaction(); // the start may add shapes (the pie's protractor)
             Shape.VerbResult result = shape.Start(position);
             HandleVerbResult(result == Shape.VerbResult.Unexpected ? Shape.VerbResult.Destroyed : result, position);
         }

@@ -108,7 +108,7 @@ namespace Splash
             Pie newone = new Pie();
             // Copying the whole shape keeps fill, line style and other extended properties the
             // same on every slice.
-            newone.CopyFrom (this, Datum.CopyDepth.Duplicate, Mapping.Ignore);
+            newone.CopyFrom (this, Datum.CopyDepth.Duplicate, new Mapping());
             // spawn from the start angle using the other fixed vtxs of the pie
             newone.Vertices[1] = newone.Vertices[2];
             newone.SetInformation();

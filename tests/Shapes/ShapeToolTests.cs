@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using Splash.Functions;
 using Xunit;
 
@@ -50,6 +51,18 @@ namespace Splash.Tests
         }
 
         private static PointF P(float x, float y) => new PointF(x, y);
+
+        private Point Client(PointF point) => Geometry.ToPoint(m_Fixture.View.DataToClient(point));
+
+        /// <summary>Presses the mouse at the first point, moves it through the others and releases it at the last (as a click if there is only one)</summary>
+        private void Mouse(params PointF[] points)
+        {
+            m_Fixture.View.MouseMoveAt(Client(points[0]));
+            m_Fixture.View.MouseDownAt(Client(points[0]), MouseButtons.Left, 1);
+            foreach (PointF point in points.Skip(1))
+                m_Fixture.View.MouseMoveAt(Client(point));
+            m_Fixture.View.MouseUpAt(Client(points.Last()), MouseButtons.Left);
+        }
 
         [Fact]
         public void BasicShapesAreBuiltFromTheirClicksAndKeptInTheDocument()
@@ -106,41 +119,35 @@ namespace Splash.Tests
         }
 
         [Fact]
-        public void PieOfThreeSlicesClosesTheCircleAndTheProtractorGoes()
+        public void PieOfThreeSlicesWithItsProtractorClosesTheCircleAndThePageDuplicates()
         {
             Page page = NewPage();
             Config.UserUser.Write("Pie_Protractor", true);
             try
             {
-                Transaction transaction = new Transaction();
-                Pie pie = (Pie)Shape.CreateShape(Shape.Shapes.Pie);
-                pie.Status = Shape.StatusValues.Creating;
-                pie.Parent = page;
-                pie.Start(At(page, 100, -100, transaction));
+                m_Fixture.View.EffectiveTool = Shape.Shapes.Pie;
+                Mouse(P(100, -100));
                 Assert.Single(page.Shapes.OfType<Protractor>());
-                Assert.Equal(Shape.VerbResult.Continuing, pie.Choose(At(page, 100, -150, transaction)));
-                List<Pie> slices = new List<Pie>();
-                foreach (PointF point in new[] { P(150, -100), P(100, -50) })
-                {
-                    pie.Float(At(page, point.X, point.Y));
-                    Assert.Equal(Shape.VerbResult.Spawn, pie.Choose(At(page, point.X, point.Y, transaction)));
-                    slices.Add(pie);
-                    pie = (Pie)pie.Spawn();
-                }
-                pie.Float(At(page, 60, -110));
-                Assert.Equal(Shape.VerbResult.Completed, pie.Complete(At(page, 60, -110, transaction)));
-                slices.Add(pie);
-                foreach (Pie slice in slices)
-                    page.AddNew(slice, transaction);
+                foreach (PointF point in new[] { P(100, -150), P(150, -100), P(100, -50) })
+                    Mouse(point);
+                m_Fixture.View.MouseMoveAt(Client(P(60, -110)));
+                m_Fixture.View.MouseDownAt(Client(P(60, -110)), MouseButtons.Left, 2);
+                m_Fixture.View.MouseUpAt(Client(P(60, -110)), MouseButtons.Left);
+                List<Pie> slices = page.Shapes.OfType<Pie>().ToList();
+                Assert.Equal(3, slices.Count);
+                Assert.Equal(3, slices.Select(slice => slice.ID).Distinct().Count());
                 Assert.Empty(page.Shapes.OfType<Protractor>());
                 // the last slice ends where the first began, so together they cover the circle
                 RectangleF union = Geometry.UnionRectangles(slices.Select(s => s.Bounds));
                 Assert.Equal(100, union.Width, 0);
                 Assert.Equal(100, union.Height, 0);
+                VerbTestSupport.Perform(Codes.PageDuplicate);
+                Assert.Equal(3, Globals.Root.CurrentPage.Shapes.OfType<Pie>().Count());
             }
             finally
             {
                 Config.UserUser.Write("Pie_Protractor", false);
+                m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
             }
         }
 
