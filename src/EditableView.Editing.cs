@@ -690,6 +690,19 @@ namespace Splash
                 return false;
             }
             m_DragTransaction = new Transaction();
+            // the pupil drags a copy off a stack, rather than the stack itself
+            if (m_Moving.Count == 1 && m_Moving[0] is ShapeStack stack && Globals.Root.User != Users.Teacher)
+            {
+                Shape copy = stack.PullShape(m_DragTransaction);
+                if (copy == null)
+                {
+                    m_Drag = DragModes.None;
+                    return false;
+                }
+                CurrentPage.AddNew(copy, m_DragTransaction);
+                CurrentPage.SelectOnly(copy);
+                m_Moving[0] = copy;
+            }
             foreach (Shape shape in m_Moving)
             {
                 m_DragTransaction.Edit(shape);

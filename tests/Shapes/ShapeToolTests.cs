@@ -229,18 +229,23 @@ namespace Splash.Tests
         }
 
         [Fact]
-        public void ShapeStackHandsOutCopiesUntilEmptyAndTakesBackDeletedOnes()
+        public void CopiesAreDraggedOffAShapeStackUntilEmptyAndDeletedOnesGoBack()
         {
             Page page = NewPage();
             Transaction transaction = new Transaction();
             ShapeStack stack = new ShapeStack(new Circle(P(50, -50), 10)) { Original = 2 };
             page.AddNew(stack, transaction);
-            Shape first = stack.PullShape(transaction);
-            page.AddNew(first, transaction);
-            Assert.NotNull(stack.PullShape(transaction));
-            Assert.Null(stack.PullShape(transaction));
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
+            Mouse(P(50, -50), P(80, -50), P(100, -50));
+            Shape first = page.Shapes.Last();
             Assert.Equal(Shape.Shapes.Circle, first.ShapeCode);
+            Assert.InRange(Geometry.Centre(first.Bounds).X, 99, 101);
+            Assert.Equal(P(50, -50), Geometry.Centre(stack.Content.Bounds));
             Assert.NotEqual(stack.Content.ID, first.ID);
+            Mouse(P(50, -50), P(50, -80), P(50, -100));
+            Assert.Equal(0, stack.Available);
+            Mouse(P(50, -50), P(50, -130)); // nothing left to pull
+            Assert.Equal(3, page.Shapes.Count());
             page.Delete(first, transaction);
             stack.AffectedByLinkedChanges(transaction);
             Assert.Equal(1, stack.Available);
