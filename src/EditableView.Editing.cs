@@ -389,16 +389,16 @@ namespace Splash
             Shape.SnapModes requested = CurrentDocument?.SnapMode ?? Shape.SnapModes.Off;
             Shape.SnapModes mode = OngoingShape?.SnapNext(requested) ?? requested;
             ClickPosition position = new ClickPosition(exact, CurrentPage, Zoom, mode, requested, this, source);
-            CurrentPage.ActiveTarget = mode == Shape.SnapModes.Shape ? FindTarget(exact) : null;
+            CurrentPage.ActiveTarget = mode == Shape.SnapModes.Shape ? FindTarget(UserSocket.CreateForPoint(exact)) : null;
             position.DoSnapping(OngoingShape);
             return position;
         }
 
-        /// <summary>The nearest point on another shape to which the point can snap (null if none is near enough)</summary>
-        private Target FindTarget(PointF point)
+        /// <summary>The nearest point on another shape to which the socket can snap (null if none is near enough)</summary>
+        private Target FindTarget(UserSocket floating)
         {
             float limit = SNAPDISTANCE / PixelsPerUnit;
-            UserSocket floating = UserSocket.CreateForPoint(point);
+            PointF point = floating.Centre;
             Target best = null;
             foreach (Shape shape in CurrentPage.Shapes)
             {
@@ -717,6 +717,8 @@ namespace Splash
         private void ContinueMove(ClickPosition position)
         {
             SizeF offset = Geometry.VectorTo(m_DragStart.Snapped, position.Snapped);
+            if (position.SnapMode == Shape.SnapModes.Shape && m_Moving.Any(shape => shape.GetPointsWhichSnapWhenMoving().Any()))
+                offset = SnapMovingShapes(Geometry.VectorTo(m_DragStart.Exact, position.Exact));
             SizeF step = offset - m_MoveApplied;
             if (step.IsEmpty)
                 return;
@@ -725,6 +727,23 @@ namespace Splash
                     shape.ApplyTransformation(move);
             m_MoveApplied = offset;
             InvalidateAll(InvalidationBuffer.Current);
+        }
+
+        /// <summary>The offset, changed to bring a socket of the moving shapes onto the nearest target if one is near enough to it</summary>
+        private SizeF SnapMovingShapes(SizeF offset)
+        {
+            CurrentPage.ActiveTarget = null;
+            foreach (Shape shape in m_Moving)
+                foreach (UserSocket socket in shape.GetPointsWhichSnapWhenMoving())
+                {
+                    socket.Centre += offset - m_MoveApplied;
+                    Target target = FindTarget(socket);
+                    if (target != null && (!CurrentPage.HasActiveTarget || target.Distance < CurrentPage.ActiveTarget.Distance))
+                        CurrentPage.ActiveTarget = target;
+                }
+            if (!CurrentPage.HasActiveTarget)
+                return offset;
+            return offset + Geometry.VectorTo(CurrentPage.ActiveTarget.Source.Centre, CurrentPage.ActiveTarget.Position);
         }
 
         /// <summary>Starts dragging the transformation tool over the selected shapes which it can change (or copies of them in copy mode); false if there are none</summary>

@@ -62,7 +62,9 @@ namespace Splash
             Config.ShapeFolder folder = folderIndex >= 0 && folderIndex < m_Folders.Count ? m_Folders[folderIndex] : Config.ShapeFolder.Null;
             List<Config.PaletteShape> paletteShapes = Globals.Root.CurrentConfig.PaletteShapes();
             pnlShapes.Clear(true);
-            foreach (Shape.Shapes tool in new[] { Shape.Shapes.Selector }.Concat(folder.Shapes))
+            // a jigsaw also offers its own selector, which picks up the pieces joined to the one clicked
+            Shape.Shapes[] selectors = Activities.CurrentActivityID.Equals(Activities.JigsawID) ? new[] { Shape.Shapes.Selector, Shape.Shapes.JigsawSelector } : new[] { Shape.Shapes.Selector };
+            foreach (Shape.Shapes tool in selectors.Concat(folder.Shapes))
             {
                 Image image;
                 string name;

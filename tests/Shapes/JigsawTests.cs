@@ -64,21 +64,31 @@ namespace Splash.Tests
             Page page = created.Page(0);
             Assert.All(pieces, piece => Assert.Single(piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector)));
 
-            // move a piece so that one of its sockets meets the matching socket of another piece
-            foreach (Jigsaw.Piece piece in pieces)
-                foreach (UserSocket socket in piece.GetPointsWhichSnapWhenMoving())
-                {
-                    Target target = pieces.Where(other => other != piece).SelectMany(other => other.GenerateTargets(socket)).FirstOrDefault();
-                    if (target == null)
-                        continue;
-                    piece.ApplyTransformation(new TransformMove(Geometry.VectorTo(socket.Centre, target.Position)));
-                    page.UpdateIntersectionsWith(piece, false);
-                    List<Shape> joined = piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector);
-                    Assert.Contains(target.Shape, joined);
-                    Assert.Null(piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.Selector));
-                    return;
-                }
-            Assert.True(false, "no sockets match");
+            // the jigsaw's own selector is offered; with it a piece dragged near its place snaps there and joins its neighbour
+            Assert.Contains(Shape.Shapes.JigsawSelector, ((ctrToolsPalette)m_Fixture.Editor.PaletteContent(Parameters.Tool)).ToolsShown);
+            m_Fixture.Editor.ChangeTool(Shape.Shapes.JigsawSelector);
+            EditableView view = m_Fixture.View;
+            Point Client(PointF point) => Geometry.ToPoint(view.DataToClient(point));
+            void Drag(PointF from, SizeF by)
+            {
+                view.MouseDownAt(Client(from), MouseButtons.Left, 1);
+                for (int step = 1; step <= 4; step++)
+                    view.MouseMoveAt(Client(from + Geometry.MultiplyBy(by, step / 4f)));
+                view.MouseUpAt(Client(from + by), MouseButtons.Left);
+            }
+            Jigsaw.Piece piece = pieces[0];
+            UserSocket socket = piece.GetPointsWhichSnapWhenMoving().First();
+            Target target = pieces.Where(other => other != piece).SelectMany(other => other.GenerateTargets(socket)).Single();
+            Drag(Geometry.Centre(piece.Bounds), Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
+            Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector));
+            // and the joined pieces are dragged together
+            PointF before = piece.Bounds.Location, partnerBefore = target.Shape.Bounds.Location;
+            Drag(Geometry.Centre(target.Shape.Bounds), new SizeF(0, 20));
+            SizeF moved = Geometry.VectorTo(partnerBefore, target.Shape.Bounds.Location);
+            Assert.InRange(moved.Height, 15, 25);
+            Assert.Equal(moved.Height, piece.Bounds.Top - before.Y, 2);
+            Assert.Equal(moved.Width, piece.Bounds.Left - before.X, 2);
+            m_Fixture.Editor.ChangeTool(Shape.Shapes.Selector);
         }
     }
 }
