@@ -40,6 +40,8 @@ namespace Splash
         private Transformation m_Transforming;
         private Matrix m_TransformApplied;
         private List<Shape> m_Moving;
+        /// <summary>The shape onto which the single shape being moved would be dropped (null if none)</summary>
+        private IShapeTarget m_DropTarget;
         private Shape.GrabMovement m_GrabMove;
         private RectangleF m_Box;
         /// <summary>The shape clicked when PendingMove, and whether it was already selected</summary>
@@ -674,6 +676,7 @@ namespace Splash
                         CurrentPage.MovingSelection = false;
                     m_GrabMove = null;
                     m_Transforming = null;
+                    m_DropTarget = null;
                     ForceUpdateGrabSpots();
                     break;
             }
@@ -729,7 +732,14 @@ namespace Splash
                 foreach (Shape shape in m_Moving)
                     shape.ApplyTransformation(move);
             m_MoveApplied = offset;
+            m_DropTarget = m_Moving.Count == 1 ? FindDropTarget(m_Moving[0], position.Exact) : null;
             InvalidateAll(InvalidationBuffer.Current);
+        }
+
+        /// <summary>The shape at the point onto which the moving shape can be dropped (null if none)</summary>
+        private IShapeTarget FindDropTarget(Shape moving, PointF point)
+        {
+            return CurrentPage.Shapes.OfType<IShapeTarget>().FirstOrDefault(target => target != moving && ((Shape)target).Bounds.Contains(point) && target.Accept(moving));
         }
 
         /// <summary>The offset, changed to bring a socket of the moving shapes onto the nearest target if one is near enough to it</summary>
@@ -818,9 +828,11 @@ namespace Splash
                     CurrentPage.UpdateIntersectionsWith(shape, true);
                 }
                 CurrentPage.FinishedModifyingContents(m_DragTransaction);
+                m_DropTarget?.DropNotContainer(m_Moving[0], m_DragTransaction);
                 Globals.Root.StoreNewTransaction(m_DragTransaction);
             }
             m_Moving = null;
+            m_DropTarget = null;
             ForceUpdateGrabSpots();
             InvalidateAll(InvalidationBuffer.All);
             UpdatePrompts();
@@ -854,6 +866,7 @@ namespace Splash
             move.Transform?.Dispose();
             move.Transform = null;
             move.Spot.Shape.EditorModified();
+            m_DropTarget = move.GrabType == Shape.GrabTypes.Move ? FindDropTarget(move.Spot.Shape, position.Exact) : null;
             InvalidateAll(InvalidationBuffer.Current);
             UpdatePrompts();
         }
@@ -920,10 +933,12 @@ namespace Splash
                 CurrentPage.UpdateIntersectionsWith(shape, true);
                 (shape.Parent as IShapeContainer)?.FinishedModifyingContents(m_DragTransaction, m_GrabMove);
                 CurrentPage.NotifyIndirectChange(shape, Shape.ChangeAffects.RepaintNeeded | Shape.ChangeAffects.Bounds);
+                m_DropTarget?.DropNotContainer(shape, m_DragTransaction);
                 Globals.Root.StoreNewTransaction(m_DragTransaction);
             }
             m_GrabMove = null;
             m_Moving = null;
+            m_DropTarget = null;
             ForceUpdateGrabSpots();
             InvalidateAll(InvalidationBuffer.All);
             UpdatePrompts();

@@ -119,6 +119,8 @@ namespace Splash
                     canvas.Rectangle(CurrentPage.SelectedBounds(false), bounds);
                 }
             OngoingShape?.Draw(canvas, scale, scale, this, InvalidationBuffer.Current);
+            if (m_Drag == DragModes.Moving || m_Drag == DragModes.Grab)
+                m_DropTarget?.DrawHover(canvas, scale, scale);
             DrawTextFlow(canvas, scale);
             DrawJumpTargets(canvas);
             using (Stroke pen = canvas.CreateStroke(Shape.CurrentHighlightColour, 1 / scale))

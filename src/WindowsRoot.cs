@@ -84,6 +84,10 @@ namespace Splash
             Document document = CurrentDocument;
             if (document == null)
                 return;
+            // shapes linked to those changed respond within the same change (a stack takes back its deleted copies)
+            List<Shape> changed = transaction.Edited.Concat(transaction.Created).Concat(transaction.Deleted).OfType<Shape>().ToList();
+            foreach (Shape linked in document.Pages.SelectMany(page => page.Shapes).Where(shape => changed.Any(shape.HasLinkTo)).ToList())
+                linked.AffectedByLinkedChanges(transaction);
             document.UndoTransactions.Add(transaction);
             document.RedoTransactions.Clear();
             if (!transaction.DocumentNotChanged)

@@ -246,9 +246,13 @@ namespace Splash.Tests
             Assert.Equal(0, stack.Available);
             Mouse(P(50, -50), P(50, -130)); // nothing left to pull
             Assert.Equal(3, page.Shapes.Count());
-            page.Delete(first, transaction);
-            stack.AffectedByLinkedChanges(transaction);
+            Mouse(P(100, -50), P(70, -50), P(52, -50)); // dropped back onto the stack
             Assert.Equal(1, stack.Available);
+            Assert.Equal(2, page.Shapes.Count());
+            Mouse(P(50, -100));
+            Globals.PerformAction(Verb.Find(Codes.Delete));
+            Assert.Equal(2, stack.Available);
+            Assert.Same(stack, page.Shapes.Single());
         }
     }
 }
