@@ -113,6 +113,7 @@ namespace Splash.Functions
             // The masked image is swapped for two shapes, image first and then mask, in its
             // original place in the parent.
             p.ContentSubstitute(oMaskedImage, new Shape[] { oMaskedImage.Image, oMaskedImage.MaskShape });
+            oMaskedImage.Status = Shape.StatusValues.Deleted;
             p.FinishedModifyingContents(transaction, null);
 
             // The mask is left selected so it can be edited or moved at once.

@@ -104,6 +104,9 @@ namespace Splash.Tests
             Assert.Equal(new[] { image, mask }, page.Shapes);
             Assert.Same(mask, page.SelectedShapes.Single());
             Assert.False(Verb.Find(Codes.MakeMask).IsApplicable());
+            VerbTestSupport.Perform(Codes.Undo);
+            Assert.Same(masked, page.Shapes.Single());
+            Assert.Equal(Shape.StatusValues.Complete, masked.Status);
         }
     }
 }
