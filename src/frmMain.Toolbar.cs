@@ -11,7 +11,7 @@ namespace Splash
     {
         #region Toolbar
         /// <summary>The verbs on the toolbar when no setting says whether they are shown</summary>
-        private static readonly Codes[] DEFAULTTOOLBAR = { Codes.Open, Codes.Save, Codes.NewDocument, Codes.Start, Codes.Undo, Codes.Redo, Codes.ConfigUser };
+        internal static readonly Codes[] DEFAULTTOOLBAR = { Codes.Open, Codes.Save, Codes.NewDocument, Codes.Start, Codes.Undo, Codes.Redo, Codes.ConfigUser };
 
         /// <summary>The notifications after which the verbs' applicability is checked again</summary>
         private static readonly Globals.Notifications[] ApplicabilityNotifications = { Globals.Notifications.VerbApplicabilityChanged, Globals.Notifications.SelectionChanged, Globals.Notifications.CaretShapeChanged, Globals.Notifications.KeyApplicableChanged, Globals.Notifications.ProtectionEdited };

@@ -103,7 +103,7 @@ namespace Splash.ConfigEdit
 
 
 			string includeKey = Config.ToolbarIncludeKey(code);
-			bool selected = m_Applied.ReadBoolean(includeKey, false);
+			bool selected = m_Applied.ReadBoolean(includeKey, frmMain.DEFAULTTOOLBAR.Contains(code));
 			if (Context.Level == Config.Levels.DocumentUser)
 			{
 				if (Context.ReadBoolean("Toolbar_OnlyExplicit") == true)
@@ -172,7 +172,7 @@ namespace Splash.ConfigEdit
             if (code == Functions.Codes.None)
 				return;
 			string includeKey = Config.ToolbarIncludeKey(code);
-			if (!Context.SubsequentApplied(includeKey).ReadBooleanAsNullable(includeKey).GetValueOrDefault())
+			if (!(Context.SubsequentApplied(includeKey).ReadBooleanAsNullable(includeKey) ?? frmMain.DEFAULTTOOLBAR.Contains(code)))
 				Context.RemoveValue(includeKey); // No value in a lower level. Can remove it now.
 			else
 				Context.Write(includeKey, false); // Must clear value by setting false now; won't work when a lower level goes back to default with no value

@@ -70,16 +70,18 @@ namespace Splash.Tests
             {
                 ChooseUnits(form, "cm");
                 form.Section = frmEditConfig.Sections.Toolbar;
+                TreeView existing = Find<TreeView>(form, "tvToolbarExisting");
+                Assert.Equal(m_Fixture.Editor.Toolbar.Items.Cast<ToolStripItem>().Where(item => item.Tag is Verb).Select(item => (int)((Verb)item.Tag).Code), existing.Nodes.Cast<TreeNode>().Select(node => (int)node.Tag));
                 TreeView available = Find<TreeView>(form, "tvToolbarAvailable");
-                available.SelectedNode = available.Nodes[Codes.Redo.ToString()];
+                available.SelectedNode = available.Nodes[Codes.PageNext.ToString()];
                 Find<Button>(form, "btnToolbarAdd").PerformClick();
                 Find<Button>(form, "btnOK").PerformClick();
             });
             Assert.Equal((int)Measures.Units.cm, Globals.Root.CurrentConfig.ReadInteger(Config.Units, -1));
-            Assert.True(Globals.Root.CurrentConfig.ReadBoolean(Config.ToolbarIncludeKey(Codes.Redo), false));
+            Assert.NotNull(m_Fixture.Editor.Toolbar.Items["tb" + Codes.PageNext]);
             Config saved = Profile.FromProfileFile(Profile.CurrentUserProfile.MainFilePath).Config;
             Assert.Equal((int)Measures.Units.cm, saved.ReadInteger(Config.Units, -1));
-            Assert.True(saved.ReadBooleanEx(Config.ToolbarIncludeKey(Codes.Redo)));
+            Assert.True(saved.ReadBooleanEx(Config.ToolbarIncludeKey(Codes.PageNext)));
         }
 
         [Fact]
