@@ -46,9 +46,7 @@ namespace Splash.Functions
     {
         public override void Trigger(ClickPosition.Sources source, EditableView pnlView, Transaction transaction)
         {
-            // Makes sure BothSettings exists, creating it inside the transaction if needed, before
-            // the editor opens at the DocumentBoth level.
-            Action.CurrentDocument.GetCreateBothSettings(transaction);
+            // The editor creates BothSettings if needed, within its own changes (which Cancel undoes)
             ConfigEdit.frmEditConfig.EditConfig(Config.Levels.DocumentBoth, Action.CurrentDocument, false);
         }
         public override bool IsApplicable2(EditableView pnlView)

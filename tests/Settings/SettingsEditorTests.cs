@@ -98,6 +98,16 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void CancelledDocumentSettingsLeaveTheDocumentUnchanged()
+        {
+            m_Fixture.Reset();
+            Document document = Globals.Root.CurrentDocument;
+            WithEditor(Codes.ConfigDocument, form => Find<Button>(form, "btnCancel").PerformClick());
+            Assert.False(document.Changed);
+            Assert.Empty(document.UndoTransactions);
+        }
+
+        [Fact]
         public void DocumentSettingsAreAnUndoableChangeOfTheDocument()
         {
             Document document = Globals.Root.CurrentDocument;
