@@ -52,6 +52,11 @@ namespace Splash
                 button.Click += ToolbarButton_Click;
                 Toolbar.Items.Add(button);
             }
+            // Shows or hides the grid of the page (checked while it is shown)
+            ShowGridAction showGrid = new ShowGridAction(1);
+            ToolStripButton grid = new ToolStripButton { Name = "tbShowGrid", Image = showGrid.CreateSampleImage(size), DisplayStyle = ToolStripItemDisplayStyle.Image, ToolTipText = showGrid.DescriptionWithAccelerator() };
+            grid.Click += (s, e) => Globals.PerformAction(new ShowGridAction(grid.Checked ? 0 : 1));
+            Toolbar.Items.Add(grid);
             UpdateToolbarApplicability();
         }
 
@@ -73,6 +78,8 @@ namespace Splash
                     if (item is ToolStripButton button && verb.Code == Codes.ToggleTransformCopyMove)
                         button.Checked = Transformation.CopyMode;
                 }
+                else if (item is ToolStripButton grid && grid.Name == "tbShowGrid")
+                    grid.Checked = Globals.Root.CurrentPage?.Paper.GridVisible == true;
             ShowPromptAreas();
         }
         #endregion

@@ -196,10 +196,13 @@ namespace Splash.Tests
         public void GridToggleHidesAndShowsTheGridUndoably()
         {
             Paper paper = Globals.Root.CurrentPage.Paper;
-            Globals.PerformAction(new ShowGridAction(0));
+            ToolStripButton grid = (ToolStripButton)m_Fixture.Editor.Toolbar.Items["tbShowGrid"];
+            Assert.True(grid.Checked);
+            grid.PerformClick();
             Assert.False(paper.GridVisible);
+            Assert.False(grid.Checked);
             Assert.Same(paper, Globals.Root.CurrentDocument.UndoTransactions.Last().Edited.Single());
-            Globals.PerformAction(new ShowGridAction(1));
+            grid.PerformClick();
             Assert.True(paper.GridVisible);
         }
     }
