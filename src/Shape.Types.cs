@@ -206,23 +206,23 @@ namespace Splash
         public enum ProtectOptions
         {
             None = 0,
-            Move = 0x1,
-            Resize = 0x2,
-            Colour = 0x4,
-            Text = 0x8,
             /// <summary>The shape cannot be deleted or otherwise altered</summary>
-            Protect = 0x10,
-            /// <summary>New shapes cannot be created within this one</summary>
-            CreateWithin = 0x20,
+            Protect = 0x1,
+            Colour = 0x2,
+            Move = 0x4,
+            Resize = 0x8,
+            Text = 0x10,
             /// <summary>The shape is hidden from the user</summary>
             Visibility = 0x40,
-            /// <summary>Hidden because of something else (such as its container)</summary>
-            VisibilityWithInferred = 0x80,
+            /// <summary>New shapes cannot be created within this one</summary>
+            CreateWithin = 0x80,
             /// <summary>Shapes attached to this are not stuck to it</summary>
             DiSuperglue = 0x100,
+            /// <summary>Hidden, with the protection which that implies (the allow options other than text are not offered for a hidden shape)</summary>
+            VisibilityWithInferred = Visibility | Protect | Colour | Move | Resize,
             CannotTransform = Move | Resize,
-            /// <summary>The options turned on when protection is first applied</summary>
-            DefaultOn = Move | Resize | Protect,
+            /// <summary>The options turned on when protection is first applied: all but Visibility</summary>
+            DefaultOn = 0xFFFFBF,
             All = Move | Resize | Colour | Text | Protect | CreateWithin
         }
 

@@ -95,6 +95,7 @@ namespace Splash.Tests
                 WithDialog<Form>(box => { box.Close(); return true; }, () => enable.Checked = true);
                 Assert.True(document.ProtectionEnabled);
                 palette.chkProtectShape.Checked = true;
+                ((CheckBox)palette.Controls.Find("chkAllowColour", true).Single()).Checked = true;
                 Assert.False(Globals.Root.Protect); // not for the teacher
                 LinkLabel link = (LinkLabel)palette.Controls.Find("lnkProtectPassword", true).Single();
                 WithDialog<frmSetPassword>(form =>
@@ -111,6 +112,9 @@ namespace Splash.Tests
                 Globals.Root.User = Users.User;
             }
             Assert.True(shape.IsProtected(Shape.ProtectOptions.Move));
+            Assert.True(shape.IsProtected(Shape.ProtectOptions.Resize));
+            m_Fixture.Editor.SetParameterValue(Color.Red.ToArgb(), Parameters.LineColour);
+            Assert.Equal(Color.Red.ToArgb(), shape.LineStyle.Colour.ToArgb()); // the colour is allowed
             Assert.False(m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect).Parent.Visible); // the teacher's palette
         }
 
