@@ -591,7 +591,10 @@ namespace Splash
         private void SetCurrentDocument(Document document)
         {
             m_CurrentDocument = document;
-            m_CurrentPageIndex = document?.CurrentPage ?? 0;
+            // Through CurrentPageIndex so that the page's selection is followed (the callers notify the change of page)
+            m_InhibitPageNotification = true;
+            CurrentPageIndex = document?.CurrentPage ?? 0;
+            m_InhibitPageNotification = false;
             ApproxUnitScale = m_CurrentDocument?.ApproxUnitScale ?? GraphicsUtilities.SystemDPI / 25.4f;
 
             if (document != null)

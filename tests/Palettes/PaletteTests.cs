@@ -118,6 +118,26 @@ namespace Splash.Tests
             Assert.False(m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect).Parent.Visible); // the teacher's palette
         }
 
+        /// <summary>The protection palette, shown for the teacher, with protection of the document enabled (and the message which that gives closed)</summary>
+        private ctrProtectPalette ProtectionEnabled()
+        {
+            Globals.Root.User = Users.Teacher;
+            m_Fixture.Editor.TriggerPalette(PalettePurpose.Specials.Protect);
+            ctrProtectPalette palette = (ctrProtectPalette)m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect);
+            WithDialog<Form>(box => { box.Close(); return true; }, () => ((CheckBox)palette.Controls.Find("chkEnable", true).Single()).Checked = true);
+            return palette;
+        }
+
+        [Fact]
+        public void PaletteFollowsTheSelectionInANewDocument()
+        {
+            m_Fixture.Reset();
+            ctrProtectPalette palette = ProtectionEnabled();
+            AddSelectedShape();
+            Assert.True(palette.chkProtectShape.Enabled);
+            m_Fixture.Reset();
+        }
+
         [Fact]
         public void MismatchedPasswordIsRefused()
         {
