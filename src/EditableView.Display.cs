@@ -117,7 +117,7 @@ namespace Splash
                 }
         }
 
-        private bool m_DisplayExcludedArea;
+        private bool m_DisplayExcludedArea = true;
 
         /// <summary>True to shade the area of a page with restricted creation in which the user cannot create shapes</summary>
         public bool DisplayExcludedArea
@@ -134,9 +134,23 @@ namespace Splash
         {
             if (!DisplayExcludedArea || !CurrentPage.EffectiveRestrictCreation)
                 return;
-            using (Fill fill = canvas.CreateFill(Color.FromArgb(80, Color.Gray)))
-                canvas.Rectangle(CurrentPage.Bounds, null, fill);
-            CurrentPage.DrawPermittedAreaShapes(canvas, scale, scale);
+            // Drawn grey on a mask, on which the permitted area is drawn white, which is left clear over the page
+            RectangleF area = RectangleF.Intersect(CurrentPage.Bounds, canvas.ClipBounds);
+            if (area.Width <= 0 || area.Height <= 0)
+                return;
+            using (Bitmap mask = new Bitmap((int)Math.Ceiling(area.Width * scale), (int)Math.Ceiling(area.Height * scale)))
+            {
+                using (Graphics gr = Graphics.FromImage(mask))
+                using (NetCanvas maskCanvas = new NetCanvas(gr))
+                {
+                    gr.Clear(Color.FromArgb(80, Color.Gray));
+                    gr.ScaleTransform(scale, scale);
+                    gr.TranslateTransform(-area.X, -area.Y);
+                    CurrentPage.DrawPermittedAreaShapes(maskCanvas, scale, scale);
+                }
+                mask.MakeTransparent(Color.White);
+                ((NetCanvas)canvas).Underlying.DrawImage(mask, area);
+            }
         }
         #endregion
 

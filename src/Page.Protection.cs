@@ -19,8 +19,11 @@ namespace Splash
         {
             if (!EffectiveRestrictCreation)
                 return true;
-            return m_Shapes.Any(shape => (shape.Protect & (Shape.ProtectOptions.Protect | Shape.ProtectOptions.CreateWithin)) == Shape.ProtectOptions.Protect
-                                         && (shape.Flags & Shape.GeneralFlags.EntryAreaMeaningful) != 0 && shape.HitTestDetailed(point, scale, true));
+            return m_Shapes.Any(shape => PermitsCreationWithin(shape) && shape.HitTestDetailed(point, scale, true));
         }
+
+        /// <summary>True if the shape is part of the permitted area: protected, but not against creating within it</summary>
+        private static bool PermitsCreationWithin(Shape shape) => (shape.Protect & (Shape.ProtectOptions.Protect | Shape.ProtectOptions.CreateWithin)) == Shape.ProtectOptions.Protect
+                                                                  && (shape.Flags & Shape.GeneralFlags.EntryAreaMeaningful) != 0;
     }
 }

@@ -318,7 +318,10 @@ namespace Splash
 
         /// <summary>Draws the shapes which may always be edited (in a page with restricted creation)</summary>
         public virtual void DrawPermittedAreaShapes(Canvas gr, float scale, float coordScale)
-        { }
+        {
+            foreach (Shape shape in m_Shapes.Where(PermitsCreationWithin))
+                shape.Draw(gr, scale, coordScale, null, InvalidationBuffer.ExcludedArea);
+        }
 
         public virtual void DrawShapes(Canvas gr, float scale, float coordScale, StaticView view, bool omitMeasures = false, InvalidationBuffer buffer = InvalidationBuffer.Base)
         {

@@ -165,7 +165,8 @@ namespace Splash
         /// <summary>What the user can do with this shape</summary>
         public virtual AllowedActions Allows => AllowedActions.Standard;
 
-        public virtual GeneralFlags Flags => GeneralFlags.None;
+        /// <summary>A shape with an inside (one which can be filled) is an area in which shapes can be created</summary>
+        public virtual GeneralFlags Flags => (Allows & AllowedActions.Fill) != 0 ? GeneralFlags.EntryAreaMeaningful : GeneralFlags.None;
 
         public virtual LabelModes LabelMode => LabelModes.NotSupported;
 
@@ -566,6 +567,13 @@ namespace Splash
         {
             using (DrawResources resources = new DrawResources(gr, scale, coordScale, view, buffer, fillAlpha, edgeAlpha, false))
             {
+                if (buffer == InvalidationBuffer.ExcludedArea)
+                {
+                    // Only the area of the shape, in white (see Page.DrawPermittedAreaShapes)
+                    resources.MainBrush = gr.CreateFill(Color.White);
+                    InternalDraw(gr, resources);
+                    return;
+                }
                 PrepareDraw(resources);
                 if (PrepareShadow(resources))
                 {

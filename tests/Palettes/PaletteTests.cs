@@ -128,6 +128,43 @@ namespace Splash.Tests
             return palette;
         }
 
+        private void Click(float x, float y)
+        {
+            Point point = Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(x, y)));
+            m_Fixture.View.MouseMoveAt(point);
+            m_Fixture.View.MouseDownAt(point, MouseButtons.Left, 1);
+            m_Fixture.View.MouseUpAt(point, MouseButtons.Left);
+        }
+
+        [Fact]
+        public void PupilCreatesOnlyWithinTheAllowedAreaAndSeesTheRestShaded()
+        {
+            m_Fixture.Reset();
+            VerbTestSupport.AddSquare(20, -100, 60);
+            ctrProtectPalette palette = ProtectionEnabled();
+            WithDialog<Form>(box => { box.Close(); return true; }, () => ((CheckBox)palette.Controls.Find("chkRestrict", true).Single()).Checked = true);
+            palette.chkProtectShape.Checked = true;
+            ((CheckBox)palette.Controls.Find("chkAllowCreate", true).Single()).Checked = true;
+            Globals.Root.User = Users.User;
+            Globals.Root.CurrentPage.DeselectAll();
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Line;
+            Click(150, -70);
+            Assert.Null(m_Fixture.View.OngoingShape);
+            Assert.Equal(Strings.Item("Protect_Restrict_Outside"), m_Fixture.View.StatusText);
+            Click(50, -70);
+            Assert.NotNull(m_Fixture.View.OngoingShape);
+            m_Fixture.View.ConcludeOngoing(false);
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
+            using (Bitmap shot = new Bitmap(m_Fixture.View.Width, m_Fixture.View.Height))
+            {
+                m_Fixture.View.DrawToBitmap(shot, new Rectangle(Point.Empty, shot.Size));
+                Point inside = Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(50, -70)));
+                Point outside = Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(150, -70)));
+                Assert.True(shot.GetPixel(outside.X, outside.Y).GetBrightness() < shot.GetPixel(inside.X, inside.Y).GetBrightness() - 0.05);
+            }
+            m_Fixture.Reset();
+        }
+
         [Fact]
         public void PaletteFollowsTheSelectionInANewDocument()
         {
