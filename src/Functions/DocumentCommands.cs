@@ -290,14 +290,25 @@ namespace Splash.Functions
     }
 
     /// <summary>
-    /// Switches to teacher mode
+    /// Switches to teacher mode, once the document's password (if it has one) is typed
     /// </summary>
     internal class UserTeacher : Verb
     {
         public override void Trigger(ClickPosition.Sources source, EditableView pnlView, Transaction transaction)
         {
+            string password = Action.CurrentDocument.Password;
+            for (bool wrong = false; !string.IsNullOrEmpty(password); wrong = true)
+            {
+                string typed = frmPDFPassword.Ask(pnlView?.FindForm(), wrong, "Teacher");
+                if (typed == null)
+                    return;
+                if (Document.HashPassword(typed) == password)
+                    break;
+            }
             Globals.Root.User = Users.Teacher;
         }
+
+        public override bool MightOpenModalDialog => true;
 
         public override bool IsApplicable2(EditableView pnlView) => Globals.Root.User != Users.Teacher && !Globals.Root.CurrentConfig.ReadBoolean(Config.Exam_Mode, false);
     }

@@ -176,6 +176,23 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void SwitchingToTheTeacherAsksForThePassword()
+        {
+            m_Fixture.Reset();
+            Globals.Root.CurrentDocument.Password = Document.HashPassword("secret");
+            int tick = 0;
+            WithDialog<frmPDFPassword>(form =>
+            {
+                form.Controls.Find("txtPassword", true).Single().Text = tick++ == 0 ? "guess" : "secret";
+                ((Button)form.AcceptButton).PerformClick();
+                return tick == 2;
+            }, () => Globals.Root.PerformAction(Verb.Find(Codes.UserTeacher)));
+            Assert.Equal(2, tick); // asked again after the wrong one
+            Assert.Equal(Users.Teacher, Globals.Root.User);
+            m_Fixture.Reset();
+        }
+
+        [Fact]
         public void MismatchedPasswordIsRefused()
         {
             Document document = Globals.Root.CurrentDocument;
