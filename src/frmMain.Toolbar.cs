@@ -11,7 +11,7 @@ namespace Splash
     {
         #region Toolbar
         /// <summary>The verbs on the toolbar when no setting says whether they are shown</summary>
-        private static readonly Codes[] DEFAULTTOOLBAR = { Codes.Open, Codes.Save, Codes.NewDocument, Codes.Start, Codes.Undo, Codes.Redo, Codes.ConfigUser };
+        internal static readonly Codes[] DEFAULTTOOLBAR = { Codes.Open, Codes.Save, Codes.NewDocument, Codes.Start, Codes.Undo, Codes.Redo, Codes.ConfigUser };
 
         /// <summary>The notifications after which the verbs' applicability is checked again</summary>
         private static readonly Globals.Notifications[] ApplicabilityNotifications = { Globals.Notifications.VerbApplicabilityChanged, Globals.Notifications.SelectionChanged, Globals.Notifications.CaretShapeChanged, Globals.Notifications.KeyApplicableChanged, Globals.Notifications.ProtectionEdited };
@@ -52,6 +52,11 @@ namespace Splash
                 button.Click += ToolbarButton_Click;
                 Toolbar.Items.Add(button);
             }
+            // Shows or hides the grid of the page (checked while it is shown)
+            ShowGridAction showGrid = new ShowGridAction(1);
+            ToolStripButton grid = new ToolStripButton { Name = "tbShowGrid", Image = showGrid.CreateSampleImage(size), DisplayStyle = ToolStripItemDisplayStyle.Image, ToolTipText = showGrid.DescriptionWithAccelerator() };
+            grid.Click += (s, e) => Globals.PerformAction(new ShowGridAction(grid.Checked ? 0 : 1));
+            Toolbar.Items.Add(grid);
             UpdateToolbarApplicability();
         }
 
@@ -73,6 +78,8 @@ namespace Splash
                     if (item is ToolStripButton button && verb.Code == Codes.ToggleTransformCopyMove)
                         button.Checked = Transformation.CopyMode;
                 }
+                else if (item is ToolStripButton grid && grid.Name == "tbShowGrid")
+                    grid.Checked = Globals.Root.CurrentPage?.Paper.GridVisible == true;
             ShowPromptAreas();
         }
         #endregion

@@ -95,6 +95,7 @@ namespace Splash.Tests
                 WithDialog<Form>(box => { box.Close(); return true; }, () => enable.Checked = true);
                 Assert.True(document.ProtectionEnabled);
                 palette.chkProtectShape.Checked = true;
+                ((CheckBox)palette.Controls.Find("chkAllowColour", true).Single()).Checked = true;
                 Assert.False(Globals.Root.Protect); // not for the teacher
                 LinkLabel link = (LinkLabel)palette.Controls.Find("lnkProtectPassword", true).Single();
                 WithDialog<frmSetPassword>(form =>
@@ -111,7 +112,84 @@ namespace Splash.Tests
                 Globals.Root.User = Users.User;
             }
             Assert.True(shape.IsProtected(Shape.ProtectOptions.Move));
+            Assert.True(shape.IsProtected(Shape.ProtectOptions.Resize));
+            m_Fixture.Editor.SetParameterValue(Color.Red.ToArgb(), Parameters.LineColour);
+            Assert.Equal(Color.Red.ToArgb(), shape.LineStyle.Colour.ToArgb()); // the colour is allowed
             Assert.False(m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect).Parent.Visible); // the teacher's palette
+        }
+
+        /// <summary>The protection palette, shown for the teacher, with protection of the document enabled (and the message which that gives closed)</summary>
+        private ctrProtectPalette ProtectionEnabled()
+        {
+            Globals.Root.User = Users.Teacher;
+            m_Fixture.Editor.TriggerPalette(PalettePurpose.Specials.Protect);
+            ctrProtectPalette palette = (ctrProtectPalette)m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Protect);
+            WithDialog<Form>(box => { box.Close(); return true; }, () => ((CheckBox)palette.Controls.Find("chkEnable", true).Single()).Checked = true);
+            return palette;
+        }
+
+        private void Click(float x, float y)
+        {
+            Point point = Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(x, y)));
+            m_Fixture.View.MouseMoveAt(point);
+            m_Fixture.View.MouseDownAt(point, MouseButtons.Left, 1);
+            m_Fixture.View.MouseUpAt(point, MouseButtons.Left);
+        }
+
+        [Fact]
+        public void PupilCreatesOnlyWithinTheAllowedAreaAndSeesTheRestShaded()
+        {
+            m_Fixture.Reset();
+            VerbTestSupport.AddSquare(20, -100, 60);
+            ctrProtectPalette palette = ProtectionEnabled();
+            WithDialog<Form>(box => { box.Close(); return true; }, () => ((CheckBox)palette.Controls.Find("chkRestrict", true).Single()).Checked = true);
+            palette.chkProtectShape.Checked = true;
+            ((CheckBox)palette.Controls.Find("chkAllowCreate", true).Single()).Checked = true;
+            Globals.Root.User = Users.User;
+            Globals.Root.CurrentPage.DeselectAll();
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Line;
+            Click(150, -70);
+            Assert.Null(m_Fixture.View.OngoingShape);
+            Assert.Equal(Strings.Item("Protect_Restrict_Outside"), m_Fixture.View.StatusText);
+            Click(50, -70);
+            Assert.NotNull(m_Fixture.View.OngoingShape);
+            m_Fixture.View.ConcludeOngoing(false);
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
+            using (Bitmap shot = new Bitmap(m_Fixture.View.Width, m_Fixture.View.Height))
+            {
+                m_Fixture.View.DrawToBitmap(shot, new Rectangle(Point.Empty, shot.Size));
+                Point inside = Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(50, -70)));
+                Point outside = Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(150, -70)));
+                Assert.True(shot.GetPixel(outside.X, outside.Y).GetBrightness() < shot.GetPixel(inside.X, inside.Y).GetBrightness() - 0.05);
+            }
+            m_Fixture.Reset();
+        }
+
+        [Fact]
+        public void PaletteFollowsTheSelectionInANewDocument()
+        {
+            m_Fixture.Reset();
+            ctrProtectPalette palette = ProtectionEnabled();
+            AddSelectedShape();
+            Assert.True(palette.chkProtectShape.Enabled);
+            m_Fixture.Reset();
+        }
+
+        [Fact]
+        public void SwitchingToTheTeacherAsksForThePassword()
+        {
+            m_Fixture.Reset();
+            Globals.Root.CurrentDocument.Password = Document.HashPassword("secret");
+            int tick = 0;
+            WithDialog<frmPDFPassword>(form =>
+            {
+                form.Controls.Find("txtPassword", true).Single().Text = tick++ == 0 ? "guess" : "secret";
+                ((Button)form.AcceptButton).PerformClick();
+                return tick == 2;
+            }, () => Globals.Root.PerformAction(Verb.Find(Codes.UserTeacher)));
+            Assert.Equal(2, tick); // asked again after the wrong one
+            Assert.Equal(Users.Teacher, Globals.Root.User);
+            m_Fixture.Reset();
         }
 
         [Fact]
@@ -196,10 +274,13 @@ namespace Splash.Tests
         public void GridToggleHidesAndShowsTheGridUndoably()
         {
             Paper paper = Globals.Root.CurrentPage.Paper;
-            Globals.PerformAction(new ShowGridAction(0));
+            ToolStripButton grid = (ToolStripButton)m_Fixture.Editor.Toolbar.Items["tbShowGrid"];
+            Assert.True(grid.Checked);
+            grid.PerformClick();
             Assert.False(paper.GridVisible);
+            Assert.False(grid.Checked);
             Assert.Same(paper, Globals.Root.CurrentDocument.UndoTransactions.Last().Edited.Single());
-            Globals.PerformAction(new ShowGridAction(1));
+            grid.PerformClick();
             Assert.True(paper.GridVisible);
         }
     }
