@@ -47,6 +47,8 @@ namespace Splash
         /// <summary>The shape clicked when PendingMove, and whether it was already selected</summary>
         private Shape m_Clicked;
         private bool m_ClickedWasSelected;
+        /// <summary>The shape double-clicked, which acts once the mouse button is released (a dialog opened while it is down takes the release)</summary>
+        private Shape m_DoubleClicked;
         /// <summary>True while the mouse button which started the ongoing shape is down</summary>
         private bool m_StartedByPress;
         /// <summary>A shape of the current tool, which is never started, giving the prompts before the user starts a shape</summary>
@@ -92,9 +94,10 @@ namespace Splash
             if (shape.Parent == CurrentPage)
                 CurrentPage.DeselectAll();
             shape.Status = Shape.StatusValues.Creating;
-            OngoingShape = shape;
+            // the cell being typed in has the caret, as its verbs (NGEquation...) require; given before the cell is ongoing, as an equation losing the caret substitutes the ongoing shape
             if (shape is NumberGrid)
-                shape.CaretGain(); // the cell being typed in has the caret, as its verbs (NGEquation...) require
+                shape.CaretGain();
+            OngoingShape = shape;
             ForceUpdateGrabSpots();
         }
 
@@ -362,6 +365,13 @@ namespace Splash
                 case Shape.VerbResult.Destroyed:
                     CurrentPage.DeleteShape(shape, transaction);
                     break;
+                case Shape.VerbResult.Spawn:
+                    // the shape moves on to another (as a number grid to the next cell), which becomes the ongoing shape
+                    Shape spawned = shape.Spawn();
+                    if (spawned != null)
+                        BeginOngoing(spawned);
+                    UpdatePrompts();
+                    goto case Shape.VerbResult.Unchanged;
             }
             Globals.Root.StoreNewTransaction(transaction);
             ForceUpdateGrabSpots();
@@ -500,7 +510,7 @@ namespace Splash
             {
                 CurrentPage.SelectOnly(hit);
                 if (!hit.IsProtected(Shape.ProtectOptions.Protect))
-                    hit.DoDoubleClick(this, ClickPosition.Sources.Mouse);
+                    m_DoubleClicked = hit;
                 return;
             }
             m_ClickedWasSelected = CurrentPage.IsShapeSelected(hit);
@@ -515,7 +525,7 @@ namespace Splash
                 CurrentPage.SelectOnly(selection);
                 return;
             }
-            if (!m_ClickedWasSelected)
+            if (!m_ClickedWasSelected || CurrentPage.SelectedCount == 1) // a shape selected alone may since have been joined to others (jigsaw pieces)
                 CurrentPage.SelectOnly(hit.ExpandSelectionWhenSingleSelected(CurrentPage, EffectiveTool) ?? new List<Shape> { hit });
             m_Drag = DragModes.PendingMove;
         }
@@ -610,6 +620,12 @@ namespace Splash
             }
             m_Clicked = null;
             Invalidate();
+            if (m_DoubleClicked != null)
+            {
+                Shape doubleClicked = m_DoubleClicked;
+                m_DoubleClicked = null;
+                BeginInvoke((System.Action)(() => doubleClicked.DoDoubleClick(this, ClickPosition.Sources.Mouse)));
+            }
         }
 
         /// <summary>True if the mouse has moved from where the button went down far enough to count as a drag</summary>
@@ -1110,6 +1126,9 @@ namespace Splash
                 UpdatePrompts();
             if ((affected & Shape.ChangeAffects.UpdateVerbButtonApplicability) != 0)
                 Globals.Notify(Globals.Notifications.VerbApplicabilityChanged);
+            // another shape takes over from the ongoing one (a number grid cell turned into an equation)
+            if ((affected & Shape.ChangeAffects.SubstituteCurrent) != 0)
+                ConcludeOngoing(false);
         }
         #endregion
     }

@@ -132,6 +132,7 @@ namespace Splash
 			protected override void PrepareDraw(DrawResources resources)
 			{
 				base.PrepareDraw(resources);
+				DefaultPrepareDrawForText(resources);
 
 				float thickness = LineStyle.Width;
 
@@ -998,7 +999,7 @@ namespace Splash
 
 			protected override RectangleF CalculateBounds()
 			{
-				return RectangleF.Union(LineBounds(), CalculateTextBounds(false));
+				return Geometry.UnionRectangles(new[] { CalculateTextBounds(false) }, LineBounds());
 			}
 
 			private RectangleF LineBounds()
@@ -1410,7 +1411,7 @@ namespace Splash
 						}
 						else
 						{
-							return IntervalLocation(StartNumbersAt100);
+							return IntervalLocation(0);
 						}
 					}
 				}

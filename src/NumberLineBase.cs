@@ -385,6 +385,7 @@ namespace Splash
         protected override void PrepareDraw(DrawResources resources)
         {
             base.PrepareDraw(resources);
+            DefaultPrepareDrawForText(resources);
 
             if (UsingNumbers)
             {

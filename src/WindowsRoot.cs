@@ -94,6 +94,12 @@ namespace Splash
                 document.Changed = true;
             if (transaction.Edited.Any(datum => datum is Config))
                 Globals.Notify(Globals.Notifications.SettingsChanged);
+            // a shape left Moved (as after OK in its settings dialog) is complete again, and drawn as such
+            foreach (Shape shape in transaction.Edited.OfType<Shape>().Where(shape => shape.Status == Shape.StatusValues.Moved))
+            {
+                shape.Status = Shape.StatusValues.Complete;
+                autoRefresh = true;
+            }
             if (autoRefresh)
                 m_Editor?.MainView.InvalidateAll(InvalidationBuffer.All);
             Globals.Notify(Globals.Notifications.VerbApplicabilityChanged);

@@ -111,6 +111,8 @@ namespace Splash
             PalettePurpose purpose = palette.PalettePurpose;
             if (purpose.Special == PalettePurpose.Specials.Protect)
                 return new ctrProtectPalette(m_View, this);
+            if (purpose.Special == PalettePurpose.Specials.Number)
+                return new ctrNumberPalette();
             switch (purpose.Parameter)
             {
                 case Parameters.LineColour:

@@ -651,6 +651,7 @@ namespace Splash.Equations
         protected override void PrepareDraw(DrawResources resources)
         {
             base.PrepareDraw(resources);
+            DefaultPrepareDrawForText(resources);
             resources.MainPen = resources.Graphics.CreateStroke(Color.Black, LINEWIDTH, resources.EdgeAlpha);
             resources.MainPen.LineJoin = LineJoin.Round;
             if (resources.Buffer == InvalidationBuffer.Selection)

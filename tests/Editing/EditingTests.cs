@@ -31,6 +31,7 @@ namespace Splash.Tests
             View.MouseMoveAt(Client(x, y));
             View.MouseDownAt(Client(x, y), MouseButtons.Left, clicks);
             View.MouseUpAt(Client(x, y), MouseButtons.Left);
+            Application.DoEvents(); // a double click acts once the button is released
         }
 
         private void Drag(PointF from, PointF to)

@@ -35,6 +35,7 @@ namespace Splash.Tests
             View.MouseMoveAt(Client(x, y));
             View.MouseDownAt(Client(x, y), MouseButtons.Left, clicks);
             View.MouseUpAt(Client(x, y), MouseButtons.Left);
+            Application.DoEvents(); // a double click acts once the button is released
         }
 
         private void Press(Keys key, char ch = '\0') => View.DoKey(key, ch, false);
@@ -107,7 +108,13 @@ namespace Splash.Tests
             NumberLine line = CreateNumberLine();
             Assert.Null(line.DoubleClickText()); // pupils cannot change the settings
             Globals.Root.User = Users.Teacher;
-            AnswerDialog(dialog =>
+            View.MouseDownAt(Client(50, -100), MouseButtons.Left, 2);
+            Assert.Equal(0, line.StartNumbersAt100); // the dialog opens once the button is released (else it takes the release)
+            ModalDialogs.Answer(() =>
+            {
+                View.MouseUpAt(Client(50, -100), MouseButtons.Left);
+                Application.DoEvents();
+            }, dialog =>
             {
                 ((NumericUpDown)dialog.Controls["nudStart"]).Value = 10;
                 ((NumericUpDown)dialog.Controls["nudStep"]).Value = 2;
@@ -116,7 +123,6 @@ namespace Splash.Tests
                 ((TextBox)dialog.Controls["txtHighlight"]).Text = "14, 12";
                 dialog.AcceptButton.PerformClick();
             });
-            Click(50, -100, 2);
             Assert.Equal(1000, line.StartNumbersAt100);
             Assert.Equal(new[] { 12, 14 }, line.Highlight);
             Type(" ");
@@ -139,6 +145,39 @@ namespace Splash.Tests
             Type("  ");
             Assert.Equal(0, Counted(line));
             Assert.Equal(-1, line.Direction);
+        }
+
+        /// <summary>The number of dark pixels within the area (of the page) when the shape is drawn</summary>
+        private int Ink(Shape shape, RectangleF area)
+        {
+            using (Bitmap bitmap = new Bitmap((int)area.Width * 4, (int)area.Height * 4))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                graphics.ScaleTransform(4, 4);
+                graphics.TranslateTransform(-area.X, -area.Y);
+                using (NetCanvas canvas = new NetCanvas(graphics))
+                    shape.Draw(canvas, 4, 4, View, InvalidationBuffer.Base);
+                return Enumerable.Range(0, bitmap.Width * bitmap.Height).Count(index => bitmap.GetPixel(index % bitmap.Width, index / bitmap.Width).GetBrightness() < 0.5f);
+            }
+        }
+
+        [Fact]
+        public void NumbersArcLabelsAndEquationCharactersAreDrawn()
+        {
+            NumberLine line = CreateNumberLine();
+            Assert.True(Ink(line, new RectangleF(20, -97.5f, 100, 5)) > 100); // the numbers under the ticks
+            View.EffectiveTool = Shape.Shapes.NumberArcLine;
+            Click(20, -150);
+            Click(140, -150);
+            Press(Keys.Control | Keys.Space, ' ');
+            Click(50, -150);
+            Type("\r\r+2\r");
+            Assert.True(Ink(Page.Shapes.Last(), new RectangleF(20, -170, 40, 9)) > 20); // the label above the arc
+            View.EffectiveTool = Shape.Shapes.Equation;
+            Click(20, -50);
+            Type("12");
+            Assert.True(Ink(Shape.CaretShape, Shape.CaretShape.Bounds) > 20);
         }
 
         /// <summary>Answers the modal dialog when it opens</summary>
@@ -188,6 +227,25 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void AfterItsSettingsTheArcLineStartsArcsAtItsStartNumber()
+        {
+            NumberArcLine line = CreateArcLine();
+            AnswerDialog(dialog =>
+            {
+                ((CheckBox)dialog.Controls["chkUseNumbers"]).Checked = true;
+                ((NumericUpDown)dialog.Controls["nudStart"]).Value = 10;
+                dialog.AcceptButton.PerformClick();
+            });
+            Globals.PerformAction(Verb.Find(Codes.DoubleClick));
+            Assert.Equal(1000, line.StartNumbersAt100);
+            Press(Keys.Space, ' ');
+            Assert.Equal(line.Vertices[0].X, Field<PointF[]>(View.OngoingShape, "Vertices")[0].X, 1); // at the first tick, 10
+            Click(60, -100);
+            Assert.Single(line.DirectContents);
+            Assert.InRange(line.Bounds.Left, 10, 20); // not stretched to the corner of the page
+        }
+
+        [Fact]
         public void AnArcEndingBeyondTheLineIsNotCreated()
         {
             NumberArcLine line = CreateArcLine();
@@ -205,8 +263,10 @@ namespace Splash.Tests
         public void AColumnAdditionIsTypedIntoCellsWhichMoveOnByThemselves()
         {
             View.EffectiveTool = Shape.Shapes.NumberGrid;
-            Globals.Root.PerformAction(new NumberGridAutoMoveAction(NumberGrid.AutoMoves.Right));
+            CheckBox right = (CheckBox)m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Number).Controls.Find("chkRight", true).Single();
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(right, new object[] { EventArgs.Empty });
             Assert.Equal(NumberGrid.AutoMoves.Right, NumberGrid.AutoMove);
+            Assert.True(right.Checked);
             Click(12, -188);
             Type("47");
             Press(Keys.Shift | Keys.Enter);
@@ -242,20 +302,25 @@ namespace Splash.Tests
             Press(Keys.Return);
             Assert.Same(grid, Assert.Single(Page.Shapes));
             Assert.Equal(2, Field<int[]>(grid, "Values").Length);
+            Press(Keys.Right); // from the finished cell to a new one beside it
+            Assert.Equal(new RectangleF(60, -160, 10, 10), Assert.IsType<NumberGrid>(View.OngoingShape).Bounds);
+            Press(Keys.Escape);
             Globals.PerformAction(Verb.Find(Codes.Undo));
             Assert.Equal(3, Field<int[]>(grid, "Values").Length);
         }
 
         [Fact]
-        public void ACellTurnsIntoAnEquation()
+        public void ACellTurnsIntoAnEquationWhichTakesTheKeys()
         {
             View.EffectiveTool = Shape.Shapes.NumberGrid;
             Click(72, -132);
-            NumberGrid grid = Assert.IsType<NumberGrid>(View.OngoingShape);
-            Assert.True(Verb.Find(Codes.NGEquation).IsApplicable());
-            Globals.Root.PerformAction(Verb.Find(Codes.NGEquation));
-            Equations.Equation equation = Assert.IsType<Equations.Equation>(Assert.Single(Page.SelectedShapes));
-            Assert.Contains(equation, Page.Shapes);
+            Assert.IsType<NumberGrid>(View.OngoingShape);
+            Assert.True(Verb.Find(Codes.NGEquationFraction).IsApplicable());
+            Globals.Root.PerformAction(Verb.Find(Codes.NGEquationFraction));
+            Assert.Null(View.OngoingShape);
+            Type("3");
+            Equations.Equation equation = Assert.IsType<Equations.Equation>(Assert.Single(Page.Shapes)); // in place of the cell
+            Assert.Contains("3", equation.Text.Fragments.Select(fragment => fragment.Text));
         }
     }
 }

@@ -76,14 +76,21 @@ namespace Splash.Tests
                     view.MouseMoveAt(Client(from + Geometry.MultiplyBy(by, step / 4f)));
                 view.MouseUpAt(Client(from + by), MouseButtons.Left);
             }
+            // a point of the piece not covered by another (the pieces are shuffled, and may overlap)
+            PointF Grip(Shape shape)
+            {
+                RectangleF bounds = shape.Bounds;
+                return Enumerable.Range(0, 81).Select(index => new PointF(bounds.X + bounds.Width * (index % 9 + 1) / 10, bounds.Y + bounds.Height * (index / 9 + 1) / 10))
+                    .First(point => page.HitTestAll(point, view.PixelsPerUnit, Shape.Shapes.Any, false, false).FirstOrDefault() == shape);
+            }
             Jigsaw.Piece piece = pieces[0];
             UserSocket socket = piece.GetPointsWhichSnapWhenMoving().First();
             Target target = pieces.Where(other => other != piece).SelectMany(other => other.GenerateTargets(socket)).Single();
-            Drag(Geometry.Centre(piece.Bounds), Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
+            Drag(Grip(piece), Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
             Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector));
-            // and the joined pieces are dragged together
+            // and the joined pieces are dragged together, by the piece just dragged
             PointF before = piece.Bounds.Location, partnerBefore = target.Shape.Bounds.Location;
-            Drag(Geometry.Centre(target.Shape.Bounds), new SizeF(0, 20));
+            Drag(Grip(piece), new SizeF(0, 20));
             SizeF moved = Geometry.VectorTo(partnerBefore, target.Shape.Bounds.Location);
             Assert.InRange(moved.Height, 15, 25);
             Assert.Equal(moved.Height, piece.Bounds.Top - before.Y, 2);
