@@ -94,10 +94,9 @@ namespace Splash
             if (shape.Parent == CurrentPage)
                 CurrentPage.DeselectAll();
             shape.Status = Shape.StatusValues.Creating;
-            // the cell being typed in has the caret, as its verbs (NGEquation...) require; given before the cell is ongoing, as an equation losing the caret substitutes the ongoing shape
             if (shape is NumberGrid)
-                shape.CaretGain();
-            OngoingShape = shape;
+                shape.CaretGain(); // the cell being typed in has the caret, as its verbs (NGEquation...) require
+            OngoingShape = shape; // after the caret has moved, as an equation losing it substitutes the ongoing shape
             ForceUpdateGrabSpots();
         }
 

@@ -1042,7 +1042,7 @@ namespace Splash
 						where !string.IsNullOrEmpty(f.Text)
 						select f.Bounds);
 
-					retVal = RectangleF.Union(retVal, textBounds);
+					Geometry.Extend(ref retVal, textBounds);
 				}
 
 				return retVal;

@@ -35,7 +35,6 @@ namespace Splash.Tests
             View.MouseMoveAt(Client(x, y));
             View.MouseDownAt(Client(x, y), MouseButtons.Left, clicks);
             View.MouseUpAt(Client(x, y), MouseButtons.Left);
-            Application.DoEvents(); // a double click acts once the button is released
         }
 
         private void Press(Keys key, char ch = '\0') => View.DoKey(key, ch, false);
@@ -108,14 +107,16 @@ namespace Splash.Tests
             NumberLine line = CreateNumberLine();
             Assert.Null(line.DoubleClickText()); // pupils cannot change the settings
             Globals.Root.User = Users.Teacher;
-            View.MouseDownAt(Client(50, -100), MouseButtons.Left, 2);
-            Assert.Equal(0, line.StartNumbersAt100); // the dialog opens once the button is released (else it takes the release)
+            bool released = false, openedReleased = false;
             ModalDialogs.Answer(() =>
             {
+                View.MouseDownAt(Client(50, -100), MouseButtons.Left, 2);
+                released = true;
                 View.MouseUpAt(Client(50, -100), MouseButtons.Left);
                 Application.DoEvents();
             }, dialog =>
             {
+                openedReleased = released; // a dialog opened while the button is down takes its release
                 ((NumericUpDown)dialog.Controls["nudStart"]).Value = 10;
                 ((NumericUpDown)dialog.Controls["nudStep"]).Value = 2;
                 ((TextBox)dialog.Controls["txtHighlight"]).Text = "12,x";
@@ -123,6 +124,7 @@ namespace Splash.Tests
                 ((TextBox)dialog.Controls["txtHighlight"]).Text = "14, 12";
                 dialog.AcceptButton.PerformClick();
             });
+            Assert.True(openedReleased);
             Assert.Equal(1000, line.StartNumbersAt100);
             Assert.Equal(new[] { 12, 14 }, line.Highlight);
             Type(" ");
@@ -239,10 +241,11 @@ namespace Splash.Tests
             Globals.PerformAction(Verb.Find(Codes.DoubleClick));
             Assert.Equal(1000, line.StartNumbersAt100);
             Press(Keys.Space, ' ');
+            Assert.NotNull(View.OngoingShape);
             Assert.Equal(line.Vertices[0].X, Field<PointF[]>(View.OngoingShape, "Vertices")[0].X, 1); // at the first tick, 10
             Click(60, -100);
             Assert.Single(line.DirectContents);
-            Assert.InRange(line.Bounds.Left, 10, 20); // not stretched to the corner of the page
+            Assert.InRange(line.RefreshBounds().Left, 10, 20); // not stretched to the corner of the page
         }
 
         [Fact]

@@ -88,7 +88,8 @@ namespace Splash.Tests
             Target target = pieces.Where(other => other != piece).SelectMany(other => other.GenerateTargets(socket)).Single();
             Drag(Grip(piece), Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
             Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector));
-            // and the joined pieces are dragged together, by the piece just dragged
+            // and the joined pieces are dragged together, by the piece just dragged (without snapping to the other pieces, which lie at random)
+            created.SnapMode = Shape.SnapModes.Off;
             PointF before = piece.Bounds.Location, partnerBefore = target.Shape.Bounds.Location;
             Drag(Grip(piece), new SizeF(0, 20));
             SizeF moved = Geometry.VectorTo(partnerBefore, target.Shape.Bounds.Location);
