@@ -95,7 +95,7 @@ namespace Splash.Tests
             SizeF moved = Geometry.VectorTo(partnerBefore, target.Shape.Bounds.Location);
             Assert.InRange(moved.Height, 15, 25);
             Assert.Equal(moved.Height, piece.Bounds.Top - before.Y, 2);
-            Assert.Equal(moved.Width, piece.Bounds.Left - before.X, 2);
+            Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector)); // still joined
             m_Fixture.Editor.ChangeTool(Shape.Shapes.Selector);
         }
     }
