@@ -285,7 +285,7 @@ namespace Splash
 								Select(a => a.A).
 								FirstOrDefault(A => Math.Abs(A.Vertices[1].X - Vertices[0].X) < 0.05f);
 
-							if (previous != null && string.IsNullOrEmpty(previous.Text[2].Text))
+							if (previous != null && LastTextAllowedIndex == 2 && string.IsNullOrEmpty(previous.Text[2].Text))
 							{
 								previous.CaretGain(LastTextAllowedIndex, true);
 							}

@@ -246,6 +246,12 @@ namespace Splash.Tests
             Click(60, -100);
             Assert.Single(line.DirectContents);
             Assert.InRange(line.RefreshBounds().Left, 10, 20); // not stretched to the corner of the page
+            // with numbers there are no end labels: each arc takes its own label
+            Type("\r+2\r");
+            Press(Keys.Control | Keys.Space, ' ');
+            Click(100, -100);
+            Type("\r+3\r");
+            Assert.Equal(new[] { "+2", "+3" }, line.DirectContents.Select(arc => arc.Text.Fragments.ElementAt(1).Text));
         }
 
         [Fact]
