@@ -116,22 +116,8 @@ namespace Splash.Tests
                 + "11: \"y\" Standard parent=4 children=-|12: \"1\" Standard parent=3 children=-|13: \"2\" Standard parent=3 children=-|"
                 + "14: \"a+b\" Standard parent=1 children=-|15: \"2\" Standard parent=1 children=-", typed);
 
-            RectangleF bounds = equation.Bounds;
-            using (var bitmap = new Bitmap((int)bounds.Width * 4, (int)bounds.Height * 4))
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-            {
-                graphics.Clear(Color.White);
-                graphics.ScaleTransform(4, 4);
-                graphics.TranslateTransform(-bounds.X, -bounds.Y);
-                using (var canvas = new NetCanvas(graphics))
-                    equation.Draw(canvas, 4, 4, m_Fixture.View, InvalidationBuffer.Base);
-                int dark = 0;
-                for (int x = 0; x < bitmap.Width; x++)
-                    for (int y = 0; y < bitmap.Height; y++)
-                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
-                            dark++;
-                Assert.True(dark > 100, "drawn " + dark);
-            }
+            int dark = NumberTests.Ink(equation, equation.Bounds, m_Fixture.View);
+            Assert.True(dark > 100, "drawn " + dark);
 
             string file = Path.Combine(m_Fixture.Folder, "Equation.splash");
             Globals.Root.CurrentDocument.SaveFile(file);

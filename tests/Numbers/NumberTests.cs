@@ -150,7 +150,7 @@ namespace Splash.Tests
         }
 
         /// <summary>The number of dark pixels within the area (of the page) when the shape is drawn</summary>
-        private int Ink(Shape shape, RectangleF area)
+        internal static int Ink(Shape shape, RectangleF area, EditableView view)
         {
             using (Bitmap bitmap = new Bitmap((int)area.Width * 4, (int)area.Height * 4))
             using (Graphics graphics = Graphics.FromImage(bitmap))
@@ -159,7 +159,7 @@ namespace Splash.Tests
                 graphics.ScaleTransform(4, 4);
                 graphics.TranslateTransform(-area.X, -area.Y);
                 using (NetCanvas canvas = new NetCanvas(graphics))
-                    shape.Draw(canvas, 4, 4, View, InvalidationBuffer.Base);
+                    shape.Draw(canvas, 4, 4, view, InvalidationBuffer.Base);
                 return Enumerable.Range(0, bitmap.Width * bitmap.Height).Count(index => bitmap.GetPixel(index % bitmap.Width, index / bitmap.Width).GetBrightness() < 0.5f);
             }
         }
@@ -168,18 +168,18 @@ namespace Splash.Tests
         public void NumbersArcLabelsAndEquationCharactersAreDrawn()
         {
             NumberLine line = CreateNumberLine();
-            Assert.True(Ink(line, new RectangleF(20, -97.5f, 100, 5)) > 100); // the numbers under the ticks
+            Assert.True(Ink(line, new RectangleF(20, -97.5f, 100, 5), View) > 100); // the numbers under the ticks
             View.EffectiveTool = Shape.Shapes.NumberArcLine;
             Click(20, -150);
             Click(140, -150);
             Press(Keys.Control | Keys.Space, ' ');
             Click(50, -150);
             Type("\r\r+2\r");
-            Assert.True(Ink(Page.Shapes.Last(), new RectangleF(20, -170, 40, 9)) > 20); // the label above the arc
+            Assert.True(Ink(Page.Shapes.Last(), new RectangleF(20, -170, 40, 9), View) > 20); // the label above the arc
             View.EffectiveTool = Shape.Shapes.Equation;
             Click(20, -50);
             Type("12");
-            Assert.True(Ink(Shape.CaretShape, Shape.CaretShape.Bounds) > 20);
+            Assert.True(Ink(Shape.CaretShape, Shape.CaretShape.Bounds, View) > 20);
         }
 
         /// <summary>Answers the modal dialog when it opens</summary>
