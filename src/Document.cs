@@ -143,7 +143,7 @@ namespace Splash
             transaction?.Edit(this);
             Page page = m_Pages[from];
             m_Pages.RemoveAt(from);
-            m_Pages.Insert(to, page);
+            m_Pages.Insert(to > from ? to - 1 : to, page);
             Changed = true;
         }
 

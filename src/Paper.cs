@@ -169,13 +169,14 @@ namespace Splash
         protected virtual void DrawInternal(Canvas gr, Page page, float zoom)
         {
             SizeF size = page.Size;
-            int index = 0;
-            for (float y = -Origin.Y; y > -size.Height; y -= Y, index++)
+            // The lines start at the first one on the page, counted from the origin so that the major lines stay on it
+            int index = (int)Math.Ceiling(-Origin.Y / Y);
+            for (float y = -Origin.Y - index * Y; y > -size.Height; y -= Y, index++)
                 gr.DrawLine(0, y, size.Width, y, IsMajor(index) ? m_PenMajor : m_PenMinor);
             if (PaperType == Papers.Ruled)
                 return;
-            index = 0;
-            for (float x = Origin.X; x < size.Width; x += X, index++)
+            index = (int)Math.Ceiling(-Origin.X / X);
+            for (float x = Origin.X + index * X; x < size.Width; x += X, index++)
                 gr.DrawLine(x, 0, x, -size.Height, IsMajor(index) ? m_PenMajor : m_PenMinor);
         }
 

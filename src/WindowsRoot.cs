@@ -62,9 +62,11 @@ namespace Splash
                 m_Editor = new frmMain();
         }
 
-        /// <summary>Closes the main window, which ends the application</summary>
+        /// <summary>Closes the main window, which ends the application; Quit has already asked about the current document</summary>
         public void CloseApplication()
         {
+            if (m_Editor != null)
+                m_Editor.DiscardChecked = CurrentDocument;
             m_Editor?.Close();
         }
 

@@ -19,6 +19,7 @@ namespace Splash
         internal readonly TextBox txtName = new TextBox { Name = "txtName", Width = 280 };
         internal readonly Button btnOK = new Button { Text = "[OK]", DialogResult = DialogResult.OK, Name = "btnOK" };
         private readonly Modes m_Mode;
+        private string m_Result;
 
         public frmChooseMenuFolder(Modes mode)
         {
@@ -31,7 +32,10 @@ namespace Splash
             if (mode == Modes.FolderAndFilename)
                 DialogLayout.AddRow(table, "[ChooseMenuFolder_Name]", txtName);
             Strings.Translate(this);
-            StartPage root = Profile.CurrentUserProfile.Start;
+            Profile profile = Profile.CurrentUserProfile;
+            if (profile.Start == null)
+                profile.Start = (StartRoot)StartRoot.GetDefaultUserPage(Profile.UserIndex);
+            StartPage root = profile.Start;
             if (root != null)
             {
                 tvFolders.Nodes.Add(CreateNode(root));
@@ -42,6 +46,8 @@ namespace Splash
             {
                 if (DialogResult == DialogResult.OK && (tvFolders.SelectedNode == null || mode == Modes.FolderAndFilename && string.IsNullOrWhiteSpace(txtName.Text)))
                     e.Cancel = true;
+                else if (DialogResult == DialogResult.OK)
+                    m_Result = Result; // taken while open: under Mono the tree's selection is reset once the dialog has closed
             };
         }
 
@@ -67,7 +73,7 @@ namespace Splash
         public static string Display(Modes mode)
         {
             using (frmChooseMenuFolder form = new frmChooseMenuFolder(mode))
-                return form.ShowModalX() ? form.Result : null;
+                return form.ShowModalX() ? form.m_Result : null;
         }
     }
 }

@@ -9,6 +9,22 @@ namespace Splash
 
         public bool CheckDiscardCurrent(bool closing) => CheckDiscard(Globals.Root.CurrentDocument, closing);
 
+        /// <summary>The document which Quit has already asked about, so that closing does not ask again</summary>
+        internal Document DiscardChecked;
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            // each open changed document is asked about; Cancel keeps the program open
+            for (int index = 0; index < Globals.Root.DocumentsCount; index++)
+                if (Globals.Root.Documents(index) != DiscardChecked && !CheckDiscard(Globals.Root.Documents(index)))
+                {
+                    e.Cancel = true;
+                    DiscardChecked = null;
+                    return;
+                }
+            base.OnFormClosing(e);
+        }
+
         private bool CheckDiscard(Document document, bool closing)
         {
             if (document == null || !document.Changed)

@@ -39,8 +39,16 @@ namespace Splash.Tests
         internal frmMain Editor => Root.WindowsEditor;
         internal EditableView View => Root.WindowsEditor.MainView;
 
+        /// <summary>Marks every open document unchanged, so that closing the main window asks nothing</summary>
+        internal void MarkDocumentsSaved()
+        {
+            for (int index = 0; index < Root.DocumentsCount; index++)
+                Root.Documents(index).Changed = false;
+        }
+
         public void Dispose()
         {
+            MarkDocumentsSaved();
             Editor.Close();
             try
             {

@@ -79,6 +79,7 @@ namespace Splash.Tests
             Assert.Equal("In the menu", Globals.Root.CurrentDocument.Name);
             Assert.Equal(file, profile.DisplayedRecentFiles.Last());
             // kept when the main window closes
+            m_Fixture.MarkDocumentsSaved();
             typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(m_Fixture.Editor, new object[] { new FormClosingEventArgs(CloseReason.UserClosing, false) });
             Assert.Equal(file, Profile.FromProfileFile(profile.MainFilePath).DisplayedRecentFiles.Last());
         }
@@ -100,6 +101,39 @@ namespace Splash.Tests
             StartCustomFolder folder = saved.Start.Items.OfType<StartCustomFolder>().Single(item => item.Text == "Homework");
             Assert.Same(saved.Start, folder.Parent);
             Assert.NotNull(Profile.CurrentUserProfile.FindStartItemFromPath(Strings.Item("App") + Path.DirectorySeparatorChar + "Homework", true));
+        }
+
+        [Fact]
+        public void DocumentIsSavedIntoTheMenuFolderChosen()
+        {
+            Profile.CurrentUserProfile.Start = null; // as before the start page is first shown
+            VerbTestSupport.AddSquare(0, -20, 10);
+            Answering<frmChooseMenuFolder>(() => VerbTestSupport.Perform(Codes.SaveIntoMenu), form =>
+            {
+                form.txtName.Text = "In the root";
+                form.btnOK.PerformClick();
+            });
+            StartPage root = Profile.CurrentUserProfile.Start;
+            Assert.Contains(root.Items, item => item.Text == "In the root");
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                form.txtFolder.Text = "Sums";
+                form.btnNewFolder.PerformClick();
+            });
+            Answering<frmChooseMenuFolder>(() => VerbTestSupport.Perform(Codes.SaveIntoMenu), form =>
+            {
+                form.tvFolders.SelectedNode = form.tvFolders.Nodes[0].Nodes.Cast<TreeNode>().Single(node => node.Text == "Sums");
+                form.txtName.Text = "Adding";
+                form.btnOK.PerformClick();
+            });
+            StartItem[] shown = null;
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                form.ShowPage(form.Current.Items.OfType<StartCustomFolder>().Single(item => item.Text == "Sums"));
+                shown = Items(form);
+            });
+            Assert.Equal("Adding", shown.OfType<StartUserFile>().Single().Text);
+            Assert.True(File.Exists(Globals.Root.CurrentDocument.Filename));
         }
 
         [Fact]

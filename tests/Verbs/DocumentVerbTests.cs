@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Splash.Functions;
 using Xunit;
 
@@ -73,6 +74,28 @@ namespace Splash.Tests
             Assert.True(m_Fixture.Editor.CheckDiscardCurrent(false));
             Assert.True(File.Exists(document.Filename));
             Assert.False(document.Changed);
+        }
+
+        [Fact]
+        public void ClosingAsksAboutEachChangedDocumentOnceAndCancelKeepsTheProgramOpen()
+        {
+            m_Fixture.MarkDocumentsSaved();
+            VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(0, -20, 10);
+            Globals.Root.AddNewDocument(new Document(false));
+            VerbTestSupport.AddSquare(0, -20, 10);
+            int asked = 0;
+            void Answer(Form box)
+            {
+                string text = ++asked % 2 == 1 ? "No" : "Cancel";
+                box.Controls.OfType<Button>().Single(button => button.Text == text).PerformClick();
+            }
+            ModalDialogs.Answer(() => VerbTestSupport.Perform(Codes.Quit), Answer);
+            Assert.Equal(2, asked); // the current document by Quit, the other on closing
+            ModalDialogs.Answer(() => m_Fixture.Editor.Close(), Answer);
+            Assert.Equal(4, asked);
+            Assert.True(m_Fixture.Editor.Visible);
+            m_Fixture.MarkDocumentsSaved();
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using Splash.Functions;
 using Xunit;
 
@@ -7,8 +9,12 @@ namespace Splash.Tests
     [Collection("App")]
     public class PageVerbTests
     {
+        private readonly AppFixture m_Fixture;
+
         public PageVerbTests(AppFixture fixture)
-        { }
+        {
+            m_Fixture = fixture;
+        }
 
         [Fact]
         public void PagesAreAddedDuplicatedMovedDeletedAndUndone()
@@ -39,6 +45,49 @@ namespace Splash.Tests
             VerbTestSupport.Perform(Codes.PageInsertAfter);
             VerbTestSupport.Perform(Codes.Undo);
             Assert.Same(document.Page(2), Globals.Root.CurrentPage);
+        }
+
+        [Fact]
+        public void PageMovedDownGoesOnePlaceAndUndoRestoresTheOrder()
+        {
+            Document document = VerbTestSupport.NewDocument();
+            VerbTestSupport.Perform(Codes.PageInsertAfter);
+            VerbTestSupport.Perform(Codes.PageInsertAfter);
+            Page[] pages = { document.Page(0), document.Page(1), document.Page(2) };
+            Globals.Root.CurrentPageIndex = 0;
+            VerbTestSupport.Perform(Codes.PageMoveDown);
+            Assert.Equal(new[] { pages[1], pages[0], pages[2] }, Enumerable.Range(0, 3).Select(document.Page));
+            VerbTestSupport.Perform(Codes.PageMoveDown); // from the second-last page
+            Assert.Equal(new[] { pages[1], pages[2], pages[0] }, Enumerable.Range(0, document.Count).Select(document.Page));
+            Assert.Same(pages[0], Globals.Root.CurrentPage);
+            VerbTestSupport.Perform(Codes.Undo);
+            VerbTestSupport.Perform(Codes.Undo);
+            Assert.Equal(pages, Enumerable.Range(0, document.Count).Select(document.Page));
+        }
+
+        [Fact]
+        public void GridIsDrawnOnEverySideOfAnOriginSetMidPage()
+        {
+            VerbTestSupport.NewDocument().SnapMode = Shape.SnapModes.Off;
+            VerbTestSupport.Perform(Codes.PageGrid10);
+            EditableView view = m_Fixture.View;
+            view.StartSetOrigin();
+            Point client = Geometry.ToPoint(view.DataToClient(new PointF(55, -55)));
+            view.MouseDownAt(client, MouseButtons.Left, 1);
+            view.MouseUpAt(client, MouseButtons.Left);
+            Page page = Globals.Root.CurrentPage;
+            Assert.Equal(55, page.Paper.Origin.X, 0);
+            Assert.Equal(55, page.Paper.Origin.Y, 0);
+            using (Bitmap bitmap = new Bitmap(200, 200))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                graphics.ScaleTransform(4, 4);
+                graphics.TranslateTransform(0, 50); // the page's top left 50 mm, above and left of the origin
+                using (NetCanvas canvas = new NetCanvas(graphics))
+                    page.Paper.Draw(canvas, page, 4);
+                Assert.True(Enumerable.Range(0, 200 * 200).Count(index => bitmap.GetPixel(index % 200, index / 200).ToArgb() != Color.White.ToArgb()) > 400);
+            }
         }
 
         [Fact]
