@@ -497,6 +497,8 @@ namespace Splash
             if (spot != null && StartGrab(spot, position))
                 return;
             Shape hit = HitTestSelectable(position.Exact);
+            if (hit != null && hit != Shape.CaretShape)
+                Shape.CaretShape?.CaretLose(); // selecting another shape ends the typing in the one with the caret, so the keys go to the selection
             bool control = (ModifierKeys & Keys.Control) != 0;
             if (hit == null)
             {

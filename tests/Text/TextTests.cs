@@ -119,6 +119,25 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void SelectingAnotherShapeEndsTheTypingSoThatDeleteRemovesThatShape()
+        {
+            View.EffectiveTool = Shape.Shapes.Rectangle;
+            Click(20, -100);
+            Click(80, -100);
+            Click(80, -50);
+            View.EffectiveTool = Shape.Shapes.TextLine;
+            Click(20, -200);
+            Shape line = Shape.CaretShape;
+            Type("Hi");
+            View.EffectiveTool = Shape.Shapes.Selector;
+            Click(20, -75);
+            Assert.Null(Shape.CaretShape);
+            Key(Keys.Delete);
+            Assert.Same(line, Assert.Single(Page.Shapes));
+            Assert.Equal("Hi", line.LabelText);
+        }
+
+        [Fact]
         public void TextSizeAndBoldChangeFromTheirVerbs()
         {
             View.EffectiveTool = Shape.Shapes.TextLine;
