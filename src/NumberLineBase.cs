@@ -376,6 +376,7 @@ namespace Splash
             if (m_TextHeight >= 1000)
             {
                 m_TextHeight = gr.MeasureString("9,9", this.CustomText.Font, 10000, GraphicsUtilities.StringFormatTopCentre).Height + 1F;
+                this.m_Bounds = RectangleF.Empty; // any bounds worked out before the numbers were measured allowed for the unmeasured height
             }
 
             base.Draw(gr, scale, coordScale, view, buffer, fillAlpha, edgeAlpha);

@@ -255,6 +255,31 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void TheArcLineWithNumbersIsBoundedByTheLineAndItsNumbersAndSelectedByABox()
+        {
+            NumberArcLine line = CreateArcLine();
+            AnswerDialog(dialog =>
+            {
+                ((CheckBox)dialog.Controls["chkUseNumbers"]).Checked = true;
+                dialog.AcceptButton.PerformClick();
+            });
+            Globals.PerformAction(Verb.Find(Codes.DoubleClick));
+            Press(Keys.Space, ' ');
+            Click(60, -100);
+            Press(Keys.Control | Keys.Space, ' ');
+            Click(100, -100);
+            View.Refresh(); // measures the numbers
+            Assert.Equal(2, line.DirectContents.Count());
+            Assert.InRange(line.Bounds.Height, 20, 60);
+            Page.DeselectAll();
+            View.MouseDownAt(Client(5, -135), MouseButtons.Left, 1);
+            View.MouseMoveAt(Client(80, -100));
+            View.MouseMoveAt(Client(155, -55));
+            View.MouseUpAt(Client(155, -55), MouseButtons.Left);
+            Assert.True(Page.IsShapeSelected(line));
+        }
+
+        [Fact]
         public void AnArcEndingBeyondTheLineIsNotCreated()
         {
             NumberArcLine line = CreateArcLine();
