@@ -86,6 +86,7 @@ namespace Splash
                     Profile.CurrentUserProfile.StorePalettePositions();
                     Profile.SaveUserConfigs(); // with the palette positions and recent files
                 }
+                Globals.Root.SaveSystemConfig(); // with the current user, restored at the next start
             };
             FormClosed += (s, e) =>
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -58,6 +59,40 @@ namespace Splash.Tests
 
         private static StartItem[] Items(frmStart form) => form.lstItems.Items.Cast<ListViewItem>().Select(item => (StartItem)item.Tag).ToArray();
 
+        /// <summary>Closes the main window as far as its closing event, which saves the settings (the window stays, for the other tests)</summary>
+        private void CloseMainWindow()
+        {
+            typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(m_Fixture.Editor, new object[] { new FormClosingEventArgs(CloseReason.UserClosing, false) });
+        }
+
+        /// <summary>
+        /// Reads the system settings and the users from their files as the next start does, and returns the user chosen then;
+        /// the settings and users of this run are put back afterwards
+        /// </summary>
+        private static Profile UserAtNextStart()
+        {
+            List<Profile> profiles = Profile.Profiles.ToList();
+            Profile teacher = Profile.TeacherProfile;
+            int index = Profile.UserIndex;
+            Config system = Config.SystemConfig;
+            try
+            {
+                Profile.Profiles.Clear();
+                Profile.UserIndex = 0;
+                Config.SystemConfig = Globals.Root.LoadConfig("system.amvcfg", Config.Levels.System);
+                Profile.InitialiseUsers();
+                return Profile.CurrentUserProfile;
+            }
+            finally
+            {
+                Profile.Profiles.Clear();
+                Profile.Profiles.AddRange(profiles);
+                Profile.TeacherProfile = teacher;
+                Profile.UserIndex = index;
+                Config.SystemConfig = system;
+            }
+        }
+
         [Fact]
         public void StartPageShowsTheActivitiesOfTheUsersAgeAndOpensAFile()
         {
@@ -79,7 +114,7 @@ namespace Splash.Tests
             Assert.Equal("In the menu", Globals.Root.CurrentDocument.Name);
             Assert.Equal(file, profile.DisplayedRecentFiles.Last());
             // kept when the main window closes
-            typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(m_Fixture.Editor, new object[] { new FormClosingEventArgs(CloseReason.UserClosing, false) });
+            CloseMainWindow();
             Assert.Equal(file, Profile.FromProfileFile(profile.MainFilePath).DisplayedRecentFiles.Last());
         }
 
@@ -100,6 +135,21 @@ namespace Splash.Tests
             StartCustomFolder folder = saved.Start.Items.OfType<StartCustomFolder>().Single(item => item.Text == "Homework");
             Assert.Same(saved.Start, folder.Parent);
             Assert.NotNull(Profile.CurrentUserProfile.FindStartItemFromPath(Strings.Item("App") + Path.DirectorySeparatorChar + "Homework", true));
+        }
+
+        [Fact]
+        public void PupilChosenIsTheUserAtTheNextStart()
+        {
+            int original = Profile.UserIndex, chosen = original == 0 ? 1 : 0;
+            Answering<frmUsers>(() => frmUsers.Display(), form =>
+            {
+                form.lstUsers.Items[chosen].Selected = true;
+                form.DialogResult = DialogResult.OK;
+            });
+            CloseMainWindow();
+
+            Assert.Equal(Profile.Profiles[chosen].Name, UserAtNextStart().Name);
+            Profile.SelectUser(original);
         }
 
         [Fact]
