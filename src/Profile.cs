@@ -311,6 +311,7 @@ namespace Splash
 			var currentUser = FindByName(current);
 			if (!string.IsNullOrEmpty(current) && currentUser != null)
 				UserIndex = Profiles.IndexOf(currentUser);
+			CurrentUserProfile.Start?.Iterate(s => (s as StartResource)?.ShadowFileChanged());
 		}
 
 		private static void UpgradeV2User(string file)
@@ -476,6 +477,7 @@ namespace Splash
 			Globals.Root.ShapeFolders = Globals.Root.CurrentConfig.GetAllShapesInFolders(true);
 
 			ButtonStyle.SetDefaultOnUserChange();
+			CurrentUserProfile.Start?.Iterate(s => (s as StartResource)?.ShadowFileChanged());
 
 			// Saving the name lets InitialiseUsers restore this user on the next start.
 			Config.SystemConfig.Write("Current_User", CurrentUserProfile.Name);

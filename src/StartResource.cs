@@ -33,7 +33,7 @@ namespace Splash
             Auto = true;
             if (Index != null)
                 Index.ShadowFileChanged += ShadowFileChanged;
-            ShadowFileChanged();
+            // the users are still being read, so the shadow file is checked once they are loaded (see Profile.InitialiseUsers)
         }
 
         public override Types Type => Types.Resource;

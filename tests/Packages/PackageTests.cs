@@ -31,10 +31,10 @@ namespace Splash.Tests
             return folder;
         }
 
-        private WorksheetList ScanFolder(string folder, string name, LicenceBlock.FeatureFlags flags = 0, bool changeIDs = false)
+        internal static WorksheetList ScanFolder(AppFixture app, string folder, string name, LicenceBlock.FeatureFlags flags = 0, bool changeIDs = false)
         {
             WorksheetList list = new WorksheetList { Name = name, Language = Strings.Language2, ResourceType = WorksheetList.ResourceTypes.Worksheet, LicenceFlags = flags };
-            list.ScanFolder(folder, Path.Combine(m_App.Folder, "packages", name + ".splix"), changeIDs, true, "4-7");
+            list.ScanFolder(folder, Path.Combine(app.Folder, "packages", name + ".splix"), changeIDs, true, "4-7");
             return list;
         }
 
@@ -80,7 +80,7 @@ namespace Splash.Tests
         public void PackageLoadsAtStartAndWorksheetOpens()
         {
             string folder = MakeDocuments(m_App);
-            WorksheetList created = ScanFolder(folder, "Loaded");
+            WorksheetList created = ScanFolder(m_App, folder, "Loaded");
             Globals.Root.InitialiseResourcePackages();
 
             WorksheetIndex entry = Globals.Root.CombinedResources.Entries.Single(candidate => candidate.FromList.ID == created.ID && candidate.Name == "Three");
@@ -95,9 +95,9 @@ namespace Splash.Tests
             Assert.Same(entry, document.OriginalWorksheetIndex);
 
             // the same documents again in another package clash with the loaded one, unless given new IDs
-            ScanFolder(folder, "Copy");
+            ScanFolder(m_App, folder, "Copy");
             Assert.True(WorksheetList.ExternalIDClash);
-            WorksheetList renamed = ScanFolder(folder, "Renamed", changeIDs: true);
+            WorksheetList renamed = ScanFolder(m_App, folder, "Renamed", changeIDs: true);
             Assert.False(WorksheetList.ExternalIDClash);
             Assert.DoesNotContain(renamed.Entries, copied => created.Entries.Any(original => original.ID == copied.ID));
         }
@@ -105,7 +105,7 @@ namespace Splash.Tests
         [Fact]
         public void PackageNeedsItsLicence()
         {
-            WorksheetList list = ScanFolder(MakeDocuments(m_App), "Inclusive", LicenceBlock.FeatureFlags.Inclusive);
+            WorksheetList list = ScanFolder(m_App, MakeDocuments(m_App), "Inclusive", LicenceBlock.FeatureFlags.Inclusive);
             Assert.Throws<UserException>(() => list.Entries[0].OpenDocument());
         }
     }

@@ -138,6 +138,32 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void StartMenuHoldingResourcesIsReadAtTheNextStart()
+        {
+            string name = "Menu" + Guid.NewGuid().ToString("N");
+            WorksheetList list = PackageTests.ScanFolder(m_Fixture, PackageTests.MakeDocuments(m_Fixture), name);
+            Globals.Root.InitialiseResourcePackages();
+            // the pupil has their own copy of the first document
+            Directory.CreateDirectory(Globals.Root.CurrentUserShadowWorksheetPath());
+            new Document(false).SaveFile(Path.Combine(Globals.Root.CurrentUserShadowWorksheetPath(), list.Entries[0].ID + ".splash"));
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                StartResourceFolder resources = form.Current.Items.OfType<StartResourceFolder>().First();
+                form.ShowPage(resources);
+                form.ShowPage(resources.Items.OfType<StartResourceFolder>().Single(folder => folder.ResourcePath == name));
+                form.ShowPage(resources.Parent);
+                form.txtFolder.Text = "Mine";
+                form.btnNewFolder.PerformClick();
+            });
+            CloseMainWindow();
+
+            Profile user = UserAtNextStart();
+            List<StartResource> read = new List<StartResource>();
+            user.Start.Iterate(item => { if (item is StartResource resource && resource.Index?.FromList.ID == list.ID) read.Add(resource); });
+            Assert.Equal(new[] { true, false }, read.Select(resource => resource.HasShadow));
+        }
+
+        [Fact]
         public void PupilChosenIsTheUserAtTheNextStart()
         {
             int original = Profile.UserIndex, chosen = original == 0 ? 1 : 0;
