@@ -73,6 +73,7 @@ namespace Splash
             control.Dock = DockStyle.Fill;
             pnlPage.Controls.Clear();
             pnlPage.Controls.Add(control);
+            Strings.Translate(control);
             m_State.CanContinue = true;
             page.Display(m_State);
             StateChanged();

@@ -19,6 +19,27 @@ namespace Splash.Tests
 
         private static T Find<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
+        [Fact]
+        public void WizardPagesShowTheirTexts()
+        {
+            VerbTestSupport.NewDocument();
+            Globals.Root.User = Users.Teacher;
+            try
+            {
+                StartPageTests.Answering<frmWizard>(() => VerbTestSupport.Perform(Codes.WorksheetWizard), form =>
+                {
+                    Assert.Equal(Strings.Item("Worksheet_A4"), Find<Label>(form, "lblA4").Text);
+                    form.btnNext.PerformClick();
+                    form.btnNext.PerformClick();
+                    Assert.Equal(Strings.Item("Worksheet_Protect"), Find<WrappingCheckBox>(form, "chkProtect").Text);
+                });
+            }
+            finally
+            {
+                Globals.Root.User = Users.User;
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
