@@ -30,6 +30,10 @@ namespace Splash
                 nudColumns.Value = System.Math.Max(1, System.Math.Min(20, (int)System.Math.Round(nudLines.Value * image.Width / (decimal)image.Height)));
             FormClosing += (s, e) =>
             {
+                // Mono does not always take a number typed into a box into its Value (only the arrows), so the typed text is taken first
+                foreach (NumericUpDown box in new[] { nudColumns, nudLines })
+                    if (decimal.TryParse(box.Text, out decimal typed))
+                        box.Value = System.Math.Max(box.Minimum, System.Math.Min(box.Maximum, typed));
                 if (DialogResult == DialogResult.OK && nudColumns.Value * nudLines.Value > Jigsaw.MAXIMUMPIECES)
                 {
                     lblError.Text = Strings.Item("Jigsaw_TooManyPieces", Jigsaw.MAXIMUMPIECES.ToString());

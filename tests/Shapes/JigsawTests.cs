@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,8 +37,8 @@ namespace Splash.Tests
             Application.Idle += idle;
         }
 
-        [Fact]
-        public void JigsawFromAPngGivesShuffledPiecesWhichSnapBackTogether()
+        /// <summary>Answers the file dialog with a new picture, 300 x 200 pixels</summary>
+        private void OpenPicture(Form open)
         {
             string file = Path.Combine(m_Fixture.Folder, "picture.png");
             using (Bitmap picture = new Bitmap(300, 200))
@@ -46,14 +47,31 @@ namespace Splash.Tests
                     graphics.Clear(Color.CornflowerBlue);
                 picture.Save(file, ImageFormat.Png);
             }
-            AnswerDialogs(
-                open =>
-                {
-                    ComboBox name = open.Controls.OfType<ComboBox>().First(box => box.DropDownStyle != ComboBoxStyle.DropDownList);
-                    name.Text = file;
-                    open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
-                },
-                options => ((Button)options.AcceptButton).PerformClick());
+            ComboBox name = open.Controls.OfType<ComboBox>().First(box => box.DropDownStyle != ComboBoxStyle.DropDownList);
+            name.Text = file;
+            open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
+        }
+
+        /// <summary>Types the numbers into the boxes in turn (over what they held) as the keyboard does, each followed by Tab</summary>
+        private static void TypeInto(NumericUpDown[] boxes, params string[] numbers)
+        {
+            for (int index = 0; index < numbers.Length; index++)
+            {
+                TextBox text = boxes[index].Controls.OfType<TextBox>().Single();
+                text.Focus();
+                text.SelectAll();
+                foreach (char character in numbers[index])
+                    typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { Message.Create(text.Handle, 0x102, (IntPtr)character, IntPtr.Zero) }); // WM_CHAR
+                Application.DoEvents();
+                boxes[index].FindForm().SelectNextControl(text, true, true, true, true);
+                Application.DoEvents();
+            }
+        }
+
+        [Fact]
+        public void JigsawFromAPngGivesShuffledPiecesWhichSnapBackTogether()
+        {
+            AnswerDialogs(OpenPicture, options => ((Button)options.AcceptButton).PerformClick());
             Activities.EnsureAllActivitiesLoaded();
             Assert.Contains(Activities.All, activity => activity.ActivityID.Equals(Activities.JigsawID));
             m_Fixture.Editor.StartActivity(Activities.JigsawID);
@@ -97,6 +115,24 @@ namespace Splash.Tests
             Assert.Equal(moved.Height, piece.Bounds.Top - before.Y, 2);
             Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector)); // still joined
             m_Fixture.Editor.ChangeTool(Shape.Shapes.Selector);
+        }
+
+        [Fact]
+        public void JigsawOfTheNumbersTyped()
+        {
+            AnswerDialogs(OpenPicture, options =>
+            {
+                NumericUpDown[] boxes = options.Controls.OfType<NumericUpDown>().ToArray();
+                TypeInto(boxes, "20", "20");
+                ((Button)options.AcceptButton).PerformClick(); // refused: too many pieces
+                TypeInto(boxes, "3", "2");
+                ((Button)options.AcceptButton).PerformClick();
+                if (options.DialogResult != DialogResult.OK)
+                    options.DialogResult = DialogResult.Cancel; // refused again
+            });
+            Activities.EnsureAllActivitiesLoaded();
+            m_Fixture.Editor.StartActivity(Activities.JigsawID);
+            Assert.Equal(6, Globals.Root.CurrentDocument.Page(0).Shapes.OfType<Jigsaw.Piece>().Count());
         }
     }
 }
