@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -58,6 +59,41 @@ namespace Splash.Tests
 
         private static StartItem[] Items(frmStart form) => form.lstItems.Items.Cast<ListViewItem>().Select(item => (StartItem)item.Tag).ToArray();
 
+        /// <summary>Closes the main window as far as its closing event, which saves the settings (the window stays, for the other tests)</summary>
+        private void CloseMainWindow()
+        {
+            m_Fixture.MarkDocumentsSaved();
+            typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(m_Fixture.Editor, new object[] { new FormClosingEventArgs(CloseReason.UserClosing, false) });
+        }
+
+        /// <summary>
+        /// Reads the system settings and the users from their files as the next start does, and returns the user chosen then;
+        /// the settings and users of this run are put back afterwards
+        /// </summary>
+        private static Profile UserAtNextStart()
+        {
+            List<Profile> profiles = Profile.Profiles.ToList();
+            Profile teacher = Profile.TeacherProfile;
+            int index = Profile.UserIndex;
+            Config system = Config.SystemConfig;
+            try
+            {
+                Profile.Profiles.Clear();
+                Profile.UserIndex = 0;
+                Config.SystemConfig = Globals.Root.LoadConfig("system.amvcfg", Config.Levels.System);
+                Profile.InitialiseUsers();
+                return Profile.CurrentUserProfile;
+            }
+            finally
+            {
+                Profile.Profiles.Clear();
+                Profile.Profiles.AddRange(profiles);
+                Profile.TeacherProfile = teacher;
+                Profile.UserIndex = index;
+                Config.SystemConfig = system;
+            }
+        }
+
         [Fact]
         public void StartPageShowsTheActivitiesOfTheUsersAgeAndOpensAFile()
         {
@@ -79,8 +115,7 @@ namespace Splash.Tests
             Assert.Equal("In the menu", Globals.Root.CurrentDocument.Name);
             Assert.Equal(file, profile.DisplayedRecentFiles.Last());
             // kept when the main window closes
-            m_Fixture.MarkDocumentsSaved();
-            typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(m_Fixture.Editor, new object[] { new FormClosingEventArgs(CloseReason.UserClosing, false) });
+            CloseMainWindow();
             Assert.Equal(file, Profile.FromProfileFile(profile.MainFilePath).DisplayedRecentFiles.Last());
         }
 
@@ -134,6 +169,47 @@ namespace Splash.Tests
             });
             Assert.Equal("Adding", shown.OfType<StartUserFile>().Single().Text);
             Assert.True(File.Exists(Globals.Root.CurrentDocument.Filename));
+        }
+
+        [Fact]
+        public void StartMenuHoldingResourcesIsReadAtTheNextStart()
+        {
+            string name = "Menu" + Guid.NewGuid().ToString("N");
+            WorksheetList list = PackageTests.ScanFolder(m_Fixture, PackageTests.MakeDocuments(m_Fixture), name);
+            Globals.Root.InitialiseResourcePackages();
+            // the pupil has their own copy of the first document
+            Directory.CreateDirectory(Globals.Root.CurrentUserShadowWorksheetPath());
+            new Document(false).SaveFile(Path.Combine(Globals.Root.CurrentUserShadowWorksheetPath(), list.Entries[0].ID + ".splash"));
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                StartResourceFolder resources = form.Current.Items.OfType<StartResourceFolder>().First();
+                form.ShowPage(resources);
+                form.ShowPage(resources.Items.OfType<StartResourceFolder>().Single(folder => folder.ResourcePath == name));
+                form.ShowPage(resources.Parent);
+                form.txtFolder.Text = "Mine";
+                form.btnNewFolder.PerformClick();
+            });
+            CloseMainWindow();
+
+            Profile user = UserAtNextStart();
+            List<StartResource> read = new List<StartResource>();
+            user.Start.Iterate(item => { if (item is StartResource resource && resource.Index?.FromList.ID == list.ID) read.Add(resource); });
+            Assert.Equal(new[] { true, false }, read.Select(resource => resource.HasShadow));
+        }
+
+        [Fact]
+        public void PupilChosenIsTheUserAtTheNextStart()
+        {
+            int original = Profile.UserIndex, chosen = original == 0 ? 1 : 0;
+            Answering<frmUsers>(() => frmUsers.Display(), form =>
+            {
+                form.lstUsers.Items[chosen].Selected = true;
+                form.DialogResult = DialogResult.OK;
+            });
+            CloseMainWindow();
+
+            Assert.Equal(Profile.Profiles[chosen].Name, UserAtNextStart().Name);
+            Profile.SelectUser(original);
         }
 
         [Fact]
