@@ -663,7 +663,7 @@ namespace Splash
         /// <summary>The front-most shape at the point which the user can select (null if none)</summary>
         private Shape HitTestSelectable(PointF point)
         {
-            return CurrentPage.HitTestAll(point, PixelsPerUnit, Shape.Shapes.Any, false, false).FirstOrDefault(shape => !shape.IsProtected(Shape.ProtectOptions.Visibility));
+            return CurrentPage.HitTestAll(point, PixelsPerUnit, Shape.Shapes.Any, false, true).FirstOrDefault(shape => !shape.IsProtected(Shape.ProtectOptions.Visibility));
         }
 
         /// <summary>Selects the shapes entirely within the dragged box (adding to the selection if Ctrl is held)</summary>
@@ -671,7 +671,7 @@ namespace Splash
         {
             List<Shape> selection = (ModifierKeys & Keys.Control) != 0 ? CurrentPage.SelectedShapes.ToList() : new List<Shape>();
             foreach (Shape shape in CurrentPage.Shapes)
-                if (m_Box.Contains(shape.Bounds) && !selection.Contains(shape) && !shape.IsProtected(Shape.ProtectOptions.Protect | Shape.ProtectOptions.Visibility))
+                if (m_Box.Contains(shape.Bounds) && !selection.Contains(shape) && !shape.IsProtected(Shape.ProtectOptions.Visibility))
                     selection.Add(shape);
             CurrentPage.SelectOnly(selection);
         }
@@ -1046,7 +1046,7 @@ namespace Splash
             else
             {
                 Shape shape = TypingShape(false) ?? (CurrentPage.SelectedCount == 1 ? CurrentPage.SelectedShapes.First() : null);
-                if (shape != null && !shape.IsProtected(Shape.ProtectOptions.Protect))
+                if (shape != null && !shape.IsProtected(Shape.ProtectOptions.Text))
                 {
                     Transaction transaction = new Transaction();
                     transaction.Edit(shape);

@@ -165,6 +165,50 @@ namespace Splash.Tests
             m_Fixture.Reset();
         }
 
+        private void Drag(float x1, float y1, float x2, float y2)
+        {
+            m_Fixture.View.MouseDownAt(Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(x1, y1))), MouseButtons.Left, 1);
+            m_Fixture.View.MouseMoveAt(Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF((x1 + x2) / 2, (y1 + y2) / 2))));
+            m_Fixture.View.MouseMoveAt(Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(x2, y2))));
+            m_Fixture.View.MouseUpAt(Geometry.ToPoint(m_Fixture.View.DataToClient(new PointF(x2, y2))), MouseButtons.Left);
+        }
+
+        [Fact]
+        public void PupilSelectsProtectedShapesAndDoesOnlyWhatEachAllows()
+        {
+            m_Fixture.Reset();
+            m_Fixture.View.EffectiveTool = Shape.Shapes.TextLine;
+            Click(20, -200);
+            m_Fixture.View.DoKey(Keys.None, 'a', true);
+            m_Fixture.View.ConcludeOngoing(false);
+            Shape line = Globals.Root.CurrentPage.Shapes.Last();
+            PolyPath movable = VerbTestSupport.AddSquare(20, -100, 40), colourable = VerbTestSupport.AddSquare(100, -100, 40);
+            ctrProtectPalette palette = ProtectionEnabled();
+            foreach ((Shape shape, string allow) in new[] { (line, "chkAllowText"), (movable, "chkAllowMove"), (colourable, "chkAllowColour") })
+            {
+                Globals.Root.CurrentPage.SelectOnly(shape);
+                palette.chkProtectShape.Checked = true;
+                ((CheckBox)palette.Controls.Find(allow, true).Single()).Checked = true;
+            }
+            Globals.Root.User = Users.User;
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
+            Drag(20, -80, 40, -80);
+            Assert.Equal(40, movable.Bounds.X, 0);
+            Drag(100, -80, 120, -80);
+            Assert.Equal(100, colourable.Bounds.X);
+            Click(100, -80);
+            Raise(m_Fixture.Editor.PaletteContent(Parameters.FillColour), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0)); // black
+            Assert.Equal(Color.Black.ToArgb(), colourable.FillStyle.Colour.ToArgb());
+            Click(Geometry.Centre(line.Bounds).X, Geometry.Centre(line.Bounds).Y);
+            m_Fixture.View.DoKey(Keys.None, 'b', true);
+            Assert.Contains("b", line.LabelText);
+            Drag(0, -250, 200, -20);
+            Assert.Equal(3, Globals.Root.CurrentPage.SelectedCount);
+            Globals.Root.PerformAction(Verb.Find(Codes.Delete));
+            Assert.Equal(3, Globals.Root.CurrentPage.Shapes.Count());
+            m_Fixture.Reset();
+        }
+
         [Fact]
         public void PaletteFollowsTheSelectionInANewDocument()
         {
