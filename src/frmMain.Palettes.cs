@@ -44,6 +44,7 @@ namespace Splash
             public void AttachContent()
             {
                 Content.Dock = DockStyle.None;
+                Content.Size = Size.Empty; // under Mono, clearing Dock puts back the bounds from before floating without resizing the window, so the layout would find nothing to change
                 Controls.Add(Content);
                 PerformLayout();
             }

@@ -299,6 +299,25 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void PaletteDockedAgainAfterFloatingLiesBelowItsHeaderAtFullWidth()
+        {
+            Control content = m_Fixture.Editor.PaletteContent(Parameters.LineColour), frame = content.Parent;
+            Rectangle docked = content.Bounds;
+            Palette palette = Palette.List.Values.Single(candidate => candidate.PalettePurpose.Equals(new PalettePurpose(Parameters.LineColour)));
+            palette.Position.Dock = null; // floating, as its menu leaves it
+            Globals.Notify(Globals.Notifications.SettingsChanged);
+            Assert.NotSame(frame, content.Parent);
+            palette.Form().Close();
+            for (int i = 0; i < 10; i++)
+            {
+                Application.DoEvents(); // the window's own reports of its size
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Same(frame, content.Parent);
+            Assert.Equal(docked, content.Bounds);
+        }
+
+        [Fact]
         public void ToolFolderSwitchesTheShapesPalette()
         {
             ctrToolsPalette tools = (ctrToolsPalette)m_Fixture.Editor.PaletteContent(Parameters.Tool);
