@@ -486,7 +486,7 @@ namespace Splash
             {
                 m_Drag = DragModes.Creating;
                 m_StartedByPress = true;
-                Shape existing = CurrentPage.HitTestAll(position.Exact, PixelsPerUnit, EffectiveTool, false, false).FirstOrDefault();
+                Shape existing = CurrentPage.HitTestAll(position.Exact, PixelsPerUnit, EffectiveTool, false, true).FirstOrDefault(shape => !shape.IsProtected(Shape.ProtectOptions.Visibility));
                 if (existing != null && ClickExisting(existing, position))
                     m_Drag = DragModes.None;
                 else

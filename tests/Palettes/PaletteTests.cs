@@ -199,8 +199,10 @@ namespace Splash.Tests
             Click(100, -80);
             Raise(m_Fixture.Editor.PaletteContent(Parameters.FillColour), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0)); // black
             Assert.Equal(Color.Black.ToArgb(), colourable.FillStyle.Colour.ToArgb());
+            m_Fixture.View.EffectiveTool = Shape.Shapes.TextLine; // the text tool's click on the line puts the caret in it
             Click(Geometry.Centre(line.Bounds).X, Geometry.Centre(line.Bounds).Y);
             m_Fixture.View.DoKey(Keys.None, 'b', true);
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
             Assert.Contains("b", line.LabelText);
             Drag(0, -250, 200, -20);
             Assert.Equal(3, Globals.Root.CurrentPage.SelectedCount);

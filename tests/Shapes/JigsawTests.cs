@@ -95,21 +95,21 @@ namespace Splash.Tests
                 view.MouseUpAt(Client(from + by), MouseButtons.Left);
             }
             // a point of the piece not covered by another (the pieces are shuffled, and may overlap)
-            PointF Grip(Shape shape)
+            PointF? Grip(Shape shape)
             {
                 RectangleF bounds = shape.Bounds;
-                return Enumerable.Range(0, 81).Select(index => new PointF(bounds.X + bounds.Width * (index % 9 + 1) / 10, bounds.Y + bounds.Height * (index / 9 + 1) / 10))
-                    .First(point => page.HitTestAll(point, view.PixelsPerUnit, Shape.Shapes.Any, false, false).FirstOrDefault() == shape);
+                return Enumerable.Range(0, 81).Select(index => (PointF?)new PointF(bounds.X + bounds.Width * (index % 9 + 1) / 10, bounds.Y + bounds.Height * (index / 9 + 1) / 10))
+                    .FirstOrDefault(point => page.HitTestAll(point.Value, view.PixelsPerUnit, Shape.Shapes.Any, false, false).FirstOrDefault() == shape);
             }
-            Jigsaw.Piece piece = pieces[0];
+            Jigsaw.Piece piece = pieces.First(candidate => Grip(candidate).HasValue); // one not wholly covered by the others
             UserSocket socket = piece.GetPointsWhichSnapWhenMoving().First();
             Target target = pieces.Where(other => other != piece).SelectMany(other => other.GenerateTargets(socket)).Single();
-            Drag(Grip(piece), Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
+            Drag(Grip(piece).Value, Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
             Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector));
             // and the joined pieces are dragged together, by the piece just dragged (without snapping to the other pieces, which lie at random)
             created.SnapMode = Shape.SnapModes.Off;
             PointF before = piece.Bounds.Location, partnerBefore = target.Shape.Bounds.Location;
-            Drag(Grip(piece), new SizeF(0, 20));
+            Drag(Grip(piece).Value, new SizeF(0, 20));
             SizeF moved = Geometry.VectorTo(partnerBefore, target.Shape.Bounds.Location);
             Assert.InRange(moved.Height, 15, 25);
             Assert.Equal(moved.Height, piece.Bounds.Top - before.Y, 2);
