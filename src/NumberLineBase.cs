@@ -585,6 +585,7 @@ namespace Splash
             
             this.UsingNumbers = other.UsingNumbers;
             m_Numbers = other.m_Numbers;
+            m_IntervalWidth = other.m_IntervalWidth;
             this.StartNumbersAt100 = other.StartNumbersAt100;
             this.MultiplyDisplay100 = other.MultiplyDisplay100;
             this.IterateStep = other.IterateStep;

@@ -135,6 +135,23 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ACopyOfTheLineKeepsTheNumberOfIntervalsSet()
+        {
+            NumberLine line = CreateNumberLine();
+            Globals.Root.User = Users.Teacher;
+            AnswerDialog(dialog =>
+            {
+                ((TextBox)dialog.Controls["txtNumbers"]).Text = "5";
+                dialog.AcceptButton.PerformClick();
+            });
+            Globals.PerformAction(Verb.Find(Codes.DoubleClick));
+            Globals.Root.User = Users.User;
+            Assert.Equal(5, line.LastInterval);
+            Globals.PerformAction(Verb.Find(Codes.PageDuplicate));
+            Assert.Equal(5, Assert.IsType<NumberLine>(Page.Shapes.Single()).LastInterval); // not spaced as a line fitting its length
+        }
+
+        [Fact]
         public void CountingStopsAtZeroWhenNegativeNumbersAreNotAllowed()
         {
             NumberLine line = CreateNumberLine();
