@@ -36,7 +36,9 @@ namespace Splash.Equations
 					{
 						path.AddString(text, FontFamily.GenericSansSerif, 0, 100, PointF.Empty, StringFormat.GenericTypographic);
 						RectangleF bounds = path.GetBounds();
-						Points = path.PathPoints.Select(pt => new PointF((pt.X - bounds.X) / bounds.Width, (pt.Y - bounds.Y) / bounds.Height)).ToArray();
+						// a glyph much narrower than the brackets (the modulus bar) keeps its own width, centred, rather than being stretched to the width of a bracket
+						float width = Math.Max(bounds.Width, bounds.Height / 5);
+						Points = path.PathPoints.Select(pt => new PointF((pt.X - bounds.X + (width - bounds.Width) / 2) / width, (pt.Y - bounds.Y) / bounds.Height)).ToArray();
 						if (mirror)
 							Points = Points.Select(pt => new PointF(1 - pt.X, pt.Y)).ToArray();
 						Types = path.PathTypes;

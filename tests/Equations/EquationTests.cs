@@ -203,6 +203,20 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ModulusBarsAreNoHeavierThanBrackets()
+        {
+            int[] ink = new[] { Codes.EquationModulus, Codes.EquationSquareBracket }.Select(code =>
+            {
+                Equation equation = Start();
+                Verb(code);
+                Type("b");
+                Key(Keys.Escape);
+                return NumberTests.Ink(equation, equation.Bounds, m_Fixture.View);
+            }).ToArray();
+            Assert.True(ink[0] < ink[1], string.Join(" ", ink));
+        }
+
+        [Fact]
         public void CodesWithoutTheCodesFile()
         {
             Equation equation = Start();
