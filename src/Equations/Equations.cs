@@ -288,6 +288,19 @@ namespace Splash.Equations
                     return VerbResult.Continuing;
                 }
             }
+            if (CaretShape == this)
+            {
+                // the caret goes to the nearest place in the smallest part clicked on (Start gives this the caret before passing on the click)
+                PointF point = PageToText(position.Exact);
+                EquationFragment clicked = CustomText.Fragments.Where(fragment => fragment.AcceptCaretOnClick && fragment.Bounds.Contains(point)).OrderBy(fragment => fragment.Bounds.Width * fragment.Bounds.Height).FirstOrDefault();
+                float x = point.X - (clicked?.Bounds.X ?? 0);
+                int index = clicked?.CaretCharacterFromX(ref x) ?? -1;
+                if (index >= 0)
+                {
+                    ClearSelection();
+                    SetCaret(clicked, index, true);
+                }
+            }
             return base.ClickExisting(position);
         }
         #endregion

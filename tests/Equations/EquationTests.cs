@@ -150,6 +150,21 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void AClickInAnEquationPutsTheCaretThere()
+        {
+            Equation equation = Start();
+            Type("abcd");
+            Key(Keys.Escape);
+            RectangleF bounds = equation.Bounds;
+            PointF click = m_Fixture.View.DataToClient(new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2)); // between b and c
+            var args = new MouseEventArgs(MouseButtons.Left, 1, (int)click.X, (int)click.Y, 0);
+            Raise("OnMouseDown", args);
+            Raise("OnMouseUp", args);
+            Type("x");
+            Assert.Equal("0: \"abxcd\" Standard parent=- children=-", Describe(equation));
+        }
+
+        [Fact]
         public void BackspaceAndSelection()
         {
             Equation equation = Start();
