@@ -126,6 +126,8 @@ namespace Splash.Equations
                     break;
             }
             base.SetStyleParameter(parameter, newValue, reason);
+            if (parameter == Parameters.FontSize)
+                CustomText?.FormatText(); // measured again in the fonts of the new size
         }
         public override StyleBase StyleObjectForParameter(Parameters parameter, bool applyingDefault = false)
         {

@@ -232,6 +232,18 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void LargerTextIsLaidOutAgain()
+        {
+            Equation equation = Start();
+            Type("ab");
+            Key(Keys.Escape);
+            float width = equation.Bounds.Width;
+            Globals.Root.CurrentPage.SelectOnly(equation);
+            Verb(Codes.TextLarger);
+            Assert.True(equation.Bounds.Width > width);
+        }
+
+        [Fact]
         public void CodesWithoutTheCodesFile()
         {
             Equation equation = Start();
