@@ -490,7 +490,12 @@ namespace Splash
                 if (existing != null && ClickExisting(existing, position))
                     m_Drag = DragModes.None;
                 else
+                {
                     StartToolShape(position);
+                    // a shape which chooses as the button goes down (the eraser) chooses with the press which starts it too
+                    if (OngoingShape != null && (OngoingShape.Flags & Shape.GeneralFlags.ChooseFallingEdge) != 0)
+                        HandleVerbResult(OngoingShape.Choose(position), position);
+                }
                 return;
             }
             Shape.GrabSpot spot = m_GrabSpots?.FirstOrDefault(grab => grab.HitTest(position.Exact, PixelsPerUnit));
@@ -590,8 +595,8 @@ namespace Splash
             switch (drag)
             {
                 case DragModes.Creating:
-                    // a click which starts a shape only starts it; releasing after dragging chooses the second point
-                    if (OngoingShape != null && (OngoingShape.Flags & Shape.GeneralFlags.ChooseFallingEdge) == 0 && (!started || FarFromPress(client)))
+                    // a click which starts a shape only starts it; releasing after dragging chooses the second point (the eraser chooses at each release, ending a stroke)
+                    if (OngoingShape != null && ((OngoingShape.Flags & Shape.GeneralFlags.ChooseFallingEdge) != 0 || !started || FarFromPress(client)))
                     {
                         ClickPosition position = CreateClickPosition(client, ClickPosition.Sources.Mouse);
                         position.Transaction = new Transaction();

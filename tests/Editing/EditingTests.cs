@@ -151,6 +151,15 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void OneClickWithTheEraserDeletesTheLineUnderIt()
+        {
+            CreateLine(20, -200, 60, -200);
+            View.EffectiveTool = Shape.Shapes.Eraser;
+            Click(40, -200);
+            Assert.Empty(Page.Shapes);
+        }
+
+        [Fact]
         public void ClickingTheSamePointTwiceIsRefusedAndTheLineContinues()
         {
             View.EffectiveTool = Shape.Shapes.Line;
