@@ -119,6 +119,16 @@ namespace Splash
             CacheValues();
             return result;
         }
+        public override void ApplyTransformation(Transformation transformation)
+        {
+            base.ApplyTransformation(transformation);
+            CacheValues();
+        }
+        protected internal override void DoGrabMove(GrabMovement move)
+        {
+            base.DoGrabMove(move);
+            CacheValues();
+        }
         protected override float GetAngularStep(Page page)
         {
             return (float)Math.PI / 2;

@@ -180,6 +180,18 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void AMovedCurlyBracketTakesItsTipWithIt()
+        {
+            Page page = NewPage();
+            CurlyBracket bracket = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(20, -50), P(80, -50));
+            RectangleF before = bracket.Bounds;
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
+            Mouse(P(50, -50), P(50, -70), P(50, -100));
+            Assert.Equal(before.Height, bracket.Bounds.Height, 1);
+            Assert.Equal(before.Top - 50, bracket.Bounds.Top, 1);
+        }
+
+        [Fact]
         public void MarkersOfEachTypeAreDrawn()
         {
             Page page = NewPage();
