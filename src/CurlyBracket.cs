@@ -129,6 +129,12 @@ namespace Splash
             base.DoGrabMove(move);
             CacheValues();
         }
+        public override bool Tidy(SnapModes mode, Page page)
+        {
+            bool changed = base.Tidy(mode, page);
+            CacheValues();
+            return changed;
+        }
         protected override float GetAngularStep(Page page)
         {
             return (float)Math.PI / 2;

@@ -192,6 +192,17 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ATidiedCurlyBracketKeepsItsTipInTheMiddle()
+        {
+            Page page = NewPage();
+            page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
+            CurlyBracket bracket = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(23, -47), P(77, -47));
+            page.SelectOnly(bracket);
+            VerbTestSupport.Perform(Codes.TidyGrid);
+            Assert.Equal(new RectangleF(20, -50, 60, 7), bracket.Bounds); // the tip is 7mm from a 60mm bracket
+        }
+
+        [Fact]
         public void MarkersOfEachTypeAreDrawn()
         {
             Page page = NewPage();
