@@ -227,6 +227,13 @@ namespace Splash
 			this.UpdateCache();
 		}
 
+		public override bool Tidy(SnapModes mode, Page page)
+		{
+			bool changed = base.Tidy(mode, page);
+			this.UpdateCache();
+			return changed;
+		}
+
 		public override void DoGrabAngleSnap(GrabMovement move)
 		{
 		}

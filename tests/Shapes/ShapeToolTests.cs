@@ -168,6 +168,17 @@ namespace Splash.Tests
         }
     
         [Fact]
+        public void ATidiedAxisSpreadsItsTicksOverItsNewLength()
+        {
+            Page page = NewPage();
+            page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
+            Axis axis = Create<Axis>(page, Shape.Shapes.Axis, P(23, -20), P(117, -20));
+            page.SelectOnly(axis);
+            VerbTestSupport.Perform(Codes.TidyGrid);
+            Assert.Equal(100, axis.TickSpacing * axis.NumberTicks, 2);
+        }
+
+        [Fact]
         public void CurlyBracketFlipsToTheOtherSide()
         {
             Page page = NewPage();
