@@ -119,6 +119,22 @@ namespace Splash
             CacheValues();
             return result;
         }
+        public override void ApplyTransformation(Transformation transformation)
+        {
+            base.ApplyTransformation(transformation);
+            CacheValues();
+        }
+        protected internal override void DoGrabMove(GrabMovement move)
+        {
+            base.DoGrabMove(move);
+            CacheValues();
+        }
+        public override bool Tidy(SnapModes mode, Page page)
+        {
+            bool changed = base.Tidy(mode, page);
+            CacheValues();
+            return changed;
+        }
         protected override float GetAngularStep(Page page)
         {
             return (float)Math.PI / 2;

@@ -168,6 +168,17 @@ namespace Splash.Tests
         }
     
         [Fact]
+        public void ATidiedAxisSpreadsItsTicksOverItsNewLength()
+        {
+            Page page = NewPage();
+            page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
+            Axis axis = Create<Axis>(page, Shape.Shapes.Axis, P(23, -20), P(117, -20));
+            page.SelectOnly(axis);
+            VerbTestSupport.Perform(Codes.TidyGrid);
+            Assert.Equal(100, axis.TickSpacing * axis.NumberTicks, 2);
+        }
+
+        [Fact]
         public void CurlyBracketFlipsToTheOtherSide()
         {
             Page page = NewPage();
@@ -177,6 +188,29 @@ namespace Splash.Tests
             RectangleF after = bracket.Bounds;
             Assert.Equal(before.Height, after.Height, 2);
             Assert.NotEqual(before.Top, after.Top, 2); // the tip now points the other way
+        }
+
+        [Fact]
+        public void AMovedCurlyBracketTakesItsTipWithIt()
+        {
+            Page page = NewPage();
+            CurlyBracket bracket = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(20, -50), P(80, -50));
+            RectangleF before = bracket.Bounds;
+            m_Fixture.View.EffectiveTool = Shape.Shapes.Selector;
+            Mouse(P(50, -50), P(50, -70), P(50, -100));
+            Assert.Equal(before.Height, bracket.Bounds.Height, 1);
+            Assert.Equal(before.Top - 50, bracket.Bounds.Top, 1);
+        }
+
+        [Fact]
+        public void ATidiedCurlyBracketKeepsItsTipInTheMiddle()
+        {
+            Page page = NewPage();
+            page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
+            CurlyBracket bracket = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(23, -47), P(77, -47));
+            page.SelectOnly(bracket);
+            VerbTestSupport.Perform(Codes.TidyGrid);
+            Assert.Equal(new RectangleF(20, -50, 60, 7), bracket.Bounds); // the tip is 7mm from a 60mm bracket
         }
 
         [Fact]
