@@ -311,6 +311,17 @@ namespace Splash
             m_DefinedVertices = lined.m_DefinedVertices;
             DiscardPath();
         }
+
+        /// <summary>True if the other is the same kind of shape with the same outline, closed or not (the styles are not compared)</summary>
+        public override bool IdenticalTo(Datum other, bool checkStyles = true)
+        {
+            if (!base.IdenticalTo(other, checkStyles))
+                return false;
+            Lined lined = (Lined)other;
+            EnsurePath(false);
+            lined.EnsurePath(false);
+            return m_Path.PointCount == lined.m_Path.PointCount && (m_Path.PointCount == 0 || m_Path.PathTypes.Select(type => type & 0x7f).SequenceEqual(lined.m_Path.PathTypes.Select(type => type & 0x7f)) && m_Path.PathPoints.SequenceEqual(lined.m_Path.PathPoints));
+        }
         #endregion
 
         protected override void Dispose(bool disposing)

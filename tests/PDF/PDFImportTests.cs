@@ -127,6 +127,16 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void OutlineJoinsTheFillOfItsOwnPath()
+        {
+            // a white background, then a red square filled and outlined (in the default black)
+            Document document = Import(WriteFile("outline.pdf", null, "1 g 0 0 m 200 0 l 200 100 l 0 100 l h f 1 0 0 rg 10 10 m 40 10 l 40 40 l 10 40 l h f 10 10 m 40 10 l 40 40 l 10 40 l h S"));
+            IrregularPolygon[] polygons = document.Page(0).Shapes.OfType<PDFFragment>().Select(fragment => fragment.SplashEquivalent).OfType<IrregularPolygon>().ToArray();
+            Assert.Equal(System.Drawing.Color.Black.ToArgb(), polygons.Single(polygon => polygon.FillStyle.Colour.G == 0).LineStyle.Colour.ToArgb());
+            Assert.Equal(0, polygons.Single(polygon => polygon.FillStyle.Colour.G == 255).LineStyle.Colour.A);
+        }
+
+        [Fact]
         public void GhostscriptTextBlockFinalises()
         {
             // two lines of text in one block, in a subset of Times-Roman embedded by ghostscript, convert to a group of text lines
