@@ -73,7 +73,7 @@ namespace Splash.Functions
             return description;
         }
 
-        public override (string, string) GetSampleImageResourceID() => ("Verb_" + Code, "");
+        public override (string, string) GetSampleImageResourceID() => ("Verb", "_" + Code);
 
         public sealed override bool IsApplicable() => IsApplicable2(Globals.WindowsRoot?.Editor?.MainView);
 

@@ -336,6 +336,19 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void ToolbarButtonsReadTheirImagesUnderTheNamesOfTheResources()
+        {
+            // the resources name each image Verb_<size>_<code> (ShowGrid_<size>), in some of the sizes
+            string[] names = typeof(Resources.AM).GetProperties(BindingFlags.Static | BindingFlags.NonPublic).Select(property => property.Name).ToArray();
+            foreach (ToolStripItem button in m_Fixture.Editor.Toolbar.Items)
+            {
+                Assert.NotNull(button.Image);
+                (string first, string second) = ((Functions.Action)button.Tag ?? new ShowGridAction(1)).GetSampleImageResourceID();
+                Assert.Contains(names, name => System.Text.RegularExpressions.Regex.IsMatch(name, "^" + first + "_[0-9]+" + second + "$"));
+            }
+        }
+
+        [Fact]
         public void GridToggleHidesAndShowsTheGridUndoably()
         {
             Paper paper = Globals.Root.CurrentPage.Paper;
