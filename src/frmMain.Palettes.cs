@@ -44,7 +44,7 @@ namespace Splash
             public void AttachContent()
             {
                 Content.Dock = DockStyle.None;
-                Content.Size = Size.Empty; // under Mono, clearing Dock puts back the bounds from before floating without resizing the window, so the layout would find nothing to change
+                Content.Size = new Size(0, Content.Height); // under Mono, clearing Dock puts back the bounds from before floating without resizing the window, so the layout would find nothing to change; the height is kept, as a palette keeps its designed height
                 Controls.Add(Content);
                 PerformLayout();
             }

@@ -320,6 +320,15 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void NumberPaletteShowsItsButtons()
+        {
+            m_Fixture.Editor.TriggerPalette(PalettePurpose.Specials.Number);
+            Control content = m_Fixture.Editor.PaletteContent(PalettePurpose.Specials.Number);
+            Control button = content.Controls.Find("chkOff", true).Single();
+            Assert.True(content.ClientRectangle.Contains(content.PointToClient(button.PointToScreen(new Point(button.Width - 1, button.Height - 1)))));
+        }
+
+        [Fact]
         public void ToolFolderSwitchesTheShapesPalette()
         {
             ctrToolsPalette tools = (ctrToolsPalette)m_Fixture.Editor.PaletteContent(Parameters.Tool);
