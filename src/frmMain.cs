@@ -84,6 +84,7 @@ namespace Splash
                 DisplayCurrentPage();
             m_View.ForceUpdateGrabSpots();
             Globals.Notify(Globals.Notifications.VerbApplicabilityChanged);
+            ReflectPalettes(); // such as the protection of the document
         }
 
         /// <summary>Shows the name of the document in the title</summary>

@@ -212,6 +212,18 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void UndoingProtectionClearsItInThePalette()
+        {
+            m_Fixture.Reset();
+            CheckBox enable = (CheckBox)ProtectionEnabled().Controls.Find("chkEnable", true).Single();
+            Globals.Root.PerformAction(Verb.Find(Codes.Undo));
+            bool shown = enable.Checked;
+            Globals.Root.User = Users.User;
+            Assert.False(Globals.Root.CurrentDocument.ProtectionEnabled);
+            Assert.False(shown);
+        }
+
+        [Fact]
         public void PaletteFollowsTheSelectionInANewDocument()
         {
             m_Fixture.Reset();
