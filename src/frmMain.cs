@@ -61,6 +61,8 @@ namespace Splash
         {
             Document document = Globals.Root.CurrentDocument;
             m_View.DisplayPage(document?.Page(Globals.Root.CurrentPageIndex), document);
+            if (document != null)
+                Profile.CurrentUserProfile.RememberPage(document, Globals.Root.CurrentPageIndex); // shown again when the file is next opened
             SetWindowTitle();
             UpdateToolbarApplicability();
         }

@@ -120,6 +120,26 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void RecentFileReopensAtThePageLastSeen()
+        {
+            string file = Path.Combine(m_Fixture.Folder, "pages.splash"), other = Path.Combine(m_Fixture.Folder, "other.splash");
+            Document document = new Document(false);
+            document.AddPage(new Page(), null);
+            document.SaveFile(file);
+            new Document(false).SaveFile(other);
+            Assert.True(m_Fixture.Root.OpenFile(file, true, false));
+            VerbTestSupport.Perform(Codes.PageNext);
+            Assert.True(m_Fixture.Root.OpenFile(other, true, false));
+            Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+            {
+                form.lstRecent.SelectedItem = file;
+                typeof(ListBox).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form.lstRecent, new object[] { EventArgs.Empty });
+            });
+            Assert.Equal(file, Globals.Root.CurrentDocument.Filename);
+            Assert.Equal(1, Globals.Root.CurrentPageIndex);
+        }
+
+        [Fact]
         public void CustomFolderIsMadeAndSaved()
         {
             Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
