@@ -99,7 +99,7 @@ namespace Splash
             Profile profile = SelectedProfile;
             if (profile == null)
             {
-                Globals.Root.User = Users.Teacher;
+                Globals.PerformAction(Functions.Verb.Find(Functions.Codes.UserTeacher)); // which asks for the teacher's password
                 return;
             }
             Profile.SaveUserConfigs();

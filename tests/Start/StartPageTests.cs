@@ -262,6 +262,23 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void TeacherChosenAmongTheUsersIsAskedForThePassword()
+        {
+            Globals.Root.CurrentDocument.Password = Document.HashPassword("secret");
+            ModalDialogs.Answer(() => frmUsers.Display(), form =>
+            {
+                if (form is frmUsers users)
+                {
+                    users.lstUsers.Items[users.lstUsers.Items.Count - 1].Selected = true;
+                    users.btnOK.PerformClick();
+                }
+                else
+                    ((Button)form.CancelButton).PerformClick(); // the password is not given
+            });
+            Assert.Equal(Users.User, Globals.Root.User);
+        }
+
+        [Fact]
         public void TeacherModeSwitches()
         {
             Answering<frmUsers>(() => frmUsers.Display(), form =>
