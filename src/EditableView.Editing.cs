@@ -452,6 +452,7 @@ namespace Splash
         /// <summary>The mouse button goes down at the point (client coordinates); clicks is 2 for a double click</summary>
         internal void MouseDownAt(Point client, MouseButtons button, int clicks)
         {
+            Globals.Root.UserActive();
             ActionUsingKeyboard = false;
             m_MousePosition = client;
             if (CurrentPage == null || button != MouseButtons.Left)
@@ -1034,6 +1035,7 @@ namespace Splash
         /// </summary>
         internal bool DoKey(Keys key, char ch, bool simulated)
         {
+            Globals.Root.UserActive();
             if (CurrentPage == null)
                 return false;
             if (key == Keys.Escape && m_Drag != DragModes.None && m_Drag != DragModes.Creating)

@@ -166,6 +166,7 @@ namespace Splash
 						writer.Write(this);
 					Config.WriteSettingsStream(stream, destination, null, this);
 				}
+				Config.SourceFile = destination; // a profile made from a template is read again from here
 			}
 			catch (Exception ex)
 			when (!Globals.Root.IsDebug)

@@ -5,9 +5,10 @@ namespace Splash
         static WindowsRoot()
         {
             Globals.Listen(Globals.Notifications.SettingsChanged, ApplySettings);
+            Globals.Listen(Globals.Notifications.SettingsReloaded, ApplySettings);
         }
 
-        /// <summary>Applies the settings of the current user and document again (after any of them changes)</summary>
+        /// <summary>Applies the settings of the current user and document again (after any of them changes, or is read again when changed outside the program)</summary>
         private static void ApplySettings()
         {
             RootApplication root = Globals.Root;

@@ -1,5 +1,9 @@
+using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Splash.Tests
@@ -36,6 +40,46 @@ namespace Splash.Tests
             Assert.Equal(1, document.Count);
             Assert.True(document.Page(0).IsEmpty);
             Assert.Same(document.Page(0), m_Fixture.View.CurrentPage);
+        }
+
+        [Fact]
+        public void SettingsChangedOutsideTheProgramApplyWhenTheUserReturns()
+        {
+            m_Fixture.Reset();
+            string file = Profile.CurrentUserProfile.MainFilePath;
+            byte[] original = File.ReadAllBytes(file);
+            // another copy of the program (the teacher's, say) hides the pupil's prompts
+            Profile changed = Profile.FromProfileFile(file);
+            changed.Config.Write(Config.Show_Prompts, false);
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (DataWriter writer = new DataWriter(stream, FileMarkers.Profile, 149))
+                    writer.Write(changed);
+                File.WriteAllBytes(file, stream.ToArray());
+            }
+            ((IDictionary)typeof(RootApplication).GetField("m_OurSettingsWrites", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Fixture.Root)).Clear(); // the program's own writes long past
+            try
+            {
+                FlowLayoutPanel prompts = ModalDialogs.Find<FlowLayoutPanel>(m_Fixture.Editor, "pnlPrompts");
+                DateTime limit = DateTime.Now.AddSeconds(10);
+                while (prompts.Visible && DateTime.Now < limit)
+                {
+                    // the pupil clicks after more than a minute away
+                    System.Threading.Thread.Sleep(100);
+                    typeof(RootApplication).GetField("m_LastUserActiveTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m_Fixture.Root, DateTime.Now.AddMinutes(-2));
+                    m_Fixture.View.MouseDownAt(new System.Drawing.Point(), MouseButtons.Left, 1);
+                    m_Fixture.View.MouseUpAt(new System.Drawing.Point(), MouseButtons.Left);
+                    Application.DoEvents();
+                }
+                Assert.False(Globals.Root.CurrentConfig.ReadBoolean(Config.Show_Prompts, true));
+                Assert.False(prompts.Visible);
+            }
+            finally
+            {
+                File.WriteAllBytes(file, original);
+                Config.UserUser.RemoveValue(Config.Show_Prompts);
+                Globals.Notify(Globals.Notifications.SettingsChanged);
+            }
         }
 
         [Fact]
