@@ -146,12 +146,15 @@ namespace Splash
             if (!GridVisible || !HasGrid)
                 return;
             PreparePens(gr, zoom);
+            // some papers (isometric) draw lines running past the page, leaving the page to cut them
+            gr.IntersectClip(page.Bounds);
             try
             {
                 DrawInternal(gr, page, zoom);
             }
             finally
             {
+                gr.RestoreClip();
                 m_PenMajor?.Dispose();
                 m_PenMinor?.Dispose();
                 m_PenMajor = null;

@@ -91,6 +91,29 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void IsometricPaperIsDrawnWithinThePage()
+        {
+            VerbTestSupport.NewDocument();
+            VerbTestSupport.PerformAnswering<frmPaper>(Codes.EditPaper, form =>
+            {
+                form.cmbPaper.SelectedIndex = form.cmbPaper.Items.IndexOf(Strings.Item("Paper_" + Paper.Papers.Isometric));
+                form.btnOK.PerformClick();
+            });
+            Page page = Globals.Root.CurrentPage;
+            using (Bitmap bitmap = new Bitmap(100, 100))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                graphics.TranslateTransform(0, 50); // the bottom edge of the page across the middle
+                using (NetCanvas canvas = new NetCanvas(graphics))
+                    page.Paper.Draw(canvas, page, 1);
+                bool Ink(int index) => bitmap.GetPixel(index % 100, index / 100).ToArgb() != Color.White.ToArgb();
+                Assert.Contains(Enumerable.Range(0, 100 * 49), Ink);
+                Assert.DoesNotContain(Enumerable.Range(100 * 51, 100 * 49), Ink); // nothing below the page
+            }
+        }
+
+        [Fact]
         public void NextPageOnlyAddsAPageAfterOneInUse()
         {
             Document document = VerbTestSupport.NewDocument();
