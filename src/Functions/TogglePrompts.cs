@@ -389,6 +389,9 @@ namespace Splash.Functions
             if (Action.CurrentPage.Shapes.Any(S=>!S.Allows.HasFlag(Shape.AllowedActions.TransformRotate)))
                 if (PlatformUtilities.QuestionBox(Strings.Item("Cannot_Rotate_Page"), MessageBoxButtons.YesNo) != DialogResult.Yes)
                     return;
+            // A copy of the pixels is kept for undo, as they are rotated in place below
+            if (Action.CurrentPage.HasPixels)
+                Action.CurrentPage.StartPixelDrawing(transaction);
             transaction.Edit(Action.CurrentPage);
             var M = new System.Drawing.Drawing2D.Matrix();
             M.Rotate(m_Right ? 90 : 270);
@@ -408,8 +411,9 @@ namespace Splash.Functions
             // Width and height are swapped, each widened by twice the margin: a Size of 180 by 267
             // with Margin 15 gives SetSize(297 by 210, 15).
             Action.CurrentPage.SetSize(new System.Drawing.SizeF(Action.CurrentPage.Size.Height + Action.CurrentPage.Margin * 2, Action.CurrentPage.Size.Width + Action.CurrentPage.Margin * 2), Action.CurrentPage.Margin);  //Okay, given portraits are more common
-            // The background image, if present, is rotated in the same direction.
+            // The background image and the pixels, if present, are rotated in the same direction.
             Action.CurrentPage.BackgroundImage?.GetNetImage(32).RotateFlip(m_Right ? System.Drawing.RotateFlipType.Rotate90FlipNone : System.Drawing.RotateFlipType.Rotate270FlipNone);
+            Action.CurrentPage.Pixels?.RotateFlip(m_Right ? System.Drawing.RotateFlipType.Rotate90FlipNone : System.Drawing.RotateFlipType.Rotate270FlipNone);
             // The transaction is flagged as a page size change, then the view is fully redrawn and
             // redisplays the page in its new shape.
             transaction.IsPageSizeChange = true;

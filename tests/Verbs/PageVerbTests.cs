@@ -153,6 +153,22 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void RotatingThePageTurnsItsPixelsWithItAndUndoTurnsThemBack()
+        {
+            VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(10, -270, 30);
+            VerbTestSupport.Perform(Codes.MoveToPixels);
+            Page page = Globals.Root.CurrentPage;
+            Size portrait = page.Pixels.Size;
+            VerbTestSupport.Perform(Codes.RotatePageRight);
+            Assert.Equal(new Size(portrait.Height, portrait.Width), page.Pixels.Size);
+            PointF corner = page.PixelCoordinate(new PointF(240, -186)); // the top left of the square, now in the top right of the page
+            Assert.NotEqual(0, page.Pixels.GetPixel((int)corner.X + 1, (int)corner.Y + 1).A);
+            VerbTestSupport.Perform(Codes.Undo);
+            Assert.Equal(portrait, page.Pixels.Size);
+        }
+
+        [Fact]
         public void PageSizeDialogSetsEveryPage()
         {
             Document document = VerbTestSupport.NewDocument();
