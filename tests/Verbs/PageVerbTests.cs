@@ -91,6 +91,29 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void IsometricPaperIsDrawnWithinThePage()
+        {
+            VerbTestSupport.NewDocument();
+            VerbTestSupport.PerformAnswering<frmPaper>(Codes.EditPaper, form =>
+            {
+                form.cmbPaper.SelectedIndex = form.cmbPaper.Items.IndexOf(Strings.Item("Paper_" + Paper.Papers.Isometric));
+                form.btnOK.PerformClick();
+            });
+            Page page = Globals.Root.CurrentPage;
+            using (Bitmap bitmap = new Bitmap(100, 100))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                graphics.TranslateTransform(0, 50); // the bottom edge of the page across the middle
+                using (NetCanvas canvas = new NetCanvas(graphics))
+                    page.Paper.Draw(canvas, page, 1);
+                bool Ink(int index) => bitmap.GetPixel(index % 100, index / 100).ToArgb() != Color.White.ToArgb();
+                Assert.Contains(Enumerable.Range(0, 100 * 49), Ink);
+                Assert.DoesNotContain(Enumerable.Range(100 * 51, 100 * 49), Ink); // nothing below the page
+            }
+        }
+
+        [Fact]
         public void NextPageOnlyAddsAPageAfterOneInUse()
         {
             Document document = VerbTestSupport.NewDocument();
@@ -127,6 +150,22 @@ namespace Splash.Tests
             Assert.True(Globals.Root.CurrentPage.IsEmpty);
             VerbTestSupport.Perform(Codes.Undo);
             Assert.Single(Globals.Root.CurrentPage.Shapes);
+        }
+
+        [Fact]
+        public void RotatingThePageTurnsItsPixelsWithItAndUndoTurnsThemBack()
+        {
+            VerbTestSupport.NewDocument();
+            VerbTestSupport.AddSquare(10, -270, 30);
+            VerbTestSupport.Perform(Codes.MoveToPixels);
+            Page page = Globals.Root.CurrentPage;
+            Size portrait = page.Pixels.Size;
+            VerbTestSupport.Perform(Codes.RotatePageRight);
+            Assert.Equal(new Size(portrait.Height, portrait.Width), page.Pixels.Size);
+            PointF corner = page.PixelCoordinate(new PointF(240, -186)); // the top left of the square, now in the top right of the page
+            Assert.NotEqual(0, page.Pixels.GetPixel((int)corner.X + 1, (int)corner.Y + 1).A);
+            VerbTestSupport.Perform(Codes.Undo);
+            Assert.Equal(portrait, page.Pixels.Size);
         }
 
         [Fact]
