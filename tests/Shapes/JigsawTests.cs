@@ -104,6 +104,8 @@ namespace Splash.Tests
             Jigsaw.Piece piece = pieces.First(candidate => Grip(candidate).HasValue); // one not wholly covered by the others
             UserSocket socket = piece.GetPointsWhichSnapWhenMoving().First();
             Target target = pieces.Where(other => other != piece).SelectMany(other => other.GenerateTargets(socket)).Single();
+            foreach (Jigsaw.Piece other in pieces.Where(other => other != piece && other != target.Shape))
+                other.ApplyTransformation(new TransformMove(1000, 0)); // the others, which lie at random, out of the way
             Drag(Grip(piece).Value, Geometry.VectorTo(socket.Centre, target.Position) + new SizeF(1, 1));
             Assert.Contains(target.Shape, piece.ExpandSelectionWhenSingleSelected(page, Shape.Shapes.JigsawSelector));
             // and the joined pieces are dragged together, by the piece just dragged (without snapping to the other pieces, which lie at random)
