@@ -168,17 +168,6 @@ namespace Splash.Tests
         }
     
         [Fact]
-        public void ATidiedAxisSpreadsItsTicksOverItsNewLength()
-        {
-            Page page = NewPage();
-            page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
-            Axis axis = Create<Axis>(page, Shape.Shapes.Axis, P(23, -20), P(117, -20));
-            page.SelectOnly(axis);
-            VerbTestSupport.Perform(Codes.TidyGrid);
-            Assert.Equal(100, axis.TickSpacing * axis.NumberTicks, 2);
-        }
-
-        [Fact]
         public void CurlyBracketFlipsToTheOtherSide()
         {
             Page page = NewPage();
@@ -203,13 +192,15 @@ namespace Splash.Tests
         }
 
         [Fact]
-        public void ATidiedCurlyBracketKeepsItsTipInTheMiddle()
+        public void TidiedAxisAndCurlyBracketWorkOutTheirShapeAgain()
         {
             Page page = NewPage();
             page.Paper = Paper.CreateNew(Paper.Papers.Graph, page.Paper);
+            Axis axis = Create<Axis>(page, Shape.Shapes.Axis, P(23, -20), P(117, -20));
             CurlyBracket bracket = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(23, -47), P(77, -47));
-            page.SelectOnly(bracket);
+            page.SelectOnly(new Shape[] { axis, bracket });
             VerbTestSupport.Perform(Codes.TidyGrid);
+            Assert.Equal(100, axis.TickSpacing * axis.NumberTicks, 2); // the ticks spread over the axis's new length
             Assert.Equal(new RectangleF(20, -50, 60, 7), bracket.Bounds); // the tip is 7mm from a 60mm bracket
         }
 
