@@ -126,8 +126,12 @@ namespace Splash.Equations
                     break;
             }
             base.SetStyleParameter(parameter, newValue, reason);
-            if (parameter == Parameters.FontSize)
-                CustomText?.FormatText(); // measured again in the fonts of the new size
+            if (parameter == Parameters.FontSize && CustomText != null)
+            {
+                CustomText.FormatText(); // measured again in the fonts of the new size
+                if (CaretShape == this)
+                    CaretRealculateCoordinates();
+            }
         }
         public override StyleBase StyleObjectForParameter(Parameters parameter, bool applyingDefault = false)
         {

@@ -235,12 +235,15 @@ namespace Splash.Tests
         public void LargerTextIsLaidOutAgain()
         {
             Equation equation = Start();
-            Type("ab");
-            Key(Keys.Escape);
+            // long enough that one size step widens it by whole millimetres, in which the text is measured under Mono
+            Type("abcdefghijklmnopqrst");
             float width = equation.Bounds.Width;
-            Globals.Root.CurrentPage.SelectOnly(equation);
             Verb(Codes.TextLarger);
-            Assert.True(equation.Bounds.Width > width);
+            Assert.True(equation.Bounds.Width > width, width + " " + equation.Bounds.Width);
+            // the caret is drawn at its place in the text laid out again
+            PointF drawn = Shape.Caret.Location;
+            Shape.Caret.CalculateCoordinates();
+            Assert.Equal(Shape.Caret.Location, drawn);
         }
 
         [Fact]
