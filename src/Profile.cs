@@ -306,6 +306,9 @@ namespace Splash
 					Profile.Profiles.Add(new Profile() { Name = "Default", Config = new Config() });
 			}
 
+			// Listed in the order of their file names, as Windows gives the files, so that the same
+			// order comes back at each start, whatever order the file system gives them in.
+			Profiles.Sort((first, second) => string.Compare(first.MainFilePath, second.MainFilePath, StringComparison.OrdinalIgnoreCase));
 			// Restores the last user by name. If there is none, UserIndex keeps its value,
 			// initially 0. UserIndex is assigned directly, so CurrentConfig is not rebuilt here.
 			string current = SystemConfig.ReadString("Current_User");

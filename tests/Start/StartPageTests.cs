@@ -67,10 +67,10 @@ namespace Splash.Tests
         }
 
         /// <summary>
-        /// Reads the system settings and the users from their files as the next start does, and returns the user chosen then;
-        /// the settings and users of this run are put back afterwards
+        /// Reads the system settings and the users from their files as the next start does, and returns the user chosen then
+        /// and the names of the users in the order then listed; the settings and users of this run are put back afterwards
         /// </summary>
-        private static Profile UserAtNextStart()
+        private static Profile UserAtNextStart(out string[] users)
         {
             List<Profile> profiles = Profile.Profiles.ToList();
             Profile teacher = Profile.TeacherProfile;
@@ -82,6 +82,7 @@ namespace Splash.Tests
                 Profile.UserIndex = 0;
                 Config.SystemConfig = Globals.Root.LoadConfig("system.amvcfg", Config.Levels.System);
                 Profile.InitialiseUsers();
+                users = Profile.Profiles.Select(profile => profile.Name).ToArray();
                 return Profile.CurrentUserProfile;
             }
             finally
@@ -211,7 +212,7 @@ namespace Splash.Tests
             });
             CloseMainWindow();
 
-            Profile user = UserAtNextStart();
+            Profile user = UserAtNextStart(out _);
             List<StartResource> read = new List<StartResource>();
             user.Start.Iterate(item => { if (item is StartResource resource && resource.Index?.FromList.ID == list.ID) read.Add(resource); });
             Assert.Equal(new[] { true, false }, read.Select(resource => resource.HasShadow));
@@ -228,7 +229,21 @@ namespace Splash.Tests
             });
             CloseMainWindow();
 
-            Assert.Equal(Profile.Profiles[chosen].Name, UserAtNextStart().Name);
+            Assert.Equal(Profile.Profiles[chosen].Name, UserAtNextStart(out _).Name);
+            Profile.SelectUser(original);
+        }
+
+        [Fact]
+        public void UserNeverChosenIsTheSameAtTheNextStartInTheSameOrder()
+        {
+            int original = Profile.UserIndex;
+            Profile.UserIndex = 0;
+            Config.SystemConfig.Write(Config.Current_User, ""); // as before any user was chosen
+            CloseMainWindow();
+
+            string[] users = Profile.Profiles.Select(profile => profile.Name).ToArray();
+            Assert.Equal(Profile.CurrentUserProfile.Name, UserAtNextStart(out string[] next).Name);
+            Assert.Equal(users, next);
             Profile.SelectUser(original);
         }
 
