@@ -57,7 +57,7 @@ namespace Splash
             }
             catch (IOException)
             { }
-            if (!Environment.UserInteractive || Globals.Root?.Tests == true)
+            if (Globals.Root?.Tests == true)
                 return;
             using (frmErrorReport form = new frmErrorReport(message, report, userRequested))
                 form.ShowDialog();

@@ -75,23 +75,29 @@ namespace Splash.Tests
             Assert.Single(opened.Page(1).Shapes.OfType<RectangleShape>());
         }
 
+        /// <summary>Opens the file through the Open verb, answering the file dialog; answer is given the wizard which it opens</summary>
+        private static void OpenThroughTheWizard(string file, Action<frmWizard> answer)
+        {
+            Timer chooser = new Timer { Interval = 50 };
+            chooser.Tick += (sender, e) =>
+            {
+                Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Controls.OfType<Button>().Any(button => button.Text == "Open"));
+                if (open == null)
+                    return;
+                chooser.Dispose();
+                open.Controls.OfType<ComboBox>().First(box => box.DropDownStyle != ComboBoxStyle.DropDownList).Text = file;
+                open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
+            };
+            chooser.Start();
+            StartPageTests.Answering(() => VerbTestSupport.Perform(Codes.Open), answer);
+        }
+
         [Fact]
         public void OpeningAPDFGoesThroughTheWizardToItsPages()
         {
             string file = WriteFile("wizard.pdf", null, FIRST, SECOND);
             Document before = VerbTestSupport.NewDocument();
-            Timer answer = new Timer { Interval = 50 };
-            answer.Tick += (sender, e) =>
-            {
-                Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Controls.OfType<Button>().Any(button => button.Text == "Open"));
-                if (open == null)
-                    return;
-                answer.Dispose();
-                open.Controls.OfType<ComboBox>().First(box => box.DropDownStyle != ComboBoxStyle.DropDownList).Text = file;
-                open.Controls.OfType<Button>().First(button => button.Text == "Open").PerformClick();
-            };
-            answer.Start();
-            StartPageTests.Answering<frmWizard>(() => VerbTestSupport.Perform(Codes.Open), wizard =>
+            OpenThroughTheWizard(file, wizard =>
             {
                 DateTime limit = DateTime.Now.AddSeconds(30);
                 while (wizard.DialogResult == DialogResult.None && DateTime.Now < limit)
@@ -105,6 +111,26 @@ namespace Splash.Tests
             Assert.NotSame(before, document);
             Assert.Equal(2, document.Count);
             Assert.NotNull(Equivalent<Line>(document.Page(0)));
+        }
+
+        [Fact]
+        public void AFileWhichCannotBeReadIsReportedAtTheUsersRequest()
+        {
+            string file = Path.Combine(m_Fixture.Folder, "broken.pdf");
+            File.WriteAllText(file, "not a PDF");
+            Form report = null;
+            OpenThroughTheWizard(file, wizard =>
+            {
+                Label sendError = ModalDialogs.Find<Label>(wizard, "lblSendError");
+                for (DateTime limit = DateTime.Now.AddSeconds(30); !sendError.Visible && DateTime.Now < limit; )
+                    Application.DoEvents();
+                ModalDialogs.Answer(ModalDialogs.Find<Button>(wizard, "btnFile").PerformClick, form =>
+                {
+                    report = form;
+                    ModalDialogs.Click(form, "OK");
+                });
+            });
+            Assert.IsType<frmErrorReport>(report);
         }
 
         [Fact]
