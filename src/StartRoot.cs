@@ -39,7 +39,7 @@ namespace Splash
                                                                                             // Add start folders and files to the root
 
                                                                                             StartUserFile file;
-                                                                                            file = new StartUserFile(Globals.Root.InternalFolder + Path.DirectorySeparatorChar + @"res\100 square grid.splat", root, null);
+                                                                                            file = new StartUserFile(Path.Combine(Globals.Root.InternalFolder, "res", "100 square grid.splat"), root, null);
                                                                                             file.Representation = Representations.Button_New;
                                                                                             file.Text = Strings.Item("Shape_" + Shape.Shapes.HundredGrid);
                                                                                             root.Items.Add(file);

@@ -121,6 +121,29 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void InfantStartPageOpensANewHundredSquare()
+        {
+            Profile infant = Profile.Profiles.First(profile => profile.BasisProfile == Profile.StandardProfile.Infant);
+            int original = Profile.UserIndex;
+            StartRoot start = infant.Start;
+            Profile.SelectUser(Profile.Profiles.IndexOf(infant));
+            infant.Start = null; // made from the standard one for the age, as for a new user
+            try
+            {
+                Answering<frmStart>(() => VerbTestSupport.Perform(Codes.Start), form =>
+                    form.OpenItem(Items(form).OfType<StartUserFile>().Single(item => item.Representation == StartItem.Representations.Button_New)));
+                Document document = Globals.Root.CurrentDocument;
+                Assert.Equal("", document.Filename);
+                Assert.Equal(Enumerable.Range(1, 100), document.Page(0).Shapes.OfType<NumberGrid>().Select(grid => grid.Value));
+            }
+            finally
+            {
+                infant.Start = start;
+                Profile.SelectUser(original);
+            }
+        }
+
+        [Fact]
         public void RecentFileReopensAtThePageLastSeen()
         {
             string file = Path.Combine(m_Fixture.Folder, "pages.splash"), other = Path.Combine(m_Fixture.Folder, "other.splash");
