@@ -119,9 +119,28 @@ namespace Splash
             CacheValues();
             return result;
         }
+        public override VerbResult Complete(ClickPosition position) => Finish(base.Complete(position));
+        public override VerbResult CompleteRetrospective() => Finish(base.CompleteRetrospective());
+        //
+        // Once complete, the order of the ends alone gives the side of the tip, so they are put in the order which keeps the tip where it was drawn
+        //
+        private VerbResult Finish(VerbResult result)
+        {
+            CacheValues();
+            if (result == VerbResult.Completed && m_Direction < 0)
+            {
+                Utilities.SwapList(Vertices, 0, 1);
+                CacheValues();
+            }
+            return result;
+        }
         public override void ApplyTransformation(Transformation transformation)
         {
             base.ApplyTransformation(transformation);
+            int direction = 1;
+            transformation.TransformDirection(ref direction);
+            if (direction < 0)                              // a mirror keeps the order of the ends, which alone gives the side of the tip
+                Utilities.SwapList(Vertices, 0, 1);
             CacheValues();
         }
         protected internal override void DoGrabMove(GrabMovement move)

@@ -177,6 +177,17 @@ namespace Splash.Tests
             RectangleF after = bracket.Bounds;
             Assert.Equal(before.Height, after.Height, 2);
             Assert.NotEqual(before.Top, after.Top, 2); // the tip now points the other way
+
+            // flipped across its line, a bracket points the other way within the same bounds (the upright one drawn downwards,
+            // which points the other way from the line between its ends as they were drawn)
+            CurlyBracket upright = Create<CurlyBracket>(page, Shape.Shapes.CurlyBracket, P(120, -80), P(120, -20));
+            foreach ((CurlyBracket flipped, Codes code) in new[] { (bracket, Codes.FlipVertical), (upright, Codes.FlipHorizontal) })
+            {
+                before = flipped.Bounds;
+                page.SelectOnly(flipped);
+                VerbTestSupport.Perform(code);
+                Assert.Equal(Rectangle.Round(before), Rectangle.Round(flipped.Bounds));
+            }
         }
 
         [Fact]
