@@ -279,14 +279,47 @@ namespace Splash
 
         public override void DrawLine(float x1, float y1, float x2, float y2, Stroke stroke)
         {
-            if (stroke != null)
-                gr.DrawLine(PenOf(stroke), x1, y1, x2, y2);
+            DrawLine(new PointF(x1, y1), new PointF(x2, y2), stroke);
         }
 
         public override void DrawLine(PointF ptA, PointF ptB, Stroke stroke)
         {
-            if (stroke != null)
+            if (stroke != null && ClipToDrawnArea(ref ptA, ref ptB, stroke.Width))
                 gr.DrawLine(PenOf(stroke), ptA, ptB);
+        }
+
+        /// <summary>
+        /// Cuts the line to the area being drawn (widened by the pen), of which alone a part is seen; under Mono a line drawn on
+        /// a window is dropped when its ends lie far beyond that area.  False if no part of the line lies within it
+        /// </summary>
+        private bool ClipToDrawnArea(ref PointF ptA, ref PointF ptB, float width)
+        {
+            RectangleF area = gr.VisibleClipBounds;
+            area.Inflate(width + 1, width + 1);
+            if (area.Contains(ptA) && area.Contains(ptB))
+                return true;
+            // each edge limits the range of the line's parameter (0 at A, 1 at B) within the area
+            float dx = ptB.X - ptA.X, dy = ptB.Y - ptA.Y, start = 0, end = 1;
+            float[] outwards = { -dx, dx, -dy, dy };
+            float[] inside = { ptA.X - area.Left, area.Right - ptA.X, ptA.Y - area.Top, area.Bottom - ptA.Y };
+            for (int edge = 0; edge < 4; edge++)
+            {
+                if (outwards[edge] == 0)
+                {
+                    if (inside[edge] < 0)
+                        return false;
+                }
+                else if (outwards[edge] < 0)
+                    start = System.Math.Max(start, inside[edge] / outwards[edge]);
+                else
+                    end = System.Math.Min(end, inside[edge] / outwards[edge]);
+            }
+            if (start > end)
+                return false;
+            PointF from = ptA;
+            ptA = new PointF(from.X + dx * start, from.Y + dy * start);
+            ptB = new PointF(from.X + dx * end, from.Y + dy * end);
+            return true;
         }
 
         public override void DrawLines(PointF[] points, Stroke stroke)

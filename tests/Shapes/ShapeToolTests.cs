@@ -108,6 +108,27 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void AnInfiniteLineIsSeenOnTheScreen()
+        {
+            Page page = NewPage();
+            Create<InfiniteLine>(page, Shape.Shapes.InfiniteLine, P(40, -100), P(120, -160));
+            m_Fixture.View.Refresh();
+            // read back from the screen, on which the view draws its window: dark on the line, and not beside it
+            bool Dark(PointF point)
+            {
+                Point centre = m_Fixture.View.PointToScreen(Client(point));
+                using (Bitmap seen = new Bitmap(9, 9))
+                {
+                    using (Graphics graphics = Graphics.FromImage(seen))
+                        graphics.CopyFromScreen(centre.X - 4, centre.Y - 4, 0, 0, seen.Size);
+                    return Enumerable.Range(0, 81).Any(index => seen.GetPixel(index % 9, index / 9).GetBrightness() < 0.5f);
+                }
+            }
+            Assert.True(Dark(P(80, -130)));
+            Assert.False(Dark(P(80, -110)));
+        }
+
+        [Fact]
         public void AngleLabelMarksTheAngleAndSquaresARightAngle()
         {
             Page page = NewPage();
