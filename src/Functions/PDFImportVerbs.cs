@@ -40,7 +40,9 @@ namespace Splash.Functions
             foreach (PDFFragment fragment in fragments)
                 fragment.FindFontsNeedingIdentification(PDFImport.Fonts).ToList();
 
-            List<PDFFragment> background = fragments.Where(fragment => fragment.Destination == PDFFragment.Destinations.Background || !fragment.UseSplash && fragment.Destination != PDFFragment.Destinations.UserHidden).ToList();
+            // a fragment eliminated by a merge is drawn by the fragment into which it was merged (and, like it, is not drawn before finalising)
+            List<PDFFragment> background = fragments.Where(fragment => fragment.Destination == PDFFragment.Destinations.Background || !fragment.UseSplash && fragment.Destination != PDFFragment.Destinations.UserHidden
+                && !(fragment.Destination == PDFFragment.Destinations.Splash && fragment.Quality == PDFFragment.ConversionQualities.Eliminated)).ToList();
             if (background.Any())
             {
                 using (SplashRenderProcessor processor = SplashRenderProcessor.ForPageIntoBitmap(page.FromPDFPage))

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -160,6 +161,12 @@ namespace Splash.Tests
             IrregularPolygon[] polygons = document.Page(0).Shapes.OfType<PDFFragment>().Select(fragment => fragment.SplashEquivalent).OfType<IrregularPolygon>().ToArray();
             Assert.Equal(System.Drawing.Color.Black.ToArgb(), polygons.Single(polygon => polygon.FillStyle.Colour.G == 0).LineStyle.Colour.ToArgb());
             Assert.Equal(0, polygons.Single(polygon => polygon.FillStyle.Colour.G == 255).LineStyle.Colour.A);
+
+            // finalised, the outline is drawn by the square alone, not also into the page's background, where it would stay behind
+            // when the square is moved
+            VerbTestSupport.Perform(Codes.FinalisePDFImport);
+            Bitmap background = (Bitmap)document.Page(0).BackgroundImage?.GetNetImage();
+            Assert.True(background == null || !Enumerable.Range(0, background.Width * background.Height).Any(index => background.GetPixel(index % background.Width, index / background.Width).GetBrightness() < 0.2f));
         }
 
         [Fact]
