@@ -559,6 +559,7 @@ namespace Splash
             TryNextIntersection();
           }
         }
+        gpSegment.Dispose();
       }
 
       Parent?.NotifyIndirectChange(this, ChangeAffects.RepaintNeeded | ChangeAffects.Bounds);
@@ -884,6 +885,7 @@ namespace Splash
             if (!pts.All(x => path.IsVisible(x)))
             {
               error = "Merge_ShapeNotIncluded";
+              path.Dispose();
               return null;
             }
           }
