@@ -263,6 +263,7 @@ namespace Splash
 				int direction = code == Functions.Codes.Increment ? 1 : -1;
 				if (direction < 0 && this.EndValue - StartValue < ActualTickInterval + 0.05f) return VerbResult.Rejected;
 				this.EndValue += ActualTickInterval * direction;
+				this.UpdateCache();
 				return VerbResult.Continuing;
 			}
 			return VerbResult.Rejected;
