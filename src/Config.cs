@@ -505,7 +505,7 @@ namespace Splash
         }
         public void Write(string key, string value)
         {
-            if (value?.Contains("PDF.") == true)
+            if (value?.Contains("PDF.") == true && System.Diagnostics.Debugger.IsAttached)
                 System.Diagnostics.Debugger.Break();
             if (string.IsNullOrEmpty(key))
                 return; // Added to support external diagnostics
@@ -1139,6 +1139,8 @@ namespace Splash
         public override bool IdenticalTo(Datum other, bool checkStyles = true)
         {
             Config otherConfig = (Config)other;
+            if (Values.Count != otherConfig.Values.Count)
+                return false;
             foreach (string key in Values.Keys)
             {
                 if (!otherConfig.Values.ContainsKey(key))
@@ -1726,19 +1728,21 @@ namespace Splash
 
             internal static Dictionary<string, Config> LoadDeltas(string file)
             {
-                var reader = new DataReader(file, FileMarkers.Delta);
-                var conf = new Dictionary<string, Config>();
-                string ID = reader.ReadString();
-                while (!string.IsNullOrEmpty(ID))
+                using (var reader = new DataReader(file, FileMarkers.Delta))
                 {
-                    reader.ReadString();    // Was key (e.g. Start), now implicit
-                    Config conf1 = (Config)reader.ReadData(FileMarkers.Config);
-                    conf.Add(ID, conf1);
+                    var conf = new Dictionary<string, Config>();
+                    string ID = reader.ReadString();
+                    while (!string.IsNullOrEmpty(ID))
+                    {
+                        reader.ReadString();    // Was key (e.g. Start), now implicit
+                        Config conf1 = (Config)reader.ReadData(FileMarkers.Config);
+                        conf.Add(ID, conf1);
 
-                    ID = reader.ReadString();
+                        ID = reader.ReadString();
+                    }
+                    reader.Close();
+                    return conf;
                 }
-                reader.Close();
-                return conf;
             }
 
             /// <summary>
