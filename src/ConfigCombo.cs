@@ -161,10 +161,10 @@ namespace Splash
 		{
 			if (m_cmb.Items.Count == 0)
 				return (new Size(100, m_cmb.ItemHeight + 8));
-			// The loop skips entry 0 and measures the other entries. The default label is covered
+			// While AllowDefault is on, the loop skips entry 0 and measures the other entries. The default label is covered
 			// instead by adding the width of its text plus "()" on top of the widest entry.
 			var width = 25;
-			for (int i = 1; i < m_cmb.Items.Count; ++i)
+			for (int i = m_AllowDefault ? 1 : 0; i < m_cmb.Items.Count; ++i)
 				width = Math.Max(width, TextRenderer.MeasureText(((string)m_cmb.Items[i]), m_cmb.Font).Width);
 			width += TextRenderer.MeasureText(Strings.Item("Config_Default") + "()", m_cmb.Font).Width;
 			width += SystemInformation.VerticalScrollBarWidth;
