@@ -50,7 +50,7 @@ namespace Splash.ConfigEdit
 
         internal AppliedConfig ExcludingApplied(string key)
         {
-            if (Level == Config.Levels._Auto) return SetForKey(key).SubsequentWithout;
+            if (Level == Config.Levels._Auto) return SetForKey(key)?.SubsequentWithout ?? EmptyApplied;
             return SetForKey(key)?.ExcludingApplied ?? EmptyApplied;
         }
 
@@ -62,11 +62,11 @@ namespace Splash.ConfigEdit
 
         internal AppliedConfig SubsequentApplied(string key)
         {
-            return SetForKey(key).SubsequentApplied;
+            return SetForKey(key)?.SubsequentApplied ?? EmptyApplied;
         }
         internal AppliedConfig SubsequentAppliedWithout(string key)
         {
-            return SetForKey(key).SubsequentWithout;
+            return SetForKey(key)?.SubsequentWithout ?? EmptyApplied;
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace Splash.ConfigEdit
             if (set == null) return defaultValue;
             if (Level == Config.Levels._Auto)
             {
-                if (!set.PreviousApplied.HasValue(key)) return set.Config.ReadEnum<T>(key, defaultValue);
+                if (!set.PreviousApplied.HasValue(key)) return set.Config?.ReadEnum<T>(key, defaultValue) ?? defaultValue;
                 else return set.PreviousApplied.ReadEnum<T>(key, defaultValue);
             }
             else
@@ -158,7 +158,7 @@ namespace Splash.ConfigEdit
         {
             if (Level == Config.Levels._Auto)
             {
-                return SetForKey(key).PreviousApplied.HasValue(key) ? true : SetForKey(key).Config?.HasValue(key) ?? false;
+                return SetForKey(key)?.PreviousApplied.HasValue(key) ?? false ? true : SetForKey(key)?.Config?.HasValue(key) ?? false;
             }
             else
             {
@@ -408,7 +408,7 @@ namespace Splash.ConfigEdit
                 case Config.Levels.AccessShim: return Strings.Item("Config_Access_Method_" +  Config.UserUser.ReadEnum("Access_Method", Config.AccessMethods.Both));
                 case Config.Levels._Auto: return Strings.Item ("Config_AutoLevel");
             }
-            Debugger.Break();
+            if (Debugger.IsAttached) Debugger.Break();
             return "?";
         }
 
