@@ -520,6 +520,15 @@ namespace Splash.ConfigEdit
             m_PaletteMenuPurpose = (PalettePurpose)selection.Tag;
 
             ContextMenuStrip menu = new ContextMenuStrip();
+            var fonts = new List<Font>();
+            menu.Closed += (s, ev) => BeginInvoke((Action)(() =>
+            {
+                menu.Dispose();
+                foreach (var f in fonts)
+                {
+                    f.Dispose();
+                }
+            }));
 
             //Create child items
             var purpose = m_PaletteMenuPurpose;
@@ -543,7 +552,7 @@ namespace Splash.ConfigEdit
                     {
                         item.Text += " " + Strings.Item("Config_PalettesActive");
                     }
-                    item.Font = new Font(item.Font, FontStyle.Bold);
+                    fonts.Add(item.Font = new Font(item.Font, FontStyle.Bold));
                 }
                 item.Click += mnuPaletteChoose_Click;
             }
@@ -691,11 +700,13 @@ namespace Splash.ConfigEdit
         protected override void DoLockIconClick(string key)
         {
             var configArray = Config.PossibleLevels.Select(level => Context.GetCurrentConfig(level, false));
-            var dlg = new frmConfigLocked(configArray.ToArray(), key, Context.User, Context.ActivityID,
-                Context.SetForKey(key).Level) {Owner = Form};
-            if (dlg.ShowDialog() == DialogResult.OK)
+            using (var dlg = new frmConfigLocked(configArray.ToArray(), key, Context.User, Context.ActivityID,
+                Context.SetForKey(key).Level) {Owner = Form})
             {
-                Form.SetLevel(dlg.DefinedLevel, true);
+                if (dlg.ShowDialog() == DialogResult.OK)
+                {
+                    Form.SetLevel(dlg.DefinedLevel, true);
+                }
             }
         }
     }
