@@ -483,6 +483,7 @@ namespace Splash.ConfigEdit
 			var cfg = Context.GetCurrentConfig(Config.Levels.User, false);
 			cfg.ButtonStyle[0].RenderType = ButtonStyle.RenderTypes.Use_ActionDefault;
 			cfg.ButtonStyle[1].RenderType = ButtonStyle.RenderTypes.Use_SelectionDefault;
+			Context.WrittenTo(cfg);
 			UpdateMarginControl(lnkButtonStyleAction, pnlButtonStyle, MarginIcons.None);
 		}
 
