@@ -67,7 +67,10 @@ namespace Splash
             proposedSize.Height = Math.Max(proposedSize.Height, measured.Height + 1);
             Size size = TextRenderer.MeasureText(Text, Font, new Size(proposedSize.Width, proposedSize.Height));
             while (size.Height > proposedSize.Height && proposedSize.Width < originalSize.Width * 10)
+            {
                 proposedSize.Width = (int)(proposedSize.Width * 1.3F);
+                size = TextRenderer.MeasureText(Text, Font, new Size(proposedSize.Width, proposedSize.Height));
+            }
             return (size.Width, measured.Width);
         }
     }
