@@ -132,6 +132,8 @@ namespace Splash.Equations
                     maintain.Parent = null;
                     CustomText.AddTreeToList(maintain);
                 }
+                else
+                    CustomText.AddFragment(new LinearFragment(null, this));
             }
 
             CustomText.FormatText(0);
@@ -142,9 +144,9 @@ namespace Splash.Equations
                 FixCaretFragmentIndices();
                 CaretRealculateCoordinates();
             }
-            else if (maintain == null)
+            else if (maintain == null && upLevel != null)
                 upLevel.NavigateIn(Direction.Left, Caret, false);
-            else if (maintain.NavigateIn(Direction.Left, Caret, false) == VerbResult.Rejected)
+            else if (maintain == null || maintain.NavigateIn(Direction.Left, Caret, false) == VerbResult.Rejected)
             {
                 CaretDestroy();
                 CaretGain();
@@ -270,12 +272,15 @@ namespace Splash.Equations
             }
 
             // cannot put caret here at all, put opposite
-            float x2 = fragment.Bounds.Width;
-            int index = fragment.CaretCharacterFromX(ref x2);
-            if (index >= 0)
+            if (fragment != null)
             {
-                SetCaret(fragment, index, true);
-                return;
+                float x2 = fragment.Bounds.Width;
+                int index = fragment.CaretCharacterFromX(ref x2);
+                if (index >= 0)
+                {
+                    SetCaret(fragment, index, true);
+                    return;
+                }
             }
             
             // something's wrong so don't even attempt to move caret
@@ -749,6 +754,8 @@ namespace Splash.Equations
             m_Ascent[type] = (family.GetCellAscent(style) * USEEMSIZE) / emHeight;
             m_Descent[type] = (family.GetCellDescent(style) * USEEMSIZE) / emHeight;
             m_LineSpacing[type] = (family.GetLineSpacing(style) * USEEMSIZE) / emHeight;
+            if (glyphType == GlyphTypes.Standard && !string.IsNullOrEmpty(TextStyle.Face))
+                family.Dispose();
         }
 
         private void FontStyleChangedAffectingMetrics()
