@@ -287,7 +287,7 @@ namespace Splash.Equations
             if (InCode && g_CodesBoxBounds.Contains(position.Exact))
             {
                 int n = (int)((position.Exact.Y - g_CodesBoxBounds.Top) / g_SizeCode.Height + g_CodeFirstVisible);
-                if (n < g_NumberCodesVisible)
+                if (n < g_CodeFirstVisible + g_NumberCodesVisible)
                 {
                     g_CodeSelected = n;
                     InsertCode();
