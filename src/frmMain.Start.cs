@@ -26,7 +26,7 @@ namespace Splash
         /// <returns>False if the user would not discard the current document</returns>
         internal bool DisplayNewDocument(Document document)
         {
-            if (Globals.Root.CurrentConfig.ReadBoolean(Config.Multiple_Documents, false) && !Globals.Root.CurrentDocument.IsEmpty)
+            if (Globals.Root.CurrentConfig.ReadBoolean(Config.Multiple_Documents, false) && Globals.Root.CurrentDocument != null && !Globals.Root.CurrentDocument.IsEmpty)
                 Globals.Root.AddNewDocument(document);
             else
             {

@@ -133,8 +133,8 @@ namespace Splash.Functions
 
             // True when either the user settings or the both-settings hold at least one key or
             // palette shape. Only then is the user asked about copying.
-            var oCopySettings = (Action.CurrentDocument.UserSettings != null && (Action.CurrentDocument.UserSettings.Keys.Any() || Action.CurrentDocument.UserSettings.PaletteShapes.Count > 0))
-                                || (Action.CurrentDocument.BothSettings != null && (Action.CurrentDocument.BothSettings.Keys.Any() || Action.CurrentDocument.BothSettings.PaletteShapes.Count > 0));
+            var oCopySettings = Action.CurrentDocument != null && ((Action.CurrentDocument.UserSettings != null && (Action.CurrentDocument.UserSettings.Keys.Any() || Action.CurrentDocument.UserSettings.PaletteShapes.Count > 0))
+                                || (Action.CurrentDocument.BothSettings != null && (Action.CurrentDocument.BothSettings.Keys.Any() || Action.CurrentDocument.BothSettings.PaletteShapes.Count > 0)));
 
             if (oCopySettings && !Activities.IsPDFImport && PlatformUtilities.QuestionBox(Strings.Item("NewDocument_CopySettings"), System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
             {
@@ -154,7 +154,7 @@ namespace Splash.Functions
 
             // When Multiple_Documents is on and the current document has content, the new document
             // opens alongside it. An empty current document is always replaced.
-            if (Globals.Root.CurrentConfig.ReadBoolean("Multiple_Documents", false) && !Action.CurrentDocument.IsEmpty)
+            if (Globals.Root.CurrentConfig.ReadBoolean("Multiple_Documents", false) && Action.CurrentDocument != null && !Action.CurrentDocument.IsEmpty)
             {
                 Globals.Root.AddNewDocument(document);
             }
