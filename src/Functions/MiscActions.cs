@@ -37,8 +37,8 @@ namespace Splash.Functions
         /// <summary>
         /// A string shorter than four characters is read as a folder index: "2" takes
         /// ShapeFolders[2].ID, and "-1" or an index past the end gives Guid.Empty. A short string
-        /// that is not a number makes int.Parse throw. A string of four or more characters is not
-        /// parsed at all, so ID keeps its default, Guid.Empty.
+        /// that is not a number makes int.Parse throw. A string of four or more characters is read
+        /// as the folder's Guid text, and gives Guid.Empty if it is not a valid Guid.
         /// </summary>
         public ToolFolderAction(string id)
             : base(Parameters.ToolFolder)
@@ -54,6 +54,10 @@ namespace Splash.Functions
                 {
                     ID = Guid.Empty;
                 }
+            }
+            else
+            {
+                ID = Guid.TryParse(id, out var guid) ? guid : Guid.Empty;
             }
         }
 
@@ -334,6 +338,7 @@ namespace Splash.Functions
         public override Shape.Prompt GetPrompt()
         {
             var shape = Globals.Root.CurrentConfig.FindPaletteShape(ID);
+            if (shape == null) return base.GetPrompt();
             return new Shape.Prompt(Shape.ShapeVerbs.Info, Strings.Translate(shape.Name), shape.Thumbnail64.GetNetImage(), "");
         }
     }
