@@ -189,7 +189,7 @@ namespace Splash
     { // Returns the first two grid angles if first90, otherwise all six
       if (first90)
       {
-        if (m_Horizontal)
+        if (!m_Horizontal)
           return new float[] { (float)(Math.PI / 6.0), (float)(Math.PI / 2.0) };
         else
           return new float[] { 0, (float)(Math.PI / 3.0) };
@@ -198,7 +198,7 @@ namespace Splash
       {
         float[] res = new float[6];
         for (int i = 0; i <= 5; i++)
-          res[i] = i * (float)Math.PI / 3.0f + (m_Horizontal ? (float)(Math.PI / 6.0) : 0);
+          res[i] = i * (float)Math.PI / 3.0f + (m_Horizontal ? 0 : (float)(Math.PI / 6.0));
         return res;
       }
     }
