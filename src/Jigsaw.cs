@@ -16,6 +16,7 @@ namespace Splash {
 			Globals.Root.DisplayJigsawOptions(original, options =>
 			{
 				if (!options.Success) {
+					original.Dispose();
 					return;
 				}
 				Jigsaw jig = new Jigsaw();
@@ -38,6 +39,7 @@ namespace Splash {
 				}
 				Matrix resize = new Matrix();
 				resize.Scale(sizeHiRes.Width / original.Width, sizeHiRes.Height / original.Height);
+				original.Dispose();
 				resize.Translate(0f, -page.Size.Height, MatrixOrder.Append);
 
 				Transaction trans = new Transaction();
@@ -62,6 +64,7 @@ namespace Splash {
 					}
 				}
 
+				resize.Dispose();
 				Globals.Root.StoreNewTransaction(trans, false);
 
 				onSuccess(doc);
@@ -411,14 +414,16 @@ namespace Splash {
 				Bitmap picture = new Bitmap(bounds.Width, bounds.Height);
 				using (Graphics gr = Graphics.FromImage(picture)) {
 					gr.Clear(Color.Transparent);
-					GraphicsPath offset = (GraphicsPath)m_Path.Clone();
-					Matrix shift = new Matrix(1, 0, 0, 1, -bounds.X, -bounds.Y);
-					offset.Transform(shift);
-					gr.SetClip(offset);
-					gr.DrawImage(original, new RectangleF(0, 0, picture.Width, picture.Height), bounds, GraphicsUnit.Pixel);
+					using (GraphicsPath offset = (GraphicsPath)m_Path.Clone())
+					using (Matrix shift = new Matrix(1, 0, 0, 1, -bounds.X, -bounds.Y)) {
+						offset.Transform(shift);
+						gr.SetClip(offset);
+						gr.DrawImage(original, new RectangleF(0, 0, picture.Width, picture.Height), bounds, GraphicsUnit.Pixel);
+					}
 				}
 
 				m_Image = new MemoryImage(picture);
+				picture.Dispose();
 				m_Bounds = this.CalculateBounds();
 
 				this.LineStyle = new Shape.LineStyleC();
