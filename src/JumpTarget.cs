@@ -115,7 +115,11 @@ namespace Splash
             {
                 new CharacterRange(0,m_Key.Length)
             });
-            m_Text = gr.MeasureCharacterRanges(m_Key, g_Font, new RectangleF(0, 0, 1000, 1000), fmt)[0].GetBounds(gr).Size;
+            Region[] regions = gr.MeasureCharacterRanges(m_Key, g_Font, new RectangleF(0, 0, 1000, 1000), fmt);
+            m_Text = regions[0].GetBounds(gr).Size;
+            foreach (Region region in regions)
+                region.Dispose();
+            fmt.Dispose();
             // Adds a margin that stays the same on screen at any zoom, 2 units wide at scale 1.
             m_Text.Width += 2 / m_Scale;
         }

@@ -260,7 +260,11 @@ namespace Splash
             StringFormat measureFormat = (StringFormat)(format ?? StringFormat.GenericTypographic).Clone();
             measureFormat.SetMeasurableCharacterRanges(new[] { new CharacterRange(0, length) });
             Region[] regions = gr.MeasureCharacterRanges(text, font, bounds, measureFormat);
-            return regions.Length > 0 ? regions[0].GetBounds(gr) : RectangleF.Empty;
+            RectangleF result = regions.Length > 0 ? regions[0].GetBounds(gr) : RectangleF.Empty;
+            foreach (Region region in regions)
+                region.Dispose();
+            measureFormat.Dispose();
+            return result;
         }
         #endregion
 
