@@ -40,7 +40,7 @@ namespace Splash
 
         public override Shapes ShapeCode => Shapes.Marker;
 
-        public override PointF Centre => PointF.Empty;
+        public override PointF Centre => Vertices[0];
 
         /// <summary>
         /// Type and size are served by the nested marker style. LinePattern returns null, so no
