@@ -1422,7 +1422,7 @@ namespace Splash
 			}
 			else
 			{
-				if (source == ClickPosition.Sources.Pad)
+				if (source == ClickPosition.Sources.Pad && m_Arcs.Count > 0)
 				{
 					return m_Arcs.OfType<NumberArc>().Last().Vertices[(int)Ends.Finish].X;
 				}
@@ -1933,7 +1933,7 @@ namespace Splash
 
 		public override List<GrabSpot> GetGrabSpots(float scale)
 		{
-			if (Shape.CaretShape != null && Shape.CaretShape is Arc && Arcs.Contains(Shape.CaretShape))
+			if (Shape.CaretShape != null && Shape.CaretShape is NumberArc && Arcs.Contains(Shape.CaretShape))
 			{
 				return null;
 			}
