@@ -34,11 +34,11 @@ namespace Splash
 
         public override void SetStyleParameter(Parameters parameter, int newValue, Shape.StyleBase.Reason reason)
         {
+            int oldValue = parameter == Parameters.FontSize ? StyleObjectForParameter(parameter,
+                false).ParameterValue(parameter) : 0;
             base.SetStyleParameter(parameter, newValue, reason);
             if (parameter == Parameters.FontSize)
             {
-                int oldValue = StyleObjectForParameter(parameter,
-                    false).ParameterValue(parameter);
                 CustomText.EnsureFont(-1);
                 SizeF szed = Canvas.MeasurementInstance.MeasureString("99", CustomText.Font, 100000,
                     GraphicsUtilities.StringFormatTopCentre);
@@ -250,7 +250,7 @@ namespace Splash
                     return Shape.VerbResult.Continuing;
             }
             if ((int)key >= (int)Keys.D0 && (int)key <= (int)Keys.D9)
-                if (m_TypedNumber > 100)
+                if (m_TypedNumber >= 100)
                     return Shape.VerbResult.Unchanged;
                 else
                 {
