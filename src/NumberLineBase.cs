@@ -333,7 +333,7 @@ namespace Splash
 
         protected void ScrollToOffset(float newOffset)
         {
-            int time = (int)(100F * (newOffset - m_ScrollOffset) / 10F);
+            int time = (int)(100F * Math.Abs(newOffset - m_ScrollOffset) / 10F);
             if (AnimationController.HasAnimation(this))
             {
                 ((AnimationLinear)AnimationController.Item(this)).ChangeMaximumValue((int)(newOffset * 100F), time);
@@ -598,6 +598,7 @@ namespace Splash
             this.Highlight = (int[])other.Highlight.Clone();
             StartDirection = other.StartDirection;
             SpeakDelta = other.SpeakDelta;
+            this.Decimals = other.Decimals;
         }
 
 
