@@ -14,7 +14,8 @@ namespace Splash.PDF
         internal readonly Methods Method;
         byte[] m_Key;
         byte[] m_ExtendedKey;
-        private static readonly MD5 MD5 = MD5.Create();
+        [ThreadStatic] private static MD5 s_MD5;
+        private static MD5 MD5 => s_MD5 ?? (s_MD5 = System.Security.Cryptography.MD5.Create());
         private static readonly byte[] PASSWORDPADSTRING = new byte[]
         {
             0x28, 0xbf, 0x4e, 0x5e, 0x4e, 0x75, 0x8a, 0x41,
@@ -274,13 +275,18 @@ namespace Splash.PDF
             byte[] input = new byte[raw.Length + remainder];
             System.Array.Copy(raw, input, raw.Length);
             for (byte i = 0; i < remainder; i++)
-                input[raw.Length + i] = i;
+                input[raw.Length + i] = (byte)remainder;
 
-            Rijndael.GenerateIV();
+            byte[] iv;
+            lock (Rijndael)
+            {
+                Rijndael.GenerateIV();
+                iv = Rijndael.IV;
+            }
 
-            var encryptor = Rijndael.CreateEncryptor(key, Rijndael.IV);
-            byte[] answer = new byte[input.Length + Rijndael.IV.Length];
-            System.Array.Copy(Rijndael.IV, answer, Rijndael.IV.Length);
+            var encryptor = Rijndael.CreateEncryptor(key, iv);
+            byte[] answer = new byte[input.Length + iv.Length];
+            System.Array.Copy(iv, answer, iv.Length);
 
             // Encrypt all but last block
             for (int i = 0; i < (input.Length - 16); i += 16)
