@@ -107,6 +107,7 @@ namespace Splash.PDF
                 if (fi.Unusable)
                     continue;
 
+                usableWindows++;
                 foreach (char c in fi.Metrics.Keys)
                 {
                     if (commonChars.ContainsKey(c))
