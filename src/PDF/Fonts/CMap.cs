@@ -108,6 +108,7 @@ namespace Splash.PDF.Fonts
                   parameters.Clear();
                   return true;
 
+                case "endcidchar":
                 case "endbfchar":
                   endbfchar(parameters);
                   break;
@@ -119,6 +120,7 @@ namespace Splash.PDF.Fonts
 
                 case "beginbfrange":
                 case "begincidrange":
+                case "begincidchar":
                 case "beginbfchar":
                   if (m_CurrentObjectSize >= 0)
                   {
@@ -159,7 +161,7 @@ namespace Splash.PDF.Fonts
             break;
 
           case Types.PDFFont:
-            int glyph = HexStringToInt(parameters[i+1] as PDFString);
+            int glyph = HexStringToInt(parameters[i+1]);
             (Mapping as CIDEncoding).Add(sourceInt, glyph);
             break;
 
@@ -228,7 +230,7 @@ namespace Splash.PDF.Fonts
               for (int j = 0; j < namedCount; j++)
               {
                 PDFName name = (PDFName)namedReferences.Contents[j];
-                (Mapping as CMapEncoding).Add(from + j, name);
+                (Mapping as CMapEncoding).Add(from + j, name.Content);
               }
             }
             break;
