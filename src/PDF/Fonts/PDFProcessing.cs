@@ -435,7 +435,10 @@ namespace Splash.PDF.Fonts
                 for (int i = 0; i < encodingArray.Contents.Length; i++)
                 {
                     int codeIndex = glyphNames.IndexOf(encodingArray.Contents[i].ToString());
-                    encoding[codeIndex] = (byte)i;
+                    if (codeIndex >= 0)
+                    {
+                        encoding[codeIndex] = (byte)i;
+                    }
                 }
             }
 
@@ -934,7 +937,7 @@ namespace Splash.PDF.Fonts
                 if (List.ContainsKey(remapChar))
                 {
                     string remapString = List[remapChar];
-                    List.Add(remap[remapChar], remapString);
+                    List[remap[remapChar]] = remapString;
                 }
             }
 
