@@ -15,8 +15,10 @@ namespace Splash.PDF.Fonts
 
     protected PDFSimpleFont(System.Collections.Generic.Dictionary<string, Element> rawContent, Reader source) : base(rawContent, source)
     {
-      FirstChar = (int)Contents["FirstChar"].ReadNumber();
-      LastChar = (int)Contents["LastChar"].ReadNumber();
+      if (Contents.ContainsKey("FirstChar"))
+        FirstChar = (int)Contents["FirstChar"].ReadNumber();
+      if (Contents.ContainsKey("LastChar"))
+        LastChar = (int)Contents["LastChar"].ReadNumber();
 
       if (FontName.Length > 7 && FontName[6] == '+')
       {
