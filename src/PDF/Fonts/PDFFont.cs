@@ -248,7 +248,7 @@ namespace Splash.PDF.Fonts
             return new Font(WindowsFont, pixelSize, AvailableStyle, GraphicsUnit.Pixel);
         }
 
-        private FontStyle AvailableStyle => WindowsFont.IsStyleAvailable(UseFontStyle) ? UseFontStyle : FontStyle.Regular;
+        private FontStyle AvailableStyle => new[] { UseFontStyle, FontStyle.Regular, FontStyle.Italic, FontStyle.Bold, FontStyle.Bold | FontStyle.Italic }.FirstOrDefault(WindowsFont.IsStyleAvailable);
 
         /// <summary>
         /// Finds an installed font family by name, ignoring spaces and case, or null

@@ -783,7 +783,7 @@ namespace Splash.PDF.Fonts
                 {
                     fsSelection |= 0b100000; 
                 }
-                if (CFF.ItalicAngle > 0)
+                if (CFF.ItalicAngle != 0)
                 {
                     fsSelection |= 0b1; 
                 }
@@ -805,7 +805,7 @@ namespace Splash.PDF.Fonts
 
                 headTable head = (headTable)File.TableIndex["head"].Parsed;
                 usWinAscent = (ushort)head.yMax;
-                usWinDescent = (ushort)head.yMin;
+                usWinDescent = (ushort)Math.Max(0, -head.yMin);
 
                 if (version < 1) return;
 
@@ -920,8 +920,8 @@ namespace Splash.PDF.Fonts
             /// <param name="CFF"></param>
             public headTable(TTF objTTF, CFFProgram CFF) : base(objTTF, "head")
             {
-                this.majorVersion = 0;
-                this.minorVersion = 1;
+                this.majorVersion = 1;
+                this.minorVersion = 0;
                 this.fontRevision = 1.0f;
                 this.checkSumAdjustment = 0;
                 this.magicNumber = 0x5F0F3CF5;
@@ -947,13 +947,13 @@ namespace Splash.PDF.Fonts
                     case ("heavy"):
                     case("extrabold"):
                     case("black"):
-                        flags++;
+                        macStyle |= 1;
                         break;
                 }
 
-                if (CFF.ItalicAngle > 0)
+                if (CFF.ItalicAngle != 0)
                 {
-                    flags += 2;
+                    macStyle |= 2;
                 }
 
                 this.lowestRecPPEM = 5;  // Useless default
@@ -1035,8 +1035,8 @@ namespace Splash.PDF.Fonts
             public hheaTable(TTF objTTF) : base(objTTF, "hhea")
             {
                 headTable head = (headTable)this.File.TableIndex["head"].Parsed;
-                this.ascender = head.xMax;
-                this.descender = head.xMin;
+                this.ascender = head.yMax;
+                this.descender = head.yMin;
                 this.lineGap = 1000; // Standard for industry, although I don't see a lot of point!
                 hmtxTable hmtx = (hmtxTable)this.File.TableIndex["hmtx"].Parsed;
                 this.advanceWidthMax = hmtx.advanceWidth.Max();
@@ -2134,7 +2134,7 @@ namespace Splash.PDF.Fonts
                     case 13:
                         break;
                     default: 
-                        Debugger.Break();
+                        if (Debugger.IsAttached) Debugger.Break();
                         return;
                 }
 
@@ -2263,7 +2263,8 @@ namespace Splash.PDF.Fonts
                                     {
                                         for (int j = 0; j <= EndCode - StartCode; j++)
                                         {
-                                            Indices[j] = (ushort)((File.ReadUInt16At(glyphOffset + j * 2) + idDelta) % 65536);
+                                            ushort rawGlyph = File.ReadUInt16At(glyphOffset + j * 2);
+                                            Indices[j] = rawGlyph == 0 ? (ushort)0 : (ushort)((rawGlyph + idDelta) % 65536);
                                         }
                                     }
 
@@ -2381,17 +2382,18 @@ namespace Splash.PDF.Fonts
                             File.WriteUInt16(language);
                             int searchRange = 1;
                             int entrySelector = 0;
-                            while (searchRange < Blocks.Count)
+                            while (searchRange * 2 <= Blocks.Count)
                             {
                                 searchRange <<= 1;
                                 entrySelector++;
                             }
+                            searchRange *= 2;
 
                             int rangeShift = 2 * Blocks.Count - searchRange;
 
                             File.WriteUInt16((ushort)(Blocks.Count * 2));
                             File.WriteUInt16((ushort)searchRange);
-                            File.WriteUInt16((ushort)(entrySelector - 1));
+                            File.WriteUInt16((ushort)entrySelector);
                             File.WriteUInt16((ushort)rangeShift);
 
                             // Block of endCounts
@@ -2472,6 +2474,7 @@ namespace Splash.PDF.Fonts
                             File.EnsureRemainingBuffer(2 + UnprocessedContent.Length);
                             File.Position -= 2;
                             File.WriteInt32(UnprocessedContent.Length + 6);
+                            tableLengthOffset = File.Position - 2;
                             File.WriteBytes(UnprocessedContent);
                             break;
                         default:
@@ -2481,7 +2484,14 @@ namespace Splash.PDF.Fonts
                     File.EnsureRemainingBuffer(2);
                     int end = File.Position;
                     ushort lastLength = (ushort)(end - startMapping);
-                    File.WriteUInt16At(lastLength, tableLengthOffset);
+                    if (format >= 12)
+                    {
+                        File.WriteUInt32At((uint)(end - startMapping), tableLengthOffset - 2);
+                    }
+                    else
+                    {
+                        File.WriteUInt16At(lastLength, tableLengthOffset);
+                    }
                 }
 
                 public void DiagnosticDump()
@@ -2539,7 +2549,7 @@ namespace Splash.PDF.Fonts
                                 }
                             }
                         }
-                        else if (glyph >= cb.StartCode + cb.idDelta && glyph < cb.EndCode + cb.idDelta)
+                        else if (glyph >= cb.StartCode + cb.idDelta && glyph <= cb.EndCode + cb.idDelta)
                         {
                             return glyph - cb.idDelta;
                         }
