@@ -49,7 +49,7 @@ namespace Splash.PDF.Fonts
       if (PDFEncoding == null && !CFFData.HasCustomEncoding)
       {
         //Grab the encoding out of the original Type1Font, it will be drawn afterwards.
-        PDFEncoding = Type1FontProgram.MakeEncoding();
+        PDFEncoding = Type1FontProgram?.MakeEncoding() ?? NameEncoding.GetEncodingFromPDF(PDFDictionary.CreateObject(new System.Collections.Generic.Dictionary<string, Element>()));
       }
 
       var returnValue = new TTF(CFFData, PDFEncoding, nameToUse, (Type1Font)PDFContainer);
