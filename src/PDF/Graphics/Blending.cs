@@ -211,19 +211,19 @@ namespace Splash.PDF.Graphics
 		{
 			public override byte Calculate(byte back, byte source)
 			{
-				System.Diagnostics.Debugger.Break();
+				if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
 				if (source <= 127)
 					return((byte)(back - (255 - 2 * source) * back * (255 - back) / 65025));
 				else 
-					return((byte)(back + (2 * source - 255) * ((back <= 127) ? back : 255 - back)));
+					return((byte)(Calculate(back / 255.0f, source / 255.0f) * 255));
 			}
 			public override float Calculate(float back, float source)
 			{
-				System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
+				if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
 				if (source <= 0.5f)
 					return(back - (1 - 2 * source) * back * (1 - back));
 				else
-					return(back + (2 * source - 1) * ((back <= 0.5f) ? back : 1 - back));
+					return(back + (2 * source - 1) * (((back <= 0.25f) ? ((16 * back - 12) * back + 4) * back : (float)Math.Sqrt(back)) - back));
 			}
 		}
 
@@ -285,7 +285,7 @@ namespace Splash.PDF.Graphics
 			}
 			protected static (float r, float g, float b) SetSat(float r, float g, float b, float s)
 			{
-				System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
+				if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
 				if (r == b && r == g)
 					return(0, 0, 0);
 				if ((r > b) && (r > g))
@@ -349,7 +349,7 @@ namespace Splash.PDF.Graphics
 		{
 			public override Color Calculate(Color back, Color source)
 			{
-				System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
+				if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
 
 				float l = Lum(source.R / 255.0f, source.G / 255.0f, source.B / 255.0f);
 				var (nr, ng, nb) = SetLum(back.R / 255.0f, back.G / 255.0f, back.B / 255.0f, l);
@@ -361,7 +361,7 @@ namespace Splash.PDF.Graphics
 		{
 			public override Color Calculate(Color back, Color source)
 			{
-				System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
+				if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
 
 				float l = Lum(back.R / 255.0f, back.G / 255.0f, back.B / 255.0f);
 				float s = Sat(back.R / 255.0f, back.G / 255.0f, back.B / 255.0f);
@@ -375,9 +375,9 @@ namespace Splash.PDF.Graphics
 		{
 			public override Color Calculate(Color back, Color source)
 			{
-				System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
+				if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();	// Added this after whilst converting to ValuTuple's and only needed for testing whether this is still used
 
-				float l = Lum(source.R / 255.0f, source.G / 255.0f, source.B / 255.0f);
+				float l = Lum(back.R / 255.0f, back.G / 255.0f, back.B / 255.0f);
 				float s = Sat(source.R / 255.0f, source.G / 255.0f, source.B / 255.0f);
 				var (nr, ng, nb) = SetSat(back.R / 255.0f, back.G / 255.0f, back.B / 255.0f, s);
 				(nr, ng, nb) = SetLum(nr, ng, nb, l);
