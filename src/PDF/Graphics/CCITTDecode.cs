@@ -281,8 +281,8 @@ namespace Splash.PDF.Graphics
 
 				if (((Height == 0) && ((m_BytePosition >= (m_Source.Length - 2)) | eof)))
 				{
-					Height = row+1;
-					Array.Resize(ref buffer, bytepoint);
+					Height = (eof && pCurr == 1) ? row : row + 1;
+					Array.Resize(ref buffer, (Height * rowWidth + 7) / 8);
 				}
 			}
 			
