@@ -57,6 +57,7 @@ namespace Splash.PDF.Graphics
 					return DeviceCMYK;
 
 				case "DeviceGray":
+				case "CalGray":
 				case "G":
 					return DeviceGray;
 
