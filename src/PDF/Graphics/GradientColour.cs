@@ -9,6 +9,17 @@ namespace Splash.PDF.Graphics
 {
 	public abstract partial class ColourSpace
 	{
+		private static ColorBlend BlendWithAlpha(ColorBlend blend, float alpha)
+		{
+			if (alpha >= 1)
+				return blend;
+			return new ColorBlend(blend.Colors.Length)
+			{
+				Colors = blend.Colors.Select(c => Color.FromArgb((int)(c.A * alpha), c)).ToArray(),
+				Positions = blend.Positions
+			};
+		}
+
 		internal class GradientColour : PDFColour
 		{
 			protected readonly ColorBlend Blend;
@@ -74,7 +85,7 @@ namespace Splash.PDF.Graphics
 
 				if (cache.Blend == null)
 				{
-					(var colors, var positions) = ExpandGradientFunction(dictionary, functions, outSpace, true);
+					(var colors, var positions) = ExpandGradientFunction(dictionary, functions, outSpace, coords[2] <= coords[5]);
 					ExtendBlendInfo(colors, positions, dictionary, new float[] { 1, 0 });
 
 					cache.Blend = new ColorBlend(colors.Count) { Colors = colors.ToArray(), Positions = positions.ToArray() };
@@ -107,8 +118,8 @@ namespace Splash.PDF.Graphics
 				{
 					Color actual = colors[i - 1];
 					Color expected = colors[i + 1];
-					float expectedFactor = (positions[i] - positions[i - 1]) / (positions[i + 1] - positions[i - 1]);
-					float actualFactor = (positions[i + 1] - positions[i]) / (positions[i + 1] - positions[i - 1]);
+					float expectedFactor = (positions[i + 1] - positions[i]) / (positions[i + 1] - positions[i - 1]);
+					float actualFactor = (positions[i] - positions[i - 1]) / (positions[i + 1] - positions[i - 1]);
 
 					int r = (int)((actual.R * expectedFactor) + (expected.R * actualFactor));
 					int g = (int)((actual.G * expectedFactor) + (expected.G * actualFactor));
@@ -170,12 +181,15 @@ namespace Splash.PDF.Graphics
 
 			public override Pen CreatePen(float width, float alpha = 1)
 			{
-				return new Pen(CreateBrush(alpha), width);
+				using (Brush brush = CreateBrush(alpha))
+				{
+					return new Pen(brush, width);
+				}
 			}
 
 			public override IEnumerable<Color> GetRelevantColours()
 			{
-				return new[] { Blend.Colors[0], Blend.Colors[1] };
+				return new[] { Blend.Colors[2], Blend.Colors[3] };
 			}
 		}
 
@@ -193,12 +207,13 @@ namespace Splash.PDF.Graphics
 
 			public override Brush CreateBrush(float alpha, float preScale = 1)
 			{
-				var colors = Blend.Colors;
+				var blend = BlendWithAlpha(Blend, alpha);
+				var colors = blend.Colors;
 				var brush = new LinearGradientBrush(MultiplyBy(Start, preScale),
 												MultiplyBy(End, preScale),
 												colors.First(),
 												colors.Last());
-				brush.InterpolationColors = Blend;
+				brush.InterpolationColors = blend;
 
 				return brush;
 			}
@@ -227,7 +242,7 @@ namespace Splash.PDF.Graphics
 					path.AddEllipse(rectangle);
 					var brush = new PathGradientBrush(path)
 					{
-						InterpolationColors = Blend,
+						InterpolationColors = BlendWithAlpha(Blend, alpha),
 						CenterPoint = MultiplyBy(m_InnerCentre, preScale)
 					};
 					return brush;
