@@ -260,6 +260,7 @@ namespace Splash.PDF.Graphics
                     ClippingPath.Transform(sm2);
                 }
                 m_PreScale = value;
+                SetChanged();
             }
         }
         private float m_PreScale = 1f;
@@ -491,6 +492,7 @@ namespace Splash.PDF.Graphics
             CTM = newCTMWithoutPreScale.Clone();
             if (m_PreScale != 1f)
                 CTM.Scale(1f / m_PreScale, 1f / m_PreScale);
+            SetChanged();
         }
 
         /// <summary>
@@ -566,6 +568,7 @@ namespace Splash.PDF.Graphics
         {
             ClippingPath = null;
             ClipSimpleRectangle = RectangleF.Empty;
+            SetChanged();
         }
 
         internal readonly struct ClipState
@@ -582,13 +585,14 @@ namespace Splash.PDF.Graphics
 
         internal ClipState GetClipState()
         {
-            return new ClipState(ClippingPath, ClipSimpleRectangle);
+            return new ClipState((Region)ClippingPath?.Clone(), ClipSimpleRectangle);
         }
 
         internal void RestoreClipState(ClipState state)
         {
             ClippingPath = state.Path;
             ClipSimpleRectangle = state.SimpleRectangle;
+            SetChanged();
         }
 
         public void SetClip(Region newClip)
@@ -599,6 +603,8 @@ namespace Splash.PDF.Graphics
             }
 
             ClippingPath = newClip;
+            ClipSimpleRectangle = RectangleF.Empty;
+            SetChanged();
         }
 
         /// <summary>
