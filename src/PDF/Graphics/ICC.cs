@@ -120,7 +120,7 @@ namespace Splash.PDF.Graphics
 				{
 					return -DecodeL(-L);
 				}
-				if (L > 80.0f)
+				if (L > 8.0f)
 				{
 					return (float)Pow((L + 16) / 116, 3);
 				}
