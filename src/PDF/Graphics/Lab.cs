@@ -30,7 +30,7 @@ namespace Splash.PDF.Graphics
                 // do the l
                 float X = ((Lightness + 16f) / 116f) + (Astar / 500f);
                 float Y = (Lightness + 16f) / 116f;
-                float Z = ((Lightness + 16f) / 116f) - (Bstar / 500f);
+                float Z = ((Lightness + 16f) / 116f) - (Bstar / 200f);
 
                 float Xn = m_WhitePoint[0] * g(X);
                 float Yn = m_WhitePoint[1] * g(Y);
