@@ -20,7 +20,10 @@ namespace Splash.PDF.Graphics
 
             public override Pen CreatePen(float width, float alpha = 1)
             {
-                return new Pen(CreateBrush(alpha), width);
+                using (Brush brush = CreateBrush(alpha))
+                {
+                    return new Pen(brush, width);
+                }
             }
 
             public override Brush CreateBrush(float alpha, float preScale = 1)
