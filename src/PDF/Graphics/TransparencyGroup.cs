@@ -11,7 +11,7 @@ namespace Splash.PDF.Graphics {
 			Isolated = GroupObject.GetBoolean("I"); Knockout = GroupObject.GetBoolean("K");
 		}
 		public ColourSpace GetCS(ColourSpace parentColourSpace) {
-			if (ContainsKey("CS")) return ColourSpace.GetColourSpace(Contents["CS"]);
+			if (GroupObject["CS"] is not null) return ColourSpace.GetColourSpace(GroupObject["CS"]);
 			else if (parentColourSpace is null) {
 				Globals.NonFatalOperationalError("TransparencyGroup had no CS field and no parent ColourSpace provided when determining colourspace");
 				return ColourSpace.DeviceRGB;
