@@ -132,8 +132,10 @@ namespace Splash.PDF.Graphics
             var toScaledPixel = new Matrix(scale / img.Width, 0, 0, -scale / img.Height, 0, scale);
             m_RenderGraphics.Transform = CurrentState.CTM.Clone();
             m_RenderGraphics.MultiplyTransform(toScaledPixel, MatrixOrder.Prepend);
-            var imgAttributes = MakeStencilImageAttributes(stream, outputColour);
-            m_RenderGraphics.DrawImage(img, new RectangleF(0, 0, img.Width, img.Height), imgAttributes);
+            using (var imgAttributes = MakeStencilImageAttributes(stream, outputColour))
+            {
+                m_RenderGraphics.DrawImage(img, new RectangleF(0, 0, img.Width, img.Height), imgAttributes);
+            }
         }
 
         protected override void RenderImage(ImageObject image, Bitmap img)
