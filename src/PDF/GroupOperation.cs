@@ -49,7 +49,17 @@ namespace Splash.PDF
         }
         public virtual void RemoveLast()
         {
+            var last = List[List.Count - 1];
             List.RemoveAt(List.Count - 1);
+            Complexity -= 1 + ((last as GroupOperation)?.Complexity ?? 0);
+            Bounds = RectangleF.Empty;
+            foreach (var item in List)
+            {
+                if (item is GroupOperation gop)
+                    IncludeBounds(gop.Bounds.Value);
+                else if (item.Bounds.HasValue)
+                    IncludeBounds(item.Bounds.Value);
+            }
         }
         public virtual void IncludeBounds(RectangleF rect)
         {
@@ -94,6 +104,8 @@ namespace Splash.PDF
         public bool Disconnected;
         public override string ToString()
         {
+            if (List.Count == 0)
+                return $"0 items @ {Bounds}";
             return $"{List.Count} ({FirstOpNumber}-{List.Last().Number}) items @ {Bounds}";
         }
         public int Count => List.Count;
