@@ -172,6 +172,7 @@ namespace Splash.PDF
                             //1, 2, or 4 bit mask
                             //, read each bit as one pixel
                             int bitpos = 0;
+                            byte[] rawColour = new byte[channels];
                             int mask;
                             switch (bpc)
                             {
@@ -197,6 +198,7 @@ namespace Splash.PDF
                                         val >>= 8 - bpc - bitpos;
                                         val &= mask;
                                         colour[j] = (byte)(val * 255 / ((1 << bpc) - 1));
+                                        rawColour[j] = (byte)val;
 
                                         bitpos += bpc;
                                         if (bitpos >= 8)
@@ -205,11 +207,11 @@ namespace Splash.PDF
                                             pos++;
                                         }
                                     }
-                                    cs.CalculateImageColour(colour, rgbaTemp);
+                                    cs.CalculateImageColour(cs is ColourSpace.IndexedSpace ? rawColour : colour, rgbaTemp);
                                     data[lineEnd++] = rgbaTemp[0];
                                     data[lineEnd++] = rgbaTemp[1];
                                     data[lineEnd++] = rgbaTemp[2];
-                                    data[lineEnd++] = (SourceColourIsMasked(colour)) ? (byte)0x00 : (byte)0xff;
+                                    data[lineEnd++] = (SourceColourIsMasked(rawColour)) ? (byte)0x00 : (byte)0xff;
                                 }
                                 if (bitpos > 0)
                                 {
@@ -298,7 +300,7 @@ namespace Splash.PDF
                 //if nothing else to process, return now
                 if (!applySMask && cs == null)
                 {
-                    raster = rawOriginalPixels;
+                    raster = ExpandPixelDataTo32Bit(rawOriginalPixels, pixelChannels, bmp.Width, bmp.Height);
                     bmp = null;
                     return;
                 }
@@ -315,6 +317,7 @@ namespace Splash.PDF
                     raster = ExpandPixelDataTo32Bit(rawOriginalPixels, pixelChannels, bmp.Width, bmp.Height);
 
                 ProcessImageSMask(raster);
+                ProcessMaskImage(raster);
                 bmp = null;
                 return;//no smask or colour space, image should already be 32 bit
             }
@@ -497,7 +500,7 @@ namespace Splash.PDF
             byte[] maskSource = GetMaskBytes(mask, Width, Height, out maskBytesPerPixel);
 
             int rasterPos = 3;//starting at the A part of the first ARGB pixel
-            int maskPos = maskBytesPerPixel - 1;//starting at the last byte of the first pixel
+            int maskPos = 0;//starting at the first byte of the first pixel
             for (int r = 0; r < Height; r++)
             {
                 for (int c = 0; c < Width; c++)
@@ -567,9 +570,14 @@ namespace Splash.PDF
                 switch (bpc)
                 {
                     case 8:
-                        Array.Copy(original, data, data.Length);
                         if (stream.ImageWordAligned)
-                            System.Diagnostics.Debugger.Break();
+                        {
+                            int stride = (width + 3) & ~3;
+                            for (int r = 0; r < height; r++)
+                                Array.Copy(original, r * stride, data, r * width, width);
+                        }
+                        else
+                            Array.Copy(original, data, data.Length);
                         break;
 
                     case 16:
@@ -580,7 +588,7 @@ namespace Splash.PDF
                                 data[posMask++] = original[pos];
                                 pos += 2;
                             }
-                            if (stream.ImageWordAligned && (width % 4) > 0)
+                            if (stream.ImageWordAligned && (width % 2) > 0)
                                 pos += 2;
                         }
                         break;
@@ -608,7 +616,7 @@ namespace Splash.PDF
                                 int val = original[pos];
                                 val >>= 8 - bpc - bitpos;
                                 val &= mask;
-                                data[posMask++] = (byte)val;
+                                data[posMask++] = (byte)(val * 255 / mask);
 
                                 bitpos += bpc;
                                 if (bitpos >= 8)
@@ -621,6 +629,11 @@ namespace Splash.PDF
                             {
                                 bitpos = 0;
                                 pos += (39 - ((width * bpc) % 32)) / 8;
+                            }
+                            else if (bitpos > 0)
+                            {
+                                bitpos = 0;
+                                pos++;
                             }
                         }
                         break;
