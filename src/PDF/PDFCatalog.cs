@@ -202,15 +202,15 @@ namespace Splash.PDF
             switch (Style)
             {
                 case 'D':
-                    return val.ToString();
+                    return Prefix + val.ToString();
                 case 'R':
-                    return RomanNumerals.Convert.ToRomanNumerals(val);
+                    return Prefix + RomanNumerals.Convert.ToRomanNumerals(val);
                 case 'r':
-                    return RomanNumerals.Convert.ToRomanNumerals(val).ToLowerInvariant();
+                    return Prefix + RomanNumerals.Convert.ToRomanNumerals(val).ToLowerInvariant();
                 case 'A':
-                    return Utilities.GetAANumber(val);
+                    return Prefix + Utilities.GetAANumber(val);
                 case 'a':
-                    return Utilities.GetAANumber(val).ToLowerInvariant();
+                    return Prefix + Utilities.GetAANumber(val).ToLowerInvariant();
                 case '\0':
                     return Prefix;
                 default:
