@@ -85,7 +85,7 @@ namespace Splash.PDF
                         ReadLinearisedHeader(dictionary);
                     }
                 }
-                catch { }
+                catch { m_Linearized = false; }
             }
 
             // Read the actual information at the end
@@ -450,7 +450,7 @@ namespace Splash.PDF
                             }
                             else
                             {
-                                IndirectObjects.Add(key, element);
+                                IndirectObjects[key] = element;
                             }
                         }
                     }
@@ -461,7 +461,7 @@ namespace Splash.PDF
                 foreach (KeyValuePair<int, PDFDictPending> pair in dictPending)
                 {
                     PDFDictionary dict = PDFDictionary.CreateObject(pair.Value.Contents, this, false, null);
-                    IndirectObjects.Add(ObjectKey(pair.Key, 0), dict);
+                    IndirectObjects[ObjectKey(pair.Key, 0)] = dict;
 
                 }
 
