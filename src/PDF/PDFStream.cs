@@ -120,7 +120,7 @@ namespace Splash.PDF
         public string GetStringContents()
         {
             if (Decoded == null) Decode();
-            if (Decoded is byte[] data) Decoded = Encoding.ASCII.GetString(data);
+            if (Decoded is byte[] data) return Encoding.ASCII.GetString(data);
             return (string)Decoded;
         }
 
@@ -174,13 +174,14 @@ namespace Splash.PDF
                                 break;
                             case "CCF":
                             case "CCITTFaxDecode":
-                                raw = InternalCCITTFaxDecode(raw, (PDFDictionary)objDecodeParams?[i]);
+                                raw = InternalCCITTFaxDecode(raw, (PDFDictionary)objDecodeParams?[i]?.Actualise());
                                 break;
                             case "JPXDecode":
                                 using (var stream = new MemoryStream(raw))
                                 {
                                     FIBITMAP jpegData = FreeImage.LoadFromStream(stream);
                                     Decoded = FreeImage.GetBitmap(jpegData);
+                                    FreeImage.Unload(jpegData);
                                     raw = null;
                                 }
                                 break;
@@ -250,6 +251,12 @@ namespace Splash.PDF
             // Really simple input params, but its probably one of the most intense calculations in a PDF file
             int ncolumns = aParams.GetInteger("Columns");
             int encodeNColourChannels = (aParams.GetInteger("Colors", 1) * bitsPerChannel) / 8;
+            if (encodeNColourChannels == 0)
+            {
+                // Sub-byte pixels: predictors work on whole bytes, one byte per step across the packed row
+                ncolumns = (ncolumns * aParams.GetInteger("Colors", 1) * bitsPerChannel + 7) / 8;
+                encodeNColourChannels = 1;
+            }
 
             // Each row has one extra byte for its predictor
             int nrows = original.Length / (ncolumns * encodeNColourChannels + 1);
@@ -325,7 +332,8 @@ namespace Splash.PDF
         {
             try
             {
-                using (var stream = new MemoryStream(data))
+                // The bitmap reads from this stream for its whole lifetime, so it is left open
+                var stream = new MemoryStream(data);
                 {
                     Bitmap jpeg = new Bitmap(stream);
 
@@ -343,8 +351,10 @@ namespace Splash.PDF
 
                 return null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Globals.NonFatalOperationalError("DCTDecode failed: " + ex.Message, true);
+                Failed = true;
                 return null;
             }
         }
@@ -414,6 +424,7 @@ namespace Splash.PDF
             catch (Exception ex)
             {
                 Globals.NonFatalOperationalError("CMYK DCTDecode failed: " + ex.Message, true);
+                Failed = true;
 
                 return null;
             }
