@@ -70,7 +70,7 @@ namespace Splash.PDF
                         }
                         for (int i = n - 1; i >= 0; i--)
                         {
-                            parameters.Push(holders[(i + direction + n) % n]);
+                            parameters.Push(holders[((i + direction) % n + n) % n]);
                         }
                     }
                     break;
@@ -204,7 +204,7 @@ namespace Splash.PDF
                     Calc(parameters, delegate (float f1) { return (float)Math.Floor(f1); }, delegate (int i1) { return (int)Math.Floor((double)i1); });
                     break;
                 case "round":
-                    Calc(parameters, delegate (float f1) { return (float)Math.Round(f1); }, delegate (int i1) { return i1; });
+                    Calc(parameters, delegate (float f1) { return (float)Math.Floor(f1 + 0.5); }, delegate (int i1) { return i1; });
                     break;
                 case "truncate":
                     Calc(parameters, delegate (float f1) { return (int)f1; }, delegate (int i1) { return i1; });
@@ -213,10 +213,10 @@ namespace Splash.PDF
                     parameters.Push(new PDFReal(Math.Sqrt(parameters.Pull().ReadNumber())));
                     break;
                 case "cos":
-                    parameters.Push(new PDFReal(Math.Cos(parameters.Pull().ReadNumber())));
+                    parameters.Push(new PDFReal(Math.Cos(parameters.Pull().ReadNumber() * Math.PI / 180)));
                     break;
                 case "sin":
-                    parameters.Push(new PDFReal(Math.Sin(parameters.Pull().ReadNumber())));
+                    parameters.Push(new PDFReal(Math.Sin(parameters.Pull().ReadNumber() * Math.PI / 180)));
                     break;
                 case "ln":
                     parameters.Push(new PDFReal(Math.Log(parameters.Pull().ReadNumber())));
@@ -233,7 +233,8 @@ namespace Splash.PDF
                 case "atan":
                     {
                         float divider = parameters.Pull().ReadNumber();
-                        parameters.Push(new PDFReal(Math.Atan2(parameters.Pull().ReadNumber(), divider)));
+                        double angle = Math.Atan2(parameters.Pull().ReadNumber(), divider) * 180 / Math.PI;
+                        parameters.Push(new PDFReal(angle < 0 ? angle + 360 : angle));
                     }
                     break;
                 //Conversion operators
@@ -371,7 +372,9 @@ namespace Splash.PDF
                     return;
                 }
             }
-            int compare = string.Compare(second.ToString(), first.ToString());
+            int compare = (first is PDFInteger || first is PDFReal) && (second is PDFInteger || second is PDFReal)
+                ? second.ReadNumber().CompareTo(first.ReadNumber())
+                : string.Compare(second.ToString(), first.ToString());
             aParams.Push(new PDFBoolean(intFunction(compare, 0)));
         }
     }
