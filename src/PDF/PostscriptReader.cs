@@ -56,7 +56,7 @@ namespace Splash.PDF
                     Globals.NonFatalOperationalError("Unexpected 'begin'");
                     return true;
                 case "end":
-                    if (DictionaryStack.Count < 3)
+                    if (DictionaryStack.Count <= 3)
                     {
                         throw new Exception("Cannot end system dictionaries");
                     }
