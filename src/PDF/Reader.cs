@@ -349,7 +349,7 @@ namespace Splash.PDF
 
                 c = ReadChar();
             }
-            if (!c.IsWhiteSpace()) RewindChar();
+            if (!c.IsWhiteSpace() && c != char.MaxValue) RewindChar();
 
             if (negate) val = -val;
             if (decs == 0)
@@ -499,6 +499,7 @@ namespace Splash.PDF
                         }
                         break;
                     case char.MaxValue:
+                        if (atEOF) return Buffer.ToString();
                         //  This causes a lengthy rescan to see if EOF really is the right thing.  It is expensive in theory, but as it only occurs in error recovery cases it should be OK
                         m_Stream.Seek(recoveryPos, SeekOrigin.Begin);
                         Globals.NonFatalOperationalError("Probable unterminated string - trying to recover", true); 
@@ -561,11 +562,13 @@ namespace Splash.PDF
                     Buffer.Append((char)value);
                 }
                 else if (c < '!' || c > '~' || c.IsDelimiter())
+                {
+                    if (c != char.MaxValue) RewindChar();           // Object just told us to scan up to a name terminator.  Often optional whitespace to be skipped in fact, but also can be '/' or '[' as non whitespace char
                     break;
+                }
                 else
                     Buffer.Append(c);
             }
-            RewindChar();           // Object just told us to scan up to a name terminator.  Often optional whitespace to be skipped in fact, but also can be '/' or '[' as non whitespace char
             return Buffer.ToString();
         }
 
@@ -660,8 +663,8 @@ namespace Splash.PDF
             {
                 char c = ReadChar();
                 if (c == 0xFFFF) throw new ReaderException("Inline image: terminator not found");
-                if (c == '\n' && ilen == 0) c = '\r';    // All EOLs are \r - if this is a \n as part of a clearing an initial ID, set the next match character 
-                if (c == terminator[ilen])
+                char m = (c == '\n' && ilen == 0) ? '\r' : c;    // All EOLs are \r - if this is a \n as part of a clearing an initial ID, set the next match character 
+                if (m == terminator[ilen])
                 {
                     ++ilen;
                     if (ilen == terminator.Length)
