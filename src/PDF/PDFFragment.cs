@@ -385,7 +385,7 @@ namespace Splash.PDF
                 if (SubItems[i] is GroupOperation subFragment && subFragment.Draws)
                 {
                     var fragments = CreateFromGroup(subFragment, processor);
-                    if (fragments.Count == 0) { System.Diagnostics.Debugger.Break(); }
+                    if (fragments.Count == 0 && System.Diagnostics.Debugger.IsAttached) { System.Diagnostics.Debugger.Break(); }
                     transaction?.Create(fragments);
                     SubItems[i] = fragments;
                     fragments.Parent = this;

@@ -179,11 +179,11 @@ namespace Splash.PDF
                 foreach (var ccode in text)
                 {
                     var w0 = pdfFont.GetStringWidth(ccode);
-                    textWidth += w0 + CurrentState.CharacterSpacing;
+                    textWidth += w0 * size + CurrentState.CharacterSpacing * preScale;
                     if (ccode == ' ')
-                        textWidth += CurrentState.WordSpacing;
+                        textWidth += CurrentState.WordSpacing * preScale;
                 }
-                textWidth = size * CurrentState.HorizontalScaling / 100f * textWidth;
+                textWidth = CurrentState.HorizontalScaling / 100f * textWidth;
                 var textHeight = size * (pdfFont.GetCellAscent() + pdfFont.GetCellDescent()) / pdfFont.GetEmHeight();
                 var textBox = new RectangleF(0, -pdfFont.GetCellAscent() * size / pdfFont.GetEmHeight() * Math.Sign(size), textWidth, textHeight);
                 textBox = matrixTextEffects.TransformRectangle(textBox);
@@ -278,7 +278,7 @@ namespace Splash.PDF
             var preScale = CurrentState.PreScale;
             if (text.Contains('\r') || text.Contains('\n'))
             {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             }            
             using (var br = CurrentState.FillColour.CreateBrush(CurrentState.FillAlphaConstant, preScale))
             {
@@ -337,7 +337,7 @@ namespace Splash.PDF
                         var s = ch.ToString();
                         gp.AddString(s, windowsFont.FontFamily, (int)windowsFont.Style, windowsFont.Size, loc, StringFormat.GenericTypographic);
                         var w0 = pdfFont.GetStringWidth(s);
-                        w0 = CurrentState.TextFontSize * CurrentState.HorizontalScaling / 100 * w0;
+                        w0 = size * CurrentState.HorizontalScaling / 100 * w0;
                         w0 += CurrentState.CharacterSpacing * preScale;
                         if (ch == ' ')
                             w0 += CurrentState.WordSpacing * preScale;
@@ -503,7 +503,7 @@ namespace Splash.PDF
 
             SetOutputXformAndClip();
             m_RenderGraphics.MultiplyTransform(flip, MatrixOrder.Prepend);
-            var ia = MakeStencilImageAttributes(stream, outputColour);
+            using var ia = MakeStencilImageAttributes(stream, outputColour);
             if (LogRenderCoords)
             {
                 var r = new RectangleF(0, 0, img.Width, img.Height);
@@ -572,7 +572,7 @@ namespace Splash.PDF
 
             //account for the cache area
             m_RenderGraphics.TranslateTransform(-m_IntermediateGraphicsOutputBounds.X,
-                m_IntermediateGraphicsOutputBounds.Y, MatrixOrder.Append);
+                -m_IntermediateGraphicsOutputBounds.Y, MatrixOrder.Append);
         }
 
         static int m_InterSaveIndex = 1;
@@ -606,8 +606,8 @@ namespace Splash.PDF
                 m_Graphics.CompositingQuality = CompositingQuality.HighSpeed;
                 if (CurrentState.FillAlphaConstant < 1)
                 {
-                    var ia = GraphicsUtilities.GetImageAttrForAlpha((int)(CurrentState.FillAlphaConstant * 255));
-                    GUIExtensions.DrawImage(m_Graphics, img, graphicsOutputBounds, ia);
+                    using (var ia = GraphicsUtilities.GetImageAttrForAlpha((int)(CurrentState.FillAlphaConstant * 255)))
+                        GUIExtensions.DrawImage(m_Graphics, img, graphicsOutputBounds, ia);
                 }
                 else
                 {
@@ -810,6 +810,7 @@ namespace Splash.PDF
             try
             {
                 using (var gr = System.Drawing.Graphics.FromImage(m_img)) gr.Clear(Color.Transparent);
+                ExternalMatrix = ExternalMatrix.Clone();
                 ExternalMatrix.Translate(-targetPixelBounds.X, -targetPixelBounds.Y, MatrixOrder.Append);
                 ManualRender(content, targetGraphicsBounds, new Rectangle(Point.Empty, content.Size));
 
@@ -831,7 +832,7 @@ namespace Splash.PDF
             PDFFunction transferFunc = null;
             if (mask.ContainsKey("TR"))
                 transferFunc = (PDFFunction)mask.Contents["TR"].Actualise();
-            if (mask.Group.ContainsKey("CS") && !(mask.Group.GetCS(null) is Graphics.ColourSpace.RGB))
+            if (mask.Group.GroupObject["CS"] is not null && !(mask.Group.GetCS(null) is Graphics.ColourSpace.RGB))
                 Globals.NonFatalOperationalError("PostProcess mask: works in RGB, but group CS = " + mask.Group.GetCS(null).GetType()?.ToString(), true);
             var targetData = img.LockBits(img.Bounds(), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             var count = targetData.Stride * targetData.Height;
