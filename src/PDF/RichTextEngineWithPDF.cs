@@ -24,7 +24,7 @@ namespace Splash.PDF
                     fragment.AssignStyleObject(styleToUse);
                 }
 
-                if (!styleToUse.Equals(fragment.Style) || m_NextNewLine)
+                if (!object.Equals(styleToUse, fragment.Style) || m_NextNewLine)
                 {
                     //Style doesn't match, so format the new style into a new fragment
                     fragment = new RichFragment(styleToUse) { Line = fragment.Line, Index = fragment.Index + 1 };
