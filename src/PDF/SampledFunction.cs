@@ -131,10 +131,14 @@ namespace Splash.PDF
         {
             if (dimension < InputDimensions)
             {
+                int savedIndex = sampleIndex[dimension];
+                float savedDistance = distance[dimension];
                 this.IterateDimensions(dimension + 1, sampleIndex, distance, ref multipliedSampleTotal, ref totalMultipler);
                 ++sampleIndex[dimension];
                 distance[dimension] = 1 - distance[dimension];
                 this.IterateDimensions(dimension + 1, sampleIndex, distance, ref multipliedSampleTotal, ref totalMultipler);
+                sampleIndex[dimension] = savedIndex;
+                distance[dimension] = savedDistance;
             }
             else
             {
@@ -190,7 +194,13 @@ namespace Splash.PDF
                         result[i] = ((long)Samples[byteOffset] << 3 * 8) + (Samples[byteOffset + 1] << 2 * 8) + (Samples[byteOffset + 2] << 8) + Samples[byteOffset + 3];
                         continue;
                     default: // bit manipulation
-                        result[i] = (Samples[byteOffset] >> (8 - BitsPerSample) - bitOffset) & mask;
+                        long value = 0;
+                        for (int b = 0; b < BitsPerSample; ++b)
+                        {
+                            int bit = sampleIndex + b;
+                            value = (value << 1) | (long)((Samples[bit >> 3] >> (7 - (bit & 7))) & 1);
+                        }
+                        result[i] = value;
                         break;
                 }
             }
