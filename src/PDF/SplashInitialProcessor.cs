@@ -407,7 +407,8 @@ namespace Splash.PDF
       CurrentState.BlendMode = blendMode;
       CurrentState.FillAlphaConstant = fillConstant;
       CurrentState.SoftMask = smask;
-      sub.WasTransparencyGroup = true;
+      if (sub != null)
+        sub.WasTransparencyGroup = true;
       return sub;
     }
 
