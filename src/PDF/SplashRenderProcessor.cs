@@ -71,7 +71,7 @@ namespace Splash.PDF
             var graphics = netCanvas.Underlying;
             var proc = new SplashRenderProcessor(xform, pdfPage.FromPDFPage.BoundingBox, graphics.Transform.Clone())
             {
-                m_SplashClip = graphics.ClipBounds.Width < 50000 ? graphics.Clip.Clone() : null
+                m_SplashClip = graphics.ClipBounds.Width < 50000 ? graphics.Clip : null
             };
             proc.InitialiseOnExistingGraphics(graphics);
             proc.SetNoLogging();
@@ -163,6 +163,7 @@ namespace Splash.PDF
         {
             var netAFill = CurrentState.StrokeAlphaConstant;
             var netAStroke = CurrentState.FillAlphaConstant;
+            var alphaSourceIsShape = CurrentState.AlphaSourceIsShape;
             var fillColour = CurrentState.FillColour;
             var strokeColour = CurrentState.StrokeColour;
             if (RenderPermittedAreas)
@@ -206,11 +207,14 @@ namespace Splash.PDF
             CurrentState.StrokeColour = strokeColour;
             CurrentState.FillAlphaConstant = netAStroke;
             CurrentState.FillColour = fillColour;
+            CurrentState.AlphaSourceIsShape = alphaSourceIsShape;
         }
         protected override void ShowString(string text)
         {
             if (RenderPermittedAreas)
                 return;
+            var fillAlpha = CurrentState.FillAlphaConstant;
+            var textAlphaSourceIsShape = CurrentState.AlphaSourceIsShape;
             var fillColour = CurrentState.FillColour;
             var strokeColour = CurrentState.StrokeColour;
 
@@ -229,6 +233,8 @@ namespace Splash.PDF
             }
 
             base.ShowString(text);
+            CurrentState.FillAlphaConstant = fillAlpha;
+            CurrentState.AlphaSourceIsShape = textAlphaSourceIsShape;
             CurrentState.FillColour = fillColour;
             CurrentState.StrokeColour = strokeColour;
         }
