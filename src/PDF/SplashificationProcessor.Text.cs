@@ -36,7 +36,7 @@ namespace Splash.PDF
             var preScale = CurrentState.PreScale;
             var font = CurrentState.TextFont;
             var fontSize = CurrentState.TextFontSize * preScale;
-            var offsetTransform = new Matrix(CurrentState.HorizontalScaling / 100, 0, 0, 1, 0, CurrentState.TextRise * preScale);
+            using var offsetTransform = new Matrix(CurrentState.HorizontalScaling / 100, 0, 0, 1, 0, CurrentState.TextRise * preScale);
 
             RequireSetting(CurrentState.HorizontalScaling, 100);
 
@@ -67,11 +67,11 @@ namespace Splash.PDF
             foreach (var c in renderText)
             {
                 var w0 = font.GetStringWidth(c);
-                width += w0 + CurrentState.CharacterSpacing;
+                width += w0 * CurrentState.TextFontSize + CurrentState.CharacterSpacing;
                 if (c == ' ')
-                    width += CurrentState.WordSpacing * preScale;
+                    width += CurrentState.WordSpacing;
             }
-            width = CurrentState.TextFontSize * CurrentState.HorizontalScaling / 100 * width;
+            width = CurrentState.HorizontalScaling / 100 * width;
             var height = CurrentState.TextFontSize * (font.GetCellAscent() + font.GetCellDescent()) / font.GetEmHeight() * preScale;
 
             if (m_FirstLine)
@@ -106,7 +106,8 @@ namespace Splash.PDF
                         cellRect = Geometry.TransformRectangle(offsetTransform, cellRect);
                         if (fontSize > 0)
                             //we need to flip the cellRect about the X-axis
-                            cellRect = Geometry.TransformRectangle(new Matrix(1, 0, 0, -1, 0, 0), cellRect);
+                            using (var flipTransform = new Matrix(1, 0, 0, -1, 0, 0))
+                                cellRect = Geometry.TransformRectangle(flipTransform, cellRect);
                         cellRect = Geometry.TransformRectangle(TextMatrix, cellRect);
                         if (!Geometry.ContainsApprox(CurrentState.ClipSimpleRectangle, cellRect, 0.05f))
                         {
@@ -229,7 +230,7 @@ namespace Splash.PDF
 
         protected override void PaintPath(GraphicsPath path, bool fill, bool stroke)
         {
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             throw new NotSupportedException();
         }
 
