@@ -215,6 +215,7 @@ namespace Splash {
 			var bitmap = CreateHatchingBitmap(foreground, background, pattern);
 			var stream = new MemoryStream();
 			bitmap.Save(stream, ImageFormat.Png);
+			bitmap.Dispose();
 			var img = new Siberix.Graphics.Image(stream);
 			return new PDFBrush(new Siberix.Graphics.TextureBrush(img, 0, 0.13804348f));
 		}
@@ -662,6 +663,9 @@ namespace Splash {
 		/// <param name="sweepAngle">Extent of the arc, after start (can be negative).</param>
 		/// <param name="stroke">How to draw the outside of the shape.</param>
 		public override void DrawArc(RectangleF bounds, float startAngle, float sweepAngle, Stroke stroke = null) {
+			if (stroke == null) {
+				return;
+			}
 			m_Canvas.Pen = ((PDFStroke) stroke).Pen;
 			var angleTo = startAngle + sweepAngle;
 			m_Canvas.DrawArc(bounds.X, bounds.Y, bounds.Width, bounds.Height, startAngle, angleTo, PaintMode.Stroke);
@@ -846,11 +850,12 @@ namespace Splash {
 			var cropped = new Bitmap((int)rctSource.Width, (int)rctSource.Height, PixelFormat.Format32bppArgb);
 			using (var g = System.Drawing.Graphics.FromImage(cropped)) {
 				g.Clear(Color.Transparent);
-				g.DrawImage(image, image.Bounds(), source, attributes);
+				g.DrawImage(image, new Rectangle(0, 0, cropped.Width, cropped.Height), source, attributes);
 			}
 			// Build a PDF image from what's left
 			var save = new MemoryStream();
 			cropped.Save(save, ImageFormat.Png);
+			cropped.Dispose();
 			return new Siberix.Graphics.Image(save);
 		}
 
