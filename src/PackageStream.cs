@@ -29,7 +29,7 @@ internal class PackageStream : FileStream
 	public override int ReadByte()
 	{
 		if (Position >= EndPosition)
-			throw new EndOfStreamException();
+			return -1;
 		return base.ReadByte();
 	}
 
