@@ -222,7 +222,7 @@ namespace Splash
         /// <summary>
         /// Matches the "PDF." text codes added in the static constructor.
         /// </summary>
-        public bool IsInvisible => m_NewPurpose.StartsWith("PDF.");
+        public bool IsInvisible => m_NewPurpose?.StartsWith("PDF.") == true;
 
         /// <summary>
         /// Filled once by the static constructor and exposed through PossiblePurposes in the order
@@ -288,7 +288,7 @@ namespace Splash
         {
             // Equal values always share m_NewPurpose, so hashing the text alone agrees with
             // Equals.
-            return m_NewPurpose.GetHashCode();
+            return (m_NewPurpose ?? "").GetHashCode();
         }
 
         public override string ToString()
@@ -403,10 +403,12 @@ namespace Splash
         public int DefaultDockIndex()
         {
             // Lower numbers dock earlier. The common line, fill, text and marker parameters take 1
-            // to 7, and every non-parameter purpose returns 4001 from the first case.
+            // to 7, and text codes and empty purposes return 4001 from the first case.
             switch (Parameter)
             {
                 case 0:
+                    if (IsCustom || Special != 0)
+                        break;
                     return 4001;
                 case Parameters.LineColour:
                     return 1;
@@ -424,8 +426,8 @@ namespace Splash
                     return 7;
             }
               
-            // Reached only by parameters not listed above; these have no GUID and Special 0, so
-            // they get 0.
+            // Reached by custom purposes, specials and parameters not listed above; such parameters
+            // have no GUID and Special 0, so they get 0.
             return IsCustom ? 4000 : (int)Special;
         }
 
