@@ -147,7 +147,7 @@ namespace Splash
             {
                 // after the Substitute of the position of the first vertex, we delete the effects of
                 // the first and second choosing, and go back to waiting for the first (cw) click
-                m_DefinedVertices = 2;
+                m_DefinedVertices = 1;
                 return VerbResult.Rejected;
             }
             return ok;
@@ -316,11 +316,11 @@ namespace Splash
         public override List<Prompt> GetPrompts()
         {
             var prompts = new List<Prompt> ();
-            // With only the centre placed, the prompts are for completing or cancelling the whole
-            // action.
+            // With only the centre placed, the prompts are for choosing the first radius or
+            // cancelling the whole action.
             if (m_DefinedVertices == 1)
             {
-                prompts.Add (new Prompt(ShapeVerbs.Complete, "Pie_Choose1", "Pie_Choose1", ""));
+                prompts.Add (new Prompt(ShapeVerbs.Choose, "Pie_Choose1", "Pie_Choose1", ""));
                 prompts.Add (new Prompt(ShapeVerbs.Cancel, "CancelAll", "CancelAll", ""));
                 return prompts;
             }
