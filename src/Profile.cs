@@ -854,10 +854,10 @@ namespace Splash
 			foreach (string Key in changedKeys)
 			{
 				if (this.Config.ReadString(Key) == oldConfig.ReadString(Key))
-					if (!oldConfig.HasValue(Key))
+					if (!newConfig.HasValue(Key))
 						this.Config.RemoveValue(Key);
 					else
-						this.Config.Write(Key, oldConfig.ReadString(Key));
+						this.Config.Write(Key, newConfig.ReadString(Key));
 			}
 
 			// Top-level activities found only in the old template are removed, and those found
