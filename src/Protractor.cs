@@ -239,9 +239,9 @@ namespace Splash
             // In full circle mode, a point on or just past the base line in the direction of motion counts as 360
             if (Is360) {
                 if (angleToCorrect == 0)
-                    angleToCorrect = 2f * (float)Math.PI * m_Direction;
+                    angleToCorrect = m_Direction < 0 ? 0f : 2f * (float)Math.PI;
                 else if (newDir == m_Direction && distanceToCorrect < Geometry.Radians(20))
-                    angleToCorrect = 2f * (float)Math.PI * m_Direction;
+                    angleToCorrect = m_Direction < 0 ? 0f : 2f * (float)Math.PI;
             }
 
             if (m_Direction == 0) { // direction not yet decided
@@ -308,7 +308,7 @@ namespace Splash
             else if (dist < 0.05f)
                 return true;
             float angle = Geometry.VectorAngle(m_Origin, ptClick);
-            if (!PartCircle.ArcIncludes(m_BaseAngle, m_BaseAngle + m_Direction * (float)Math.PI, m_Direction, angle))
+            if (!Is360 && !PartCircle.ArcIncludes(m_BaseAngle, m_BaseAngle + m_Direction * (float)Math.PI, m_Direction, angle))
                 return false;
             else
                 return true;
