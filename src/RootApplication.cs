@@ -533,7 +533,7 @@ namespace Splash
                     return;
 
                 int index = m_Documents.IndexOf(value);
-                if (index > 0)
+                if (index >= 0)
                 {
                     SelectDocumentAtIndex(index);
                     return;
@@ -845,6 +845,9 @@ namespace Splash
 
         public Image GetUserIcon(int size, Users user = Users.Undefined)
         {
+            if (user < 0)
+                user = User;
+
             if (user == Users.Teacher)
                 return frmUsers.GetCurrentTeacherImage(size);
             return Profile.CurrentUserProfile.GetPicture(true);
@@ -917,27 +920,29 @@ namespace Splash
                     {
                         if (versionKeyName.StartsWith("v"))
                         {
-                            Microsoft.Win32.RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-
-                            // Not for client only...
-                            string version = (string)versionKey.GetValue("Version", "");
-                            if (string.IsNullOrEmpty(version))
+                            using (Microsoft.Win32.RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
                             {
-                                Microsoft.Win32.RegistryKey clientKey = versionKey.OpenSubKey("Client", false);
+                                // Not for client only...
+                                string version = (string)versionKey.GetValue("Version", "");
+                                if (string.IsNullOrEmpty(version))
+                                {
+                                    using (Microsoft.Win32.RegistryKey clientKey = versionKey.OpenSubKey("Client", false))
+                                    {
+                                        if (clientKey == null)
+                                            continue;
 
-                                if (clientKey == null)
-                                    continue;
+                                        version = (string)clientKey.GetValue("Version");
+                                    }
+                                }
 
-                                version = (string)clientKey.GetValue("Version");
-                            }
+                                if (!string.IsNullOrEmpty(version))
+                                {
+                                    Version versionObj = new Version(version);
+                                    int ver = versionObj.Major * 10 + versionObj.Minor;
 
-                            if (!string.IsNullOrEmpty(version))
-                            {
-                                Version versionObj = new Version(version);
-                                int ver = versionObj.Major * 10 + versionObj.Minor;
-
-                                if (ver > g_intNetVersion)
-                                    g_intNetVersion = ver;
+                                    if (ver > g_intNetVersion)
+                                        g_intNetVersion = ver;
+                                }
                             }
                         }
                     }
@@ -974,7 +979,7 @@ namespace Splash
             catch (Exception ex)
             {
                 PlatformUtilities.LogSubError(ex);
-                g_intNetVersion = 0;
+                g_intNetVersion = Math.Max(g_intNetVersion, 0);
             }
             return g_intNetVersion;
         }
@@ -992,8 +997,10 @@ namespace Splash
 
                     if (computerKey?.GetValue("ProductId") == null)
                     {
-                        Microsoft.Win32.RegistryKey x64View = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                        computerKey = x64View.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", false);
+                        computerKey?.Dispose();
+                        computerKey = null;
+                        using (Microsoft.Win32.RegistryKey x64View = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+                            computerKey = x64View.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", false);
                     }
 
                     g_MachineID = computerKey.GetValue("ProductId").ToString();
@@ -1048,11 +1055,14 @@ namespace Splash
         {
             string file = e.FullPath.ToLowerInvariant();
 
-            if (m_OurSettingsWrites.ContainsKey(file))
-                if (DateTime.Now.Subtract(m_OurSettingsWrites[file]).TotalSeconds < WRITEIGNORETIME)
-                    return;
+            lock (m_ExternallyChangedFiles)
+            {
+                if (m_OurSettingsWrites.ContainsKey(file))
+                    if (DateTime.Now.Subtract(m_OurSettingsWrites[file]).TotalSeconds < WRITEIGNORETIME)
+                        return;
 
-            m_ExternallyChangedFiles.Add(file);
+                m_ExternallyChangedFiles.Add(file);
+            }
         }
 
         /// <summary>
@@ -1065,7 +1075,8 @@ namespace Splash
                 return;  // oh well, can't do anything about this
 
             file = file.ToLowerInvariant();
-            m_OurSettingsWrites[file] = DateTime.Now;
+            lock (m_ExternallyChangedFiles)
+                m_OurSettingsWrites[file] = DateTime.Now;
         }
 
         internal void UserActive()
@@ -1086,38 +1097,41 @@ namespace Splash
                 bool profilesChanged = false;
                 bool reloadActivites = false;
 
-                foreach (string file in m_ExternallyChangedFiles)
+                lock (m_ExternallyChangedFiles)
                 {
-                    Profile profile = Profile.FindProfileLoadedFrom(file);
-
-                    if (profile != null)
+                    foreach (string file in m_ExternallyChangedFiles)
                     {
-                        Profile.Reload(profile);
-                        Config.UserTeacher = Profile.TeacherProfile.Config;
-                        Config.UserUser = Profile.CurrentUserProfile.Config;
+                        Profile profile = Profile.FindProfileLoadedFrom(file);
 
-                        profilesChanged = true;
-                    }
-                    else
-                    {
-                        Config config = Activities.FromSourceFile(file);
-                        if (config != null)
+                        if (profile != null)
                         {
-                            Activities.Unload(config.Document.ID);
-                            reloadActivites = true;
+                            Profile.Reload(profile);
+                            Config.UserTeacher = Profile.TeacherProfile.Config;
+                            Config.UserUser = Profile.CurrentUserProfile.Config;
+
+                            profilesChanged = true;
                         }
                         else
                         {
-                            if (Config.SystemConfig.SourceFile.ToLower() == file)
+                            Config config = Activities.FromSourceFile(file);
+                            if (config != null)
                             {
-                                Config.SystemConfig = LoadConfig("system.amvcfg", Config.Levels.System);
-                                reloadActivites = true;     // will find config being unloaded, and reload it
+                                Activities.Unload(config.Document.ID);
+                                reloadActivites = true;
+                            }
+                            else
+                            {
+                                if (Config.SystemConfig.SourceFile.ToLower() == file)
+                                {
+                                    Config.SystemConfig = LoadConfig("system.amvcfg", Config.Levels.System);
+                                    reloadActivites = true;     // will find config being unloaded, and reload it
+                                }
                             }
                         }
                     }
-                }
 
-                m_ExternallyChangedFiles.Clear();
+                    m_ExternallyChangedFiles.Clear();
+                }
 
                 if (reloadActivites)
                     Activities.EnsureAllActivitiesLoaded();
