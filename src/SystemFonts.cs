@@ -22,7 +22,7 @@ namespace Splash
             if (g_Names.Count > 0)
                 return g_Families; // Parallel array needed for direct index access
 
-            var installed = new InstalledFontCollection();
+            using (var installed = new InstalledFontCollection())
             foreach (var candidate in installed.Families)
             {
                 // Under Mono a family can be listed more than once; the first is kept.
