@@ -41,7 +41,7 @@ namespace Splash
         public override void TransformDirection(ref int direction)
         {
             float[] elements = this.m_Transformation.Elements;
-            if (elements[0] * elements[3] < 0f)
+            if (elements[0] * elements[3] - elements[1] * elements[2] < 0f)
             {
                 direction = -direction;
             }
