@@ -673,7 +673,8 @@ namespace Splash
                 Str.AppendLine("</tr>");
             }
             Str.AppendLine("</table>");
-            File.WriteAllText(@"d:\temp\resource_compare.htm", Str.ToString());
+            var reportFolder = Directory.Exists(@"d:\temp") ? @"d:\temp" : Path.GetTempPath();
+            File.WriteAllText(Path.Combine(reportFolder, "resource_compare.htm"), Str.ToString());
         }
 
         private class SourceFile
