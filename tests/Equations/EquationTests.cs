@@ -196,6 +196,15 @@ namespace Splash.Tests
             Key(Keys.Down);
             Type("\b\b");
             Assert.Contains("Divide", Describe(equation));
+            // a limit which began the equation is taken away by a backspace before the first of its letters, leaving the equation empty
+            equation = Start();
+            Verb(Codes.EquationLimit);
+            Type("x");
+            Key(Keys.Left);
+            Type("\b");
+            Assert.Equal("0: \"\" Standard parent=- children=-", Describe(equation));
+            Type("y");
+            Assert.Equal("0: \"y\" Standard parent=- children=-", Describe(equation));
         }
 
         [Fact]

@@ -96,6 +96,19 @@ namespace Splash.Tests
             Create<Protractor>(page, Shape.Shapes.Protractor, P(50, -50), P(80, -50), P(50, -80));
             Assert.Single(page.Shapes.OfType<Protractor>());
             Assert.Equal(90, Geometry.Degrees(page.Shapes.OfType<Protractor>().Single().Value), 1);
+            // taken all the way round, either way, back to the base line it measures the whole turn
+            foreach (int turn in new[] { 1, -1 })
+            {
+                Protractor round = (Protractor)Shape.CreateShape(Shape.Shapes.Protractor);
+                round.Status = Shape.StatusValues.Creating;
+                round.Parent = page;
+                round.Start(At(page, 100, -100));
+                Assert.Equal(Shape.VerbResult.Continuing, round.Choose(At(page, 160, -100)));
+                foreach (int degrees in new[] { 30, 120, 210, 300 })
+                    round.Float(At(page, 100 + 60 * (float)Math.Cos(Geometry.Radians(degrees)), -100 - turn * 60 * (float)Math.Sin(Geometry.Radians(degrees))));
+                Assert.Equal(Shape.VerbResult.Completed, round.Complete(At(page, 160, -100)));
+                Assert.Equal(360, Geometry.Degrees(round.Value), 1);
+            }
         }
 
         [Fact]
@@ -183,6 +196,9 @@ namespace Splash.Tests
             Assert.Equal(10, axis.NumberTicks);
             Assert.Equal(Shape.VerbResult.Continuing, axis.OtherVerb(At(page, 0, 0), Codes.Increment));
             Assert.Equal(11, axis.EndValue);
+            Assert.Equal(11, axis.NumberTicks);
+            Assert.Equal(100, axis.TickSpacing * axis.NumberTicks, 2); // the ticks close up to fit the same line
+            Assert.Equal(0, NumberTests.Ink(axis, new RectangleF(125, -20, 10, 8), m_Fixture.View)); // and none is drawn past its end
             Axis tooShort = new Axis();
             tooShort.Start(At(page, 20, -60));
             Assert.Equal(Shape.VerbResult.Destroyed, tooShort.Complete(At(page, 30, -60)));
@@ -254,6 +270,16 @@ namespace Splash.Tests
                     Assert.NotEqual(0, bitmap.GetPixel(10, 10).A + bitmap.GetPixel(12, 10).A + bitmap.GetPixel(10, 8).A);
                 }
             }
+            // selecting the next shape from the keyboard takes the pointer to the marker's point
+            foreach (PointF point in new[] { P(40, -40), P(80, -60) })
+            {
+                Marker marker = (Marker)Shape.CreateShape(Shape.Shapes.Marker);
+                marker.Start(At(page, point.X, point.Y));
+                page.AddNew(marker, null);
+            }
+            m_Fixture.View.ActionUsingKeyboard = true;
+            VerbTestSupport.Perform(Codes.SelectNext);
+            Assert.Equal(m_Fixture.View.PointToScreen(Client(P(40, -40))), Cursor.Position);
         }
 
         [Fact]
