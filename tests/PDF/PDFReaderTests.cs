@@ -170,6 +170,59 @@ namespace Splash.Tests
         }
 
         [Fact]
+        public void PackedSamplesAreDecoded()
+        {
+            // The inline image's upper row is the byte 0x0a, a line feed
+            PdfBuilder pdf = PdfBuilder.Pages("<< /XObject << /Im1 5 0 R /Im2 6 0 R /Im3 8 0 R >> >>",
+                "q 160 0 0 20 20 60 cm /Im1 Do Q q 60 0 0 20 20 10 cm /Im2 Do Q q 80 0 0 20 100 10 cm /Im3 Do Q"
+                + " q 160 0 0 20 20 35 cm BI /W 8 /H 2 /BPC 1 /CS /G ID \x0a\xff\rEI Q");
+            // Two rows of 8 pixels, one bit each, each row behind a PNG predictor byte (none)
+            Assert.Equal(5, pdf.AddFlateStream("\x00\xf0\x00\x0f", "/Type /XObject /Subtype /Image /Width 8 /Height 2 /ColorSpace /DeviceGray /BitsPerComponent 1"
+                + " /DecodeParms << /Predictor 15 /Colors 1 /BitsPerComponent 1 /Columns 8 >> "));
+            // Red, masked out in its lower row: each 3-bit mask row fills its own byte
+            pdf.AddStream("/Type /XObject /Subtype /Image /Width 3 /Height 2 /ColorSpace /DeviceRGB /BitsPerComponent 8 /Mask 7 0 R", string.Concat(Enumerable.Repeat("\xff\x00\x00", 6)));
+            pdf.AddStream("/Type /XObject /Subtype /Image /Width 3 /Height 2 /ImageMask true /BitsPerComponent 1", "\x00\xe0");
+            // Indices 0 to 3 of a palette of black, red, green and blue
+            pdf.AddStream("/Type /XObject /Subtype /Image /Width 4 /Height 1 /ColorSpace [/Indexed /DeviceRGB 3 <000000ff000000ff000000ff>] /BitsPerComponent 2", "\x1b");
+            using (PDFReader reader = Read(pdf.Build()))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+            {
+                string Row(float y) => string.Concat(Enumerable.Range(0, 8).Select(i => At(page, 30 + 20 * i, y).R > 128 ? 'W' : 'B'));
+                Assert.Equal("WWWWBBBB", Row(75));
+                Assert.Equal("BBBBWWWW", Row(65));
+                Assert.Equal("BBBBWBWB", Row(50));
+                Assert.True(IsRed(At(page, 50, 25)));
+                Assert.True(At(page, 50, 15).G > 200, "masked row");
+                string Primaries(Color c) => (c.R > 128 ? "R" : "") + (c.G > 128 ? "G" : "") + (c.B > 128 ? "B" : "");
+                Assert.Equal(new[] { "", "R", "G", "B" }, new[] { 110, 130, 150, 170 }.Select(x => Primaries(At(page, x, 20))));
+            }
+        }
+
+        [Fact]
+        public void BlendModesMixWithTheBackdrop()
+        {
+            byte[] data = PdfBuilder.Pages("<< /ExtGState << /GS1 << /BM /SoftLight >> /GS2 << /BM /Multiply >> >> >>",
+                "0.25 g 0 0 100 100 re f /GS1 gs 1 g 25 25 50 50 re f /GS2 gs " + RED_BOX.Replace("10 10", "130 50")).Build();
+            using (PDFReader reader = Read(data))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+            {
+                // Soft light of white over a quarter grey gives half grey
+                Assert.InRange(At(page, 50, 50).R, 100, 160);
+                Assert.True(IsRed(At(page, 155, 65)));
+                Assert.Equal(Color.White.ToArgb(), At(page, 155, 40).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void CalGrayIsPaintedAsGray()
+        {
+            byte[] data = PdfBuilder.Pages("<< /ColorSpace << /CS0 [/CalGray << /WhitePoint [0.9505 1 1.089] >>] >> >>", "/CS0 cs 0 sc 10 10 50 30 re f").Build();
+            using (PDFReader reader = Read(data))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+                Assert.Equal(Color.Black.ToArgb(), At(page, 35, 25).ToArgb());
+        }
+
+        [Fact]
         public void WinAnsiCodesReadAsUnicode()
         {
             byte[] data = PdfBuilder.Pages("<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >> >> >>", "").Build();

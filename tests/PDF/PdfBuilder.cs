@@ -41,8 +41,8 @@ namespace Splash.Tests
 
         public int AddStream(string entries, string text) => AddStream(entries, Latin1(text));
 
-        /// <summary>Content compressed by FlateDecode</summary>
-        public int AddFlateStream(string text)
+        /// <summary>Content compressed by FlateDecode, after any other entries of the stream</summary>
+        public int AddFlateStream(string text, string entries = "")
         {
             byte[] raw = Latin1(text);
             using (var output = new MemoryStream())
@@ -58,7 +58,7 @@ namespace Splash.Tests
                     b = (b + a) % 65521;
                 }
                 output.Write(Enumerable.Reverse(BitConverter.GetBytes((b << 16) | a)).ToArray(), 0, 4);
-                return AddStream("/Filter /FlateDecode", output.ToArray());
+                return AddStream(entries + "/Filter /FlateDecode", output.ToArray());
             }
         }
 
