@@ -24,8 +24,10 @@ namespace Splash.Tests
 
         private string WriteFile(string name, string password = null, params string[] pages)
         {
-            // the image follows the catalog, the page tree and the content and dictionary of each page
-            PdfBuilder pdf = PdfBuilder.Pages($"<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> >> /XObject << /Im1 {3 + 2 * pages.Length} 0 R >> >>", pages);
+            // the image follows the catalog, the page tree and the content and dictionary of each page; in F2 the characters H to o
+            // are each 500 units wide
+            string f2 = "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /FirstChar 72 /LastChar 111 /Widths [" + string.Join(" ", Enumerable.Repeat(500, 40)) + "] >>";
+            PdfBuilder pdf = PdfBuilder.Pages($"<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> /F2 {f2} >> /XObject << /Im1 {3 + 2 * pages.Length} 0 R >> >>", pages);
             pdf.AddStream("/Type /XObject /Subtype /Image /Width 2 /Height 1 /ColorSpace /DeviceRGB /BitsPerComponent 8", "\x00\xff\x00\xff\xff\x00");
             string file = Path.Combine(m_Fixture.Folder, name);
             File.WriteAllBytes(file, pdf.Build(password));
@@ -74,6 +76,10 @@ namespace Splash.Tests
             Assert.Equal(2, opened.Count);
             Assert.Single(opened.Page(0).Shapes.OfType<Line>());
             Assert.Single(opened.Page(1).Shapes.OfType<RectangleShape>());
+
+            // with 2 points of character spacing, Hel in F2 at 12 points advances 3 x 6 + 3 x 2, where the rest of the word goes
+            Document spaced = Import(WriteFile("spaced.pdf", null, "BT /F2 12 Tf 2 Tc 20 60 Td (Hel) Tj 24 0 Td (lo) Tj ET"));
+            Assert.Equal("Hello", Equivalent<TextLine>(spaced.Page(0))?.LabelText);
         }
 
         /// <summary>Opens the file through the Open verb, answering the file dialog; answer is given the wizard which it opens</summary>
@@ -178,6 +184,24 @@ namespace Splash.Tests
             VerbTestSupport.Perform(Codes.FinalisePDFImport);
             Assert.False(Activities.IsPDFImport);
             Assert.Equal(new[] { "First line of text", "Second line here" }, document.Page(0).Shapes.OfType<TextLine>().Select(text => text.LabelText));
+
+            // the same font program without an encoding of its own (in its Top DICT, the operator Encoding, 16, giving the offset
+            // 225, made UniqueID, 13), in a font dictionary without /Encoding: the codes are read in the standard encoding
+            byte[] program;
+            using (PDFReader reader = PDFImport.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDF", "TwoLines.pdf")))
+            {
+                var font = (Splash.PDF.Fonts.PDFFont)reader.Root.LinearPages[0].Resources.LookUpResourceName(ResourceDictionary.LookupTypes.Font, "R7").Actualise();
+                font.Prepare();
+                program = font.Descriptor.StreamData;
+            }
+            program[System.Text.Encoding.GetEncoding("iso-8859-1").GetString(program).IndexOf("\xf7u\x10", StringComparison.Ordinal) + 2] = 13;
+            PdfBuilder pdf = PdfBuilder.Pages("<< /Font << /F1 5 0 R >> >>", "BT /F1 24 Tf 10 60 Td (First) Tj ET");
+            pdf.Add("<< /Type /Font /Subtype /Type1 /BaseFont /FSTHEX+Times-Roman /FirstChar 32 /LastChar 120 /FontDescriptor 6 0 R >>");
+            pdf.Add("<< /Type /FontDescriptor /FontName /FSTHEX+Times-Roman /Flags 4 /FontBBox [0 -14 546 683] /ItalicAngle 0 /Ascent 683 /Descent -14 /StemV 81 /FontFile3 7 0 R >>");
+            pdf.AddStream("/Subtype /Type1C", program);
+            string file = Path.Combine(m_Fixture.Folder, "standard.pdf");
+            File.WriteAllBytes(file, pdf.Build());
+            Assert.Equal("First", Equivalent<TextLine>(Import(file).Page(0))?.LabelText);
         }
 
         [Fact]

@@ -53,8 +53,9 @@ namespace Splash.Tests
         [Fact]
         public void ReadsAndRendersEachPageWithTextPathsAndImage()
         {
-            PdfBuilder pdf = PdfBuilder.Pages("<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> >> /XObject << /Im1 7 0 R >> >>",
-                RED_BOX + " 0 0 1 RG 4 w 70 10 m 120 10 l S 0 g BT /F1 24 Tf 10 60 Td (Hello) Tj ET q 40 0 0 30 140 10 cm /Im1 Do Q",
+            // F2 is a TrueType font without the optional FirstChar, LastChar and Widths
+            PdfBuilder pdf = PdfBuilder.Pages("<< /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> /F2 << /Type /Font /Subtype /TrueType /BaseFont /Arial >> >> /XObject << /Im1 7 0 R >> >>",
+                RED_BOX + " 0 0 1 RG 4 w 70 10 m 120 10 l S 0 g BT /F1 24 Tf 10 60 Td (Hello) Tj ET q 40 0 0 30 140 10 cm /Im1 Do Q BT /F2 12 Tf 130 60 Td (Hello) Tj ET",
                 "0 0 1 rg 0 0 200 100 re f");
             // Two pixels, green then yellow
             Assert.Equal(7, pdf.AddStream("/Type /XObject /Subtype /Image /Width 2 /Height 1 /ColorSpace /DeviceRGB /BitsPerComponent 8", "\x00\xff\x00\xff\xff\x00"));
@@ -69,6 +70,7 @@ namespace Splash.Tests
                     Color line = At(first, 95, 10);
                     Assert.True(line.B > 200 && line.R < 60, "stroked line");
                     Assert.True(DarkPixels(first, new RectangleF(10, 60, 70, 18)) > 50, "text");
+                    Assert.True(DarkPixels(first, new RectangleF(130, 60, 40, 12)) > 20, "text in the TrueType font");
                     Assert.Equal(0, DarkPixels(first, new RectangleF(10, 80, 70, 15)));
                     Color left = At(first, 150, 25), right = At(first, 170, 25);
                     Assert.True(left.G > 200 && left.R < 60, "image, left pixel");
@@ -97,6 +99,18 @@ namespace Splash.Tests
             byte[] data = PdfBuilder.Pages(HELVETICA, RED_BOX).Build(xrefStream: true);
             Assert.DoesNotContain("\nxref", Encoding.ASCII.GetString(data));
             using (PDFReader reader = Read(data))
+            using (Bitmap page = Render(reader.Root.LinearPages.Single()))
+                Assert.True(IsRed(At(page, 35, 25)));
+
+            // Saved again as an update appended to a file of plain objects: the dictionaries and the array now come from an
+            // object stream
+            PdfBuilder Saved()
+            {
+                PdfBuilder saved = PdfBuilder.Pages("<< /ProcSet 5 0 R >>", RED_BOX);
+                saved.Add("[/PDF]");
+                return saved;
+            }
+            using (PDFReader reader = Read(Saved().Build(xrefStream: true, previous: Saved().Build())))
             using (Bitmap page = Render(reader.Root.LinearPages.Single()))
                 Assert.True(IsRed(At(page, 35, 25)));
         }
@@ -232,6 +246,15 @@ namespace Splash.Tests
                 font.Prepare();
                 Assert.Equal("\u20ac\u00e9\u2019A", font.ToUnicode("\x80\xe9\x92\x41"));
             }
+        }
+
+        [Fact]
+        public void CMapMapsCodesToCIDs()
+        {
+            var map = new Splash.PDF.Fonts.CMap(PDFDictionary.CreateObject(new System.Collections.Generic.Dictionary<string, Element>()),
+                Encoding.ASCII.GetBytes("begincmap 1 begincodespacerange <00> <FF> endcodespacerange 1 begincidchar <41> 5 endcidchar endcmap"), null);
+            map.Prepare(Splash.PDF.Fonts.CMap.Types.PDFFont);
+            Assert.Equal(5, ((Splash.PDF.Fonts.CIDEncoding)map.Mapping).CIDFromCharCode(0x41));
         }
 
         [Fact]

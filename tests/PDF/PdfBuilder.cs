@@ -5,12 +5,14 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Splash.Tests
 {
     /// <summary>
     /// Writes small PDF files for the tests: numbered objects, then an xref table, or an xref stream with the
-    /// dictionaries packed into an object stream; streams can be RC4-encrypted (standard security handler, revision 2)
+    /// dictionaries packed into an object stream; streams can be RC4-encrypted (standard security handler, revision 2);
+    /// a file can be written as an update appended to another
     /// </summary>
     internal class PdfBuilder
     {
@@ -78,13 +80,20 @@ namespace Splash.Tests
             return pdf;
         }
 
-        public byte[] Build(string userPassword = null, bool xrefStream = false)
+        /// <param name="previous">A file which this one updates: written after it, with the xref pointing back to the file's own</param>
+        public byte[] Build(string userPassword = null, bool xrefStream = false, byte[] previous = null)
         {
             var output = new MemoryStream();
             void Write(string text) => output.Write(Latin1(text), 0, text.Length);
-            Write("%PDF-1.5\n%\xe2\xe3\xcf\xd3\n");
             int size = m_Dictionaries.Count + 1;
             string trailer = "/Root 1 0 R /ID [<" + Hex(ID) + "> <" + Hex(ID) + ">]";
+            if (previous == null)
+                Write("%PDF-1.5\n%\xe2\xe3\xcf\xd3\n");
+            else
+            {
+                output.Write(previous, 0, previous.Length);
+                trailer += " /Prev " + Regex.Match(Encoding.ASCII.GetString(previous), @"startxref\n(\d+)\n%%EOF\n$").Groups[1].Value;
+            }
             byte[] key = null;
             if (userPassword != null)
             {
