@@ -280,6 +280,7 @@ namespace Splash.Tests
             m_Fixture.View.ActionUsingKeyboard = true;
             VerbTestSupport.Perform(Codes.SelectNext);
             Assert.Equal(m_Fixture.View.PointToScreen(Client(P(40, -40))), Cursor.Position);
+            m_Fixture.View.ActionUsingKeyboard = false;
         }
 
         [Fact]
