@@ -604,7 +604,7 @@ namespace Splash
 				// this -- there was two transformations applied at once, which was resolved,
 				// but in fact it could erroneously apply 90 degrees to both, which meant
 				// that the targets appeared to be the correct angle, but the labels were not
-				// visible -- re-issue #188.
+				// visible.
 				if (index > 0)
 				{
 					targets.Add(new Target(this, position, Target.Types.Vertex, floating, Target.Priorities.Vertex, (float)Math.PI / 2f) { ShapeIndex = index });
