@@ -163,7 +163,7 @@ namespace Splash
 			{
 				if (resources.MainPen != null)
 				{
-					SizeF offset = new SizeF(0, -(Higher ? 20 : 10));
+					SizeF offset = new SizeF(0, -ARCHEIGHT * (Higher ? 2 : 1));
 
 					if (!m_Valid)
 					{
@@ -689,7 +689,7 @@ namespace Splash
 							break;
 						case 1:
 							newFragment.Bounds.X = (verts[0].X + verts[1].X) / 2 - newFragment.Bounds.Width / 2;
-							newFragment.Bounds.Y = verts[0].Y - (Arc.Higher ? 20 : 10) + 2 - newFragment.Bounds.Height;
+							newFragment.Bounds.Y = verts[0].Y - ARCHEIGHT * (Arc.Higher ? 2 : 1) + 2 - newFragment.Bounds.Height;
 							break;
 						case 2:
 							newFragment.Bounds.X = verts[1].X - newFragment.Bounds.Width / 2;
@@ -812,7 +812,7 @@ namespace Splash
 			public override VerbResult Start(ClickPosition position)
 			{
 				Vertices[(int)Ends.Start] = position.Snapped;
-				Vertices[(int)Ends.Finish] = new PointF(Vertices[(int)Ends.Start].X + 10 * (Line.Backwards ? -1 : 1), Vertices[(int)Ends.Start].Y);
+				Vertices[(int)Ends.Finish] = new PointF(Vertices[(int)Ends.Start].X + MINIMUMARC * (Line.Backwards ? -1 : 1), Vertices[(int)Ends.Start].Y);
 				TextStyle = new TextStyleC();
 				TextStyle.SetDefaults();
 				TextStyle.Alignment = StringAlignment.Center;
@@ -850,11 +850,11 @@ namespace Splash
 				}
 				if (backwards)
 				{
-					Vertices[(int)Ends.Finish].X = Math.Max(Math.Min(Vertices[(int)Ends.Start].X - 10, x), Line.Vertices[(int)Ends.Start].X);
+					Vertices[(int)Ends.Finish].X = Math.Max(Math.Min(Vertices[(int)Ends.Start].X - MINIMUMARC, x), Line.Vertices[(int)Ends.Start].X);
 				}
 				else
 				{
-					Vertices[(int)Ends.Finish].X = Math.Min(Math.Max(Vertices[(int)Ends.Start].X + 10, x), Line.Vertices[(int)Ends.Finish].X);
+					Vertices[(int)Ends.Finish].X = Math.Min(Math.Max(Vertices[(int)Ends.Start].X + MINIMUMARC, x), Line.Vertices[(int)Ends.Finish].X);
 				}
 
 				m_Valid = Vertices[(int)Ends.Finish].X == x;
@@ -933,7 +933,7 @@ namespace Splash
 						}
 						else
 						{
-							Vertices[(int)Ends.Finish].X = Vertices[(int)Ends.Start].X + 10 * Sign;
+							Vertices[(int)Ends.Finish].X = Vertices[(int)Ends.Start].X + MINIMUMARC * Sign;
 							m_Valid = true;
 						}
 						Line.RecalculateHigher();
@@ -946,7 +946,7 @@ namespace Splash
 						}
 						else
 						{
-							Vertices[(int)Ends.Finish].X = Vertices[(int)Ends.Start].X + 10 * Sign;
+							Vertices[(int)Ends.Finish].X = Vertices[(int)Ends.Start].X + MINIMUMARC * Sign;
 							m_Valid = true;
 						}
 						Line.RecalculateHigher();
@@ -960,12 +960,12 @@ namespace Splash
 			{
 				if (Vertices[(int)Ends.Finish].X < Vertices[(int)Ends.Start].X)
 				{
-					return (X <= Vertices[(int)Ends.Start].X - 10 &&
+					return (X <= Vertices[(int)Ends.Start].X - MINIMUMARC &&
 							X >= Line.Vertices[(int)Ends.Start].X);
 				}
 				else
 				{
-					return (X >= Vertices[(int)Ends.Start].X + 10 &&
+					return (X >= Vertices[(int)Ends.Start].X + MINIMUMARC &&
 							X <= Line.Vertices[(int)Ends.Finish].X);
 				}
 			}
@@ -1004,7 +1004,7 @@ namespace Splash
 
 			private RectangleF LineBounds()
 			{
-				float height = 10 * (m_Higher ? 2 : 1);
+				float height = ARCHEIGHT * (m_Higher ? 2 : 1);
 				if (Vertices[(int)Ends.Finish].X < Vertices[(int)Ends.Start].X)
 				{
 					return new RectangleF(Vertices[(int)Ends.Finish].X, Vertices[(int)Ends.Finish].Y - height,
@@ -1148,7 +1148,7 @@ namespace Splash
 					{
 						if (Vertices[(int)Ends.Finish].X < Vertices[(int)Ends.Start].X)
 						{
-							if (newX < Vertices[(int)Ends.Finish].X + 10)
+							if (newX < Vertices[(int)Ends.Finish].X + MINIMUMARC)
 							{
 								return;
 							}
@@ -1159,7 +1159,7 @@ namespace Splash
 						}
 						else
 						{
-							if (newX > Vertices[(int)Ends.Finish].X - 10)
+							if (newX > Vertices[(int)Ends.Finish].X - MINIMUMARC)
 							{
 								return;
 							}
@@ -1954,7 +1954,7 @@ namespace Splash
 					switch (move.ShapeIndex)
 					{
 						case (int) Ends.Start:
-							if (x >= Vertices[(int) Ends.Finish].X - 20)
+							if (x >= Vertices[(int) Ends.Finish].X - MINIMUMWIDTH)
 							{
 								return;
 							}
@@ -1968,7 +1968,7 @@ namespace Splash
 							Vertices[(int)Ends.Start] = new PointF(x, Vertices[(int)Ends.Start].Y);
 							break;
 						case (int) Ends.Finish:
-							if (x <= Vertices[(int) Ends.Start].X + 20)
+							if (x <= Vertices[(int) Ends.Start].X + MINIMUMWIDTH)
 							{
 								return;
 							}

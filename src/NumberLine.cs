@@ -463,7 +463,7 @@ namespace Splash
             base.ApplyTransformation(transformation);
             if (Vertices[0].X > Vertices[1].X)
                 Utilities.SwapList(Vertices, 0, 1);
-            Vertices[1] = new PointF(Math.Max(Vertices[0].X + 20, Vertices[1].X), Vertices[0].Y);
+            Vertices[1] = new PointF(Math.Max(Vertices[0].X + MINIMUMWIDTH, Vertices[1].X), Vertices[0].Y);
         }
 
         public override List<Shape.GrabSpot> GetGrabSpots(float scale)
@@ -480,7 +480,7 @@ namespace Splash
             if (move.GrabType == Shape.GrabTypes.Radius)
             {
                 Reset();
-                Vertices[1] = new PointF(Math.Max(Vertices[0].X + 20, move.Current.Snapped.X), Vertices[0].Y);
+                Vertices[1] = new PointF(Math.Max(Vertices[0].X + MINIMUMWIDTH, move.Current.Snapped.X), Vertices[0].Y);
                 SetIntervalWidth();
             }
             else

@@ -355,7 +355,7 @@ namespace Splash
             if (m_Filling)
                 return;
 
-            Shape.ProtectOptions protectFlags = (Shape.ProtectOptions)(chkProtectShape.Checked ? 16777151 : 0);
+            Shape.ProtectOptions protectFlags = chkProtectShape.Checked ? Shape.ProtectOptions.DefaultOn : Shape.ProtectOptions.None;
             Transaction fundamental = new Transaction();
 
             foreach (Shape currentShape in CurrentPage.SelectedShapes)

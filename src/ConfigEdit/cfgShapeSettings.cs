@@ -28,7 +28,7 @@ namespace Splash.ConfigEdit
 			FillThreeCheck(chkTransformCopy, "Transform_Copy", false, true, "");
 			FillThreeCheck(chkTallyGrid, "Tally_AlwaysGrid", true, true, "");
 			FillThreeCheck(chkPieProtractor, "Pie_Protractor", false, true, "");
-			FillRadioSet(flowRulerTicks, "Ruler_Ticks", 1);
+			FillRadioSet(flowRulerTicks, "Ruler_Ticks", Config.Ruler_Ticks_Default);
 				try
 				{
 					nudRadiusStep.Value = (decimal) m_Applied.ReadSingle("Radius_Step", 1.0f);

@@ -379,7 +379,7 @@ namespace Splash.Equations
 		{
 			float size = TextStyle.Size;
 			size *= (float)Math.Pow(FONTRATIO, CaretEquationFragment.TextLevel);
-			size = Math.Min(size, 22); // This is now measured in pixels, in order to stop it getting too big when the zoom is large.
+			size = Math.Min(size, MAXHASHBOXFONT); // This is now measured in pixels, in order to stop it getting too big when the zoom is large.
 			float resolutionFactor = 1 * GraphicsUtilities.SystemDPI / 25.4F;
 			size /= resolutionFactor;
 			return new Font(FontFamily.GenericSansSerif, size / FONTRATIO);
@@ -551,7 +551,7 @@ namespace Splash.Equations
 
 			public override VerbResult NavigateIn(Direction direction, TextLocation location, bool wantTextStep = false)
 			{
-				if (Children[1].IsEmptyOrWhitespace)
+				if (Children[SUBSCRIPT].IsEmptyOrWhitespace)
 					return Children[SUBSCRIPT].NavigateIn(direction, location, false);
 				else if (direction == Direction.Left)
 					Equation.SetLocationIndex(this, wantTextStep ? 0 : 1, location);

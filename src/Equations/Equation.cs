@@ -704,7 +704,7 @@ namespace Splash.Equations
             float size = TextStyle.Size;
 
             if (level != 0)
-                size *= (float)(Math.Pow(1.3f, level));
+                size *= (float)(Math.Pow(FONTRATIO, level));
             if (sizeReduce <= 0)
                 sizeReduce = 1f * GraphicsUtilities.SystemDPI / 25.4f;
             size /= sizeReduce;
