@@ -935,8 +935,8 @@ namespace Splash
                 if ((ButtonStyle != null) && (ButtonStyle[0] != null))
                 {
                     writer.Write(true);
-                    writer.Write((Datum)ButtonStyle[0]);
-                    writer.Write((Datum)(ButtonStyle[1] ?? ButtonStyle[0]));
+                    writer.Write(ButtonStyle[0]);
+                    writer.Write(ButtonStyle[1] ?? ButtonStyle[0]);
                 }
                 else
                     writer.Write(false);    // ButtonStyle
@@ -949,7 +949,7 @@ namespace Splash
                 {
                     writer.Write(ButtonStyle.Count);
                     for (int iBS = 0; iBS < ButtonStyle.Count; iBS++)
-                        writer.Write((Datum)ButtonStyle[iBS]);
+                        writer.Write(ButtonStyle[iBS]);
                 }
             }
 
@@ -967,7 +967,7 @@ namespace Splash
                     foreach (var key in Specifics.Keys)
                     {
                         writer.Write(key);     // Must be written early
-                        writer.Write((Datum)Specifics[key].Document);
+                        writer.Write(Specifics[key].Document);
                     }
                 }
             }

@@ -203,8 +203,7 @@ namespace Splash
             var EndIX = FindLineSegmentIntersection(Index, fromIX.Position, ref P);
             if (!fromIX.Termination && Geometry.ApproxEqual(fromIX.Position, P))
                 return null; // zero length segment so none.
-            var ans = new Segment(this, fromIX.Position, P, Index, forward, EndIX);
-            return ans;
+            return new Segment(this, fromIX.Position, P, Index, forward, EndIX);
         }
 
         /// <summary>
@@ -220,7 +219,7 @@ namespace Splash
 
         public override void CheckIntersectionsWithBezier(Shape shape, int shapeIndex, PointF[] Q)
         {
-            DefaultCheckOneLineWithBezier(Vertices[2], Vertices[3], 2, (Shape)shape, shapeIndex, Q, false);
+            DefaultCheckOneLineWithBezier(Vertices[2], Vertices[3], 2, shape, shapeIndex, Q, false);
         }
 
         /// <summary>

@@ -45,7 +45,6 @@ namespace Splash
     }
     public override PointF SnapPoint2(PointF pt)
     {
-      PointF snapped;
       if (m_Horizontal)
       {
         float alignedY = X * XRatio;
@@ -66,8 +65,7 @@ namespace Splash
         // Convert.ToInt32 rounds a halfway value to the even integer.
         x = Convert.ToInt32(x / X) * X;
         x = x + xoff;
-        snapped = new PointF(x, pos1);
-        return snapped;
+        return new PointF(x, pos1);
       }
       else
       {
@@ -91,8 +89,7 @@ namespace Splash
         y = Convert.ToInt32(y / Y) * Y;
         y = y + yoff;;
 
-        snapped = new PointF(pos1, y);
-        return snapped;
+        return new PointF(pos1, y);
       }
     }
 

@@ -173,7 +173,7 @@ namespace Splash
                     Every = 5;
                 }
 
-                return (int)Math.Floor(this.ToInternal((int)displayed)) % Every == 0;
+                return (int)Math.Floor(this.ToInternal(displayed)) % Every == 0;
             }
         }
 

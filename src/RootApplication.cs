@@ -780,7 +780,7 @@ namespace Splash
         {
             string path = Extensions.ReplaceCharacters(page.Path(), Path.GetInvalidPathChars(), '-');
 
-            if (path.Length > 0 && !((string)path).StartsWith(Path.DirectorySeparatorChar.ToString()))
+            if (path.Length > 0 && !path.StartsWith(Path.DirectorySeparatorChar.ToString()))
                 path = Path.DirectorySeparatorChar + path;
 
             path = Path.Combine(Profile.CurrentUserProfile.FolderPath, MenuFiles) + path;

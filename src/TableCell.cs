@@ -318,7 +318,7 @@ namespace Splash
 
             Transaction transaction = new Transaction();
             label = new CellText(Geometry.MiddleLeft(Bounds), Geometry.MiddleRight(Bounds));
-            label.TextStyle.CopyFrom((TextStyleC)currentTextStyle ?? (TextStyleC)Globals.StyleParameterDefaultObject(Parameters.TextColour));
+            label.TextStyle.CopyFrom(currentTextStyle ?? (TextStyleC)Globals.StyleParameterDefaultObject(Parameters.TextColour));
 
             transaction.Create(label);
             transaction.Edit(this);

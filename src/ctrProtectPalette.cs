@@ -407,7 +407,7 @@ namespace Splash
                             } // don't clear unless 'possible' to restrict
                             m_View.InvalidateData(currentShape.Bounds, InvalidationBuffer.ExcludedArea, true);
                         }
-                        currentShape.Protect = (Shape.ProtectOptions)((int)(currentShape.Protect & ~allowFlag) | (int)protectFlag);
+                        currentShape.Protect = (currentShape.Protect & ~allowFlag) | protectFlag;
                     }
                 }
 

@@ -117,7 +117,7 @@ namespace Splash.Functions
             p.FinishedModifyingContents(transaction, null);
 
             // The mask is left selected so it can be edited or moved at once.
-            Action.CurrentPage.SelectOnly((Shape)oMaskedImage.MaskShape);
+            Action.CurrentPage.SelectOnly(oMaskedImage.MaskShape);
         }
 
         public override bool IsApplicable2(EditableView pnlView)

@@ -206,8 +206,7 @@ namespace Splash.PDF
                     return (byte[])encrypted.Clone();
                 case Methods.RC4:
                     byte[] k = PrepareObjectKey(objectNumber, objectGeneration);
-                    var decrypt = RC4.Decrypt(k, encrypted);
-                    return decrypt;
+                    return RC4.Decrypt(k, encrypted);
                 case Methods.AES:
                     byte[] key = PrepareObjectKey(objectNumber, objectGeneration);
                     return AES.Decrypt(key, encrypted);
@@ -312,8 +311,7 @@ namespace Splash.PDF
                     using (var useMe = new System.IO.MemoryStream((int)msDecrypt.Length))
                     {
                         csDecrypt.CopyTo(useMe);
-                        byte[] bytes = useMe.ToArray();
-                        return bytes;
+                        return useMe.ToArray();
                     }
                 }
             }

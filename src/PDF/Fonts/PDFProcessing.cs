@@ -451,8 +451,7 @@ namespace Splash.PDF.Fonts
 
             //Construct the CFF with the information to hand
             TopDict.Remove("Copyright"); //The CFF spec does not like pdfmarks
-            CFFProgram cff = new CFFProgram(TopDict, PrivateDict, glyphNames.ToArray(), charStrings, encoding, subrs);
-            return cff;
+            return new CFFProgram(TopDict, PrivateDict, glyphNames.ToArray(), charStrings, encoding, subrs);
         }
 
         /// <summary>
