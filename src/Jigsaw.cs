@@ -456,11 +456,11 @@ namespace Splash {
 		private List<ConstructionPiece> Create(int columns, int lines, Bitmap image) {
 			Width = image.Width;
 			Height = image.Height;
-			float lineHeight = (float)Width / (float)columns;
+			float pieceWidth = (float)Width / (float)columns;
 			float pieceHeight = (float)Height / (float)lines;
-			float ZCoords = Math.Min(lineHeight, pieceHeight) / ZRATIO;
+			float ZCoords = Math.Min(pieceWidth, pieceHeight) / ZRATIO;
 			for (int i = 1; i < columns; i++) {
-				Columns.Add(new CutLine(lineHeight * i + Variation(lineHeight / 10)));
+				Columns.Add(new CutLine(pieceWidth * i + Variation(pieceWidth / 10)));
 			}
 			for (int i = 1; i < lines; i++) {
 				CutLine Cut = new CutLine(pieceHeight * i + Variation(pieceHeight / 10));

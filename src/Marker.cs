@@ -274,9 +274,9 @@ namespace Splash
                         // 25.4 divided by the horizontal DPI is about 0.265 at 96 DPI. It serves
                         // as both the stroke width and the line length, which gives a dot roughly
                         // one device pixel across at the vertex.
-                        var great = 25.4f / gr.DpiX;
-                        Stroke stroke = gr.CreateStroke(resources.MainPen.Color, great);
-                        gr.DrawLine(Vertices[0].X - great / 2, Vertices[0].Y, Vertices[0].X + great / 2, Vertices[0].Y, stroke);
+                        var pixel = 25.4f / gr.DpiX;
+                        Stroke stroke = gr.CreateStroke(resources.MainPen.Color, pixel);
+                        gr.DrawLine(Vertices[0].X - pixel / 2, Vertices[0].Y, Vertices[0].X + pixel / 2, Vertices[0].Y, stroke);
                         // A new stroke is created on every draw, so it is disposed here to avoid
                         // leaking it.
                         stroke.Dispose();

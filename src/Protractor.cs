@@ -231,8 +231,8 @@ namespace Splash
                 this.m_Radius = MINIMUMRADIUS;
                 vec = Geometry.VectorTo(m_Origin, this.m_Third);
             }
-            float bydegrees = Geometry.VectorAngle(vec);
-            float angleToCorrect = Geometry.NormaliseAngle(bydegrees - m_BaseAngle);
+            float angle = Geometry.VectorAngle(vec);
+            float angleToCorrect = Geometry.NormaliseAngle(angle - m_BaseAngle);
             int newDir = angleToCorrect > Math.PI ? -1 : 1;
             float distanceToCorrect = Math.Abs(Geometry.NormaliseAnglePlusMinus180(angleToCorrect));
             bool OriginInitiallyUndone = distanceToCorrect < 0.01f && Status == StatusValues.Creating;

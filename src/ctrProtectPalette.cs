@@ -356,16 +356,16 @@ namespace Splash
                 return;
 
             Shape.ProtectOptions protectFlags = chkProtectShape.Checked ? Shape.ProtectOptions.DefaultOn : Shape.ProtectOptions.None;
-            Transaction fundamental = new Transaction();
+            Transaction transaction = new Transaction();
 
             foreach (Shape currentShape in CurrentPage.SelectedShapes)
             {
-                fundamental.Edit(currentShape);
+                transaction.Edit(currentShape);
 
                 currentShape.Protect = protectFlags;
             }
 
-            Globals.Root.StoreNewTransaction(fundamental);
+            Globals.Root.StoreNewTransaction(transaction);
             //The cache of contained text is not updated when the protection is changed, so that
             //highlighting will remain
             CurrentPage.DecacheUserTextShapes();
@@ -389,13 +389,13 @@ namespace Splash
                 {
                     protectFlag = allowFlag;
                 }
-                Transaction fundamental = new Transaction();
+                Transaction transaction = new Transaction();
 
               
                 foreach (Shape currentShape in CurrentPage.SelectedShapes)
                 {
 
-                    fundamental.Edit(currentShape);
+                    transaction.Edit(currentShape);
                     //Can only change allow settings if the shape is protected (not invisible)
                     if ((currentShape.Protect & Shape.ProtectOptions.Protect) > 0)
                     {
@@ -411,7 +411,7 @@ namespace Splash
                     }
                 }
 
-                Globals.Root.StoreNewTransaction(fundamental);
+                Globals.Root.StoreNewTransaction(transaction);
 
                 if (protectFlag > 0)
                 {
@@ -439,12 +439,12 @@ namespace Splash
                 return;
 
             bool boolInvisible = ((CheckBox)sender).Checked;
-            Transaction fundamental = new Transaction();
+            Transaction transaction = new Transaction();
 
             foreach (Shape currentShape in CurrentPage.SelectedShapes)
             {
 
-                fundamental.Edit(currentShape);
+                transaction.Edit(currentShape);
                 if (boolInvisible)
                 {
                     currentShape.Protect |= Shape.ProtectOptions.VisibilityWithInferred;
@@ -455,7 +455,7 @@ namespace Splash
                 }
             }
 
-            Globals.Root.StoreNewTransaction(fundamental);
+            Globals.Root.StoreNewTransaction(transaction);
             ReflectSelection();
 
 
@@ -501,14 +501,14 @@ namespace Splash
                 return;
             }
             
-            Transaction fundamental = new Transaction();
-            fundamental.Edit(m_Document);
+            Transaction transaction = new Transaction();
+            transaction.Edit(m_Document);
             m_Document.ProtectionMode = (chkEnable.Checked ? Document.ProtectionModes.Enabled : Document.ProtectionModes.Disabled);
             if (chkEnable.Checked)
             {
                 PlatformUtilities.Message(Strings.Item("Protect_Enable_Popup").Replace("//", "\r\n"));
             }
-            Globals.Root.StoreNewTransaction(fundamental);
+            Globals.Root.StoreNewTransaction(transaction);
             ReflectSelection();
         }
 
@@ -526,14 +526,14 @@ namespace Splash
                 return;
             
 
-            Transaction fundamental = new Transaction();
-            fundamental.Edit(m_Page);
+            Transaction transaction = new Transaction();
+            transaction.Edit(m_Page);
             m_Page.RestrictCreation = chkRestrict.Checked;
             if (chkRestrict.Checked)
             {
                 PlatformUtilities.Message(Strings.Item("Protect_Restrict_Popup").Replace("//", "\r\n"));
             }
-            Globals.Root.StoreNewTransaction(fundamental);
+            Globals.Root.StoreNewTransaction(transaction);
             ReflectSelection();
         }
 	}

@@ -632,15 +632,15 @@ namespace Splash
 
 
                     tools = "";
-                    var defaultoff = !cfg.ReadBoolean("Show_DefaultOff", false);
+                    var defaultOn = !cfg.ReadBoolean("Show_DefaultOff", false);
 
                     if (cfg.ShowAreaSimple("Show_Tools")) tools += "Tools; ";
                     if (cfg.ShowAreaSimple("Show_Toolbar"))
                     {
                         tools += "TB";
-                        if (cfg.ReadBoolean("Show_ToolbarUser", defaultoff)) tools += "+User";
-                        if (cfg.ReadBoolean("Show_ToolbarSnap", defaultoff)) tools += "+Snap";
-                        if (cfg.ReadBoolean("Show_ToolbarVerbs", defaultoff)) tools += "+Btns";
+                        if (cfg.ReadBoolean("Show_ToolbarUser", defaultOn)) tools += "+User";
+                        if (cfg.ReadBoolean("Show_ToolbarSnap", defaultOn)) tools += "+Snap";
+                        if (cfg.ReadBoolean("Show_ToolbarVerbs", defaultOn)) tools += "+Btns";
                         tools += "; ";
                     }
 

@@ -263,7 +263,7 @@ namespace Splash.PDF
 
             byte[] decoded = new byte[original.Length - nrows];
 
-            int foreignPosition = 0;
+            int originalPosition = 0;
             int decodedPosition = 0;
             //BYTE BY BYTE LOOP - The official algorithms prevent strong optimisations
             for (int row = 0; row < nrows; ++row)
@@ -274,7 +274,7 @@ namespace Splash.PDF
                 // 2 = Up
                 // 3 = Average
                 // 4 = Paeth
-                byte predictor = original[foreignPosition++];
+                byte predictor = original[originalPosition++];
 
                 // Convert E(pixelbyte) predictor func (often with help of neighbour bytes) -> pixelbyte
                 for (int column = 0; column < ncolumns; ++column)
@@ -285,7 +285,7 @@ namespace Splash.PDF
                         byte bytePW = column > 0 ? decoded[decodedPosition - encodeNColourChannels] : (byte)0;
                         byte bytePNW = row > 0 ? decoded[decodedPosition - encodeNColourChannels * ncolumns] : (byte)0;
 
-                        byte encoded = original[foreignPosition++];
+                        byte encoded = original[originalPosition++];
                         switch (predictor)
                         {
                             // Sub(i) = Raw(i) - Raw-bpp;

@@ -79,20 +79,20 @@ namespace Splash.PDF
                         Element first = parameters.Peek();
                         if (first is PDFInteger count)
                         {
-                            int holders2 = count.Content;
+                            int n = count.Content;
                             parameters.Pull();
-                            if (holders2 < 0 || holders2 > parameters.Count)
+                            if (n < 0 || n > parameters.Count)
                             {
-                                throw new Exception("PS 'copy' count out of range: " + holders2);
+                                throw new Exception("PS 'copy' count out of range: " + n);
                             }
-                            Element[] stuff = new Element[holders2];
-                            for (int i = 0; i < holders2; i++)
+                            Element[] stuff = new Element[n];
+                            for (int i = 0; i < n; i++)
                             {
                                 stuff[i] = parameters.Pull();
                             }
                             for (int i = 0; i < 2; i++)
                             {
-                                for (int j = holders2 - 1; j >= 0; j--)
+                                for (int j = n - 1; j >= 0; j--)
                                 {
                                     parameters.Push(stuff[j]);
                                 }

@@ -165,9 +165,9 @@ namespace Splash.PDF
 
         private Shape.TextStyleC GetTextStyle()
         {
-            var px_per_user = GetOutputPosition(PointF.Empty);
+            var origin = GetOutputPosition(PointF.Empty);
             var oneUserUp = GetOutputPosition(new PointF(0, CurrentState.TextFontSize));
-            var dist = Geometry.DistanceBetween(px_per_user, oneUserUp);
+            var dist = Geometry.DistanceBetween(origin, oneUserUp);
             var splashSize = dist / MMPerPoint;
             splashSize = (float)Math.Round(splashSize, 2); //to deal with half-pixel accuracy issues
             Shape.TextStyleC style;
