@@ -268,7 +268,7 @@ namespace Splash.Tests
                 }
                 stayedOpen = true;
                 ((Button)form.CancelButton).PerformClick();
-                return true;
+                return false; // cancelled again while it stays open: a tick within the refusal of OK can have its cancel undone
             }, () => frmSetPassword.Display(document, m_Fixture.Editor));
             Assert.True(stayedOpen);
             Assert.Equal(before, document.Password);
