@@ -286,8 +286,8 @@ namespace Splash.PDF
             // maybe we have a filestream
             if (sstr == "stream")
             {
-                // if it was already groked, no need to do anything besides update the position
-                if (IndirectObjects.ContainsKey(key))
+                // if it was already groked and is not to be recorded, no need to do anything besides update the position
+                if (!recordInIndirect && IndirectObjects.ContainsKey(key))
                 {
                     m_Stream.Seek(((PDFDictionary)content).GetInteger("Length"), SeekOrigin.Current);
                     // Throw away next read -> endstream
@@ -309,9 +309,10 @@ namespace Splash.PDF
             m_CurrentObjectGeneration = -1;
             m_CurrentObjectNumber = -1;
 
-            if (IndirectObjects.ContainsKey(key)) return IndirectObjects[key];
+            if (!recordInIndirect && IndirectObjects.ContainsKey(key)) return IndirectObjects[key];
 
-            if(recordInIndirect) IndirectObjects.Add(key, content);
+            // A definition later in the file is an incremental update, which replaces the earlier one
+            if(recordInIndirect) IndirectObjects[key] = content;
 
             return content;
         }
