@@ -155,11 +155,11 @@ internal class CFFProgram : FontProgram{
 
 				if(f.PrivateDICT!=null) f.TopDICT["Private"]=new int[2];
 				else if(f.FDPrivateDICTList!=null){
-					f.TopDICT["FDArray"]=new int[2];
+					f.TopDICT["FDArray"]=0;
 					f.TopDICT["FDSelect"]=0;
 				}
 				if(f.SubRoutines!=null) f.PrivateDICT["Subrs"]=0;
-				else f.PrivateDICT.Remove("Subrs");
+				else f.PrivateDICT?.Remove("Subrs");
 				f.TopDICT["CharStrings"]=0;
 				if(f.CharacterNames!=null) f.TopDICT["charset"]=0;
 				else f.TopDICT.Remove("charset");
@@ -197,22 +197,30 @@ internal class CFFProgram : FontProgram{
 
 				//FD dictionaries (Font DICTs)
 				else if(f.FDPrivateDICTList!=null){
+					//Each Font DICT in the FDArray gives the place of its Private DICT, written first
+					var privates=new List<int[]>();
+					foreach(var privateDICT in f.FDPrivateDICTList){
+						int privateDictStart=Position;
+						WriteDICT(privateDICT,PrivateDICTOperators);
+						privates.Add(new[]{Position-privateDictStart,privateDictStart});
+					}
 					f.TopDICT["FDArray"]=Position;
-					WriteINDEX(f.FDPrivateDICTList.Count,fn=>WriteDICT(f.FDPrivateDICTList[fn],PrivateDICTOperators));
+					WriteINDEX(privates.Count,fn=>WriteDICT(new DICT(TopDICTOperators){{"Private",privates[fn]}},TopDICTOperators));
 
 					//FDSelect
 					f.TopDICT["FDSelect"]=Position;
 					//We will use format 3
 					WriteByte(3);
 					int rangeCountPos=Position;
+					WriteInt16(0); //the count of ranges, written once known
 					ushort fds=0;
 					int j=0;
 					for(;j<f.FDPrivateDICTByChar.Length;fds++){
 						int start=j++;
 						int type=f.FDPrivateDICTByChar[start];
 						while (j<f.FDPrivateDICTByChar.Length && f.FDPrivateDICTByChar[j]==type) j++;
-						WriteInt16((short)(j-start));
-						WriteInt16((short)type);
+						WriteInt16((short)start);
+						WriteByte((byte)type);
 					}
 					WriteInt16((short)j);
 					WriteUInt16At(fds, rangeCountPos);
@@ -260,9 +268,10 @@ internal class CFFProgram : FontProgram{
 				if(t.ContainsKey("FontMatrix")) font.TopDICT["FontMatrix"]=t["FontMatrix"];
 			}
 			if(font.FDPrivateDICTList.Count==1){
-				//just one? Then it's the plain Private DICT
+				//just one? Then it's the plain Private DICT, and the font is written as one that is not CID-keyed
 				font.PrivateDICT=font.FDPrivateDICTList[0];
 				font.FDPrivateDICTList=null;
+				foreach(var key in new[]{"ROS","FDArray","FDSelect"}) font.TopDICT.Remove(key);
 				return;
 			}
 
@@ -373,8 +382,8 @@ internal class CFFProgram : FontProgram{
 
 		private void WriteEncoding(byte[] encoding){
 			WriteByte(0);//format 0
-			WriteByte((byte)encoding.Length);
-			WriteBytes(encoding);
+			WriteByte((byte)(encoding.Length-1)); //the codes of the glyphs after glyph 0, the notdef, which has none
+			WriteBytes(encoding.Skip(1).ToArray());
 		}
 		private byte[] ReadEncodings(){
 			List<byte> result=new List<byte>();
@@ -625,8 +634,7 @@ internal class CFFProgram : FontProgram{
 					if(op.Operands.Length==1 && op.Operands[0]==OperandTypes.array){
 						//The case where the width is optional
 						//an odd number of operands means the first one is the width
-						if(operands.Count%2 >0){
-							int[] xuid=(int[])operands[0];
+						if(operands[0] is int[] xuid && xuid.Length%2 >0){
 							widths.Add((int)((xuid[0]+nominalWidth)*matrixMultipler));
 						}
 						else widths.Add((int)(defaultWidth*matrixMultipler));
@@ -687,8 +695,8 @@ internal class CFFProgram : FontProgram{
 			TopDICTOperators.Add(new Operator("CIDFontType",1233,OperandTypes.number,0));
 			TopDICTOperators.Add(new Operator("CIDCount",1234,OperandTypes.number,8720));
 			TopDICTOperators.Add(new Operator("UIDBase",1235,OperandTypes.number,null));
-			TopDICTOperators.Add(new Operator("FDArray",1236,OperandTypes.number,null));
-			TopDICTOperators.Add(new Operator("FDSelect",1237,OperandTypes.number,null));
+			TopDICTOperators.Add(new Operator("FDArray",1236,OperandTypes.number,null){ForceInt32ParamsOnWrite=true});
+			TopDICTOperators.Add(new Operator("FDSelect",1237,OperandTypes.number,null){ForceInt32ParamsOnWrite=true});
 			TopDICTOperators.Add(new Operator("FontName",1238,OperandTypes.SID,null));
 			
 
