@@ -52,7 +52,8 @@ namespace Splash.PDF
                     throw new Exception("Encryption CFM=" + encryptionMethod + " not expected");
             }
 
-            int length = ((PDFInteger)CFentry["Length"]).Content;
+            // Without a Length, the key is of 128 bits, the only size that AESV2 allows
+            int length = CFentry.GetInteger("Length", 16);
 
             length *= 8;
             m_Length = length;

@@ -91,6 +91,10 @@ namespace Splash.Tests
                 Assert.True(IsRed(At(page, 35, 25)));
             Assert.Throws<Reader.PasswordException>(() => Read(data, "wrong"));
             Assert.Throws<Reader.PasswordException>(() => Read(data));
+
+            using (PDFReader reader = Read(PdfBuilder.Pages(HELVETICA, RED_BOX).Build("secret", cryptFilter: true), "secret"))
+            using (Bitmap page = Render(reader.Root.LinearPages[0]))
+                Assert.True(IsRed(At(page, 35, 25)));
         }
 
         [Fact]
@@ -113,6 +117,11 @@ namespace Splash.Tests
             using (PDFReader reader = Read(Saved().Build(xrefStream: true, previous: Saved().Build())))
             using (Bitmap page = Render(reader.Root.LinearPages.Single()))
                 Assert.True(IsRed(At(page, 35, 25)));
+
+            // An update of plain objects which gives the page new content: the later definition is the one read
+            using (PDFReader reader = Read(PdfBuilder.Pages(HELVETICA, "0 0 1 rg 10 10 50 30 re f").Build(previous: data)))
+            using (Bitmap page = Render(reader.Root.LinearPages.Single()))
+                Assert.Equal(Color.Blue.ToArgb(), At(page, 35, 25).ToArgb());
         }
 
         [Fact]
@@ -255,6 +264,75 @@ namespace Splash.Tests
                 Encoding.ASCII.GetBytes("begincmap 1 begincodespacerange <00> <FF> endcodespacerange 1 begincidchar <41> 5 endcidchar endcmap"), null);
             map.Prepare(Splash.PDF.Fonts.CMap.Types.PDFFont);
             Assert.Equal(5, ((Splash.PDF.Fonts.CIDEncoding)map.Mapping).CIDFromCharCode(0x41));
+        }
+
+        [Fact]
+        public void CIDFontWidthsMayBeReals()
+        {
+            // the list form gives the widths from code 1, the range form one width to codes 2 to 3
+            var font = new Splash.PDF.Fonts.CIDFont0(new System.Collections.Generic.Dictionary<string, Element>
+            {
+                ["W"] = new PDFArray(new Element[] { new PDFInteger(1), new PDFArray(new Element[] { new PDFReal(250.5) }), new PDFInteger(2), new PDFInteger(3), new PDFReal(333.5) })
+            }, null);
+            var widths = new System.Collections.Generic.List<float>();
+            font.IterateProvidedWidths((code, width) => widths.Add(code + width));
+            Assert.Equal(new[] { 251.5f, 335.5f, 336.5f }, widths);
+        }
+
+        /// <summary>A CID-keyed CFF font program whose glyphs 0 and 1 use the first Font DICT (default width 500, nominal width 0),
+        /// and glyphs 2 and 3 the second (600 and 200), if there are two; glyph 1 gives the width 700, glyph 2 starts with hint
+        /// values and no width, glyph 3 with the width 100 and then hint values</summary>
+        private static byte[] CIDFontProgram(int fontDICTs)
+        {
+            byte[] Bytes(params object[] parts) => parts.SelectMany(part => part as byte[] ?? new[] { Convert.ToByte(part) }).ToArray();
+            byte[] Number(int value) => new byte[] { 29, (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
+            byte[] Short(int value) => new byte[] { 28, (byte)(value >> 8), (byte)value };
+            byte[] Index(params byte[][] items)
+            {
+                int offset = 1;
+                return Bytes(0, items.Length, 1, 1).Concat(items.Select(item => (byte)(offset += item.Length))).Concat(items.SelectMany(item => item)).ToArray();
+            }
+
+            byte[] name = Index(Encoding.ASCII.GetBytes("Test"));
+            byte[] charStrings = Index(Bytes(14), Bytes(Short(700), Short(0), Short(0), 21, 14), Bytes(Short(0), Short(50), 1, 14), Bytes(Short(100), Short(0), Short(50), 1, 14));
+            byte[] charset = Bytes(0, 0, 1, 0, 2, 0, 3);
+            byte[] fdSelect = fontDICTs == 2 ? Bytes(3, 0, 2, 0, 0, 0, 0, 2, 1, 0, 4) : Bytes(3, 0, 1, 0, 0, 0, 0, 4);
+            byte[][] privates = new[] { Bytes(Number(500), 20, Number(0), 21), Bytes(Number(600), 20, Number(200), 21) }.Take(fontDICTs).ToArray();
+            // after the header, the Name INDEX, the Top DICT INDEX (of one DICT of 43 bytes) and two empty INDEXes
+            int charStringsAt = 4 + name.Length + 5 + 43 + 4, charsetAt = charStringsAt + charStrings.Length, fdSelectAt = charsetAt + charset.Length;
+            int privateAt = fdSelectAt + fdSelect.Length, fdArrayAt = privateAt + 12 * fontDICTs;
+            byte[] fdArray = Index(privates.Select((data, fd) => Bytes(Number(12), Number(privateAt + 12 * fd), 18)).ToArray());
+            byte[] top = Bytes(Number(1), Number(2), Number(0), 12, 30, Number(charStringsAt), 17, Number(charsetAt), 15, Number(fdArrayAt), 12, 36, Number(fdSelectAt), 12, 37);
+            return Bytes(Bytes(1, 0, 4, 1), name, Index(top), Bytes(0, 0, 0, 0), charStrings, charset, fdSelect, privates.SelectMany(data => data).ToArray(), fdArray);
+        }
+
+        [Fact]
+        public void CFFProgramIsWrittenAsItWasRead()
+        {
+            // CID-keyed fonts with one Font DICT and with two, where each glyph keeps its own
+            int[][] widths = { new[] { 500, 700, 500, 100 }, new[] { 500, 700, 600, 300 } };
+            for (int fontDICTs = 1; fontDICTs <= 2; fontDICTs++)
+            {
+                var cid = new Splash.PDF.Fonts.CFFProgram(CIDFontProgram(fontDICTs)) { UseCIDCharsetLogic = true };
+                cid.Parse();
+                Assert.Equal(widths[fontDICTs - 1], cid.Widths);
+                var written = new Splash.PDF.Fonts.CFFProgram(cid.WriteAll()) { UseCIDCharsetLogic = true };
+                written.Parse();
+                Assert.Equal(widths[fontDICTs - 1], written.Widths);
+            }
+
+            // a font with an encoding of its own keeps the code of each glyph
+            Splash.PDF.Fonts.CFFProgram simple;
+            using (PDFReader reader = Read(System.IO.File.ReadAllBytes(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDF", "TwoLines.pdf"))))
+            {
+                var font = (Splash.PDF.Fonts.PDFFont)reader.Root.LinearPages[0].Resources.LookUpResourceName(ResourceDictionary.LookupTypes.Font, "R7").Actualise();
+                font.Prepare();
+                simple = new Splash.PDF.Fonts.CFFProgram(font.Descriptor.StreamData);
+            }
+            simple.Parse();
+            var again = new Splash.PDF.Fonts.CFFProgram(simple.WriteAll());
+            again.Parse();
+            Assert.Equal(simple.GetReverseEncoding(), again.GetReverseEncoding());
         }
 
         [Fact]

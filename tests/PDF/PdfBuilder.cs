@@ -81,7 +81,8 @@ namespace Splash.Tests
         }
 
         /// <param name="previous">A file which this one updates: written after it, with the xref pointing back to the file's own</param>
-        public byte[] Build(string userPassword = null, bool xrefStream = false, byte[] previous = null)
+        /// <param name="cryptFilter">Encrypted through a crypt filter without a Length, so with a key of 128 bits</param>
+        public byte[] Build(string userPassword = null, bool xrefStream = false, byte[] previous = null, bool cryptFilter = false)
         {
             var output = new MemoryStream();
             void Write(string text) => output.Write(Latin1(text), 0, text.Length);
@@ -98,8 +99,21 @@ namespace Splash.Tests
             if (userPassword != null)
             {
                 byte[] owner = Rc4(Md5(Pad("owner")).Take(5).ToArray(), Pad(userPassword));
-                key = Md5(Pad(userPassword).Concat(owner).Concat(BitConverter.GetBytes(PERMISSIONS)).Concat(ID).ToArray()).Take(5).ToArray();
-                m_Dictionaries.Add($"<< /Filter /Standard /V 1 /R 2 /O <{Hex(owner)}> /U <{Hex(Rc4(key, PAD))}> /P {PERMISSIONS} >>");
+                key = Md5(Pad(userPassword).Concat(owner).Concat(BitConverter.GetBytes(PERMISSIONS)).Concat(ID).ToArray());
+                if (!cryptFilter)
+                {
+                    key = key.Take(5).ToArray();
+                    m_Dictionaries.Add($"<< /Filter /Standard /V 1 /R 2 /O <{Hex(owner)}> /U <{Hex(Rc4(key, PAD))}> /P {PERMISSIONS} >>");
+                }
+                else
+                {
+                    for (int i = 0; i < 50; i++)
+                        key = Md5(key);
+                    byte[] u = Md5(PAD.Concat(ID).ToArray());
+                    for (int i = 0; i < 20; i++)
+                        u = Rc4(key.Select(b => (byte)(b ^ i)).ToArray(), u);
+                    m_Dictionaries.Add($"<< /Filter /Standard /V 4 /R 4 /CF << /StdCF << /CFM /V2 >> >> /StmF /StdCF /StrF /StdCF /O <{Hex(owner)}> /U <{Hex(u.Concat(PAD).Take(32).ToArray())}> /P {PERMISSIONS} >>");
+                }
                 trailer += " /Encrypt " + size++ + " 0 R";
             }
 
@@ -117,7 +131,7 @@ namespace Splash.Tests
                 if (m_StreamData.TryGetValue(number, out byte[] data))
                 {
                     if (key != null)
-                        data = Rc4(Md5(key.Concat(new byte[] { (byte)number, (byte)(number >> 8), (byte)(number >> 16), 0, 0 }).ToArray()).Take(10).ToArray(), data);
+                        data = Rc4(Md5(key.Concat(new byte[] { (byte)number, (byte)(number >> 8), (byte)(number >> 16), 0, 0 }).ToArray()).Take(Math.Min(key.Length + 5, 16)).ToArray(), data);
                     Write("\nstream\n");
                     output.Write(data, 0, data.Length);
                     Write("\nendstream");

@@ -89,7 +89,7 @@ namespace Splash.PDF.Fonts
                 //// Array format, document claims this is the first width, and the next string of numbers are the widths for all subsequent glyphs.
                 if (widths[i] is PDFArray arr)
                 {
-                    foreach (var width in arr.ToIntArray())
+                    foreach (var width in arr.ToFloatArray())
                     {
                         function(start++, width);
                     }
@@ -100,7 +100,7 @@ namespace Splash.PDF.Fonts
                 else if (widths[i] is PDFInteger)
                 {
                     var end = ((PDFInteger)widths[i++]).Content;
-                    var width = ((PDFInteger)widths[i++]).Content;
+                    var width = widths[i++].ReadNumber();
                     //// CIDs are limited to the range 0 to 65535, so no glyph can exist beyond that
                     var last = Math.Min(end, (int)ushort.MaxValue);
                     for (var j = start; j <= last; j++)
