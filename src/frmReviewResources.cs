@@ -562,9 +562,7 @@ namespace Splash
             foreach (var dir in System.IO.Directory.GetDirectories(folder))
             {
                 var d = Path.GetFileName(dir);
-                if (d.ToLower().StartsWith("age ")) age = d.Substring(4);
-
-                ScanFolder(dir, age);
+                ScanFolder(dir, d.ToLower().StartsWith("age ") ? d.Substring(4) : age);
             }
         }
 

@@ -57,6 +57,19 @@ namespace Splash.Tests
 
             ModalDialogs.Answer(form.Close, question => ModalDialogs.Click(question, "Yes"));
             Assert.Equal("False", Document.FromFile(Path.Combine(folder, "Two.splat")).UserSettings.ReadString("Show_Prompts"));
+
+            // the ages which a folder's name gives hold for the documents within it, not for those in the folders beside it
+            string aged = Path.Combine(m_App.Folder, "Aged" + Guid.NewGuid().ToString("N"));
+            foreach (string name in new[] { "Age 5-7/Young.splash", "Other/Unaged.splash", "Zed/Unaged.splash" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(aged, name)));
+                new Document(false).SaveFile(Path.Combine(aged, name));
+            }
+            form = new frmReviewResources(aged);
+            form.Show();
+            list = ModalDialogs.Find<ListView>(form, "lstMain");
+            Assert.Equal(new[] { "Young" }, list.Items.Cast<ListViewItem>().Where(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(sub => sub.Text == "5-7")).Select(item => item.Text));
+            form.Close();
         }
     }
 }
