@@ -616,7 +616,7 @@ namespace Splash.PDF.Graphics
         {
             if (!ClipSimpleRectangle.IsEmpty)
                 return ClipSimpleRectangle;
-            return ClippingPath.GetBounds(NetCanvas.DummyGraphics);
+            return (ClippingPath ?? new Region()).GetBounds(NetCanvas.DummyGraphics);
         }
 
         public void SetColourSpace(ColourSpace space, bool stroke)
